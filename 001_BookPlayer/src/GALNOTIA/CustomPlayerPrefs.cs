@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using UnityEngine;
+using System;
+
+namespace GALNOTIA
+{
+	[Serializable]
+	public class CustomPlayerPrefs : ScriptableObject
+	{
+		[SerializeField]
+		public List<PlayerPrefsRecord> records;
+	}
+}
