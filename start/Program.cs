@@ -1,0 +1,11 @@
+// The start: dotnet run --project start -- <program> [options]
+namespace Start
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			return 0;
+		}
+	}
+}
