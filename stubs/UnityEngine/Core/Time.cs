@@ -1,0 +1,36 @@
+// Engine stand-in: Time, simulated: each frame adds a fixed step, scaled by timeScale; there is no wall clock.
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float unscaledTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
+		public static float realtimeSinceStartup { get; private set; }
+		public static float timeSinceLevelLoad { get { return time; } }
+		public static float smoothDeltaTime { get { return deltaTime; } }
+		public static float timeScale { get; set; } = 1f;
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedTime { get { return time; } }
+		public static float maximumDeltaTime { get; set; } = 0.3333333f;
+		public static int frameCount { get; private set; }
+		public static int renderedFrameCount { get { return frameCount; } }
+
+		internal static void ResetTime()
+		{
+			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0;
+			timeScale = 1; fixedDeltaTime = 0.02f; frameCount = 0;
+		}
+
+		internal static void Advance(float step)
+		{
+			frameCount++;
+			unscaledDeltaTime = step;
+			unscaledTime += step;
+			realtimeSinceStartup += step;
+			deltaTime = step * timeScale;
+			time += deltaTime;
+		}
+	}
+}
