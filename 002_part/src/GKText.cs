@@ -86,14 +86,14 @@ public class GKText : GKBase {
 			// that font; ids must be below 256 here.
 			if (this.font.ascii == null) {
 				this.font.ascii = new GKDataCharInfo[256];
-				foreach (GKDataCharInfo c in this.font.chars) {
-					this.font.ascii[c.id] = c;
+				foreach (GKDataCharInfo ci in this.font.chars) {
+					this.font.ascii[ci.id] = ci;
 				}
 			}
 		} else if (this.font.id2char == null) {
 			this.font.id2char = new Hashtable();
-			foreach (GKDataCharInfo c in this.font.chars) {
-				this.font.id2char[c.id] = c;
+			foreach (GKDataCharInfo ci in this.font.chars) {
+				this.font.id2char[ci.id] = ci;
 			}
 		}
 		// Font units are scaled by 0.01 into local mesh units.

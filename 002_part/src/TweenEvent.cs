@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Tween;
+using static Tween;
 
 public class TweenEvent : MonoBehaviour 
 {

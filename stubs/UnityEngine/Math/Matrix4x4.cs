@@ -37,6 +37,7 @@ namespace UnityEngine
 			}
 		}
 
+		public static Matrix4x4 Scale(Vector3 s) { return TRS(Vector3.zero, Quaternion.identity, s); }
 		public static Matrix4x4 identity
 		{
 			get { Matrix4x4 m = default; m.m00 = m.m11 = m.m22 = m.m33 = 1f; return m; }
