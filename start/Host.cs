@@ -93,6 +93,12 @@ namespace Start
 			c => c is Renderer r && r.enabled && r.sharedMaterial != null && r.sharedMaterial.mainTexture != null ? "texture " + r.sharedMaterial.mainTexture.name : null,
 			c => c is AudioSource a && a.Audible.Any() ? "playing " + string.Join(",", a.Audible.Select(clip => clip.name)) : null,
 			c => c is TextMesh t && !string.IsNullOrEmpty(t.text) ? "text \"" + t.text + "\"" : null,
+			c => c is UnityEngine.UI.Text ut && ut.enabled && !string.IsNullOrEmpty(ut.text) ? "text \"" + ut.text + "\"" : null,
+			c => c is UnityEngine.UI.RawImage ri && ri.enabled && ri.texture != null ? "texture " + ri.texture.name : null,
+			c => c is UnityEngine.UI.Image im && im.enabled && im.sprite != null && im.sprite.texture != null ? "texture " + im.sprite.texture.name : null,
+			c => c is UnityEngine.UI.Toggle tg ? (tg.isOn ? "on" : "off") : null,
+			c => c is UnityEngine.UI.Slider sl ? "value " + sl.value.ToString(CultureInfo.InvariantCulture) : null,
+			c => c is CanvasGroup cg && cg.alpha != 1 ? "alpha " + cg.alpha.ToString("0.##", CultureInfo.InvariantCulture) : null,
 		};
 	}
 }
