@@ -5,17 +5,10 @@ namespace UnityEngine.EventSystems
 {
 	public class BaseEventData
 	{
-		readonly EventSystem m_EventSystem;
-		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+		public BaseEventData(EventSystem eventSystem) { }
 		public bool used { get; private set; }
 		public void Use() { used = true; }
 		public void Reset() { used = false; }
-		public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
-		public GameObject selectedObject
-		{
-			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-			set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-		}
 	}
 
 	public class PointerEventData : BaseEventData
@@ -49,7 +42,6 @@ namespace UnityEngine.EventSystems
 			get { return m_PointerPress; }
 			set { if (m_PointerPress == value) return; lastPress = m_PointerPress; m_PointerPress = value; }
 		}
-		public Camera enterEventCamera { get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; } }
 		public Camera pressEventCamera { get { return pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera; } }
 		public bool IsPointerMoving() { return delta.sqrMagnitude > 0; }
 	}
@@ -67,7 +59,5 @@ namespace UnityEngine.EventSystems
 		public Vector3 worldPosition;
 		public Vector3 worldNormal;
 		public Vector2 screenPosition;
-		public bool isValid { get { return module != null && gameObject != null; } }
-		public void Clear() { this = default(RaycastResult); }
 	}
 }

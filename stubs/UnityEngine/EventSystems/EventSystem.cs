@@ -35,10 +35,9 @@ namespace UnityEngine.EventSystems
 
 		public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
 		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-		public bool alreadySelecting { get { return m_SelectionGuard; } }
 		public BaseInputModule currentInputModule
 		{
-			get { foreach (var m in GetComponents<BaseInputModule>()) if (m.IsActive()) return m; return null; }
+			get { foreach (var m in GetComponents<BaseInputModule>()) if (m.enabled) return m; return null; }
 		}
 
 		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
@@ -59,19 +58,24 @@ namespace UnityEngine.EventSystems
 			raycastResults.Clear();
 			foreach (var raycaster in BaseRaycaster.all.ToArray())
 				if (raycaster != null && raycaster.IsActive()) raycaster.Raycast(eventData, raycastResults);
-			raycastResults.Sort(CompareHits);
+			var modules = new Dictionary<BaseRaycaster, Priority>();
+			foreach (var r in raycastResults)
+				if (r.module != null && !modules.ContainsKey(r.module)) modules[r.module] = new Priority { camera = r.module.eventCamera, sort = r.module.sortOrderPriority, render = r.module.renderOrderPriority };
+			raycastResults.Sort((a, b) => CompareHits(a, b, modules));
 		}
+
+		struct Priority { public Camera camera; public int sort, render; }
 
 		// Unity's order: a camera of greater depth first, then the raycasters' sort and render priority (overlay canvases),
 		// then sorting layer and order, then the depth of a graphic in its canvas (graphics of one raycaster), then distance, then the order found.
-		static int CompareHits(RaycastResult a, RaycastResult b)
+		static int CompareHits(RaycastResult a, RaycastResult b, Dictionary<BaseRaycaster, Priority> modules)
 		{
-			if (a.module != b.module)
+			if (a.module != b.module && a.module != null && b.module != null)
 			{
-				Camera ca = a.module.eventCamera, cb = b.module.eventCamera;
-				if (ca != null && cb != null && ca.depth != cb.depth) return cb.depth.CompareTo(ca.depth);
-				if (a.module.sortOrderPriority != b.module.sortOrderPriority) return b.module.sortOrderPriority.CompareTo(a.module.sortOrderPriority);
-				if (a.module.renderOrderPriority != b.module.renderOrderPriority) return b.module.renderOrderPriority.CompareTo(a.module.renderOrderPriority);
+				Priority pa = modules[a.module], pb = modules[b.module];
+				if (pa.camera != null && pb.camera != null && pa.camera.depth != pb.camera.depth) return pb.camera.depth.CompareTo(pa.camera.depth);
+				if (pa.sort != pb.sort) return pb.sort.CompareTo(pa.sort);
+				if (pa.render != pb.render) return pb.render.CompareTo(pa.render);
 			}
 			if (a.sortingLayer != b.sortingLayer) return b.sortingLayer.CompareTo(a.sortingLayer);
 			if (a.sortingOrder != b.sortingOrder) return b.sortingOrder.CompareTo(a.sortingOrder);

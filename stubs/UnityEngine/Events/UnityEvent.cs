@@ -29,10 +29,9 @@ namespace UnityEngine.Events
 
 		// Removes the listeners added from code; the persistent ones stay, as in Unity.
 		public void RemoveAllListeners() { m_Calls.Clear(); }
-		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
 
-		// The persistent calls run first, then the runtime listeners; a listener whose object was destroyed is skipped.
-		protected List<T> Calls<T>(object[] args) where T : Delegate
+		// Runs the persistent calls, and returns the runtime listeners to call after them (not those whose object was destroyed).
+		protected List<T> RunPersistentCalls<T>(object[] args) where T : Delegate
 		{
 			foreach (var p in m_PersistentCalls.ToArray())
 			{
@@ -64,7 +63,7 @@ namespace UnityEngine.Events
 		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 		// What the scene editor does when a method is wired in the inspector; the start uses it for a scene's wired controls.
 		public void AddPersistentListener(UnityAction call) { AddPersistentCall(call); }
-		public void Invoke() { foreach (var call in Calls<UnityAction>(new object[0])) call(); }
+		public void Invoke() { foreach (var call in RunPersistentCalls<UnityAction>(new object[0])) call(); }
 	}
 
 	[Serializable]
@@ -74,6 +73,6 @@ namespace UnityEngine.Events
 		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 		public void AddPersistentListener(UnityAction<T0> call) { AddPersistentCall(call); }
 		public void AddPersistentListener(UnityAction call) { AddPersistentCall(call); }
-		public void Invoke(T0 arg0) { foreach (var call in Calls<UnityAction<T0>>(new object[] { arg0 })) call(arg0); }
+		public void Invoke(T0 arg0) { foreach (var call in RunPersistentCalls<UnityAction<T0>>(new object[] { arg0 })) call(arg0); }
 	}
 }

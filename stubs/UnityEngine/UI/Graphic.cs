@@ -32,7 +32,6 @@ namespace UnityEngine.UI
 		}
 		public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
 		public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); } }
-		public virtual Material materialForRendering { get { return material; } }
 		public virtual Texture mainTexture { get { return s_WhiteTexture2D; } }
 
 		// Layouts are rebuilt every frame and no mesh is drawn, so marking dirty has nothing to schedule.
@@ -40,7 +39,6 @@ namespace UnityEngine.UI
 		public virtual void SetLayoutDirty() { }
 		public virtual void SetVerticesDirty() { }
 		public virtual void SetMaterialDirty() { }
-		public virtual void SetNativeSize() { }
 
 		// The mesh of the graphic: by default its rectangle in its colour.
 		protected virtual void OnPopulateMesh(VertexHelper vh)
@@ -84,11 +82,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public abstract class MaskableGraphic : Graphic
-	{
-		[SerializeField] bool m_Maskable = true;
-		public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
-	}
+	public abstract class MaskableGraphic : Graphic { }
 
 	public class Image : MaskableGraphic, ILayoutElement
 	{
@@ -119,13 +113,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public override void SetNativeSize()
-		{
-			if (overrideSprite == null) return;
-			rectTransform.anchorMax = rectTransform.anchorMin;
-			rectTransform.sizeDelta = overrideSprite.rect.size / pixelsPerUnit;
-		}
-
 		public virtual void CalculateLayoutInputHorizontal() { }
 		public virtual void CalculateLayoutInputVertical() { }
 		public virtual float minWidth { get { return 0; } }
@@ -153,13 +140,6 @@ namespace UnityEngine.UI
 				if (m_Texture != null) return m_Texture;
 				return material != null && material.mainTexture != null ? material.mainTexture : s_WhiteTexture2D;
 			}
-		}
-
-		public override void SetNativeSize()
-		{
-			if (mainTexture == null) return;
-			rectTransform.anchorMax = rectTransform.anchorMin;
-			rectTransform.sizeDelta = new Vector2(mainTexture.width * uvRect.width, mainTexture.height * uvRect.height);
 		}
 	}
 

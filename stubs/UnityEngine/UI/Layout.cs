@@ -278,7 +278,7 @@ namespace UnityEngine.UI
 		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
 
 		int Count { get { return rectChildren.Count; } }
-		static int CeilDiv(int a, int b) { return (a + b - 1) / b; }
+		static int CeilDiv(int a, int b) { return Mathf.CeilToInt(a / (float)b); }
 
 		public override void CalculateLayoutInputHorizontal()
 		{

@@ -131,7 +131,6 @@ namespace UnityEngine.UI
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 		[SerializeField] float m_MinValue;
 		[SerializeField] float m_MaxValue = 1;
-		[SerializeField] bool m_WholeNumbers;
 		[SerializeField] float m_Value;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 		protected Slider() { }
@@ -139,19 +138,17 @@ namespace UnityEngine.UI
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
-		public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value); } }
+		public virtual float value { get { return m_Value; } set { Set(value); } }
 		public float normalizedValue
 		{
 			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.Clamp01((value - m_MinValue) / (m_MaxValue - m_MinValue)); }
 			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
 		}
 
-		// The value stays between the bounds (rounded for whole numbers); a change is reported.
+		// The value stays between the bounds; a change is reported.
 		protected virtual void Set(float input, bool sendCallback = true)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
-			if (m_WholeNumbers) v = Mathf.Round(v);
 			if (m_Value == v) return;
 			m_Value = v;
 			if (sendCallback) m_OnValueChanged.Invoke(v);
@@ -164,7 +161,6 @@ namespace UnityEngine.UI
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 		[SerializeField] Text m_TextComponent;
-		[SerializeField] Graphic m_Placeholder;
 		[SerializeField] int m_CharacterLimit;
 		[SerializeField] string m_Text = "";
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
@@ -172,7 +168,6 @@ namespace UnityEngine.UI
 		protected InputField() { }
 
 		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
-		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); text = m_Text; } }
@@ -192,11 +187,7 @@ namespace UnityEngine.UI
 		}
 
 		protected override void OnEnable() { base.OnEnable(); UpdateLabel(); }
-		void UpdateLabel()
-		{
-			if (m_TextComponent != null) m_TextComponent.text = m_Text;
-			if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
-		}
+		void UpdateLabel() { if (m_TextComponent != null) m_TextComponent.text = m_Text; }
 
 		public virtual void OnPointerClick(PointerEventData eventData) { }
 		public virtual void OnBeginDrag(PointerEventData eventData) { }
