@@ -102,7 +102,7 @@ namespace UnityEngine
 			for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (var f in t.GetFields(Fields))
 				{
-					if (f.IsNotSerialized || f.IsLiteral || f.IsInitOnly && t.Assembly != engine) continue;
+					if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsLiteral || f.IsInitOnly && t.Assembly != engine) continue;
 					bool engineField = t.Assembly == engine;
 					if (!engineField && !((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Serializable(f.FieldType))) continue;
 					f.SetValue(to, CopyValue(f.GetValue(from), engineField, map));
