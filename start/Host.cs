@@ -93,6 +93,14 @@ namespace Start
 			c => c is Renderer r && r.enabled && r.sharedMaterial != null && r.sharedMaterial.mainTexture != null ? "texture " + r.sharedMaterial.mainTexture.name : null,
 			c => c is AudioSource a && a.Audible.Any() ? "playing " + string.Join(",", a.Audible.Select(clip => clip.name)) : null,
 			c => c is TextMesh t && !string.IsNullOrEmpty(t.text) ? "text \"" + t.text + "\"" : null,
+			c => c is GKBase g ? "opacity " + N(g.opacity) : null,
+			c => c is GKBase g && g.mesh != null && g.mesh.vertexCount > 0 ? "mesh at " + N(g.mesh.bounds.min.x * 100) + "," + N(g.mesh.bounds.min.y * 100) + " size " + N(g.mesh.bounds.size.x * 100) + "x" + N(g.mesh.bounds.size.y * 100) : null,
+			c => c is GKText t ? "text \"" + t.text + "\"" : null,
+			c => c is GKFrameAnimation f ? "frames " + string.Join(" ", f.GetComponentsInChildren<GKBase>().Where(b => b.opacity > 0).Select(b => b.name)) : null,
+			c => c is GKButton b ? (b.pressed ? "pressed" : "released") + " scale " + N(b.transform.localScale.x) : null,
+			c => c is GKSwipeBox s ? "at " + N(s.transform.localPosition.x) + "," + N(s.transform.localPosition.y) : null,
+			c => c is GKMusic m ? "volume " + N(m.audio.volume) + (m.mute ? " muted" : "") : null,
 		};
+		static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
 	}
 }

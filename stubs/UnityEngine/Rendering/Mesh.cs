@@ -28,10 +28,11 @@ namespace UnityEngine
 			get { return submeshes.Count; }
 			set { while (submeshes.Count < value) submeshes.Add(new int[0]); if (value < submeshes.Count) submeshes.RemoveRange(value, submeshes.Count - value); }
 		}
-		public int[] triangles { get { return submeshes.SelectMany(s => s).ToArray(); } set { submeshes = new List<int[]> { (int[])value.Clone() }; } }
+		// Setting triangles recalculates the bounds, as the engine does.
+		public int[] triangles { get { return submeshes.SelectMany(s => s).ToArray(); } set { submeshes = new List<int[]> { (int[])value.Clone() }; RecalculateBounds(); } }
 		public int[] GetTriangles(int submesh) { return (int[])submeshes[submesh].Clone(); }
 		public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
-		public void SetTriangles(int[] tris, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); submeshes[submesh] = (int[])tris.Clone(); }
+		public void SetTriangles(int[] tris, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); submeshes[submesh] = (int[])tris.Clone(); RecalculateBounds(); }
 		public void SetTriangles(List<int> tris, int submesh) { SetTriangles(tris.ToArray(), submesh); }
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh); }
 		public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
