@@ -58,7 +58,7 @@ namespace Start
 			var choices = Enumerable.Range(0, 3).Select(i => Button(root, "choice" + i, tex, 1 + i, -1)).ToArray();
 			foreach (var choice in choices) choice.choiceButtons = choices;
 
-			// A swipe strip: the box holds the items and scrolls under a touch area that stays put.
+			// A swipe strip: the box holds the items and scrolls under a touch area as wide as the screen (it hears a release only over it).
 			var swipe = Child<GKSwipeBox>(Child<Transform>(root, "swipe", 0, -2.5f), "swipebox", 0, 0);
 			swipe.gameObject.AddComponent<BoxCollider>().size = new Vector3(10, 0.6f, 0);
 			for (int i = 0; i < 3; i++) Place(GameKit.CreateObject(swipe.transform, "item" + i, tex, Mid), i, 0);
