@@ -1,12 +1,14 @@
 using System;
 using System.Collections;
+using System.Linq;
 using UnityEngine;
 
 public class Tween : MonoBehaviour
 {
-    public enum Ease
+    // The order of the first nine names is the kit's; the rest follow, so stored values keep their meaning.
+    public enum EaseType
     {
-        none = 0,
+        None = 0,
         linear,
         easeInOutQuad,
         easeOutBack,
@@ -15,6 +17,30 @@ public class Tween : MonoBehaviour
         easeInElastic,
         easeOutElastic,
         easeInOutElastic,
+        Linear,
+        easeInQuad,
+        easeOutQuad,
+        easeInCubic,
+        easeOutCubic,
+        easeInOutCubic,
+        easeInQuart,
+        easeOutQuart,
+        easeInOutQuart,
+        easeInQuint,
+        easeOutQuint,
+        easeInOutQuint,
+        easeInSine,
+        easeOutSine,
+        easeInOutSine,
+        easeInExpo,
+        easeOutExpo,
+        easeInOutExpo,
+        easeInCirc,
+        easeOutCirc,
+        easeInOutCirc,
+        easeInBack,
+        easeInOutBack,
+        easeInOutBounce,
     }
 
     public enum Loop
@@ -87,14 +113,60 @@ public class Tween : MonoBehaviour
         StartTween(new TweenOpacity(), "from", args);
     }
 
-    public static void Stop(object target, string name)
+    ////////////////////////////////////////////////
+    // Chained tweens: nothing runs until Start()
+    ////////////////////////////////////////////////
+
+    /// <summary>
+    /// A float from 0 to 1 unless From and To say otherwise.
+    /// </summary>
+    public static TweenValue Value(float time, float delay = 0)
     {
-        TweenBase.Stop(target, name);
+        return new TweenValue { time = time, delay = delay, end = 1 };
+    }
+
+    /// <summary>
+    /// Calls the action once, after time seconds.
+    /// </summary>
+    public static Base Delay(float time, Action action)
+    {
+        return Value(time).OnComplete(action);
+    }
+
+    public static TweenMove Move(object target, float time, float delay = 0)
+    {
+        return new TweenMove { target = target, time = time, delay = delay };
+    }
+
+    public static TweenScale Scale(object target, float time, float delay = 0)
+    {
+        return new TweenScale { target = target, time = time, delay = delay };
+    }
+
+    public static TweenRotate Rotate(object target, float time, float delay = 0)
+    {
+        return new TweenRotate { target = target, time = time, delay = delay };
+    }
+
+    /// <summary>
+    /// Stopping runs OnStop and OnFinal, never OnComplete. A null tag matches any tween.
+    /// </summary>
+    public static void Stop(object target, string tag)
+    {
+        Each(t => t.Matches(target, tag), t => t.Stop());
     }
 
     public static void Stop(object target)
     {
-        TweenBase.Stop(target, null);
+        Stop(target, null);
+    }
+
+    /// <summary>
+    /// Stops every tween that carries one of the tags.
+    /// </summary>
+    public static void Stop(params string[] tags)
+    {
+        Each(t => tags.Any(t.HasTag), t => t.Stop());
     }
 
     /// <summary>
@@ -106,14 +178,66 @@ public class Tween : MonoBehaviour
         running.Clear();
     }
 
-    public static bool IsRunning(object target, string name)
+    /// <summary>
+    /// Started tweens count until they end or stop, paused or still waiting out their delay too.
+    /// </summary>
+    public static bool IsRunning(object target, string tag)
     {
-        return TweenBase.IsRunning(target, name);
+        return running.Cast<Base>().Any(t => t.Matches(target, tag));
     }
 
     public static bool IsRunning(object target)
     {
-        return TweenBase.IsRunning(target, null);
+        return IsRunning(target, null);
+    }
+
+    public static bool IsRunning(string[] tags)
+    {
+        return running.Cast<Base>().Any(t => tags.Any(t.HasTag));
+    }
+
+    public static void Pause(object target)
+    {
+        Each(t => t.Matches(target, null), t => t.Pause());
+    }
+
+    public static void Pause(string tag)
+    {
+        Each(t => t.HasTag(tag), t => t.Pause());
+    }
+
+    public static void Unpause(object target)
+    {
+        Each(t => t.Matches(target, null), t => t.Unpause());
+    }
+
+    public static void Unpause(string tag)
+    {
+        Each(t => t.HasTag(tag), t => t.Unpause());
+    }
+
+    public static void Iterate(object target, Action<Base> action)
+    {
+        Each(t => t.Matches(target, null), action);
+    }
+
+    public static void Finish(object target, string tag)
+    {
+        Each(t => t.Matches(target, tag), t => t.Finish());
+    }
+
+    static void Each(Func<Base, bool> match, Action<Base> action)
+    {
+        foreach (Base t in running.ToArray())
+            if (match(t))
+                action(t);
+    }
+
+    static Func<float, float> EaseFunction(EaseType type)
+    {
+        // Every name but None and Linear is the name of its function in Ease.
+        var name = type == EaseType.None || type == EaseType.Linear ? "linear" : type.ToString();
+        return (Func<float, float>) Delegate.CreateDelegate(typeof(Func<float, float>), typeof(Ease), name);
     }
 
     /// <summary>
@@ -121,7 +245,7 @@ public class Tween : MonoBehaviour
     /// values. A trailing key with no value is ignored. Common keys are copied onto the tween;
     /// everything else goes to ParseArguments together with "method".
     /// </summary>
-    public static void StartTween(TweenBase tm, string method, object[] args)
+    public static void StartTween(Base tm, string method, object[] args)
     {
         if (args.Length == 0)
             return;
@@ -133,11 +257,13 @@ public class Tween : MonoBehaviour
             tm.target = args[0];
             j = 1;
         }
-        // The default curve is easeInOutQuad. Choosing an Ease value in Start replaces it; a
+        // The default curve is easeInOutQuad. Choosing an EaseType value in Start replaces it; a
         // TweenEaseFunction replaces it directly. When an AnimationCurve is given, it wins over
-        // both during Update.
-        tm.ease = easeInOutQuad;
-        tm.easetype = Tween.Ease.none;
+        // both during Update. A kit tween replaces the one of its kind on its transform when it
+        // begins.
+        tm.ease = Ease.easeInOutQuad;
+        tm.easetype = EaseType.None;
+        tm.replace = true;
         Hashtable arguments = new Hashtable((args.Length - j) / 2);
         arguments["method"] = method;
         // A key that appears twice replaces the tween field when it is a common key, but the
@@ -147,7 +273,7 @@ public class Tween : MonoBehaviour
             var k = (string) args[i];
             object o = args[i + 1];
             // Numeric literals are turned into float so the later (float) casts accept ints and
-            // doubles, e.g. "time", 2 becomes 2f. Enum values such as Loop and Ease are left as
+            // doubles, e.g. "time", 2 becomes 2f. Enum values such as Loop and EaseType are left as
             // they are.
             if (o is int)
                 o = (float) (int) o;
@@ -156,7 +282,7 @@ public class Tween : MonoBehaviour
             switch (k)
             {
                 case "name":
-                    tm.name = (string) o;
+                    tm.Tags((string) o);
                     break;
                 case "time":
                     tm.time = (float) o;
@@ -174,9 +300,9 @@ public class Tween : MonoBehaviour
                     if (o is AnimationCurve)
                         tm.easeCurve = o as AnimationCurve;
                     else if (o is TweenEaseFunction)
-                        tm.ease = o as TweenEaseFunction;
+                        tm.ease = ((TweenEaseFunction) o).Invoke;
                     else
-                        tm.easetype = (Ease) o;
+                        tm.easetype = (EaseType) o;
                     break;
                 case "onupdate":
                     if (o is string)
@@ -193,7 +319,7 @@ public class Tween : MonoBehaviour
                     break;
                 case "onstart":
                     if (o is TweenCallback)
-                        tm.onstart = o as TweenCallback;
+                        tm.onstart = ((TweenCallback) o).Invoke;
                     else
                         tm.onstartmethod = (string) o;
                     break;
@@ -202,7 +328,7 @@ public class Tween : MonoBehaviour
                     break;
                 case "oncomplete":
                     if (o is TweenCallback)
-                        tm.oncomplete = o as TweenCallback;
+                        tm.oncomplete = ((TweenCallback) o).Invoke;
                     else
                         tm.oncompletemethod = (string) o;
                     break;
@@ -224,206 +350,331 @@ public class Tween : MonoBehaviour
 
     void Update()
     {
-        // Walks backwards because a tween can remove itself or others from running while it
-        // updates. The Count check covers the case where an update removed several entries at
-        // once.
-        for (int i = running.Count - 1; i >= 0; i--)
+        // Walks a copy because a tween can stop itself or others, or start new ones, while it
+        // updates.
+        foreach (Base tween in running.ToArray())
         {
-            if (running.Count > i)
+            try
             {
-                try
-                {
-                    ((TweenBase) running[i]).Update();
-                }
-                catch (Exception)
-                {
-                    running.RemoveAt(i);
-                }
+                tween.Update();
+            }
+            catch (Exception)
+            {
+                running.Remove(tween);
             }
         }
     }
 
-    private static float linear(float value)
-    {
-        return value;
-    }
+    ////////////////////////////////////////////////
+    // Easing: progress 0..1 to eased 0..1
+    ////////////////////////////////////////////////
 
-    private static float easeInOutQuad(float value)
+    public static class Ease
     {
-        // Input is 0..1. The first half is a quadratic ease in and the second half a mirrored ease
-        // out, e.g. 0.25 gives 0.125 and 0.75 gives 0.875.
-        value /= .5f;
-        if (value < 1)
-            return 0.5f * value * value;
-        value--;
-        return -0.5f * (value * (value - 2) - 1);
-    }
+        public static float linear(float value)
+        {
+            return value;
+        }
 
-    private static float easeOutBack(float value)
-    {
-        float num = 0f;
-        float num2 = 1f;
-        float num3 = 1.70158f;
-        num2 -= num;
-        value = (value / 1f) - 1f;
-        // Overshoots past 1 near the end before settling, e.g. 0.8 gives about 1.09, then returns
-        // exactly 1 at value 1.
-        return ((((num2 * ((value * value) * (((num3 + 1f) * value) + num3))) + 1f) * num2) + num);
-    }
+        public static float easeInOutQuad(float value)
+        {
+            // Input is 0..1. The first half is a quadratic ease in and the second half a mirrored ease
+            // out, e.g. 0.25 gives 0.125 and 0.75 gives 0.875.
+            value /= .5f;
+            if (value < 1)
+                return 0.5f * value * value;
+            value--;
+            return -0.5f * (value * (value - 2) - 1);
+        }
 
-    private static float easeInBounce(float value)
-    {
-        float num = 0f;
-        float num2 = 1f;
-        num2 -= num;
-        float num3 = 1f;
-        // Bounce-in is the bounce-out curve mirrored in time and value.
-        return ((num2 - easeOutBounce(0f, num2, num3 - value)) + num);
-    }
+        public static float easeOutBack(float value)
+        {
+            float num = 0f;
+            float num2 = 1f;
+            float num3 = 1.70158f;
+            num2 -= num;
+            value = (value / 1f) - 1f;
+            // Overshoots past 1 near the end before settling, e.g. 0.8 gives about 1.09, then returns
+            // exactly 1 at value 1.
+            return ((((num2 * ((value * value) * (((num3 + 1f) * value) + num3))) + 1f) * num2) + num);
+        }
 
-    private static float easeOutBounce(float start, float end, float value)
-    {
-        value /= 1f;
-        end -= start;
-        // Four parabolic segments split at 1/2.75, 2/2.75 and 2.5/2.75; each later bounce is lower
-        // and ends at the full end value.
-        if (value < (1.0f / 2.75f))
+        public static float easeInBounce(float value)
         {
-            return ((end * ((7.5625f * value) * value)) + start);
+            float num = 0f;
+            float num2 = 1f;
+            num2 -= num;
+            float num3 = 1f;
+            // Bounce-in is the bounce-out curve mirrored in time and value.
+            return ((num2 - easeOutBounce(0f, num2, num3 - value)) + num);
         }
-        if (value < (2.0f / 2.75f))
-        {
-            value -= 1.5f / 2.75f;
-            return ((end * (((7.5625f * value) * value) + 0.75f)) + start);
-        }
-        if (value < (2.5 / 2.75))
-        {
-            value -= 2.25f / 2.75f;
-            return ((end * (((7.5625f * value) * value) + 0.9375f)) + start);
-        }
-        value -= 2.625f / 2.75f;
-        return ((end * (((7.5625f * value) * value) + 0.984375f)) + start);
-    }
 
-    private static float easeOutBounce(float value)
-    {
-        return easeOutBounce(0f, 1f, value);
-    }
+        public static float easeOutBounce(float start, float end, float value)
+        {
+            value /= 1f;
+            end -= start;
+            // Four parabolic segments split at 1/2.75, 2/2.75 and 2.5/2.75; each later bounce is lower
+            // and ends at the full end value.
+            if (value < (1.0f / 2.75f))
+            {
+                return ((end * ((7.5625f * value) * value)) + start);
+            }
+            if (value < (2.0f / 2.75f))
+            {
+                value -= 1.5f / 2.75f;
+                return ((end * (((7.5625f * value) * value) + 0.75f)) + start);
+            }
+            if (value < (2.5 / 2.75))
+            {
+                value -= 2.25f / 2.75f;
+                return ((end * (((7.5625f * value) * value) + 0.9375f)) + start);
+            }
+            value -= 2.625f / 2.75f;
+            return ((end * (((7.5625f * value) * value) + 0.984375f)) + start);
+        }
 
-    private static float easeInElastic(float value)
-    {
-        float num = 0f;
-        float num2 = 1f;
-        num2 -= num;
-        float num3 = 1f;
-        float num4 = num3 * 0.3f;
-        float num5 = 0f;
-        float num6 = 0f;
-        // The ends return exactly 0 and 1, because the oscillating formula does not reach them on
-        // its own.
-        if (value == 0.0f)
+        public static float easeOutBounce(float value)
         {
-            return num;
+            return easeOutBounce(0f, 1f, value);
         }
-        if ((value = value / num3) == 1.0f)
-        {
-            return (num + num2);
-        }
-        // With amplitude 0, the first branch always runs, so the phase is a quarter of the 0.3
-        // period.
-        if (num6 == 0.0f || num6 < Mathf.Abs(num2))
-        {
-            num6 = num2;
-            num5 = num4 / 4f;
-        }
-        else
-        {
-            num5 = ((num4 / 6.2831855f) * Mathf.Asin(num2 / num6));
-        }
-        return -(num6 * Mathf.Pow(2f, 10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4)) +
-               num;
-    }
 
-    private static float easeOutElastic(float value)
-    {
-        float num = 0f;
-        float num2 = 1f;
-        num2 -= num;
-        float num3 = 1f;
-        float num4 = num3 * 0.3f;
-        float num5 = 0f;
-        float num6 = 0f;
-        if (value == 0.0f)
+        public static float easeInElastic(float value)
         {
-            return num;
-        }
-        if ((value = value / num3) == 1.0f)
-        {
-            return num + num2;
-        }
-        if (num6 == 0.0f || num6 < Mathf.Abs(num2))
-        {
-            num6 = num2;
-            num5 = num4 / 4f;
-        }
-        else
-        {
-            num5 = num4 / 6.2831855f * Mathf.Asin(num2 / num6);
-        }
-        return num6 * Mathf.Pow(2f, -10f * value) * Mathf.Sin((value * num3 - num5) * 6.2831855f / num4) + num2 + num;
-    }
-
-    private static float easeInOutElastic(float value)
-    {
-        float num = 0f;
-        float num2 = 1f;
-        num2 -= num;
-        float num3 = 1f;
-        float num4 = num3 * 0.3f;
-        float num5 = 0f;
-        float num6 = 0f;
-        if (value == 0.0f)
-        {
-            return num;
-        }
-        // Here value is scaled to 0..2, so the two halves meet at value 1, where the curve is
-        // about 0.5.
-        if ((value = value / (num3 / 2f)) == 2.0f)
-        {
-            return (num + num2);
-        }
-        if (num6 == 0.0f || num6 < Mathf.Abs(num2))
-        {
-            num6 = num2;
-            num5 = num4 / 4f;
-        }
-        else
-        {
-            num5 = ((num4 / 6.2831855f) * Mathf.Asin(num2 / num6));
-        }
-        if (value < 1.0f)
-        {
-            return -0.5f *
-                   (num6 * Mathf.Pow(2f, 10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4)) +
+            float num = 0f;
+            float num2 = 1f;
+            num2 -= num;
+            float num3 = 1f;
+            float num4 = num3 * 0.3f;
+            float num5 = 0f;
+            float num6 = 0f;
+            // The ends return exactly 0 and 1, because the oscillating formula does not reach them on
+            // its own.
+            if (value == 0.0f)
+            {
+                return num;
+            }
+            if ((value = value / num3) == 1.0f)
+            {
+                return (num + num2);
+            }
+            // With amplitude 0, the first branch always runs, so the phase is a quarter of the 0.3
+            // period.
+            if (num6 == 0.0f || num6 < Mathf.Abs(num2))
+            {
+                num6 = num2;
+                num5 = num4 / 4f;
+            }
+            else
+            {
+                num5 = ((num4 / 6.2831855f) * Mathf.Asin(num2 / num6));
+            }
+            return -(num6 * Mathf.Pow(2f, 10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4)) +
                    num;
         }
-        return num6 * Mathf.Pow(2f, -10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4) * 0.5f +
-               num2 + num;
+
+        public static float easeOutElastic(float value)
+        {
+            float num = 0f;
+            float num2 = 1f;
+            num2 -= num;
+            float num3 = 1f;
+            float num4 = num3 * 0.3f;
+            float num5 = 0f;
+            float num6 = 0f;
+            if (value == 0.0f)
+            {
+                return num;
+            }
+            if ((value = value / num3) == 1.0f)
+            {
+                return num + num2;
+            }
+            if (num6 == 0.0f || num6 < Mathf.Abs(num2))
+            {
+                num6 = num2;
+                num5 = num4 / 4f;
+            }
+            else
+            {
+                num5 = num4 / 6.2831855f * Mathf.Asin(num2 / num6);
+            }
+            return num6 * Mathf.Pow(2f, -10f * value) * Mathf.Sin((value * num3 - num5) * 6.2831855f / num4) + num2 + num;
+        }
+
+        public static float easeInOutElastic(float value)
+        {
+            float num = 0f;
+            float num2 = 1f;
+            num2 -= num;
+            float num3 = 1f;
+            float num4 = num3 * 0.3f;
+            float num5 = 0f;
+            float num6 = 0f;
+            if (value == 0.0f)
+            {
+                return num;
+            }
+            // Here value is scaled to 0..2, so the two halves meet at value 1, where the curve is
+            // about 0.5.
+            if ((value = value / (num3 / 2f)) == 2.0f)
+            {
+                return (num + num2);
+            }
+            if (num6 == 0.0f || num6 < Mathf.Abs(num2))
+            {
+                num6 = num2;
+                num5 = num4 / 4f;
+            }
+            else
+            {
+                num5 = ((num4 / 6.2831855f) * Mathf.Asin(num2 / num6));
+            }
+            if (value < 1.0f)
+            {
+                return -0.5f *
+                       (num6 * Mathf.Pow(2f, 10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4)) +
+                       num;
+            }
+            return num6 * Mathf.Pow(2f, -10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4) * 0.5f +
+                   num2 + num;
+        }
+
+        public static float easeInQuad(float value)
+        {
+            return value * value;
+        }
+
+        public static float easeOutQuad(float value)
+        {
+            return value * (2 - value);
+        }
+
+        public static float easeInCubic(float value)
+        {
+            return value * value * value;
+        }
+
+        public static float easeOutCubic(float value)
+        {
+            value--;
+            return value * value * value + 1;
+        }
+
+        public static float easeInOutCubic(float value)
+        {
+            return value < .5f ? 4 * value * value * value : 1 - easeInCubic(2 - 2 * value) / 2;
+        }
+
+        public static float easeInQuart(float value)
+        {
+            return value * value * value * value;
+        }
+
+        public static float easeOutQuart(float value)
+        {
+            return 1 - easeInQuart(1 - value);
+        }
+
+        public static float easeInOutQuart(float value)
+        {
+            return value < .5f ? 8 * easeInQuart(value) : 1 - easeInQuart(2 - 2 * value) / 2;
+        }
+
+        public static float easeInQuint(float value)
+        {
+            return value * value * value * value * value;
+        }
+
+        public static float easeOutQuint(float value)
+        {
+            return 1 - easeInQuint(1 - value);
+        }
+
+        public static float easeInOutQuint(float value)
+        {
+            return value < .5f ? 16 * easeInQuint(value) : 1 - easeInQuint(2 - 2 * value) / 2;
+        }
+
+        public static float easeInSine(float value)
+        {
+            return 1 - Mathf.Cos(value * Mathf.PI / 2);
+        }
+
+        public static float easeOutSine(float value)
+        {
+            return Mathf.Sin(value * Mathf.PI / 2);
+        }
+
+        public static float easeInOutSine(float value)
+        {
+            return (1 - Mathf.Cos(value * Mathf.PI)) / 2;
+        }
+
+        // The exponential curves are pinned to 0 and 1 at the ends, which the formula only nears.
+        public static float easeInExpo(float value)
+        {
+            return value <= 0 ? 0 : Mathf.Pow(2, 10 * (value - 1));
+        }
+
+        public static float easeOutExpo(float value)
+        {
+            return value >= 1 ? 1 : 1 - Mathf.Pow(2, -10 * value);
+        }
+
+        public static float easeInOutExpo(float value)
+        {
+            return value < .5f ? easeInExpo(2 * value) / 2 : 1 - easeInExpo(2 - 2 * value) / 2;
+        }
+
+        public static float easeInCirc(float value)
+        {
+            return 1 - Mathf.Sqrt(1 - value * value);
+        }
+
+        public static float easeOutCirc(float value)
+        {
+            return 1 - easeInCirc(1 - value);
+        }
+
+        public static float easeInOutCirc(float value)
+        {
+            return value < .5f ? easeInCirc(2 * value) / 2 : 1 - easeInCirc(2 - 2 * value) / 2;
+        }
+
+        public static float easeInBack(float value)
+        {
+            // Dips below 0 at the start, the mirror of easeOutBack.
+            return 1 - easeOutBack(1 - value);
+        }
+
+        public static float easeInOutBack(float value)
+        {
+            return value < .5f ? easeInBack(2 * value) / 2 : 1 - easeInBack(2 - 2 * value) / 2;
+        }
+
+        public static float easeInOutBounce(float value)
+        {
+            return value < .5f ? easeInBounce(2 * value) / 2 : 1 - easeInBounce(2 - 2 * value) / 2;
+        }
     }
 
     ////////////////////////////////////////////////
     // Base
     ////////////////////////////////////////////////
 
-    public abstract class TweenBase
+    /// <summary>
+    /// Inside a tween class the names Ease, Loop and Time are its members, so the easing class,
+    /// the Loop enum and the engine clock are written Tween.Ease, Tween.Loop and UnityEngine.Time.
+    /// </summary>
+    public abstract class Base
     {
-        public string name;
+        public string[] tags;
 
         public float time = .75f;
 
         public float delay;
 
-        public Ease easetype;
+        public EaseType easetype;
 
         public Loop looptype;
 
@@ -444,19 +695,30 @@ public class Tween : MonoBehaviour
         public object target;
 
         [NonSerialized]
-        public TweenEaseFunction ease;
+        public Func<float, float> ease = Tween.Ease.linear;
 
         public AnimationCurve easeCurve;
 
-        public TweenCallback onstart;
+        public Action onstart;
 
-        public TweenCallback oncomplete;
+        public Action oncomplete;
 
         public TweenFloatValue floatCallback;
 
         public TweenVector3Value vector3Callback;
 
         public TweenColorValue colorCallback;
+
+        [NonSerialized]
+        public Action onupdate, onrepeat, onreverse, onfinal, onstop;
+
+        /// <summary>
+        /// stop is set once the tween has ended or been stopped. loop repeats it until stopped;
+        /// pingpong plays it back to the start after each pass, and without loop it then ends.
+        /// </summary>
+        public bool stop, paused, loop, pingpong, realTime;
+
+        internal bool replace;
 
         protected Transform transform;
 
@@ -476,66 +738,151 @@ public class Tween : MonoBehaviour
 
         protected abstract object GetValue();
 
-        protected TweenBase()
+        protected Base()
         {
         }
 
         /// <summary>
-        /// Tweens are matched by the transform of the target, so a GameObject and its Component
-        /// count as the same. A null name matches any tween, and a non-object target always gives
-        /// false.
+        /// A tween matches the object it targets, and, like the kit, any GameObject or Component
+        /// on the same transform, so a GameObject and its Component count as the same. A null tag
+        /// matches any tween.
         /// </summary>
-        public static bool IsRunning(object target, string name)
+        public bool Matches(object obj, string tag)
         {
-            Transform transform = null;
-
-            if (target is Component)
-                transform = ((Component) target).transform;
-            else if (target is GameObject)
-                transform = ((GameObject) target).transform;
-
-            if (transform == null)
+            if (obj == null)
                 return false;
-
-            for (int i = running.Count - 1; i >= 0; i--)
-            {
-                if (((TweenBase) running[i]).transform == transform)
-                {
-                    if (name == null || ((TweenBase) running[i]).name == name)
-                    {
-                        return true;
-                    }
-                }
-            }
-
-            return false;
+            Transform t = null;
+            if (obj is Component)
+                t = ((Component) obj).transform;
+            else if (obj is GameObject)
+                t = ((GameObject) obj).transform;
+            return (obj == target || transform != null && t == transform) && (tag == null || HasTag(tag));
         }
 
-        public static void Stop(object target, string name)
+        public bool HasTag(string tag)
         {
-            Transform transform = null;
+            return tags != null && Array.IndexOf(tags, tag) >= 0;
+        }
 
-            if (target is Component)
-                transform = ((Component) target).transform;
-            else if (target is GameObject)
-                transform = ((GameObject) target).transform;
+        public Base Target(object target)
+        {
+            this.target = target;
+            return this;
+        }
 
-            if (transform == null)
-                return;
+        public Base Tags(params string[] tags)
+        {
+            this.tags = tags;
+            return this;
+        }
 
-            for (int i = running.Count - 1; i >= 0; i--)
+        public Base Ease(EaseType type)
+        {
+            ease = EaseFunction(type);
+            return this;
+        }
+
+        public Base Ease(Func<float, float> function)
+        {
+            ease = function;
+            return this;
+        }
+
+        public Base SetLoop(bool loop)
+        {
+            this.loop = loop;
+            return this;
+        }
+
+        public Base SetPingPong(bool pingpong)
+        {
+            this.pingpong = pingpong;
+            return this;
+        }
+
+        public Base Loop
+        {
+            get { return SetLoop(true); }
+        }
+
+        public Base PingPong
+        {
+            get { return SetPingPong(true); }
+        }
+
+        /// <summary>
+        /// Runs on unscaled time, so Time.timeScale does not slow or stop it.
+        /// </summary>
+        public Base RealTime
+        {
+            get
             {
-                if (((TweenBase) running[i]).transform == transform)
-                {
-                    if (name == null || ((TweenBase) running[i]).name == name)
-                    {
-                        running.RemoveAt(i);
-                    }
-                }
+                realTime = true;
+                return this;
             }
         }
 
-        public void Start()
+        public Base Time(float time)
+        {
+            this.time = time;
+            return this;
+        }
+
+        public Base OnStart(Action action)
+        {
+            onstart = action;
+            return this;
+        }
+
+        public Base OnUpdate(Action<float> action)
+        {
+            floatCallback = new TweenFloatValue(action);
+            return this;
+        }
+
+        public Base OnUpdate(Action action)
+        {
+            onupdate = action;
+            return this;
+        }
+
+        public Base OnRepeat(Action action)
+        {
+            onrepeat = action;
+            return this;
+        }
+
+        public Base OnReverse(Action action)
+        {
+            onreverse = action;
+            return this;
+        }
+
+        /// <summary>
+        /// Runs when the tween reaches its end or is finished, not when it is stopped.
+        /// </summary>
+        public Base OnComplete(Action action)
+        {
+            oncomplete = action;
+            return this;
+        }
+
+        /// <summary>
+        /// Runs once whichever way the tween ends, before OnComplete.
+        /// </summary>
+        public Base OnFinal(Action action)
+        {
+            onfinal = action;
+            return this;
+        }
+
+        public Base OnStop(Action action)
+        {
+            onstop = action;
+            return this;
+        }
+
+        public Base Start()
         {
             if (target is Component)
                 transform = ((Component) target).transform;
@@ -549,61 +896,42 @@ public class Tween : MonoBehaviour
                 onupdatemethod = null;
             if (oncompletemethod == string.Empty)
                 oncompletemethod = null;
-            if (easetype != Ease.none)
+            if (easetype != EaseType.None)
+                ease = EaseFunction(easetype);
+            if (looptype != Tween.Loop.none)
             {
-                switch (easetype)
-                {
-                    case Ease.linear:
-                        ease = linear;
-                        break;
-                    case Ease.easeInOutQuad:
-                        ease = easeInOutQuad;
-                        break;
-                    case Ease.easeOutBack:
-                        ease = easeOutBack;
-                        break;
-                    case Ease.easeInBounce:
-                        ease = easeInBounce;
-                        break;
-                    case Ease.easeOutBounce:
-                        ease = easeOutBounce;
-                        break;
-                    case Ease.easeInElastic:
-                        ease = easeInElastic;
-                        break;
-                    case Ease.easeOutElastic:
-                        ease = easeOutElastic;
-                        break;
-                    case Ease.easeInOutElastic:
-                        ease = easeInOutElastic;
-                        break;
-                    default:
-                        ease = linear;
-                        break;
-                }
+                loop = true;
+                pingpong = looptype == Tween.Loop.pingpong;
             }
 
             // The delay is stored as a negative running time, e.g. delay 0.5 gives -0.5 and Update
-            // counts it up to zero. With no delay, OnStart runs right away, before the tween is
-            // added to running.
-            runningTime = -delay;
+            // counts it up to zero. A running time that is already negative is a delay set
+            // directly. With no delay, OnStart runs right away, before the tween is added to
+            // running.
+            stop = false;
+            if (runningTime >= 0)
+                runningTime = -delay;
 
             if (runningTime >= 0)
                 OnStart();
             running.Add(this);
 
             // The first tween creates or finds one scene object named "Tween" whose component
-            // drives every tween through Update. Later tweens reuse it.
+            // drives every tween through Update. Later tweens reuse it, across scene loads too.
             if (instance == null)
             {
                 var go = GameObject.Find("Tween");
                 if (go == null)
+                {
                     go = new GameObject("Tween");
+                    DontDestroyOnLoad(go);
+                }
 
                 instance = go.GetComponent<Tween>();
                 if (instance == null)
                     instance = go.AddComponent<Tween>();
             }
+            return this;
         }
 
         /// <summary>
@@ -613,19 +941,19 @@ public class Tween : MonoBehaviour
         public void OnStart()
         {
             Init();
-            if (transform != null)
+            if (replace && transform != null)
             {
                 // Remove other tweens.
                 for (int i = running.Count - 1; i >= 0; i--)
                 {
                     if (running[i] == this)
                         continue;
-                    if (((TweenBase) running[i]).transform == null)
+                    if (((Base) running[i]).transform == null)
                         continue;
-                    if (((TweenBase) running[i]).transform == transform &&
+                    if (((Base) running[i]).transform == transform &&
                         running[i].GetType() == GetType())
                     {
-                        running.RemoveAt(i);
+                        ((Base) running[i]).Stop();
                     }
                 }
             }
@@ -638,17 +966,67 @@ public class Tween : MonoBehaviour
 
         public void Stop()
         {
+            if (stop)
+                return;
+            stop = true;
             running.Remove(this);
+            if (onstop != null)
+                onstop();
+            if (onfinal != null)
+                onfinal();
+        }
+
+        public void Pause()
+        {
+            paused = true;
+        }
+
+        public void Unpause()
+        {
+            paused = false;
+        }
+
+        /// <summary>
+        /// Jumps to the end (the start again for a ping-pong) and completes.
+        /// </summary>
+        public void Finish()
+        {
+            if (stop)
+                return;
+            if (runningTime < 0)
+            {
+                runningTime = 0;
+                OnStart();
+            }
+            reverse = pingpong;
+            percentage = pingpong ? 0 : 1;
+            Step();
+            if (!stop)
+                Complete();
+        }
+
+        /// <summary>
+        /// Shows the tween at the given progress (0..1), stopped or not; a running tween goes on
+        /// from there.
+        /// </summary>
+        public void SetProgress(float progress)
+        {
+            percentage = progress;
+            runningTime = progress * time;
+            Step();
         }
 
         public void Update()
         {
+            if (stop || paused)
+                return;
+            var deltaTime = realTime ? UnityEngine.Time.unscaledDeltaTime : UnityEngine.Time.deltaTime;
             // A negative runningTime is the remaining start delay. OnStart runs only once it
             // crosses above zero; if the delay ends exactly on zero, the next frame takes the else
             // branch without calling OnStart.
             if (runningTime < 0)
             {
-                runningTime += Time.deltaTime;
+                runningTime += deltaTime;
                 if (runningTime > 0)
                 {
                     runningTime = 0;
@@ -658,53 +1036,78 @@ public class Tween : MonoBehaviour
             else if (percentage >= 1f && !reverse || percentage <= 0f && reverse)
             {
                 percentage = Mathf.Clamp01(percentage);
-
-                easevalue = easeCurve != null ? easeCurve.Evaluate(percentage) : ease(percentage);
-                Apply();
-                if (onupdatemethod != null)
-                    Callback(onupdatetarget, onupdatemethod);
-                UpdateCallback();
+                Step();
+                if (stop)
+                    return;
 
                 // Reset before the loop handling, so a loop or ping-pong pass starts counting from
                 // zero on the next frame. For ping-pong this works because the reversed pass
                 // computes 1 - runningTime / time, which begins at 1.
                 runningTime = 0;
 
-                if (looptype == Loop.loop)
+                if (pingpong && !reverse)
+                {
+                    reverse = true;
+                    if (onreverse != null)
+                        onreverse();
+                }
+                else if (loop)
                 {
                     percentage = 0;
-                }
-                else if (looptype == Loop.pingpong)
-                {
-                    reverse = !reverse;
+                    reverse = false;
+                    if (onrepeat != null)
+                        onrepeat();
                 }
                 else
                 {
-                    Stop();
+                    Complete();
                 }
 
-
-                // Completion callbacks fire at the end of every pass, not only on the final stop,
-                // so with loop or pingpong they repeat on each pass.
-                if (oncompletemethod != null)
-                    Callback(oncompletetarget, oncompletemethod);
-                else if (oncomplete != null)
-                    oncomplete();
+                // The kit's looping tweens (looptype) run their completion callbacks at the end of
+                // every pass, as they never complete.
+                if (looptype != Tween.Loop.none && !stop)
+                    Completed();
             }
             else
             {
-                easevalue = easeCurve != null ? easeCurve.Evaluate(percentage) : ease(percentage);
-                Apply();
-                if (onupdatemethod != null)
-                    Callback(onupdatetarget, onupdatemethod);
-                UpdateCallback();
+                Step();
 
                 // Time advances after Apply, so each frame shows the percentage computed on the
                 // previous frame and the first frame applies percentage 0 (or the last reversed
-                // value).
-                runningTime += Time.deltaTime;
-                percentage = reverse ? 1 - runningTime / time : runningTime / time;
+                // value). A tween with no time is at its end after one frame.
+                runningTime += deltaTime;
+                percentage = time > 0 ? runningTime / time : 1;
+                if (reverse)
+                    percentage = 1 - percentage;
             }
+        }
+
+        private void Step()
+        {
+            easevalue = easeCurve != null ? easeCurve.Evaluate(percentage) : ease(percentage);
+            Apply();
+            if (onupdatemethod != null)
+                Callback(onupdatetarget, onupdatemethod);
+            UpdateCallback();
+            if (onupdate != null)
+                onupdate();
+        }
+
+        private void Complete()
+        {
+            stop = true;
+            running.Remove(this);
+            if (onfinal != null)
+                onfinal();
+            Completed();
+        }
+
+        private void Completed()
+        {
+            if (oncompletemethod != null)
+                Callback(oncompletetarget, oncompletemethod);
+            else if (oncomplete != null)
+                oncomplete();
         }
 
         /// <summary>
@@ -739,17 +1142,22 @@ public class Tween : MonoBehaviour
     }
 
     ////////////////////////////////////////////////
-    // Move
+    // Vector3: Move, Rotate and Scale
     ////////////////////////////////////////////////
 
+    /// <summary>
+    /// Tweens a Vector3 that a subclass reads with Get and writes with Set. Axes that neither
+    /// From nor To name keep the value the target has, so tweens on other axes can run beside it.
+    /// </summary>
     [Serializable]
-    public class TweenMove : TweenBase
+    public class TweenVector3 : Base
     {
         public Vector3 start;
         public Vector3 end;
         public Vector3 amount;
         public Transform startTransform;
         public Transform endTransform;
+        public string method;
 
         public bool startx;
         public bool starty;
@@ -761,20 +1169,41 @@ public class Tween : MonoBehaviour
 
         public bool useAmount;
 
-        private Vector3 value;
+        public bool anchored;
+
+        public Vector3 valueVector3;
+
+        /// <summary>
+        /// The kit's argument that holds a Vector3 or a Transform: "position", "rotation" or
+        /// "scale".
+        /// </summary>
+        protected virtual string key
+        {
+            get { return null; }
+        }
+
+        protected virtual Vector3 Get(Transform t)
+        {
+            return valueVector3;
+        }
+
+        protected virtual void Set(Vector3 value)
+        {
+        }
+
 
         public override void ParseArguments(Hashtable args)
         {
-            string method = (string) args["method"];
+            method = (string) args["method"];
             switch (method)
             {
                 case "from":
-                    if (args.Contains("position"))
+                    if (args.Contains(key))
                     {
-                        if (args["position"] is Transform)
-                            startTransform = (Transform) args["position"];
+                        if (args[key] is Transform)
+                            startTransform = (Transform) args[key];
                         else
-                            start = (Vector3) args["position"];
+                            start = (Vector3) args[key];
                         startx = starty = startz = true;
                     }
                     if (args.Contains("x"))
@@ -794,12 +1223,12 @@ public class Tween : MonoBehaviour
                     }
                     break;
                 case "to":
-                    if (args.Contains("position"))
+                    if (args.Contains(key))
                     {
-                        if (args["position"] is Transform)
-                            endTransform = (Transform) args["position"];
+                        if (args[key] is Transform)
+                            endTransform = (Transform) args[key];
                         else
-                            end = (Vector3) args["position"];
+                            end = (Vector3) args[key];
                         endx = endy = endz = true;
                     }
                     if (args.Contains("x"))
@@ -846,13 +1275,17 @@ public class Tween : MonoBehaviour
 
         protected override void Init()
         {
-            // Axes that were not given fall back to the current position, so a "to" with only x
+            Init(Get(transform));
+        }
+
+        protected void Init(Vector3 current)
+        {
+            // Axes that were not given fall back to the current value, so a "to" with only x
             // moves along x alone and a "from" with only y starts from the current x and z.
-            var current = isLocal ? transform.localPosition : transform.position;
             if (startTransform != null)
-                start = isLocal ? startTransform.localPosition : startTransform.position;
+                start = Get(startTransform);
             if (endTransform != null)
-                end = isLocal ? endTransform.localPosition : endTransform.position;
+                end = Get(endTransform);
             if (!startx)
                 start.x = current.x;
             if (!starty)
@@ -879,16 +1312,151 @@ public class Tween : MonoBehaviour
 
         protected override void Apply()
         {
-            value = start + (end - start) * easevalue;
-            if (isLocal)
-                transform.localPosition = value;
-            else
-                transform.position = value;
+            Apply(Get(transform));
+            Set(valueVector3);
+        }
+
+        protected void Apply(Vector3 current)
+        {
+            valueVector3 = start + (end - start) * easevalue;
+            if (!useAmount)
+            {
+                if (!startx && !endx)
+                    valueVector3.x = current.x;
+                if (!starty && !endy)
+                    valueVector3.y = current.y;
+                if (!startz && !endz)
+                    valueVector3.z = current.z;
+            }
         }
 
         protected override object GetValue()
         {
-            return value;
+            return valueVector3;
+        }
+
+        /// <summary>
+        /// Forgets the From and To values, so both ends follow the target again.
+        /// </summary>
+        public virtual void Reset()
+        {
+            startx = starty = startz = endx = endy = endz = useAmount = false;
+            startTransform = endTransform = null;
+        }
+
+        public TweenVector3 From(Vector3 value)
+        {
+            start = value;
+            startx = starty = startz = true;
+            return this;
+        }
+
+        public TweenVector3 From(float x, float y, float z)
+        {
+            return From(new Vector3(x, y, z));
+        }
+
+        public TweenVector3 FromZ(float z)
+        {
+            start.z = z;
+            startz = true;
+            return this;
+        }
+
+        public TweenVector3 To(Vector3 value)
+        {
+            end = value;
+            endx = endy = endz = true;
+            return this;
+        }
+
+        public TweenVector3 To(float x, float y, float z)
+        {
+            return To(new Vector3(x, y, z));
+        }
+
+        public TweenVector3 To(float x, float y)
+        {
+            return ToX(x).ToY(y);
+        }
+
+        public TweenVector3 ToX(float x)
+        {
+            end.x = x;
+            endx = true;
+            return this;
+        }
+
+        public TweenVector3 ToY(float y)
+        {
+            end.y = y;
+            endy = true;
+            return this;
+        }
+
+        public TweenVector3 ToZ(float z)
+        {
+            end.z = z;
+            endz = true;
+            return this;
+        }
+
+        public TweenVector3 SetLocal(bool local)
+        {
+            isLocal = local;
+            return this;
+        }
+
+        public TweenVector3 Local
+        {
+            get { return SetLocal(true); }
+        }
+
+        public TweenVector3 Global
+        {
+            get { return SetLocal(false); }
+        }
+
+        /// <summary>
+        /// A move on a RectTransform then works on its anchored position.
+        /// </summary>
+        public TweenVector3 Anchored
+        {
+            get
+            {
+                anchored = true;
+                return this;
+            }
+        }
+    }
+
+    ////////////////////////////////////////////////
+    // Move
+    ////////////////////////////////////////////////
+
+    [Serializable]
+    public class TweenMove : TweenVector3
+    {
+        protected override string key
+        {
+            get { return "position"; }
+        }
+
+        protected override Vector3 Get(Transform t)
+        {
+            if (anchored && t is RectTransform)
+                return ((RectTransform) t).anchoredPosition3D;
+            return isLocal ? t.localPosition : t.position;
+        }
+
+        protected override void Set(Vector3 value)
+        {
+            if (anchored && transform is RectTransform)
+                ((RectTransform) transform).anchoredPosition3D = value;
+            else if (isLocal)
+                transform.localPosition = value;
+            else
+                transform.position = value;
         }
     }
 
@@ -896,7 +1464,7 @@ public class Tween : MonoBehaviour
     // Opacity
     ////////////////////////////////////////////////
     [Serializable]
-    public class TweenOpacity : TweenBase
+    public class TweenOpacity : Base
     {
         public bool useStart = true;
         public bool useEnd = true;
@@ -983,201 +1551,60 @@ public class Tween : MonoBehaviour
     ////////////////////////////////////////////////
 
     [Serializable]
-    public class TweenRotate : TweenBase
+    public class TweenRotate : TweenVector3
     {
-        public Vector3 start;
-        public Vector3 end;
-        public Vector3 st;
-        public Vector3 en;
-        public Vector3 amount;
-        public Transform startTransform;
-        public Transform endTransform;
-        public string method;
+        bool disableFixing;
 
-        public bool startx;
-        public bool starty;
-        public bool startz;
-
-        public bool endx;
-        public bool endy;
-        public bool endz;
-
-        public bool useAmount;
-
-        private Vector3 value;
-
-        public override void ParseArguments(Hashtable args)
+        protected override string key
         {
-            method = (string) args["method"];
-            switch (method)
+            get { return "rotation"; }
+        }
+
+        /// <summary>
+        /// Keeps turns of more than half a circle as given.
+        /// </summary>
+        public TweenRotate DisableAngleFixing
+        {
+            get
             {
-                case "from":
-                    if (args.Contains("rotation"))
-                    {
-                        if (args["rotation"] is Transform)
-                            startTransform = (Transform) args["rotation"];
-                        else
-                            start = (Vector3) args["rotation"];
-                        startx = starty = startz = true;
-                    }
-                    if (args.Contains("x"))
-                    {
-                        start.x = (float) args["x"];
-                        startx = true;
-                    }
-                    if (args.Contains("y"))
-                    {
-                        start.y = (float) args["y"];
-                        starty = true;
-                    }
-                    if (args.Contains("z"))
-                    {
-                        start.z = (float) args["z"];
-                        startz = true;
-                    }
-                    break;
-                case "to":
-                    if (args.Contains("rotation"))
-                    {
-                        if (args["rotation"] is Transform)
-                            endTransform = (Transform) args["rotation"];
-                        else
-                            end = (Vector3) args["rotation"];
-                        endx = endy = endz = true;
-                    }
-                    if (args.Contains("x"))
-                    {
-                        end.x = (float) args["x"];
-                        endx = true;
-                    }
-                    if (args.Contains("y"))
-                    {
-                        end.y = (float) args["y"];
-                        endy = true;
-                    }
-                    if (args.Contains("z"))
-                    {
-                        end.z = (float) args["z"];
-                        endz = true;
-                    }
-                    break;
-                case "add":
-                    useAmount = true;
-                    if (args.Contains("amount"))
-                    {
-                        amount = (Vector3) args["amount"];
-                    }
-                    else
-                    {
-                        amount = Vector3.zero;
-                        if (args.Contains("x"))
-                        {
-                            amount.x = (float) args["x"];
-                        }
-                        if (args.Contains("y"))
-                        {
-                            amount.y = (float) args["y"];
-                        }
-                        if (args.Contains("z"))
-                        {
-                            amount.z = (float) args["z"];
-                        }
-                    }
-                    break;
+                disableFixing = true;
+                return this;
             }
         }
 
-        protected override void Init()
+        protected override Vector3 Get(Transform t)
         {
-            var current = isLocal ? transform.localEulerAngles : transform.eulerAngles;
-            if (startTransform != null)
-                start = isLocal ? startTransform.localEulerAngles : startTransform.eulerAngles;
-            if (endTransform != null)
-                end = isLocal ? endTransform.localEulerAngles : endTransform.eulerAngles;
-
-            if (!startx)
-                start.x = current.x;
-            if (!starty)
-                start.y = current.y;
-            if (!startz)
-                start.z = current.z;
-
-            if (useAmount)
-            {
-                end = start + amount;
-            }
-            else
-            {
-                if (!endx)
-                    end.x = current.x;
-                if (!endy)
-                    end.y = current.y;
-                if (!endz)
-                    end.z = current.z;
-            }
-            // The interpolation works on copies, so start and end stay the values that were worked
-            // out before the wrap shift.
-            st = start;
-            en = end;
-            // Euler angles wrap at 360, so each axis may shift one end by -360 to take the shorter
-            // way round. Example: st.x 350 and en.x 10 give distances 340, 20 and 700, so st.x
-            // becomes -10 and the tween turns 20 degrees, not 340. "add" skips this and keeps the
-            // full amount.
-            if ((method == "to") || (method == "from"))
-            {
-                var xdist = Mathf.Abs(st.x - en.x);
-                var xdist2 = Mathf.Abs((st.x - 360) - en.x);
-                var xdist3 = Mathf.Abs((st.x) - (en.x - 360));
-
-                if ((xdist2 < xdist) && (xdist2 < xdist3))
-                {
-                    st.x -= 360f;
-                }
-                else if ((xdist3 < xdist) && (xdist3 < xdist2))
-                {
-                    en.x -= 360f;
-                }
-
-                var ydist = Mathf.Abs((st.y) - (en.y));
-                var ydist2 = Mathf.Abs((st.y - 360f) - (en.y));
-                var ydist3 = Mathf.Abs((st.y) - (en.y - 360f));
-
-                if ((ydist2 < ydist) && (ydist2 < ydist3))
-                {
-                    st.y -= 360f;
-                }
-                else if ((ydist3 < ydist) && (ydist3 < ydist2))
-                {
-                    en.y -= 360f;
-                }
-
-                var zdist = Mathf.Abs((st.z) - (en.z));
-                var zdist2 = Mathf.Abs((st.z - 360f) - (en.z));
-                var zdist3 = Mathf.Abs((st.z) - (en.z - 360f));
-
-                if ((zdist2 < zdist) && (zdist2 < zdist3))
-                {
-                    st.z -= 360f;
-                }
-                else if ((zdist3 < zdist) && (zdist3 < zdist2))
-                {
-                    en.z -= 360f;
-                }
-            }
+            return isLocal ? t.localEulerAngles : t.eulerAngles;
         }
 
-        protected override void Apply()
+        protected override void Set(Vector3 value)
         {
-            value = st + (en - st) * easevalue;
             if (isLocal)
                 transform.localEulerAngles = value;
             else
                 transform.eulerAngles = value;
         }
 
-        protected override object GetValue()
+        protected override void Init()
         {
-            return value;
+            base.Init();
+            // Euler angles wrap at 360, so each axis may shift one end by -360 to take the shorter
+            // way round. Example: start 350 and end 10 give distances 340, 20 and 700, so start
+            // becomes -10 and the tween turns 20 degrees, not 340. "add" skips this and keeps the
+            // full amount.
+            if (method == "add" || disableFixing)
+                return;
+            for (int i = 0; i < 3; i++)
+            {
+                var dist = Mathf.Abs(start[i] - end[i]);
+                var dist2 = Mathf.Abs((start[i] - 360f) - end[i]);
+                var dist3 = Mathf.Abs(start[i] - (end[i] - 360f));
+
+                if ((dist2 < dist) && (dist2 < dist3))
+                    start[i] -= 360f;
+                else if ((dist3 < dist) && (dist3 < dist2))
+                    end[i] -= 360f;
+            }
         }
     }
 
@@ -1186,160 +1613,53 @@ public class Tween : MonoBehaviour
     ////////////////////////////////////////////////
 
     [Serializable]
-    public class TweenScale : TweenBase
+    public class TweenScale : TweenVector3
     {
-        public Vector3 start;
-        public Vector3 end;
-        public Vector3 amount;
-        public Transform startTransform;
-        public Transform endTransform;
-
-        public bool startx;
-        public bool starty;
-        public bool startz;
-
-        public bool endx;
-        public bool endy;
-        public bool endz;
-
-        public bool useAmount;
-
-        private Vector3 value;
-
-        public override void ParseArguments(Hashtable args)
+        protected override string key
         {
-            string method = (string) args["method"];
-            switch (method)
-            {
-                case "from":
-                    if (args.Contains("scale"))
-                    {
-                        if (args["scale"] is Transform)
-                            startTransform = (Transform) args["scale"];
-                        else
-                            start = (Vector3) args["scale"];
-                        startx = starty = startz = true;
-                    }
-                    if (args.Contains("x"))
-                    {
-                        start.x = (float) args["x"];
-                        startx = true;
-                    }
-                    if (args.Contains("y"))
-                    {
-                        start.y = (float) args["y"];
-                        starty = true;
-                    }
-                    if (args.Contains("z"))
-                    {
-                        start.z = (float) args["z"];
-                        startz = true;
-                    }
-                    break;
-                case "to":
-                    if (args.Contains("scale"))
-                    {
-                        if (args["scale"] is Transform)
-                            endTransform = (Transform) args["scale"];
-                        else
-                            end = (Vector3) args["scale"];
-                        endx = endy = endz = true;
-                    }
-                    if (args.Contains("x"))
-                    {
-                        end.x = (float) args["x"];
-                        endx = true;
-                    }
-                    if (args.Contains("y"))
-                    {
-                        end.y = (float) args["y"];
-                        endy = true;
-                    }
-                    if (args.Contains("z"))
-                    {
-                        end.z = (float) args["z"];
-                        endz = true;
-                    }
-                    break;
-                case "add":
-                    useAmount = true;
-                    if (args.Contains("amount"))
-                    {
-                        amount = (Vector3) args["amount"];
-                    }
-                    else
-                    {
-                        amount = Vector3.zero;
-                        if (args.Contains("x"))
-                        {
-                            amount.x = (float) args["x"];
-                        }
-                        if (args.Contains("y"))
-                        {
-                            amount.y = (float) args["y"];
-                        }
-                        if (args.Contains("z"))
-                        {
-                            amount.z = (float) args["z"];
-                        }
-                    }
-                    break;
-            }
+            get { return "scale"; }
         }
 
-        protected override void Init()
+        // Scale always works in local scale, so the islocal flag has no effect here.
+        protected override Vector3 Get(Transform t)
         {
-            // Scale always works in local scale, so the islocal flag has no effect here.
-            var current = transform.localScale;
-            if (startTransform != null)
-                start = startTransform.localScale;
-            if (endTransform != null)
-                end = endTransform.localScale;
-
-            if (!startx)
-                start.x = current.x;
-            if (!starty)
-                start.y = current.y;
-            if (!startz)
-                start.z = current.z;
-
-            if (useAmount)
-            {
-                end = start + amount;
-            }
-            else
-            {
-                if (!endx)
-                    end.x = current.x;
-                if (!endy)
-                    end.y = current.y;
-                if (!endz)
-                    end.z = current.z;
-            }
+            return t.localScale;
         }
 
-        protected override void Apply()
+        protected override void Set(Vector3 value)
         {
-            value = start + (end - start) * easevalue;
             transform.localScale = value;
         }
-
-        protected override object GetValue()
-        {
-            return value;
-        }
     }
-
     ////////////////////////////////////////////////
     // Value
     ////////////////////////////////////////////////
 
     [Serializable]
-    public class TweenValue : TweenBase
+    public class TweenValue : Base
     {
         public float start;
         public float end;
         private float value;
+        private bool from;
+
+        public TweenValue From(float value)
+        {
+            start = value;
+            from = true;
+            return this;
+        }
+
+        /// <summary>
+        /// Without From the value starts at the other end of 0..1, so To(0) alone fades from 1.
+        /// </summary>
+        public TweenValue To(float value)
+        {
+            end = value;
+            if (!from)
+                start = 1 - value;
+            return this;
+        }
 
         public override void ParseArguments(Hashtable args)
         {
@@ -1366,5 +1686,13 @@ public class Tween : MonoBehaviour
         {
             return value;
         }
+    }
+}
+
+public static class TweenExtensions
+{
+    public static Tween.TweenMove Move(this Transform transform, float time, float delay = 0)
+    {
+        return Tween.Move(transform, time, delay);
     }
 }

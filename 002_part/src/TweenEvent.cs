@@ -28,7 +28,7 @@ public class TweenEvent : MonoBehaviour
     public Tween.TweenMove[] tweenMoves;    
 
     [NonSerialized]
-    public Tween.TweenBase tween;
+    public Tween.Base tween;
 
     public bool autoPlay = true;
 

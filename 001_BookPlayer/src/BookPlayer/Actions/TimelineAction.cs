@@ -4,7 +4,7 @@ using UnityEngine;
 namespace BookPlayer.Actions
 {
     using System.Collections;
-    using Tween;
+    using static Tween;
 
     /// <summary>
     /// Plays a frame or time range of the target's TimelineComponent through a tween, stopping any

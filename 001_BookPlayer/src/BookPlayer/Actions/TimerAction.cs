@@ -1,4 +1,4 @@
-using Tween;
+using static Tween;
 using UnityEngine;
 
 namespace BookPlayer.Actions
@@ -22,7 +22,7 @@ namespace BookPlayer.Actions
 
             base.Start();
 
-            tween = Tween.Tween.Delay(
+            tween = Tween.Delay(
                                 time, () =>
                                 {
                                     // The field is cleared before Complete so a restart from a

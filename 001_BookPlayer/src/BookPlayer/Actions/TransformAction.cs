@@ -1,7 +1,7 @@
 using System.Collections;
 using BookPlayer.Monobehaviours;
 using UnityEngine;
-using Tween;
+using static Tween;
 
 namespace BookPlayer.Actions
 {
@@ -263,13 +263,13 @@ namespace BookPlayer.Actions
                     create = n => TweenRotate.Rotate(n, 1, 0).DisableAngleFixing;
                     break;
                 case "scale":
-                    create = n => Tween.Tween.Scale(n, 1, 0);
+                    create = n => Tween.Scale(n, 1, 0);
                     break;
                 case "position":
                     create = n =>
                     {
                         TweenVector3 tween =
-                            ((TweenVector3)Tween.Tween.Move(n, time, 0))
+                            ((TweenVector3)Tween.Move(n, time, 0))
                             .SetLocal(isLocal);
                         if (n.meshComponent != null)
                         {
@@ -323,7 +323,7 @@ namespace BookPlayer.Actions
                 {
                     // A running "tap-bounce" tween is finished first so it can't fight this scale
                     // tween.
-                    Tween.Tween.Finish(targetNodes[i], "tap-bounce");
+                    Tween.Finish(targetNodes[i], "tap-bounce");
                 }
 
                 var target = targetVector;

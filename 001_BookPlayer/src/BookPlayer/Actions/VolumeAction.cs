@@ -1,5 +1,5 @@
 using UnityEngine;
-using Tween;
+using static Tween;
 
 namespace BookPlayer.Actions
 {
@@ -49,7 +49,7 @@ namespace BookPlayer.Actions
                 // skipped silently.
                 if (project.references[soundActionId] is AudioAction soundAction)
                 {
-                    tween = Tween.Tween.Value(time, 0f)
+                    tween = Tween.Value(time, 0f)
                                  .From(soundAction.Volume)
                                  .To(volume)
                                  .OnUpdate(

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Tween;
+using static Tween;
 using UnityEngine.EventSystems;
 using System;
 
