@@ -11,22 +11,15 @@ public class TweenTests
 		Tween.StopAll();
 	}
 
+	// The kit's tweens reaching their ends is tested through its example (GameKitTests).
 	[Fact]
-	public void KitTweensReachTheirEnds()
+	public void AKitTweenReplacesTheOneOfItsKindWhenItBegins()
 	{
 		var go = new GameObject("kit");
-		var gk = go.AddComponent<GKObject>();
-		float value = 0;
-		Tween.MoveTo(go, "position", new Vector3(1, 2, 3), "time", 0.3f);
-		Tween.ScaleTo(go.transform, "x", 2, "y", 3, "time", 0.3f, "delay", 0.2f);
-		Tween.OpacityTo(gk, "to", 0.25f, "time", 0.3f);
-		Tween.ValueTo(go, "from", 5, "to", 7, "onupdate", new TweenFloatValue(f => value = f));
-		EngineLoop.Run(1.2f);
-		Assert.Equal(new Vector3(1, 2, 3), go.transform.localPosition);
-		Assert.Equal(new Vector3(2, 3, 1), go.transform.localScale);
-		Assert.Equal(0.25f, gk.opacity);
-		Assert.Equal(7f, value);
-		Assert.False(Tween.IsRunning(go));
+		Tween.ScaleTo(go, "x", 2, "time", 1);
+		Tween.ScaleTo(go, "x", 3, "time", 0.2f, "delay", 0.2f);
+		EngineLoop.Run(1.5f);
+		Assert.Equal(new Vector3(3, 1, 1), go.transform.localScale);
 	}
 
 	[Fact]
