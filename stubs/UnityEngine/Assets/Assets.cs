@@ -14,6 +14,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			Cloner.InitSerializedFields(so);
 			so.name = "";
 			Messages.Invoke(so, "Awake", null, false);
 			Messages.Invoke(so, "OnEnable", null, false);

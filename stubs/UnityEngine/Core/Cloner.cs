@@ -109,6 +109,19 @@ namespace UnityEngine
 				}
 		}
 
+		// What the engine's serializer does to a new script: serialized fields left null get an empty array or list or a new serializable object.
+		internal static void InitSerializedFields(object target)
+		{
+			for (var t = target.GetType(); t != null && t.Assembly != engine; t = t.BaseType)
+				foreach (var f in t.GetFields(Fields))
+				{
+					var ft = f.FieldType;
+					if (f.IsInitOnly || f.GetValue(target) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serializable(ft) || typeof(Object).IsAssignableFrom(ft) || ft == typeof(string)) continue;
+					if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (!ft.IsValueType && !ft.IsAbstract && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) f.SetValue(target, Activator.CreateInstance(ft, true));
+				}
+		}
+
 		static bool Serializable(Type t)
 		{
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;

@@ -65,6 +65,7 @@ namespace UnityEngine
 			}
 			if (typeof(Transform).IsAssignableFrom(type)) return transformComponent;
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloner.InitSerializedFields(c);
 			c.name = name;
 			c.Attach(this);
 			components.Add(c);

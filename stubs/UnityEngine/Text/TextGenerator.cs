@@ -82,8 +82,6 @@ namespace UnityEngine
 		public IList<UILineInfo> lines { get { return lineInfos; } }
 		public IList<UICharInfo> characters { get { return charInfos; } }
 		public int vertexCount { get { return vertices.Count; } }
-		public int characterCount { get { return charInfos.Count; } }
-		public int characterCountVisible { get { return vertices.Count / 4; } }
 		public int lineCount { get { return lineInfos.Count; } }
 		public Rect rectExtents { get; private set; }
 		public int fontSizeUsedForBestFit { get; private set; }
@@ -131,21 +129,24 @@ namespace UnityEngine
 				{
 					float adv = TextLayout.Advance(ch, settings.fontSize);
 					charInfos.Add(new UICharInfo { cursorPos = new Vector2(x, yTop), charWidth = adv });
-					if (!char.IsWhiteSpace(ch))
-					{
-						AddVert(new Vector3(x, yTop), new Vector2(0, 1), color);
-						AddVert(new Vector3(x + adv, yTop), new Vector2(1, 1), color);
-						AddVert(new Vector3(x + adv, yBottom), new Vector2(1, 0), color);
-						AddVert(new Vector3(x, yBottom), new Vector2(0, 0), color);
-					}
+					Quad(x, yTop, char.IsWhiteSpace(ch) ? 0 : adv, char.IsWhiteSpace(ch) ? 0 : settings.fontSize, color);
 					minX = Mathf.Min(minX, x); maxX = Mathf.Max(maxX, x + adv);
 					x += adv;
 					charIndex++;
 				}
+				// As the engine's generator of this era does, the line break (and the end of the text) gets an empty quad too.
+				Quad(x, yTop, 0, 0, color);
 				charIndex++;
 			}
 			rectExtents = lines.Count == 0 || minX > maxX ? new Rect() : new Rect(minX, startY - blockHeight, maxX - minX, blockHeight);
 			return true;
+		}
+		void Quad(float x, float yTop, float w, float h, Color32 c)
+		{
+			AddVert(new Vector3(x, yTop), new Vector2(0, 1), c);
+			AddVert(new Vector3(x + w, yTop), new Vector2(1, 1), c);
+			AddVert(new Vector3(x + w, yTop - h), new Vector2(1, 0), c);
+			AddVert(new Vector3(x, yTop - h), new Vector2(0, 0), c);
 		}
 		void AddVert(Vector3 p, Vector2 uv, Color32 c) { var v = UIVertex.simpleVert; v.position = p; v.uv0 = uv; v.color = c; vertices.Add(v); }
 	}
