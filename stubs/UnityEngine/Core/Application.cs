@@ -24,9 +24,11 @@ namespace UnityEngine
 			persistent = persistentPath; cache = cachePath; data = dataPathValue; streaming = streamingPath;
 			foreach (var p in new[] { persistent, cache, data, streaming }) if (p != null) Directory.CreateDirectory(p);
 		}
+		// The folder always exists, as the engine's do.
 		static string Folder(ref string value, string name)
 		{
-			if (value == null) { value = Path.Combine(root, name); Directory.CreateDirectory(value); }
+			if (value == null) value = Path.Combine(root, name);
+			Directory.CreateDirectory(value);
 			return value;
 		}
 
