@@ -193,7 +193,7 @@ namespace BookPlayer
 				return s.isEnabled &&
 					  (s.locales == null || s.locales.Contains(this.player.locale)) &&
 					  s.type != Scene.Type.Popup && s.type != Scene.Type.MainMenu && s.type != Scene.Type.HUD && s.type != Scene.Type.HUDPopup &&
-					 (s.filter == Scene.Filter.Any ||
+					 (s.filter == Scene.Filter.All ||
 						(s.filter == Scene.Filter.ReadToMe && !this.player.readMyself) ||
 						(s.filter == Scene.Filter.ReadMySelf && this.player.readMyself) ||
 						(s.filter == Scene.Filter.RateBefore && this.player.playerStoreBinding != null && !this.player.playerStoreBinding.IsRated) ||

@@ -148,7 +148,7 @@ namespace BookPlayer
             {
                 player.hud.popupButtons.ResetAll();
             }
-            UpdateChildrenVisibility(this);
+            Node.UpdateChildrenVisibility(this);
             if (popup != null) popup.PreparePlaying();
             // Render order is refreshed after visibility changes so the sorting covers what is now
             // shown.
@@ -265,7 +265,7 @@ namespace BookPlayer
         public void UpdateHierarchyOrder()
         {
             int index = 0;
-            foreach (var node in children)
+            foreach (Node node in children)
             {
                 if (node != null)
                 {

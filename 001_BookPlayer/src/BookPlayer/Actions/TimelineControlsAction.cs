@@ -1,7 +1,6 @@
 using System.Collections;
 using BookPlayer.Components;
 using BookPlayer.Misc;
-using BookPlayer.Monobehaviours;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -1,5 +1,4 @@
 using System.Collections;
-using BookPlayer.Monobehaviours;
 using UnityEngine;
 using Tween;
 

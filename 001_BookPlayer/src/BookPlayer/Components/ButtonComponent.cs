@@ -657,9 +657,9 @@ namespace BookPlayer.Components {
 						int si = Array.IndexOf(node.project.scenes, targetScene);
 
 						// A non-page target is advanced to the next scene that is a page. It stops
-						// at a CutContent scene or at the last scene.
+						// at a Contents scene or at the last scene.
 						while (si < node.project.scenes.Length - 1 && Array.IndexOf(node.project.pages, targetScene) < 0) {
-							if (targetScene.type == Scene.Type.CutContent) {
+							if (targetScene.type == Scene.Type.Contents) {
 								break;
 							}
 

@@ -36,7 +36,7 @@ namespace BookPlayer.Components
 					{
 						scrollPanel = sc;
 					}
-					else if (sc.type == ScrollComponent.Type.ScrollChild)
+					else if (sc.type == ScrollComponent.Type.Scroll)
 					{
 						sc.scrollButton = this;
 						sc.UpdateScrollVisibility();

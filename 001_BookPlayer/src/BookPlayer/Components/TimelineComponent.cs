@@ -56,7 +56,7 @@ namespace BookPlayer.Components
             {
                 // Loading is asynchronous. Until the callback runs, IsSWF is false and TotalTime
                 // stays 0.
-                node.player.assetsManager.Register(node.scene, swf, (swfData) =>
+                node.player.assetsManager.Register<Hashtable>(node.scene, swf, (swfData) =>
                 {
                     if (swfData == null)
                     {
@@ -179,9 +179,9 @@ namespace BookPlayer.Components
                 for (int i = 0; i < node.children.Length; i++)
                 {
                     if (!nodes.ContainsKey(node.children[i].name))
-                        nodes[node.children[i].name] = node.children[i];
+                        nodes[node.children[i].name] = (Node)node.children[i];
 
-                    PopulateNodes(node.children[i], nodes);
+                    PopulateNodes((Node)node.children[i], nodes);
                 }
             }
         }

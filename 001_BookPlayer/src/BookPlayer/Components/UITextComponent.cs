@@ -130,7 +130,7 @@ namespace BookPlayer.Components
 
                         isExpanded = value;
 
-                        foreach (var n in node.children)
+                        foreach (Node n in node.children)
                         {
                             // A child is shown when its ui_text_expanded flag equals the current
                             // mode. For example, a flag of false with collapsed mode gives true ^
@@ -684,7 +684,7 @@ namespace BookPlayer.Components
             // loop below sets child visibility straight away.
             IsExpanded = false;
 
-            foreach (var n in node.children)
+            foreach (Node n in node.children)
             {
                 n.Visible = !n.data.Get("ui_text_expanded", false) ^ isExpanded;
                 if (n.Visible)

@@ -25,7 +25,7 @@ namespace BookPlayer.Popups {
 		public override void PreparePlaying() {
 			base.PreparePlaying();
 
-			Maze maze = scene.player.popupCanvas.maze; 
+			Maze.Maze maze = scene.player.popupCanvas.maze; 
 			// "joystick" defaults to false; columns, rows and map have no default.
 			maze.Create(scene, image, scene.data.Get<int>("columns"), scene.data.Get<int>("rows"), scene.data.Get<Hashtable>("map"), scene.data.Get<bool>("joystick", false), PopupComplete);
 			maze.gameObject.SetActive(true);
@@ -34,7 +34,7 @@ namespace BookPlayer.Popups {
 		public override void StopPlaying() {
 			base.StopPlaying();
 
-			Maze maze = scene.player.popupCanvas.maze;
+			Maze.Maze maze = scene.player.popupCanvas.maze;
 			maze.gameObject.SetActive(false);
 		}
 	}

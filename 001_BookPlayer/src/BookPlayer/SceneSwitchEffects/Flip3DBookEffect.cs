@@ -22,7 +22,7 @@ namespace BookPlayer.SceneSwitchEffects {
 					});
 				}).Start();
 			} else {
-				player.flipBook.FlipPage(Array.IndexOf(player.project.pages, newScene), direction == SceneSwitch.Direction.Forward ? FlipBook.Cover.FlipSide.Right : FlipBook.Cover.FlipSide.Left, oldScene.LeftPage, oldScene.RightPage, newScene.LeftPage, newScene.RightPage, delegate() {
+				player.flipBook.FlipPage(Array.IndexOf(player.project.pages, newScene), direction == SceneSwitch.Direction.Forward ? FlipBook.Cover.FlipSide.right2left : FlipBook.Cover.FlipSide.left2right, oldScene.LeftPage, oldScene.RightPage, newScene.LeftPage, newScene.RightPage, delegate() {
 						base.Process(onComplete);
 				});
 			}
