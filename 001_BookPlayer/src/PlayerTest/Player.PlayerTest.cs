@@ -27,6 +27,8 @@ namespace PlayerTest
 		public GameObject contentsWrapper;
 		public GameObject contentsButton;
 		public string locale = "default";
+		// The development server that LoadBook fetches books given by name from.
+		public string server = "http://192.168.110.31/builds/out/";
 
 		//
 		//PlayerOperation Calls (hand writing)
@@ -142,9 +144,8 @@ namespace PlayerTest
 			}
 
 			string bookFile = this.inputField.text;
-			// Books given by name are fetched from a fixed development server, not from local
-			// files.
-			string bookPath = "http://192.168.110.31/builds/out/"+ bookFile;
+			// Books given by name are fetched from the development server, not from local files.
+			string bookPath = this.server + bookFile;
 			this.uiGo.SetActive( false );
 
 			if( this.lowQuality.isOn ) 
@@ -341,6 +342,12 @@ namespace PlayerTest
 		//
 		private void SaveBookState()
 		{
+			// The state of a loaded book, which the next load of the same book is handed.
+			if( this.player.Loaded )
+			{
+				Prefs.Set( "book-state-" + this.player.projectId, this.player.state );
+				Prefs.Save();
+			}
 		}
 
 		void OnApplicationPause( bool paused )
