@@ -1,0 +1,269 @@
+// The start's program "player <bookFolder>": the PlayerTest scene (the book player under its developer harness), and the reader's scene "EVMETOR_Player" that the store loads.
+using System;
+using System.IO;
+using BookPlayer;
+using BookPlayer.UI;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Start
+{
+	public static class PlayerProgram
+	{
+		// The harness's development server, here on this machine.
+		public const string Server = "http://127.0.0.1/builds/out/";
+		public static readonly string[] Languages = { "default", "en", "ru" };
+
+		public static void Build(string[] args)
+		{
+			LinkBook(args[0]);
+			var player = BuildPlayerScene();
+			var events = new GameObject("EventSystem");
+			events.AddComponent<EventSystem>();
+			events.AddComponent<StandaloneInputModule>();
+			BuildHarness(player);
+			Host.Describers.Add(Describe);
+		}
+
+		// PlayerTest.LoadDefault reads <StreamingAssets>/out (and out-lowres): links to the given folder.
+		static void LinkBook(string folder)
+		{
+			var full = Path.GetFullPath(folder);
+			Directory.CreateDirectory(Application.streamingAssetsPath);
+			foreach (var suffix in new[] { "", "-lowres" })
+			{
+				var link = Path.Combine(Application.streamingAssetsPath, "out" + suffix);
+				if (new FileInfo(link).LinkTarget != null) File.Delete(link);
+				Directory.CreateSymbolicLink(link, full + suffix);
+			}
+		}
+
+		// The reader: the Player and its binding, the HUDs, the popup canvas, the material pool, the mixer, the screen flip and the 3D book's prefab.
+		public static Player BuildPlayerScene()
+		{
+			var go = new GameObject("Player");
+			var binding = go.AddComponent<PlayerStoreBinding>();
+			var player = go.AddComponent<Player>();
+			binding.player = player;
+			player.playerStoreBinding = binding;
+			player.materialPool = go.AddComponent<MaterialPool>();
+			player.audioMixer = new AudioMixer("Player", new[] { "sceneVolume", "popupVolume" }, "Scene", "Popup");
+			player.sceneAudioGroup = player.audioMixer.FindMatchingGroups("Scene")[0];
+			player.popupAudioGroup = player.audioMixer.FindMatchingGroups("Popup")[0];
+			player.fonts = new[] { new Font("Arial") };
+			player.clickSound = AudioClip.Create("click", 4410, 1, 44100, false);
+			player.hud = BuildHud("HUD", player, 10, true);
+			player.popupHud = BuildHud("PopupHUD", player, 20, false);
+			player.popupCanvas = BuildPopupCanvas(player);
+			BuildScreenFlip();
+			player.flipBookPrefab = BuildFlipBookPrefab();
+			return player;
+		}
+
+		static HUD BuildHud(string name, Player player, int order, bool full)
+		{
+			var canvas = Canvas(name, null, order);
+			var hud = canvas.gameObject.AddComponent<HUD>();
+			hud.player = player;
+			hud.canvas = canvas;
+			if (full)
+			{
+				hud.loadingProgressHud = Panel("Loading", canvas.transform, new Color(0, 0, 0, 0.5f)).gameObject.AddComponent<CanvasGroup>();
+				hud.loadingProgress = Ui("LoadingProgress", hud.loadingProgressHud.transform).AddComponent<Slider>();
+				hud.loadingProgressHud.gameObject.SetActive(false);
+				hud.fadeScreen = Panel("Fade", canvas.transform, Color.black).gameObject.AddComponent<CanvasGroup>();
+				hud.fadeScreen.gameObject.SetActive(false);
+				hud.popupButtons = Ui("PopupButtons", canvas.transform).AddComponent<PopupButtons>();
+				hud.popupButtons.gameObject.AddComponent<HorizontalLayoutGroup>();
+				var template = Ui("PopupButton", hud.popupButtons.transform);
+				template.AddComponent<RawImage>();
+				hud.popupButtons.template = template.AddComponent<Button>();
+				Ui("Passed", template.transform).AddComponent<RawImage>().color = Color.green;
+				template.SetActive(false);
+			}
+			var hint = Ui("Hint", canvas.transform);
+			hint.AddComponent<CanvasGroup>();
+			hud.hint = hint.AddComponent<Hint>();
+			hud.hint.fonts = player.fonts;
+			hud.hint.border = Panel("Border", hint.transform, Color.white).gameObject;
+			hud.hint.text = Label("Text", hint.transform, "");
+			hint.SetActive(false);
+			return hud;
+		}
+
+		// The popup widgets are drawn with the open popup's camera over a backdrop; each is shown by its popup.
+		static PopupCanvas BuildPopupCanvas(Player player)
+		{
+			var canvas = Canvas("PopupCanvas", null, 0);
+			canvas.renderMode = RenderMode.ScreenSpaceCamera;
+			var popupCanvas = canvas.gameObject.AddComponent<PopupCanvas>();
+			popupCanvas.canvas = canvas;
+			popupCanvas.fadeCanvas = Panel("Fade", canvas.transform, new Color(0, 0, 0, 0.6f)).gameObject.AddComponent<CanvasGroup>();
+			popupCanvas.fadeCanvas.gameObject.SetActive(false);
+			var purchase = Ui("Purchase", canvas.transform).AddComponent<BookPlayer.Popups.Purchase.Purchase>();
+			purchase.player = player;
+			purchase.coinsText = Label("Coins", purchase.transform, "");
+			var buy = Button("Buy", purchase.transform, "Buy");
+			buy.onClick.AddListener(purchase.OnBuyButtonTap);
+			purchase.gameObject.SetActive(false);
+			canvas.gameObject.SetActive(false);
+			return popupCanvas;
+		}
+
+		// The page curl of 2D books: its camera draws the ScreenFlip layer over every scene camera.
+		static void BuildScreenFlip()
+		{
+			var flip = new GameObject("ScreenFlip").AddComponent<ScreenFlip>();
+			flip.transform.position = new Vector3(0, 0, -5000);
+			flip.flipCamera = new GameObject("FlipCamera").AddComponent<Camera>();
+			flip.flipCamera.transform.SetParent(flip.transform, false);
+			flip.flipCamera.orthographic = true;
+			flip.flipCamera.cullingMask = 1 << (int)Constants.Layer.ScreenFlip;
+			flip.flipCamera.depth = 10;
+			flip.flipCamera.clearFlags = CameraClearFlags.Depth;
+			flip.flipCamera.enabled = false;
+			flip.sheet = Quad("Sheet", flip.transform, 0.1f);
+			flip.backdrop = Quad("Backdrop", flip.transform, 0.2f);
+		}
+
+		static Renderer Quad(string name, Transform parent, float z)
+		{
+			var go = new GameObject(name) { layer = (int)Constants.Layer.ScreenFlip };
+			go.transform.SetParent(parent, false);
+			go.transform.localPosition = new Vector3(0, 0, 1 + z);
+			var mesh = new Mesh { vertices = new[] { new Vector3(-10, -5, 0), new Vector3(10, -5, 0), new Vector3(10, 5, 0), new Vector3(-10, 5, 0) }, uv = new[] { Vector2.zero, Vector2.right, Vector2.one, Vector2.up }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
+			go.AddComponent<MeshFilter>().sharedMesh = mesh;
+			var r = go.AddComponent<MeshRenderer>();
+			r.sharedMaterial = new Material(Shader.Find("BookPlayer/ScreenFlip"));
+			r.enabled = false;
+			return r;
+		}
+
+		// What a Unity scene would hold for 3D books: a book kept as a prefab (under an inactive holder, so it does not run).
+		static FlipBook.Book BuildFlipBookPrefab()
+		{
+			var holder = new GameObject("Prefabs");
+			holder.SetActive(false);
+			var root = new GameObject("FlipBook");
+			root.transform.SetParent(holder.transform, false);
+			var book = root.AddComponent<FlipBook.Book>();
+			return book;
+		}
+
+		// The harness: the start UI (load, book name, languages, options, build date), the book's UI (contents, unload) and the contents menu.
+		static void BuildHarness(Player player)
+		{
+			var canvas = Canvas("PlayerTest", null, 30);
+			var test = canvas.gameObject.AddComponent<PlayerTest.PlayerTest>();
+			test.player = player;
+			test.playerStoreBinding = player.playerStoreBinding;
+			test.server = Server;
+			test.fadeScreen = Panel("FadeScreen", canvas.transform, Color.black).gameObject.AddComponent<CanvasGroup>();
+
+			test.uiGo = Ui("UI", canvas.transform);
+			test.loadButton = Button("Load", test.uiGo.transform, "Load");
+			test.loadButton.onClick.AddListener(test.LoadBook);
+			var input = Ui("BookName", test.uiGo.transform);
+			input.AddComponent<Image>();
+			test.inputField = input.AddComponent<InputField>();
+			test.inputField.textComponent = Label("Text", input.transform, "");
+			test.buildDate = Ui("BuildDate", test.uiGo.transform).AddComponent<PlayerTest.BuildDate>();
+			test.buildDate.text = test.buildDate.gameObject.AddComponent<Text>();
+			test.buildDate.date = File.GetLastWriteTimeUtc(typeof(Player).Assembly.Location).ToString("MMM dd HH:mm:ss yyyy");
+			test.language = Ui("Language", test.uiGo.transform).AddComponent<ToggleGroup>();
+			foreach (var locale in Languages)
+			{
+				var toggle = Toggle("Language " + locale, test.language.transform, locale == test.locale);
+				toggle.group = test.language;
+				toggle.onValueChanged.AddListener(on => { if (on) test.SetLanguage(locale); });
+			}
+			test.lowQuality = Toggle("LowQuality", test.uiGo.transform, false);
+			test.defaultArPaintToggle = Toggle("DefaultArPaint", test.uiGo.transform, false);
+			test.defaultArPaintToggle.onValueChanged.AddListener(on => test.ToggleDefaultArPaint());
+			test.multitouchToggle = Toggle("Multitouch", test.uiGo.transform, false);
+			test.multitouchToggle.onValueChanged.AddListener(on => Input.multiTouchEnabled = on);
+
+			test.uiBook = Ui("BookUI", canvas.transform);
+			Button("ShowContents", test.uiBook.transform, "Contents").onClick.AddListener(test.ShowContents);
+			Button("Unload", test.uiBook.transform, "Unload").onClick.AddListener(test.UnloadBook);
+
+			test.contents = Panel("Contents", canvas.transform, new Color(0, 0, 0, 0.8f)).gameObject;
+			Button("HideContents", test.contents.transform, "Close").onClick.AddListener(test.HideContents);
+			test.contentsWrapper = Ui("Scenes", test.contents.transform);
+			test.contentsWrapper.AddComponent<VerticalLayoutGroup>();
+			var template = Button("ContentsButton", test.contentsWrapper.transform, "");
+			Label("Subtitle", template.transform, "");
+			test.contentsButton = template.gameObject;
+		}
+
+		// dump: the player's page and popup, and a running screen flip.
+		static string Describe(Component c)
+		{
+			if (c is Player p && p.project != null)
+			{
+				var scene = p.GetCurrentScene();
+				var popup = p.GetCurrentPopup();
+				return "page " + (p.GetCurrentPageIndex() + 1) + "/" + p.project.pages.Length + (scene != null ? " " + scene.name : "") + (popup != null ? ", popup " + popup.name : "") + (p.loading || p.busy ? ", switching" : "");
+			}
+			if (c is ScreenFlip f && f.flipCamera.enabled) return "flip " + f.progress.ToString("0.00");
+			return null;
+		}
+
+		static GameObject Ui(string name, Transform parent)
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			if (parent != null) go.transform.SetParent(parent, false);
+			var rt = (RectTransform)go.transform;
+			rt.anchorMin = Vector2.zero;
+			rt.anchorMax = Vector2.one;
+			rt.sizeDelta = Vector2.zero;
+			return go;
+		}
+
+		static Canvas Canvas(string name, Transform parent, int order)
+		{
+			var canvas = Ui(name, parent).AddComponent<Canvas>();
+			canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+			canvas.sortingOrder = order;
+			var scaler = canvas.gameObject.AddComponent<CanvasScaler>();
+			scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+			scaler.referenceResolution = new Vector2(1024, 768);
+			canvas.gameObject.AddComponent<GraphicRaycaster>();
+			return canvas;
+		}
+
+		static RawImage Panel(string name, Transform parent, Color color)
+		{
+			var image = Ui(name, parent).AddComponent<RawImage>();
+			image.color = color;
+			return image;
+		}
+
+		static Text Label(string name, Transform parent, string text)
+		{
+			var label = Ui(name, parent).AddComponent<Text>();
+			label.text = text;
+			return label;
+		}
+
+		static Button Button(string name, Transform parent, string text)
+		{
+			var go = Ui(name, parent);
+			go.AddComponent<Image>();
+			Label("Text", go.transform, text);
+			return go.AddComponent<Button>();
+		}
+
+		static Toggle Toggle(string name, Transform parent, bool on)
+		{
+			var go = Ui(name, parent);
+			var toggle = go.AddComponent<Toggle>();
+			toggle.graphic = Ui("Checkmark", go.transform).AddComponent<Image>();
+			Label("Label", go.transform, name);
+			toggle.isOn = on;
+			return toggle;
+		}
+	}
+}
