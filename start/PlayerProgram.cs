@@ -71,19 +71,19 @@ namespace Start
 			if (full)
 			{
 				hud.loadingProgressHud = Panel("Loading", canvas.transform, new Color(0, 0, 0, 0.5f)).gameObject.AddComponent<CanvasGroup>();
-				hud.loadingProgress = Ui("LoadingProgress", hud.loadingProgressHud.transform).AddComponent<Slider>();
+				hud.loadingProgress = Place(Ui("LoadingProgress", hud.loadingProgressHud.transform), 312, 370, 400, 28).AddComponent<Slider>();
 				hud.loadingProgressHud.gameObject.SetActive(false);
 				hud.fadeScreen = Panel("Fade", canvas.transform, Color.black).gameObject.AddComponent<CanvasGroup>();
 				hud.fadeScreen.gameObject.SetActive(false);
-				hud.popupButtons = Ui("PopupButtons", canvas.transform).AddComponent<PopupButtons>();
+				hud.popupButtons = Place(Ui("PopupButtons", canvas.transform), 312, 10, 400, 64).AddComponent<PopupButtons>();
 				hud.popupButtons.gameObject.AddComponent<HorizontalLayoutGroup>();
 				var template = Ui("PopupButton", hud.popupButtons.transform);
 				template.AddComponent<RawImage>();
 				hud.popupButtons.template = template.AddComponent<Button>();
-				Ui("Passed", template.transform).AddComponent<RawImage>().color = Color.green;
+				Ui("Passed", template.transform).AddComponent<RawImage>().color = new Color(0, 1, 0);
 				template.SetActive(false);
 			}
-			var hint = Ui("Hint", canvas.transform);
+			var hint = Place(Ui("Hint", canvas.transform), 312, 600, 400, 100);
 			hint.AddComponent<CanvasGroup>();
 			hud.hint = hint.AddComponent<Hint>();
 			hud.hint.fonts = player.fonts;
@@ -97,6 +97,7 @@ namespace Start
 		static PopupCanvas BuildPopupCanvas(Player player)
 		{
 			var canvas = Canvas("PopupCanvas", null, 0);
+			canvas.gameObject.SetActive(false);
 			canvas.renderMode = RenderMode.ScreenSpaceCamera;
 			var popupCanvas = canvas.gameObject.AddComponent<PopupCanvas>();
 			popupCanvas.canvas = canvas;
@@ -105,10 +106,9 @@ namespace Start
 			var purchase = Ui("Purchase", canvas.transform).AddComponent<BookPlayer.Popups.Purchase.Purchase>();
 			purchase.player = player;
 			purchase.coinsText = Label("Coins", purchase.transform, "");
-			var buy = Button("Buy", purchase.transform, "Buy");
+			var buy = Button("Buy", purchase.transform, "Buy", 437, 200);
 			buy.onClick.AddListener(purchase.OnBuyButtonTap);
 			purchase.gameObject.SetActive(false);
-			canvas.gameObject.SetActive(false);
 			return popupCanvas;
 		}
 
@@ -133,7 +133,7 @@ namespace Start
 			var go = new GameObject(name) { layer = (int)Constants.Layer.ScreenFlip };
 			go.transform.SetParent(parent, false);
 			go.transform.localPosition = new Vector3(0, 0, 1 + z);
-			var mesh = new Mesh { vertices = new[] { new Vector3(-10, -5, 0), new Vector3(10, -5, 0), new Vector3(10, 5, 0), new Vector3(-10, 5, 0) }, uv = new[] { Vector2.zero, Vector2.right, Vector2.one, Vector2.up }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
+			var mesh = new Mesh { vertices = new[] { new Vector3(-10, -5, 0), new Vector3(10, -5, 0), new Vector3(10, 5, 0), new Vector3(-10, 5, 0) }, uv = new[] { Vector2.zero, new Vector2(1, 0), Vector2.one, new Vector2(0, 1) }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
 			go.AddComponent<MeshFilter>().sharedMesh = mesh;
 			var r = go.AddComponent<MeshRenderer>();
 			r.sharedMaterial = new Material(Shader.Find("BookPlayer/ScreenFlip"));
@@ -163,37 +163,38 @@ namespace Start
 			test.fadeScreen = Panel("FadeScreen", canvas.transform, Color.black).gameObject.AddComponent<CanvasGroup>();
 
 			test.uiGo = Ui("UI", canvas.transform);
-			test.loadButton = Button("Load", test.uiGo.transform, "Load");
+			test.loadButton = Button("Load", test.uiGo.transform, "Load", 20, 700);
 			test.loadButton.onClick.AddListener(test.LoadBook);
-			var input = Ui("BookName", test.uiGo.transform);
+			var input = Place(Ui("BookName", test.uiGo.transform), 200, 700, 300, 40);
 			input.AddComponent<Image>();
 			test.inputField = input.AddComponent<InputField>();
 			test.inputField.textComponent = Label("Text", input.transform, "");
-			test.buildDate = Ui("BuildDate", test.uiGo.transform).AddComponent<PlayerTest.BuildDate>();
+			test.buildDate = Place(Ui("BuildDate", test.uiGo.transform), 20, 20, 600, 30).AddComponent<PlayerTest.BuildDate>();
 			test.buildDate.text = test.buildDate.gameObject.AddComponent<Text>();
 			test.buildDate.date = File.GetLastWriteTimeUtc(typeof(Player).Assembly.Location).ToString("MMM dd HH:mm:ss yyyy");
-			test.language = Ui("Language", test.uiGo.transform).AddComponent<ToggleGroup>();
-			foreach (var locale in Languages)
+			test.language = Place(Ui("Language", test.uiGo.transform), 20, 520, 160, 160).AddComponent<ToggleGroup>();
+			for (int i = 0; i < Languages.Length; i++)
 			{
-				var toggle = Toggle("Language " + locale, test.language.transform, locale == test.locale);
+				var locale = Languages[i];
+				var toggle = Toggle("Language " + locale, test.language.transform, locale == test.locale, 0, 120 - 40 * i);
 				toggle.group = test.language;
 				toggle.onValueChanged.AddListener(on => { if (on) test.SetLanguage(locale); });
 			}
-			test.lowQuality = Toggle("LowQuality", test.uiGo.transform, false);
-			test.defaultArPaintToggle = Toggle("DefaultArPaint", test.uiGo.transform, false);
+			test.lowQuality = Toggle("LowQuality", test.uiGo.transform, false, 200, 640);
+			test.defaultArPaintToggle = Toggle("DefaultArPaint", test.uiGo.transform, false, 200, 600);
 			test.defaultArPaintToggle.onValueChanged.AddListener(on => test.ToggleDefaultArPaint());
-			test.multitouchToggle = Toggle("Multitouch", test.uiGo.transform, false);
+			test.multitouchToggle = Toggle("Multitouch", test.uiGo.transform, false, 200, 560);
 			test.multitouchToggle.onValueChanged.AddListener(on => Input.multiTouchEnabled = on);
 
 			test.uiBook = Ui("BookUI", canvas.transform);
-			Button("ShowContents", test.uiBook.transform, "Contents").onClick.AddListener(test.ShowContents);
-			Button("Unload", test.uiBook.transform, "Unload").onClick.AddListener(test.UnloadBook);
+			Button("ShowContents", test.uiBook.transform, "Contents", 854, 718).onClick.AddListener(test.ShowContents);
+			Button("Unload", test.uiBook.transform, "Unload", 854, 668).onClick.AddListener(test.UnloadBook);
 
 			test.contents = Panel("Contents", canvas.transform, new Color(0, 0, 0, 0.8f)).gameObject;
-			Button("HideContents", test.contents.transform, "Close").onClick.AddListener(test.HideContents);
-			test.contentsWrapper = Ui("Scenes", test.contents.transform);
+			Button("HideContents", test.contents.transform, "Close", 854, 718).onClick.AddListener(test.HideContents);
+			test.contentsWrapper = Place(Ui("Scenes", test.contents.transform), 212, 40, 600, 688);
 			test.contentsWrapper.AddComponent<VerticalLayoutGroup>();
-			var template = Button("ContentsButton", test.contentsWrapper.transform, "");
+			var template = Button("ContentsButton", test.contentsWrapper.transform, "", 0, 0);
 			Label("Subtitle", template.transform, "");
 			test.contentsButton = template.gameObject;
 		}
@@ -219,6 +220,16 @@ namespace Start
 			rt.anchorMin = Vector2.zero;
 			rt.anchorMax = Vector2.one;
 			rt.sizeDelta = Vector2.zero;
+			return go;
+		}
+
+		// A control at x,y (bottom-left) and w x h in the 1024x768 layout.
+		static GameObject Place(GameObject go, float x, float y, float w, float h)
+		{
+			var rt = (RectTransform)go.transform;
+			rt.anchorMin = rt.anchorMax = rt.pivot = Vector2.zero;
+			rt.anchoredPosition = new Vector2(x, y);
+			rt.sizeDelta = new Vector2(w, h);
 			return go;
 		}
 
@@ -248,19 +259,18 @@ namespace Start
 			return label;
 		}
 
-		static Button Button(string name, Transform parent, string text)
+		static Button Button(string name, Transform parent, string text, float x, float y)
 		{
-			var go = Ui(name, parent);
+			var go = Place(Ui(name, parent), x, y, 150, 40);
 			go.AddComponent<Image>();
 			Label("Text", go.transform, text);
 			return go.AddComponent<Button>();
 		}
 
-		static Toggle Toggle(string name, Transform parent, bool on)
+		static Toggle Toggle(string name, Transform parent, bool on, float x, float y)
 		{
-			var go = Ui(name, parent);
+			var go = Place(Ui(name, parent), x, y, 150, 40);
 			var toggle = go.AddComponent<Toggle>();
-			toggle.graphic = Ui("Checkmark", go.transform).AddComponent<Image>();
 			Label("Label", go.transform, name);
 			toggle.isOn = on;
 			return toggle;

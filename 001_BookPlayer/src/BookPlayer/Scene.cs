@@ -289,7 +289,7 @@ namespace BookPlayer
             index++;
             if (node.children != null)
             {
-                foreach (var childNode in node.children)
+                foreach (Node childNode in node.children)
                 {
                     if (childNode != null)
                     {

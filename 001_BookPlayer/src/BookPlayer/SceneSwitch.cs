@@ -541,9 +541,9 @@ namespace BookPlayer
 				Vector3 rot = r.node.localRotation;
 				rot.x = -90;
 				r.node.localRotation = rot;
-				r.node.meshComponent.UpdateVisibility(true);
+				r.node.meshComponent.UpdateVisibility(true, 1);
 				r.children.ForEach(n => {
-					n.meshComponent.UpdateVisibility(true);
+					n.meshComponent.UpdateVisibility(true, 1);
 				});
 			});
 		}

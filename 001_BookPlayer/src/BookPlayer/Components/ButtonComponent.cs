@@ -89,8 +89,8 @@ namespace BookPlayer.Components {
 
 			clipping = data.Get<bool>("clipping");
 			linkedPanelIds = data.Get<int[]>("linked_panels");
-			// fade_type 0 means fade in. Any other value means fade out.
-			fadeType = (PanelToggle.Type)(data.Get<int>("fade_type") == 0 ? PanelToggle.Type.In : PanelToggle.Type.Out);
+			// fade_type 0 means a plain fade. Any other value also moves the children from the centre.
+			fadeType = (PanelToggle.Type)(data.Get<int>("fade_type") == 0 ? PanelToggle.Type.Fade : PanelToggle.Type.MoveFromCenter);
 			movement = data.Get<Vector2>("movement");
 			anchored = data.Get<bool>("anchored");
 			targetScene = data.GetInt("target_scene", -1);
