@@ -176,7 +176,7 @@ namespace Start
 			for (int i = 0; i < Languages.Length; i++)
 			{
 				var locale = Languages[i];
-				var toggle = Toggle("Language " + locale, test.language.transform, locale == test.locale, 0, 120 - 40 * i);
+				var toggle = Toggle("Language-" + locale, test.language.transform, locale == test.locale, 0, 120 - 40 * i);
 				toggle.group = test.language;
 				toggle.onValueChanged.AddListener(on => { if (on) test.SetLanguage(locale); });
 			}

@@ -1,0 +1,244 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using BookPlayer;
+using UnityEngine;
+using Xunit;
+using static BookMaker;
+
+// The book player's jobs through the start's "player <bookFolder>" (the PlayerTest harness): 1024x768, a scene camera shows 29.25 units of height.
+public class PlayerTests
+{
+	const float PX = 768 / 29.25f;
+	readonly Start.Host host = new Start.Host(new StringWriter());
+	readonly string root = Path.Combine(Path.GetTempPath(), "player-tests", Guid.NewGuid().ToString("N"));
+
+	static Player Player { get { return Player.instance; } }
+	static string Current { get { return Player.GetCurrentScene()?.name; } }
+
+	void Run(params string[] lines) { foreach (var line in lines) host.Execute(line); }
+
+	// A tap on the point x,y of the book's page.
+	static string Tap(float x, float y) { return "tap " + (512 + x * PX) + " " + (384 + y * PX); }
+
+	// Starts the program on the folder with the saved state given, runs the lines (e.g. a language), then presses Load.
+	void Open(string folder, Hashtable state = null, params string[] before)
+	{
+		Tween.StopAll();
+		Start.Host.Prepare(new Start.Options { dataRoot = root });
+		Prefs.Set("book-state-out", state);
+		Start.PlayerProgram.Build(new[] { folder });
+		Run("wait 0.1");
+		Run(before);
+		Run("click Load", "wait 4");
+	}
+
+	string Write(Hashtable book) { return BookMaker.Write(book, Path.Combine(root, "book" + Guid.NewGuid().ToString("N"))); }
+
+	static ArrayList ScenesOf(Hashtable book) { return (ArrayList)book["scenes"]; }
+	static Hashtable Scene(Hashtable book, int id) { return ScenesOf(book).Cast<Hashtable>().First(s => (int)s["id"] == id); }
+
+	// A cat image at x,y; with a button type it is a button of that kind.
+	static Hashtable Cat(int id, float x, float y, string button = null)
+	{
+		var look = T("materials", L(T("key", "cat")), "vertices", new float[] { -1, -1, 0, 1, -1, 0, 1, 1, 0, -1, 1, 0 },
+			"indices", L(new[] { 0, 1, 2, 0, 2, 3 }), "uv0", new float[] { 0, 0, 1, 0, 1, 1, 0, 1 });
+		var component = button == null ? T("mesh", look) : T("button", T("ui_type", button, "normal", look));
+		return T("id", id, "name", button ?? "cat" + id, "position", new float[] { x, y, 0 }, "components", component);
+	}
+
+	static Hashtable Camera(int id) { return T("id", id, "name", "camera", "position", new float[] { 0, 0, -10 }, "components", T("camera", T())); }
+
+	static Hashtable Page(int id, string name, params Hashtable[] actions)
+	{
+		return T("id", id, "name", name, "type", "scene2d", "nodes", L(Camera(id + 1), Cat(id + 2, 0, 0)), "actions", new ArrayList(actions));
+	}
+
+	// The test book with a HUD of Previous, Next and Main menu buttons, a main menu and a third page.
+	static Hashtable HudBook(bool mainMenu)
+	{
+		var book = TwoPageBook();
+		var hud = Scene(book, 1);
+		((ArrayList)hud["nodes"]).AddRange(L(Cat(3, -15, -10, "PREV"), Cat(4, 15, -10, "NEXT"), Cat(5, -15, 10, "MAIN_MENU")));
+		ScenesOf(book).Add(Page(30, "p3"));
+		if (mainMenu)
+			ScenesOf(book).Insert(1, T("id", 40, "name", "menu", "type", "mainmenu", "nodes", L(Camera(41), Cat(42, 0, 0, "CONTENTS")), "actions", L()));
+		return book;
+	}
+
+	[Fact]
+	public void LoadShowsTheFirstPage()
+	{
+		Open(Folder);
+		Assert.True(Player.Loaded);
+		Assert.Equal("p1 (Scene2D)", Current);
+		Assert.Equal(0, Player.GetCurrentPageIndex());
+		Assert.Contains("cat [texture cat]", Start.Host.Dump());
+		Assert.False(Start.Host.Find("PlayerTest").GetComponent<PlayerTest.PlayerTest>().uiGo.activeSelf);
+	}
+
+	[Fact]
+	public void UnsupportedConverterVersionFailsBackToTheStartUi()
+	{
+		string error = null;
+		Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) error = text; };
+		Application.logMessageReceived += log;
+		var book = TwoPageBook();
+		book["converter_version"] = 9;
+		Open(Write(book));
+		Application.logMessageReceived -= log;
+		Assert.Equal("Unsupported converter version", error);
+		Assert.False(Player.Loaded);
+		Run("wait 1");
+		Assert.NotNull(Start.Host.Find("Load"));
+	}
+
+	[Fact]
+	public void MissingFolderFailsBackToTheStartUi()
+	{
+		Open(Path.Combine(root, "missing"));
+		Assert.Null(Player.project);
+		Assert.NotNull(Start.Host.Find("Load"));
+	}
+
+	[Fact]
+	public void HudNextAndPreviousTurnPagesAndHideAtTheEnds()
+	{
+		Open(Write(HudBook(false)));
+		var prev = Start.Host.Find("PREV").GetComponent<Node>();
+		Assert.False(prev.Visible);
+		Run(Tap(15, -10), "wait 3");
+		Assert.Equal("p2 (Scene2D)", Current);
+		Assert.True(prev.Visible);
+		Run(Tap(15, -10), "wait 3");
+		Assert.Equal("p3 (Scene2D)", Current);
+		Assert.False(Start.Host.Find("NEXT").GetComponent<Node>().Visible);
+		Run(Tap(-15, -10), "wait 3");
+		Assert.Equal("p2 (Scene2D)", Current);
+	}
+
+	[Fact]
+	public void MainMenuOpensFirstAndTheHudReturnsToIt()
+	{
+		Open(Write(HudBook(true)));
+		Assert.Equal("menu (MainMenu)", Current);
+		Assert.False(Player.project.hudScene.sceneCamera.renderCamera.enabled);
+		Run(Tap(0, 0), "wait 3");
+		Assert.Equal("p1 (Scene2D)", Current);
+		Assert.True(Player.project.hudScene.sceneCamera.renderCamera.enabled);
+		Run(Tap(-15, 10), "wait 3");
+		Assert.Equal("menu (MainMenu)", Current);
+	}
+
+	[Fact]
+	public void ContentsMenuListsTheScenesAndOpensOne()
+	{
+		var book = HudBook(false);
+		ScenesOf(book).Add(T("id", 50, "name", "quiz", "type", "popup", "popup", "custom", "nodes", L(Camera(51)), "actions", L()));
+		Open(Write(book), T("uuid", "demo-1", "pages", new[] { 10, 30 }, "current-page-index", 0));
+		Run("click ShowContents");
+		Func<string, int, string> label = (id, child) => Start.Host.Find(id).transform.GetChild(child).GetComponent<UnityEngine.UI.Text>().text;
+		Assert.Equal("<color=#c0c000>quiz (Popup)</color>", label("50", 0));
+		Assert.Equal("disabled", label("20", 1));
+		Assert.False(Start.Host.Find("10").GetComponent<UnityEngine.UI.Button>().interactable);
+		Run("click 30", "wait 3");
+		Assert.Equal("p3 (Scene2D)", Current);
+		Assert.False(Start.Host.Find("PlayerTest").GetComponent<PlayerTest.PlayerTest>().contents.activeSelf);
+	}
+
+	[Fact]
+	public void TapOnTheImageFiresItsTapTweenWithTextAndAudio()
+	{
+		var book = TwoPageBook();
+		((Hashtable)((ArrayList)Scene(book, 10)["actions"])[0]).AddValues("text", "Meow!", "font", "Arial");
+		Open(Write(book));
+		Run(Tap(0, 0), "wait 0.1");
+		var dump = Start.Host.Dump();
+		Assert.Contains("text \"Meow!\"", dump);
+		Assert.Contains("playing meow", dump);
+		Assert.NotEqual(1f, Start.Host.Find("cat").transform.localScale.x);
+	}
+
+	[Fact]
+	public void ChangeSceneFollowsTheTapTween()
+	{
+		Open(Folder);
+		Run(Tap(0, 0), "wait 3");
+		Assert.Equal("p2 (Scene2D)", Current);
+		Assert.Equal(new[] { 10, 20 }, HashtableExtensions.Get<int[]>(Player.state, "read-pages"));
+	}
+
+	[Fact]
+	public void ReplayRestartsTheScene()
+	{
+		var book = TwoPageBook();
+		var p1 = Scene(book, 10);
+		((Hashtable)((ArrayList)p1["actions"])[1])["type"] = "ResetScene";
+		((ArrayList)p1["actions"]).Add(T("id", 15, "type", "Audio", "autostart", true, "audio", T("key", "meow")));
+		Open(Write(book));
+		string restarted = null;
+		Player.onDoneSceneChange += () => restarted = Current + " " + Start.Host.Dump().Contains("playing meow");
+		Run(Tap(0, 0), "wait 3");
+		Assert.Equal("p1 (Scene2D) True", restarted);
+	}
+
+	[Fact]
+	public void UnloadReturnsToTheStartUiAndTheNextLoadResumesAtTheSavedPage()
+	{
+		Open(Folder);
+		Run(Tap(0, 0), "wait 3", "click Unload", "wait 3");
+		Assert.False(Player.Loaded);
+		Assert.Null(GameObject.Find("Demo"));
+		Assert.NotNull(Start.Host.Find("Load"));
+		Run("click Load", "wait 4");
+		Assert.Equal("p2 (Scene2D)", Current);
+	}
+
+	// p2 is shown in the default locale, p2-ru in Russian.
+	static Hashtable LocalizedBook()
+	{
+		var book = TwoPageBook();
+		book["locales"] = L("default", "ru");
+		Scene(book, 20)["locales"] = L("default");
+		var ru = Page(60, "p2-ru");
+		ru["locales"] = L("ru");
+		ScenesOf(book).Add(ru);
+		return book;
+	}
+
+	[Fact]
+	public void LanguagePickedBeforeLoadingChoosesThePages()
+	{
+		Open(Write(LocalizedBook()), null, "click Language-ru");
+		Assert.Equal("ru", Player.locale);
+		Run(Tap(0, 0), "wait 3");
+		Assert.Equal("p2-ru (Scene2D)", Current);
+	}
+
+	[Fact]
+	public void ChangeLanguageReloadsTheBookInTheNewLocaleAtTheNextPage()
+	{
+		var book = LocalizedBook();
+		var p1 = Scene(book, 10);
+		((Hashtable)((ArrayList)p1["actions"])[0])["relations"] = L(T("action", 16, "in", "Start", "out", "Complete"));
+		((ArrayList)p1["actions"]).Add(T("id", 16, "type", "ChangeLanguage", "locale", "ru", "relations", L(T("action", 14, "in", "Start", "out", "Complete"))));
+		Open(Write(book));
+		Run(Tap(0, 0), "wait 6");
+		Assert.Equal("ru", Player.locale);
+		Assert.Equal("p2-ru (Scene2D)", Current);
+	}
+
+	[Fact]
+	public void CallMethodReachesAnActiveReceiverMessageAction()
+	{
+		var book = TwoPageBook();
+		((ArrayList)Scene(book, 10)["actions"]).Add(T("id", 17, "type", "ReceiverMessage", "autostart", true, "method", "next",
+			"relations", L(T("action", 14, "in", "Start", "out", "Complete"))));
+		Open(Write(book));
+		Assert.False(Player.CallMethod("other"));
+		Assert.True(Player.CallMethod("next"));
+		Run("wait 3");
+		Assert.Equal("p2 (Scene2D)", Current);
+	}
+}
