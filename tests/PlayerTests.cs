@@ -195,38 +195,44 @@ public class PlayerTests
 		Assert.Equal("p2 (Scene2D)", Current);
 	}
 
-	// p2 is shown in the default locale, p2-ru in Russian.
-	static Hashtable LocalizedBook()
+	// Page 2 shows the cat picture in the default locale and cat-ru in Russian.
+	string LocalizedBook(Action<Hashtable> change = null)
 	{
 		var book = TwoPageBook();
 		book["locales"] = L("default", "ru");
-		Scene(book, 20)["locales"] = L("default");
-		var ru = Page(60, "p2-ru");
-		ru["locales"] = L("ru");
-		ScenesOf(book).Add(ru);
-		return book;
+		((ArrayList)book["files"]).Add("cat-ru.png");
+		var cat = (Hashtable)Cat(23, 0, 0)["components"];
+		var look = (Hashtable)cat["mesh"];
+		cat["mesh"] = T("default", look, "ru", new Hashtable(look) { ["materials"] = L(T("key", "cat-ru")) });
+		((ArrayList)Scene(book, 20)["nodes"]).Add(T("id", 23, "name", "cat23", "components", cat));
+		change?.Invoke(book);
+		var folder = Write(book);
+		File.Copy(Path.Combine(folder, "cat.png"), Path.Combine(folder, "cat-ru.png"));
+		return folder;
 	}
 
 	[Fact]
-	public void LanguagePickedBeforeLoadingChoosesThePages()
+	public void LanguagePickedBeforeLoadingChoosesTheLocalizedPictures()
 	{
-		Open(Write(LocalizedBook()), null, "click Language-ru");
+		Open(LocalizedBook(), null, "click Language-ru");
 		Assert.Equal("ru", Player.locale);
 		Run(Tap(0, 0), "wait 3");
-		Assert.Equal("p2-ru (Scene2D)", Current);
+		Assert.Contains("cat23 [texture cat-ru]", Start.Host.Dump());
 	}
 
 	[Fact]
 	public void ChangeLanguageReloadsTheBookInTheNewLocaleAtTheNextPage()
 	{
-		var book = LocalizedBook();
-		var p1 = Scene(book, 10);
-		((Hashtable)((ArrayList)p1["actions"])[0])["relations"] = L(T("action", 16, "in", "Start", "out", "Complete"));
-		((ArrayList)p1["actions"]).Add(T("id", 16, "type", "ChangeLanguage", "locale", "ru", "relations", L(T("action", 14, "in", "Start", "out", "Complete"))));
-		Open(Write(book));
+		Open(LocalizedBook(book =>
+		{
+			var actions = (ArrayList)Scene(book, 10)["actions"];
+			((Hashtable)actions[0])["relations"] = L(T("action", 16, "in", "Start", "out", "Complete"));
+			actions.Add(T("id", 16, "type", "ChangeLanguage", "locale", "ru", "relations", L(T("action", 14, "in", "Start", "out", "Complete"))));
+		}));
 		Run(Tap(0, 0), "wait 6");
 		Assert.Equal("ru", Player.locale);
-		Assert.Equal("p2-ru (Scene2D)", Current);
+		Assert.Equal("p2 (Scene2D)", Current);
+		Assert.Contains("cat23 [texture cat-ru]", Start.Host.Dump());
 	}
 
 	[Fact]

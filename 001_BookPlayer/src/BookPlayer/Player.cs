@@ -756,6 +756,7 @@ namespace BookPlayer
                     this.locale = BookPlayer.Actions.ChangeLocaleAction.Locale;
                     BookPlayer.Actions.ChangeLocaleAction.Locale = null;
                     state["current-page-index"] = pageIndex;
+                    var reloadId = projectId; var reloadState = state;
 
                     var effect = (sceneSwitch.GetEffect <BookPlayer.SceneSwitchEffects.ScreenFadeEffect>());
                     effect.newScene = scene;
@@ -780,12 +781,12 @@ namespace BookPlayer
                             busy = false;
 
                             this.Unload(delegate () {
-                                this.Load(this.projectId, this.path, afterLoad, delegate(Player.Error error)
+                                this.Load(reloadId, this.path, afterLoad, delegate(Player.Error error)
                                 {
                                     // A failed reload still runs the post-fade, so the screen is
                                     // not left faded out.
                                     afterLoad();
-                                }, this.state);
+                                }, reloadState);
                             });
                         });
                     });

@@ -180,6 +180,7 @@ namespace UnityEngine
 		}
 	}
 
+	[RequireComponent(typeof(MeshRenderer))]
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";
