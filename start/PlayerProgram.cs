@@ -24,7 +24,7 @@ namespace Start
 			events.AddComponent<EventSystem>();
 			events.AddComponent<StandaloneInputModule>();
 			BuildHarness(player);
-			Host.Describers.Add(Describe);
+			if (!Host.Describers.Contains(Describe)) Host.Describers.Add(Describe);
 		}
 
 		// PlayerTest.LoadDefault reads <StreamingAssets>/out (and out-lowres): links to the given folder.
@@ -141,15 +141,74 @@ namespace Start
 			return r;
 		}
 
-		// What a Unity scene would hold for 3D books: a book kept as a prefab (under an inactive holder, so it does not run).
+		// What a Unity scene would hold for 3D books: a book kept as a prefab (under an inactive holder, so it does not run). The book lies on
+		// the table (the x-z plane) at five times the cover's units, the cover's z axis pointing down and the cover shut; its camera looks at it from above.
 		static FlipBook.Book BuildFlipBookPrefab()
 		{
 			var holder = new GameObject("Prefabs");
 			holder.SetActive(false);
-			var root = new GameObject("FlipBook");
-			root.transform.SetParent(holder.transform, false);
-			var book = root.AddComponent<FlipBook.Book>();
+			var root = Node("FlipBook", holder.transform);
+			var book = root.gameObject.AddComponent<FlipBook.Book>();
+			var control = root.gameObject.AddComponent<FlipBook.CameraControl>();
+			var body = Node("Book", root);
+			body.localScale = Vector3.one * 5;
+			var cover = Node("Cover", body).gameObject.AddComponent<FlipBook.Cover>();
+			cover.transform.localEulerAngles = new Vector3(90, 0, 0);
+			cover.progress = 1;
+			// The cover's own collider takes the drags that turn pages and the cover.
+			var drag = cover.gameObject.AddComponent<BoxCollider>();
+			drag.size = new Vector3(8, 5, 0.2f);
+			book.coverCollider = drag;
+			cover.coverGameObject = Node("CoverMesh", cover.transform).gameObject;
+			cover.pagesGo = Node("Pages", cover.transform).gameObject;
+			cover.flippingPageGo = Node("FlippingPage", cover.transform).gameObject;
+			cover.leftPageGo = Node("LeftPage", cover.transform).gameObject;
+			cover.rightPageGo = Node("RightPage", cover.transform).gameObject;
+			cover.coverShadow = BookQuad("CoverShadow", cover.transform, "FlipBook/Shadow").transform;
+			cover.shadow = BookQuad("Shadow", cover.transform, "FlipBook/Shadow").transform;
+			cover.coverMaterials = Materials("FlipBook/Cover", "cover-front", "cover-back", "cover-inside-left", "cover-inside-right", "cover-binding");
+			cover.pagesMaterials = Materials("FlipBook/Page", "page-side", "left-page", "right-page");
+			cover.flippingPageMaterials = Materials("FlipBook/Page", "flipping-left", "flipping-right");
+			book.defaultLeftPage = Materials("FlipBook/Page", "left-page")[0];
+			book.defaultRightPage = Materials("FlipBook/Page", "right-page")[0];
+			book.backgroundMaterial = BookQuad("Background", root, "FlipBook/Background").sharedMaterial;
+			book.tableMaterial = BookQuad("Table", root, "FlipBook/Table").sharedMaterial;
+			book.floorMaterial = BookQuad("Floor", root, "FlipBook/Floor").sharedMaterial;
+			book.defaultBackground = new Texture2D(2, 2) { name = "background" };
+			book.defaultTable = new Texture2D(2, 2) { name = "table" };
+			book.defaultFloor = new Texture2D(2, 2) { name = "floor" };
+			book.flipParticles = Node("FlipParticles", body).gameObject.AddComponent<ParticleSystem>();
+			book.pageFlipSound = AudioClip.Create("page-flip", 22050, 1, 44100, false);
+			book.cover = control.cover = cover;
+			book.cameraControl = control;
+			control.rotator = Node("Rotator", root);
+			control.cameraWrapper = Node("CameraWrapper", control.rotator);
+			control.rayCamera = Node("Camera", control.cameraWrapper).gameObject.AddComponent<Camera>();
+			control.rayCamera.fieldOfView = 30;
+			control.rayCamera.gameObject.AddComponent<BookPlayer.Misc.PhysicsRaycaster2D>();
+			control.cameraTransform = control.rayCamera.transform;
 			return book;
+		}
+
+		static Transform Node(string name, Transform parent)
+		{
+			var t = new GameObject(name).transform;
+			t.SetParent(parent, false);
+			return t;
+		}
+
+		static Material[] Materials(string shader, params string[] names)
+		{
+			return Array.ConvertAll(names, n => new Material(Shader.Find(shader)) { name = n });
+		}
+
+		static Renderer BookQuad(string name, Transform parent, string shader)
+		{
+			var t = Node(name, parent);
+			t.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-1, -1, 0), new Vector3(1, -1, 0), new Vector3(1, 1, 0), new Vector3(-1, 1, 0) }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
+			var r = t.gameObject.AddComponent<MeshRenderer>();
+			r.sharedMaterial = new Material(Shader.Find(shader)) { name = name };
+			return r;
 		}
 
 		// The harness: the start UI (load, book name, languages, options, build date), the book's UI (contents, unload) and the contents menu.
@@ -199,7 +258,7 @@ namespace Start
 			test.contentsButton = template.gameObject;
 		}
 
-		// dump: the player's page and popup, and a running screen flip.
+		// dump: the player's page and popup, a running screen flip, the 3D book's cover, turning page and page pictures.
 		static string Describe(Component c)
 		{
 			if (c is Player p && p.project != null)
@@ -209,8 +268,12 @@ namespace Start
 				return "page " + (p.GetCurrentPageIndex() + 1) + "/" + p.project.pages.Length + (scene != null ? " " + scene.name : "") + (popup != null ? ", popup " + popup.name : "") + (p.loading || p.busy ? ", switching" : "");
 			}
 			if (c is ScreenFlip f && f.flipCamera.enabled) return "flip " + f.progress.ToString("0.00");
+			if (c is FlipBook.Cover cover && cover.pagesMaterialsInstance != null)
+				return "cover " + cover.progress.ToString("0.##") + ", pages " + cover.pagesProgress.ToString("0.##") + ", left page " + TextureName(cover.pagesMaterialsInstance[1]) + ", right page " + TextureName(cover.pagesMaterialsInstance[2]);
 			return null;
 		}
+
+		static string TextureName(Material m) { return m != null && m.mainTexture != null ? m.mainTexture.name : "none"; }
 
 		static GameObject Ui(string name, Transform parent)
 		{

@@ -65,10 +65,10 @@ namespace UnityEngine
 	{
 		Mesh meshValue;
 		public Mesh sharedMesh { get { return meshValue; } set { meshValue = value; } }
-		// The first read makes the filter's own copy, as the engine does.
+		// The first read makes the filter's own copy (or a new mesh if it has none), as the engine does.
 		public Mesh mesh
 		{
-			get { if (meshValue != null && !ownsMesh) { meshValue = (Mesh)Instantiate(meshValue); meshValue.name = meshValue.name.Replace("(Clone)", " Instance"); ownsMesh = true; } return meshValue; }
+			get { if (meshValue == null) { meshValue = new Mesh(); ownsMesh = true; } if (!ownsMesh) { meshValue = (Mesh)Instantiate(meshValue); meshValue.name = meshValue.name.Replace("(Clone)", " Instance"); ownsMesh = true; } return meshValue; }
 			set { meshValue = value; ownsMesh = true; }
 		}
 		[NonSerialized] bool ownsMesh;
