@@ -236,6 +236,48 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void PopupActionOpensThePopupAndItsCompletionMarksTheButtonAndFiresClose()
+	{
+		var book = TwoPageBook();
+		var actions = (ArrayList)Scene(book, 10)["actions"];
+		((Hashtable)actions[0])["relations"] = L(T("action", 18, "in", "Start", "out", "Complete"));
+		actions.Add(T("id", 18, "type", "Popup", "scene", 50, "relations", L(T("action", 14, "in", "Start", "out", "Close"))));
+		ScenesOf(book).Add(T("id", 50, "name", "quiz", "type", "popup", "popup", "custom", "popup-button", "cat",
+			"nodes", L(Camera(51), Cat(52, 0, -10, "POPUP_COMPLETE")), "actions", L()));
+		Open(Write(book));
+		Run(Tap(0, 0), "wait 2");
+		Assert.Equal("quiz (Popup)", Player.GetCurrentPopup().name);
+		Assert.True(Start.Host.Find("Popup-50").GetComponent<UnityEngine.UI.Button>().interactable);
+		Run(Tap(0, -10), "wait 0.5");
+		Assert.Null(Player.GetCurrentPopup());
+		Assert.NotNull(Start.Host.Find("Passed"));
+		Run("wait 3");
+		Assert.Equal("p2 (Scene2D)", Current);
+	}
+
+	[Fact]
+	public void ScreenFlipTurnsThePageForwardAndBackward()
+	{
+		var book = HudBook(false);
+		foreach (Hashtable scene in ScenesOf(book)) scene["transition"] = "screen_flip";
+		Open(Write(book));
+		var flip = Start.Host.Find("ScreenFlip").GetComponent<BookPlayer.UI.ScreenFlip>();
+		Run(Tap(15, -10), "wait 0.7");
+		Assert.True(flip.flipCamera.enabled);
+		Assert.InRange(flip.progress, 0.1f, 0.9f);
+		Assert.Equal("ScreenFlip old page", flip.sheet.material.mainTexture.name);
+		Run("wait 2");
+		Assert.False(flip.flipCamera.enabled || flip.sheet.enabled);
+		Assert.Equal("p2 (Scene2D)", Current);
+		Run(Tap(-15, -10), "wait 0.7");
+		Assert.Equal("ScreenFlip new page", flip.sheet.material.mainTexture.name);
+		Assert.Same(flip.sheet.material.mainTexture, Player.GetCurrentScene().sceneCamera.renderCamera.targetTexture);
+		Run("wait 2");
+		Assert.Null(Player.GetCurrentScene().sceneCamera.renderCamera.targetTexture);
+		Assert.Equal("p1 (Scene2D)", Current);
+	}
+
+	[Fact]
 	public void CallMethodReachesAnActiveReceiverMessageAction()
 	{
 		var book = TwoPageBook();

@@ -56,7 +56,7 @@ namespace BookPlayer.UI
 			if (!buttons.TryGetValue(id, out button))
 			{
 				button = Instantiate(template, transform);
-				button.name = "Popup " + id;
+				button.name = "Popup-" + id;
 				button.interactable = false;
 				button.transform.Find("Passed").gameObject.SetActive(false);
 				button.onClick.AddListener(() => Open(id));
