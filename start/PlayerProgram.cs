@@ -258,7 +258,7 @@ namespace Start
 			test.contentsButton = template.gameObject;
 		}
 
-		// dump: the player's page and popup, a running screen flip, the 3D book's cover, turning page and page pictures.
+		// dump: the player's page and popup, a running screen flip, the 3D book's cover, turning page, page pictures and camera view.
 		static string Describe(Component c)
 		{
 			if (c is Player p && p.project != null)
@@ -270,6 +270,7 @@ namespace Start
 			if (c is ScreenFlip f && f.flipCamera.enabled) return "flip " + f.progress.ToString("0.00");
 			if (c is FlipBook.Cover cover && cover.pagesMaterialsInstance != null)
 				return "cover " + cover.progress.ToString("0.##") + ", pages " + cover.pagesProgress.ToString("0.##") + ", left page " + TextureName(cover.pagesMaterialsInstance[1]) + ", right page " + TextureName(cover.pagesMaterialsInstance[2]);
+			if (c is FlipBook.CameraControl control) return "view " + control.cameraView;
 			return null;
 		}
 

@@ -289,4 +289,81 @@ public class PlayerTests
 		Run("wait 3");
 		Assert.Equal("p2 (Scene2D)", Current);
 	}
+
+	// A 3D book: the HUD's Previous and Next, two read pages (the first with a Next button on its right page) and a 3D page.
+	string Book3D()
+	{
+		Func<int, string, Hashtable[], Hashtable> page = (id, type, nodes) => T("id", id, "name", "p" + id, "type", type,
+			"left_page", "p" + id + "-left", "right_page", "p" + id + "-right", "nodes", new ArrayList(nodes ?? new Hashtable[0]), "actions", L());
+		var book = HudBook(false);
+		book["type"] = "3d";
+		book["locales"] = L("default", "ru");
+		book["settings"] = T("cover-front", T("default", "cover", "ru", "cover-ru"));
+		ScenesOf(book).RemoveRange(1, ScenesOf(book).Count - 1);
+		ScenesOf(book).AddRange(L(page(10, "read_page", new[] { T("id", 12, "name", "page-button", "position", new float[] { 600, 300, 0 },
+			"scale", new float[] { 200, 200, 1 }, "components", T("button", T("ui_type", "NEXT"))) }), page(20, "read_page", null), page(30, "scene3d", null)));
+		var pictures = new[] { "cover", "cover-ru", "p10-left", "p10-right", "p20-left", "p20-right", "p30-left", "p30-right" };
+		((ArrayList)book["files"]).AddRange(pictures.Select(p => p + ".png").ToArray());
+		var folder = Write(book);
+		foreach (var picture in pictures) File.Copy(Path.Combine(folder, "cat.png"), Path.Combine(folder, picture + ".png"));
+		return folder;
+	}
+
+	static FlipBook.Cover Cover { get { return Player.flipBook.cover; } }
+	static string Pages { get { return Cover.pagesMaterialsInstance[1].mainTexture.name + " " + Cover.pagesMaterialsInstance[2].mainTexture.name; } }
+
+	[Fact]
+	public void ThreeDBookOpensAtItsFirstPageWithTheCoverOfItsLocale()
+	{
+		Open(Book3D(), null, "click Language-ru");
+		Assert.Equal(0, Cover.progress);
+		Assert.Equal("p10-left p10-right", Pages);
+		Assert.Equal("cover-ru", Cover.coverMaterialsInstance[0].mainTexture.name);
+	}
+
+	[Fact]
+	public void ThreeDBookNextAndPreviousTurnAPage()
+	{
+		Open(Book3D());
+		Run(Tap(15, -10), "wait 0.5");
+		Assert.InRange(Cover.pagesProgress, 0.02f, 0.98f);
+		Run("wait 2");
+		Assert.Equal(1, Cover.pagesProgress);
+		Assert.Equal("p20-left p20-right", Pages);
+		Run(Tap(-15, -10), "wait 3");
+		Assert.Equal("p10-left p10-right", Pages);
+	}
+
+	[Fact]
+	public void ThreeDBookDragAcrossTheRightPageTurnsItAndAShortDragFallsBack()
+	{
+		Open(Book3D());
+		Run("drag 850 443 800 443 0.3", "wait 2");
+		Assert.Equal("p10 (ReadPage)", Current);
+		Assert.Equal(0, Cover.pagesProgress);
+		Run("drag 850 443 300 443 0.5", "wait 2");
+		Assert.Equal("p20 (ReadPage)", Current);
+		Assert.Equal("p20-left p20-right", Pages);
+	}
+
+	[Fact]
+	public void ThreeDBookCameraLooksFromTheFrontAtA3DPageAndFromTheTopAtReadPages()
+	{
+		Open(Book3D());
+		Assert.Equal(FlipBook.CameraView.Top, Player.flipBook.cameraControl.cameraView);
+		Run(Tap(15, -10), "wait 3", Tap(15, -10), "wait 3");
+		Assert.Equal(FlipBook.CameraView.Front, Player.flipBook.cameraControl.cameraView);
+		Assert.NotEqual(71.7f, Player.flipBook.cameraControl.cameraWrapper.position.y, 1);
+		Run(Tap(-15, -10), "wait 3");
+		Assert.Equal(FlipBook.CameraView.Top, Player.flipBook.cameraControl.cameraView);
+		Assert.Equal(71.7f, Player.flipBook.cameraControl.cameraWrapper.position.y, 1);
+	}
+
+	[Fact]
+	public void ThreeDBookTapOnAPageButtonReachesItsButtonComponent()
+	{
+		Open(Book3D());
+		Run("tap 602 443", "wait 3");
+		Assert.Equal("p20 (ReadPage)", Current);
+	}
 }

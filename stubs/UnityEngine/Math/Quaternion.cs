@@ -15,12 +15,12 @@ namespace UnityEngine
 
 		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-		// The rotation whose z axis is forward and whose y axis is as near as it can be to up.
+		// The rotation whose z axis is forward and whose y axis is as near as it can be to up; with forward along up, the engine's turn of z onto forward.
 		public static Quaternion LookRotation(Vector3 forward, Vector3 up)
 		{
 			var f = forward.normalized;
 			var r = Vector3.Cross(up, f);
-			if (r.sqrMagnitude < 1e-12f) r = Vector3.Cross(Mathf.Abs(f.y) < 0.9f ? Vector3.up : Vector3.right, f);
+			if (r.sqrMagnitude < 1e-12f) return FromToRotation(Vector3.forward, f);
 			r = r.normalized;
 			var u = Vector3.Cross(f, r);
 			float m00 = r.x, m01 = u.x, m02 = f.x, m10 = r.y, m11 = u.y, m12 = f.y, m20 = r.z, m21 = u.z, m22 = f.z;
