@@ -109,6 +109,18 @@ namespace Start
 			var buy = Button("Buy", purchase.transform, "Buy", 437, 200);
 			buy.onClick.AddListener(purchase.OnBuyButtonTap);
 			purchase.gameObject.SetActive(false);
+			var maze = Ui("Maze", canvas.transform).AddComponent<BookPlayer.Popups.Maze.Maze>();
+			maze.player = player;
+			maze.image = Ui("Image", maze.transform).AddComponent<RawImage>();
+			maze.gameObject.SetActive(false);
+			var pipe = Ui("Pipe", canvas.transform).AddComponent<BookPlayer.Popups.Pipe.Pipe>();
+			pipe.player = player;
+			pipe.pipeCanvas = pipe.gameObject.AddComponent<Canvas>();
+			pipe.board = (RectTransform)Ui("Board", pipe.transform).transform;
+			pipe.gameObject.SetActive(false);
+			popupCanvas.purchase = purchase;
+			popupCanvas.maze = maze;
+			popupCanvas.pipe = pipe;
 			return popupCanvas;
 		}
 
