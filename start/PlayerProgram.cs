@@ -24,7 +24,6 @@ namespace Start
 			events.AddComponent<EventSystem>();
 			events.AddComponent<StandaloneInputModule>();
 			BuildHarness(player);
-			if (!Host.Describers.Contains(Describe)) Host.Describers.Add(Describe);
 		}
 
 		// PlayerTest.LoadDefault reads <StreamingAssets>/out (and out-lowres): links to the given folder.
@@ -59,6 +58,7 @@ namespace Start
 			player.popupCanvas = BuildPopupCanvas(player);
 			BuildScreenFlip();
 			player.flipBookPrefab = BuildFlipBookPrefab();
+			if (!Host.Describers.Contains(Describe)) Host.Describers.Add(Describe);
 			return player;
 		}
 
