@@ -20,7 +20,7 @@ public class PlayerTests
 	void Run(params string[] lines) { foreach (var line in lines) host.Execute(line); }
 
 	// A tap on the point x,y of the book's page.
-	static string Tap(float x, float y) { return "tap " + (512 + x * PX) + " " + (384 + y * PX); }
+	static string Tap(float x, float y) { return FormattableString.Invariant($"tap {512 + x * PX} {384 + y * PX}"); }
 
 	// Starts the program on the folder with the saved state given, runs the lines (e.g. a language), then presses Load.
 	void Open(string folder, Hashtable state = null, params string[] before)
@@ -50,9 +50,9 @@ public class PlayerTests
 
 	static Hashtable Camera(int id) { return T("id", id, "name", "camera", "position", new float[] { 0, 0, -10 }, "components", T("camera", T())); }
 
-	static Hashtable Page(int id, string name, params Hashtable[] actions)
+	static Hashtable Page(int id, string name)
 	{
-		return T("id", id, "name", name, "type", "scene2d", "nodes", L(Camera(id + 1), Cat(id + 2, 0, 0)), "actions", new ArrayList(actions));
+		return T("id", id, "name", name, "type", "scene2d", "nodes", L(Camera(id + 1), Cat(id + 2, 0, 0)), "actions", L());
 	}
 
 	// The test book with a HUD of Previous, Next and Main menu buttons, a main menu and a third page.
