@@ -118,9 +118,34 @@ namespace Start
 			pipe.pipeCanvas = pipe.gameObject.AddComponent<Canvas>();
 			pipe.board = (RectTransform)Ui("Board", pipe.transform).transform;
 			pipe.gameObject.SetActive(false);
+			// The jigsaw: the picture and the board over it, and the scrolling panel of pieces below, each on a canvas of its own.
+			var jigsaw = Ui("Jigsaw", canvas.transform).AddComponent<BookPlayer.Popups.Jigsaw.Jigsaw>();
+			jigsaw.player = player;
+			jigsaw.jigsawCanvas = jigsaw.gameObject.AddComponent<Canvas>();
+			jigsaw.shader = Shader.Find("BookPlayer/Jigsaw");
+			jigsaw.defaultImageShader = Shader.Find("UI/Default");
+			jigsaw.whiteImageShader = Shader.Find("BookPlayer/UIWhite");
+			jigsaw.image = Ui("Image", jigsaw.transform).AddComponent<RawImage>();
+			jigsaw.image.gameObject.AddComponent<Canvas>();
+			jigsaw.board = (RectTransform)Ui("Board", jigsaw.transform).transform;
+			jigsaw.board.gameObject.AddComponent<Canvas>();
+			jigsaw.panelScrollRect = Ui("Panel", jigsaw.transform).AddComponent<CustomScrollRect>();
+			jigsaw.panelScrollRect.gameObject.AddComponent<Canvas>();
+			jigsaw.panelContent = (RectTransform)Ui("Content", jigsaw.panelScrollRect.transform).transform;
+			jigsaw.panelScrollRect.content = jigsaw.panelContent;
+			jigsaw.panelHorizontalLayout = jigsaw.panelContent.gameObject.AddComponent<BookPlayer.Popups.Jigsaw.AnimatedHorizontalLayoutGroup>();
+			jigsaw.gameObject.SetActive(false);
+			var matchGame = Ui("MatchGame", canvas.transform).AddComponent<BookPlayer.Popups.MatchGame.MatchGame>();
+			matchGame.player = player;
+			matchGame.matchGameCanvas = matchGame.gameObject.AddComponent<Canvas>();
+			matchGame.image = Ui("Image", matchGame.transform).AddComponent<RawImage>();
+			matchGame.board = (RectTransform)Ui("Board", matchGame.transform).transform;
+			matchGame.gameObject.SetActive(false);
 			popupCanvas.purchase = purchase;
 			popupCanvas.maze = maze;
 			popupCanvas.pipe = pipe;
+			popupCanvas.jigsaw = jigsaw;
+			popupCanvas.matchGame = matchGame;
 			return popupCanvas;
 		}
 
