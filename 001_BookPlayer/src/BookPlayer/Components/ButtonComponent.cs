@@ -89,8 +89,8 @@ namespace BookPlayer.Components {
 
 			clipping = data.Get<bool>("clipping");
 			linkedPanelIds = data.Get<int[]>("linked_panels");
-			// fade_type 0 means fade in. Any other value means fade out.
-			fadeType = (PanelToggle.Type)(data.Get<int>("fade_type") == 0 ? PanelToggle.Type.In : PanelToggle.Type.Out);
+			// fade_type 0 means a plain fade. Any other value also moves the children from the centre.
+			fadeType = (PanelToggle.Type)(data.Get<int>("fade_type") == 0 ? PanelToggle.Type.Fade : PanelToggle.Type.MoveFromCenter);
 			movement = data.Get<Vector2>("movement");
 			anchored = data.Get<bool>("anchored");
 			targetScene = data.GetInt("target_scene", -1);
@@ -657,9 +657,9 @@ namespace BookPlayer.Components {
 						int si = Array.IndexOf(node.project.scenes, targetScene);
 
 						// A non-page target is advanced to the next scene that is a page. It stops
-						// at a CutContent scene or at the last scene.
+						// at a Contents scene or at the last scene.
 						while (si < node.project.scenes.Length - 1 && Array.IndexOf(node.project.pages, targetScene) < 0) {
-							if (targetScene.type == Scene.Type.CutContent) {
+							if (targetScene.type == Scene.Type.Contents) {
 								break;
 							}
 
