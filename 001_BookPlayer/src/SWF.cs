@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections;
 using System.Collections.Generic;
-using BookPlayer.Components.TimelineComponent;
+using static BookPlayer.Components.TimelineComponent;
 
 
 /// <summary>

@@ -588,7 +588,7 @@ namespace BookStore {
 
             
 
-            if (Misc.InternetAvailable()) {
+            if (EVMETOR.Misc.InternetAvailable()) {
                 LoadRemote(url + plistTimeName + pathSuffix, (www) => {
                     if (www.error == null) {
                         string cachedPlistTime = null;

@@ -4,7 +4,7 @@ namespace BookStore
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
-    using BookStore.EVMETOR;
+    using EVMETOR;
 
     /// <summary>
     /// A popup that fades a backdrop and slides its content up from below. Input is turned off

@@ -482,7 +482,7 @@ namespace BookStore
             if (bookData.IsClicked)
                 return;
 
-            bookGlow.SetGlowColor(Misc.HexToColor("1CC6FFFF"));
+            bookGlow.SetGlowColor(EVMETOR.Misc.HexToColor("1CC6FFFF"));
             bookGlow.StartAll();
         }
 

@@ -138,7 +138,7 @@ namespace BookStore
 
             buttonBuyAll.onClick.AddListener(() =>
             {
-                if (!Misc.InternetAvailable())
+                if (!EVMETOR.Misc.InternetAvailable())
                 {
                     WindowsController.ShowConnectionError(() =>
                     {
@@ -256,10 +256,10 @@ namespace BookStore
         {
             if (paused)
             {
-                hasConnection = Misc.InternetAvailable();
+                hasConnection = EVMETOR.Misc.InternetAvailable();
             }
 
-            if (!paused && !hasConnection && Misc.InternetAvailable())
+            if (!paused && !hasConnection && EVMETOR.Misc.InternetAvailable())
             {
                 RefreshBooks(true);
             }
@@ -508,7 +508,7 @@ namespace BookStore
         public void ShowBuyCoinsWindow()
         {
             // Special check if there is no internet connection
-            if (!Misc.InternetAvailable())
+            if (!EVMETOR.Misc.InternetAvailable())
             {
                 WindowsController.ShowConnectionError(
                     delegate
@@ -614,7 +614,7 @@ namespace BookStore
         {
             NDebug.Log("BuyAll");
             // Special check if there is no internet connection
-            if (!Misc.InternetAvailable())
+            if (!EVMETOR.Misc.InternetAvailable())
             {
                 WindowsController.ShowConnectionError(
                     delegate

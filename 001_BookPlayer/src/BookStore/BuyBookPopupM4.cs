@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using I2.Loc;
-using Bradevia.ExtendedForm.AudioLibrary;
 using Bradevia.ExtendedForm.Bind;
-using OBTANIA;
 using UnityEngine;
 using UnityEngine.UI;
 namespace BookStore
@@ -296,7 +294,7 @@ namespace BookStore
                                 Download(bookDataForBuy);
                                 var properties = new Hashtable();
                                 properties.Add("book_name", bookDataForBuy.title);
-                                UserPreferences.instance.SetEvent("book/buy_for_coins", bookDataForBuy.key, dictionary: properties);
+                                UserPreferences.instance.SetEvent("book/buy_for_coins", bookDataForBuy.key, eventParams: properties);
                             }
                             else
                             {

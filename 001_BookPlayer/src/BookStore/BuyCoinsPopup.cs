@@ -1,6 +1,5 @@
 using System;
 using Bradevia.ExtendedForm.Bind;
-using OBTANIA;
 using UnityEngine;
 
 namespace BookStore

@@ -58,7 +58,7 @@ namespace BookStore
 
 			// Opening while the bonus manager is updating would race its refresh, so it is treated
 			// like a lost connection.
-			if (!Misc.InternetAvailable() || BookStore.instance.data.bonusManager.inUpdate)
+			if (!EVMETOR.Misc.InternetAvailable() || BookStore.instance.data.bonusManager.inUpdate)
 			{
 				WindowsController.ShowConnectionError();
 				return;
@@ -107,7 +107,7 @@ namespace BookStore
 						}
 					});
 				}
-                else if(!Misc.InternetAvailable())
+                else if(!EVMETOR.Misc.InternetAvailable())
                 {
                     WindowsController.ShowConnectionError(()=>{}, ()=>{});
                     // Only this branch clears pressed, so the user can retry after a connection

@@ -2,10 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using BookStore.Structure;
-using BookStore.Popup;
-using BookStore.Panel;
-using BookStore.PaymentSystem.PurchaseServices;
-using BookStore.PaymentSystem.PaymentStrategies;
 
 namespace BookStore
 {

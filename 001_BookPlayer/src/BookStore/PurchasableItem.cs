@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
-using OBTANIA;
-using Bradevia.System;
 using UnityEngine.Purchasing;
 
 namespace BookStore
@@ -70,7 +68,7 @@ namespace BookStore
 
         public void BuyCoins()
         {
-            UserPreferences.instance.SetEvent("inap/click", dictionary: new System.Collections.Hashtable().AddValue("InapID", InapID));
+            UserPreferences.instance.SetEvent("inap/click", eventParams: new System.Collections.Hashtable().AddValue("InapID", InapID));
             if (!EVMETOR.Misc.InternetAvailable())
             {
                 EVMETOR.WindowsController.ShowConnectionError(() =>

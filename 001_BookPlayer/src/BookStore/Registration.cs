@@ -3,7 +3,7 @@ namespace BookStore
     using UnityEngine;
     using UnityEngine.UI;
     using System;
-    using BookStore.EVMETOR;
+    using EVMETOR;
 
     public class Registration : MonoBehaviour
     {

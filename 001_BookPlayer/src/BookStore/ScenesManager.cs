@@ -41,7 +41,7 @@ namespace BookStore
 
 		//Prefabs
 
-		public LoadingScreen loadingScreen;
+		public SWF loadingScreen;
 		public Player player;
 		public PlayerStoreBinding playerStoreBinding;
 		public Misc.LoadingScreen processingScreen;
@@ -52,6 +52,7 @@ namespace BookStore
 		public AssetsManager assetManager;
 
 		public bool developerMode = false;
+		public string developerUrl = "http://203.0.113.21:8000";
 		public string storeName;
 
 		//Public variables
@@ -75,7 +76,7 @@ namespace BookStore
             {
                 return developerMode
                     ?
-                    "http://203.0.113.21:8000"
+                    developerUrl
                     : "https://store.example";
             }
         }
@@ -265,7 +266,7 @@ namespace BookStore
 			
 		public void StartLoading(int i = -1, bool disableEventSystem = true)
 		{
-			loadingScreen.Play(disableEventSystem);
+			loadingScreen.Play(i, disableEventSystem);
 
 			loading = true;
 		}

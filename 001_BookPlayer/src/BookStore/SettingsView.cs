@@ -3,7 +3,7 @@ namespace BookStore
     using System;
     using UnityEngine;
     using UnityEngine.UI;
-    using BookStore.EVMETOR;
+    using EVMETOR;
 
     public class SettingsView : MonoBehaviour
     {

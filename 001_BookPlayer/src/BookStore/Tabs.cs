@@ -1,5 +1,4 @@
 using System;
-using Bradevia.ExtendedForm.AudioLibrary;
 using Bradevia.ExtendedForm.Bind;
 using UnityEngine;
 using UnityEngine.Events;

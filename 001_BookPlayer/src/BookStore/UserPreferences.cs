@@ -164,7 +164,7 @@ namespace BookStore
 
         public void RateBook(string bookId, float rate)
         {
-            if (Misc.InternetAvailable())
+            if (EVMETOR.Misc.InternetAvailable())
             {
                 AccountManager.instance.RateBook(bookId, (int)rate, null);
             }
@@ -601,7 +601,7 @@ namespace BookStore
         {
             get
             {
-                if (!Misc.InternetAvailable())
+                if (!EVMETOR.Misc.InternetAvailable())
                     return false;
 
                 // This compares only the day of the year, so the same date in a later year counts

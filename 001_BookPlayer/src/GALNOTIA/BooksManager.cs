@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Remoting.Lifetime;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;

@@ -14,7 +14,7 @@ namespace BookStore.AD
     {
 
         const string PLIST_URL = "/AdConfig_android.plist";
-        const string SERVER = "https://storage.zenrelio.com/adv/m4_ru";
+        public string SERVER = "https://storage.zenrelio.com/adv/m4_ru";
 
         public ADHelper adHelper;
         public ADLoader adLoader;

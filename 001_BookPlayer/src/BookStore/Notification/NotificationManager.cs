@@ -83,7 +83,7 @@ namespace BookStore.Notification
             }
 
             int lastStartTime = LastStartTime;
-            int timeNow = Misc.UnixTimeNow();
+            int timeNow = EVMETOR.Misc.UnixTimeNow();
             int deltatime = timeNow - lastStartTime;
             int lastVariant = NotificationVariant;
             // Saved before comparing, so the next launch measures from this one.
@@ -141,12 +141,12 @@ namespace BookStore.Notification
 		/// </summary>
 		static int GetCurrentDelta(int curentTime, int deltaNotification)
 		{
-            System.DateTime dt = Misc.ConvertFromUnixTimestamp(curentTime + deltaNotification);
+            System.DateTime dt = EVMETOR.Misc.ConvertFromUnixTimestamp(curentTime + deltaNotification);
 
 			if (dt.Hour < deltaHours)
 			{
 				System.DateTime dt9 = dt.AddHours(deltaHours - dt.Hour);
-				return Misc.UnixTime(dt9) - Misc.UnixTime(dt);
+				return EVMETOR.Misc.UnixTime(dt9) - EVMETOR.Misc.UnixTime(dt);
 			}
 			
 			return 0;
