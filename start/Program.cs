@@ -12,6 +12,7 @@ namespace Start
 		public static readonly Dictionary<string, Action<string[]>> Programs = new Dictionary<string, Action<string[]>>
 		{
 			{ "gamekit", GameKitProgram.Build },
+			{ "store", StoreProgram.Build },
 		};
 
 		public static int Main(string[] args)
