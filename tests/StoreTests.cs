@@ -1,0 +1,201 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using BookStore;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The store's jobs (issue 10) through "store --serve <copy of data/store>" as the start builds it,
+// against the server stand-in hosted in-process.
+public class StoreTests : IDisposable
+{
+	protected readonly string dir = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
+	protected string Served { get { return Path.Combine(dir, "server"); } }
+	protected string Store { get { return Path.Combine(Served, "store"); } }
+	protected readonly StringWriter output = new StringWriter();
+	protected Start.Host host;
+
+	public StoreTests()
+	{
+		Copy(Path.Combine(AppContext.BaseDirectory, "data", "store"), Served);
+	}
+
+	public void Dispose()
+	{
+		Start.StoreProgram.Server?.Dispose();
+		Start.StoreProgram.Server = null;
+		try { Directory.Delete(dir, true); } catch (IOException) { }
+	}
+
+	static void Copy(string from, string to)
+	{
+		foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(to, Path.GetRelativePath(from, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target, true);
+		}
+	}
+
+	// A launch of the app on the same device (data folder); the first accepts the privacy consent
+	// and dismisses the install bonus' window.
+	protected void Launch(string url = null, bool firstRun = true)
+	{
+		Tween.StopAll();
+		Start.Host.Prepare(new Start.Options { dataRoot = dir });
+		Start.StoreProgram.Build(url == null ? new[] { "--serve", Served } : new[] { "--url", url });
+		host = new Start.Host(output);
+		if (!firstRun)
+			return;
+		Run("wait 1", "click PrivacyPolicyOk");
+		WaitFor("Book-101");
+		Run("wait 2", "click CoinsAwardFirstOk", "wait 1");
+	}
+
+	protected void Run(params string[] lines)
+	{
+		foreach (var line in lines)
+			host.Execute(line);
+	}
+
+	protected void WaitFor(string name, float seconds = 20)
+	{
+		EngineLoop.RunUntil(() => Shown(name), seconds);
+		Assert.True(Shown(name), name + " is not shown");
+	}
+
+	protected static bool Shown(string name)
+	{
+		return EngineLoop.AllGameObjects().Any(g => g.name == name && g.activeInHierarchy);
+	}
+
+	protected static GameObject Find(string name)
+	{
+		return Start.Host.Find(name);
+	}
+
+	protected static string Text(string name)
+	{
+		return Find(name).GetComponent<Text>().text;
+	}
+
+	protected static bool Badge(string book, string badge)
+	{
+		return Find("Book-" + book).GetComponentsInChildren<Transform>(true).First(t => t.name == badge).gameObject.activeInHierarchy;
+	}
+
+	protected void Catalogue(Action<Hashtable> change, string stamp)
+	{
+		var data = (Hashtable)BOR.Decode(File.ReadAllBytes(Path.Combine(Store, "data.bor")));
+		change(data);
+		File.WriteAllBytes(Path.Combine(Store, "data.bor"), BOR.Encode(data));
+		if (stamp != null)
+			File.WriteAllText(Path.Combine(Store, "data.time"), stamp);
+	}
+
+	[Fact]
+	public void PrivacyConsentComesFirstAndOnlyOnce()
+	{
+		Launch(firstRun: false);
+		Run("wait 3");
+		Assert.True(Shown("PrivacyPolicy"));
+		Assert.False(Shown("Book-101"));
+		Run("click PrivacyPolicyOk");
+		WaitFor("Book-101");
+		Launch(firstRun: false);
+		Run("wait 1");
+		Assert.False(Shown("PrivacyPolicy"));
+		WaitFor("Book-101");
+	}
+
+	[Fact]
+	public void WithNoServerTheNoInternetAlertRetries()
+	{
+		Launch();
+		int port = Start.StoreProgram.Server.Port;
+		Start.StoreProgram.Server.Dispose();
+		Directory.Delete(Path.Combine(dir, "data"), true);
+		Launch("http://127.0.0.1:" + port, firstRun: false);
+		WaitFor("AlertInfo");
+		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_text"), Text("AlertInfoText"));
+		Assert.False(Shown("Book-101"));
+		Start.StoreProgram.Server = new StoreServer.Server(Served, port);
+		Run("click AlertInfoOk");
+		WaitFor("Book-101");
+	}
+
+	[Fact]
+	public void ANewDataTimeReloadsTheCatalogue()
+	{
+		Launch();
+		Action<Hashtable> addBook = data =>
+		{
+			var books = (ArrayList)((Hashtable)((Hashtable)data["locales"])["ru"])["books"];
+			var book = (Hashtable)((Hashtable)books[0]).Clone();
+			book["key"] = "107";
+			books.Add(book);
+		};
+		Catalogue(addBook, null);
+		Launch(firstRun: false);
+		WaitFor("Book-101");
+		Assert.False(Shown("Book-107"));
+		Catalogue(data => { }, "2");
+		Launch(firstRun: false);
+		WaitFor("Book-107");
+	}
+
+	[Fact]
+	public void TheShelfShowsCoversAndBadges()
+	{
+		var prefs = Prefs.Load("user-prefs");
+		Launch();
+		Run("wait 2");
+		Assert.NotNull(Find("Book-102").GetComponentInChildren<RawImage>().texture);
+		Assert.True(Badge("102", "Lock") && Badge("103", "Lock") && Badge("106", "Lock"));
+		Assert.False(Badge("101", "Lock") || Badge("104", "Lock") || Badge("105", "Lock"));
+		Assert.True(Badge("101", "Present") && Badge("101", "DownloadBadge"));
+		Assert.False(Badge("102", "New"));
+		Launch(firstRun: false);
+		Launch(firstRun: false);
+		WaitFor("Book-102");
+		Run("wait 2");
+		Assert.True(Badge("102", "New"));
+	}
+
+	[Fact]
+	public void SearchHidesBooksWhoseTitleDoesNotMatch()
+	{
+		Launch();
+		Run("type Search coin");
+		Assert.True(Shown("Book-102"));
+		Assert.False(Shown("Book-101") || Shown("Book-103"));
+		Run("type Search ");
+		Assert.True(Shown("Book-101"));
+	}
+
+	[Fact]
+	public void ABookCardShowsItsScreensAndTheButtonItsStateCallsFor()
+	{
+		Launch();
+		Run("click Book-102", "wait 2");
+		Assert.True(Shown("BuyButton") && !Shown("DownloadButton") && !Shown("ReadButton"));
+		Assert.Equal("50", Text("BookPrice"));
+		Assert.NotNull(Find("Screen-1").GetComponent<RawImage>().texture);
+		Run("click BookCardClose", "wait 1", "click Book-104", "wait 3");
+		Assert.True(Shown("DownloadButton") && !Shown("BuyButton"));
+	}
+
+	[Fact]
+	public void TheLoadingScreenPlaysAndStops()
+	{
+		Launch(firstRun: false);
+		Run("wait 1");
+		Assert.True(Shown("LoadingScreen") && Shown("1"));
+		Run("click PrivacyPolicyOk");
+		WaitFor("Book-101");
+		Run("wait 2");
+		Assert.False(Shown("LoadingScreen"));
+	}
+}
