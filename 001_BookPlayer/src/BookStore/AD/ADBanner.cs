@@ -61,7 +61,7 @@ namespace BookStore.AD {
 						groupBanner.gameObject.SetActive(true);
 						imgNormal.texture = normal;
 
-						(animateTween = Tween.Value(0.5f, 0f)
+						animateTween = Tween.Value(0.5f, 0f)
 						 .From(0).To(1)
 						 .OnUpdate(f => {
 							groupLoading.alpha = 1 - f;
@@ -70,7 +70,7 @@ namespace BookStore.AD {
 						 .OnComplete(() => {
 							groupLoading.gameObject.SetActive(false);
 						})
-						 .Start());
+						 .Start();
 					}
 				});
 			} 

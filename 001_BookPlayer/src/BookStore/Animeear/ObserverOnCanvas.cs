@@ -13,7 +13,7 @@ namespace BookStore.Animeear
 		public Action<Status> onStatusChange;
 
 		Status status = Status.Unknown;
-		readonly Vector3[] corners = new Vector3[4];
+		readonly Vector3[] item = new Vector3[4], view = new Vector3[4];
 
 		void OnEnable()
 		{
@@ -24,19 +24,15 @@ namespace BookStore.Animeear
 		{
 			if (canvas == null)
 				return;
-			Rect item = WorldRect((RectTransform)transform), view = WorldRect((RectTransform)canvas.transform);
-			var now = item.Overlaps(view) ? Status.Inside : Status.Outside;
+			((RectTransform)transform).GetWorldCorners(item);
+			((RectTransform)canvas.transform).GetWorldCorners(view);
+			bool inside = item[0].x < view[2].x && view[0].x < item[2].x && item[0].y < view[2].y && view[0].y < item[2].y;
+			var now = inside ? Status.Inside : Status.Outside;
 			if (now == status)
 				return;
 			status = now;
 			if (onStatusChange != null)
 				onStatusChange(status);
-		}
-
-		Rect WorldRect(RectTransform rect)
-		{
-			rect.GetWorldCorners(corners);
-			return Rect.MinMaxRect(corners[0].x, corners[0].y, corners[2].x, corners[2].y);
 		}
 	}
 }
