@@ -48,7 +48,7 @@ namespace Start
 				url = Server.Url;
 			}
 			SceneManager.Register("EVMETOR_Store", BuildStoreScene);
-			SceneManager.Register("EVMETOR_Player", PlayerProgram.BuildPlayerScene);
+			SceneManager.Register("EVMETOR_Player", () => PlayerProgram.BuildPlayerScene());
 			BuildBootstrap(url ?? "http://127.0.0.1:9", store);
 		}
 
@@ -429,8 +429,8 @@ namespace Start
 			var content = alert.content.transform;
 			privacy.user_permission_title = Label(content, "PrivacyTitle");
 			privacy.user_permission_text = Label(content, "PrivacyText");
-			privacy.user_permission_terms_link = NewButton(content, "TermsLink", privacy.OpenTermOfUse).GetComponentInChildren<Text>();
-			privacy.user_permission_privacy_link = NewButton(content, "PrivacyLink", privacy.OpenPrivacyOfPolicy).GetComponentInChildren<Text>();
+			privacy.user_permission_terms_link = NewButton(content, "TermsLink", privacy.OpenTermOfUse).GetComponentInChildren<Text>(true);
+			privacy.user_permission_privacy_link = NewButton(content, "PrivacyLink", privacy.OpenPrivacyOfPolicy).GetComponentInChildren<Text>(true);
 			privacy.privacypolicy_permission_button = alert.lblOk;
 			privacy.termOfUseView = Go("TermsView", content);
 			privacy.privacyPolicyView = Go("PrivacyView", content);
@@ -444,8 +444,8 @@ namespace Start
 			var content = alert.content.transform;
 			alert.lblWindowTitle = Label(content, name + "Title");
 			alert.lblTitle = Label(content, name + "Text");
-			alert.lblOk = NewButton(content, name + "Ok", alert.BtnOkClick).GetComponentInChildren<Text>();
-			alert.lblCancel = NewButton(content, name + "Cancel", alert.BtnCancelClick).GetComponentInChildren<Text>();
+			alert.lblOk = NewButton(content, name + "Ok", alert.BtnOkClick).GetComponentInChildren<Text>(true);
+			alert.lblCancel = NewButton(content, name + "Cancel", alert.BtnCancelClick).GetComponentInChildren<Text>(true);
 			return alert;
 		}
 
