@@ -50,8 +50,8 @@ public class StoreTests : IDisposable
 		if (!firstRun)
 			return;
 		Run("wait 1", "click PrivacyPolicyOk");
-		WaitFor("Book-101");
-		Run("wait 2", "click CoinsAwardFirstOk", "wait 1");
+		WaitFor("CoinsAwardFirst");
+		Run("wait 1", "click CoinsAwardFirstOk", "wait 1");
 	}
 
 	protected void Run(params string[] lines)
@@ -113,16 +113,16 @@ public class StoreTests : IDisposable
 	[Fact]
 	public void WithNoServerTheNoInternetAlertRetries()
 	{
-		Launch();
-		int port = Start.StoreProgram.Server.Port;
-		Start.StoreProgram.Server.Dispose();
-		Directory.Delete(Path.Combine(dir, "data"), true);
+		var probe = new StoreServer.Server(Served);
+		int port = probe.Port;
+		probe.Dispose();
 		Launch("http://127.0.0.1:" + port, firstRun: false);
+		Run("wait 1", "click PrivacyPolicyOk");
 		WaitFor("AlertInfo");
 		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_text"), Text("AlertInfoText"));
 		Assert.False(Shown("Book-101"));
 		Start.StoreProgram.Server = new StoreServer.Server(Served, port);
-		Run("click AlertInfoOk");
+		Run("wait 1", "click AlertInfoOk");
 		WaitFor("Book-101");
 	}
 
@@ -138,30 +138,25 @@ public class StoreTests : IDisposable
 			books.Add(book);
 		};
 		Catalogue(addBook, null);
+		UserPreferences.instance.Session = 3;
 		Launch(firstRun: false);
 		WaitFor("Book-101");
 		Assert.False(Shown("Book-107"));
 		Catalogue(data => { }, "2");
 		Launch(firstRun: false);
 		WaitFor("Book-107");
+		Assert.True(Badge("107", "New") && !Badge("101", "New"));
 	}
 
 	[Fact]
 	public void TheShelfShowsCoversAndBadges()
 	{
-		var prefs = Prefs.Load("user-prefs");
 		Launch();
 		Run("wait 2");
 		Assert.NotNull(Find("Book-102").GetComponentInChildren<RawImage>().texture);
 		Assert.True(Badge("102", "Lock") && Badge("103", "Lock") && Badge("106", "Lock"));
 		Assert.False(Badge("101", "Lock") || Badge("104", "Lock") || Badge("105", "Lock"));
 		Assert.True(Badge("101", "Present") && Badge("101", "DownloadBadge"));
-		Assert.False(Badge("102", "New"));
-		Launch(firstRun: false);
-		Launch(firstRun: false);
-		WaitFor("Book-102");
-		Run("wait 2");
-		Assert.True(Badge("102", "New"));
 	}
 
 	[Fact]
