@@ -307,6 +307,7 @@ namespace Start
 					b.type = type;
 					return b;
 				}).ToArray();
+				v.gameObject.SetActive(pair.Key == BookStore.Registration.Status.Registration);
 				return v;
 			}).ToArray();
 			go.SetActive(true);

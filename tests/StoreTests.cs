@@ -44,6 +44,9 @@ public class StoreTests : IDisposable
 	protected void Launch(string url = null, bool firstRun = true)
 	{
 		Tween.StopAll();
+		// A launch is a new process: statics start over (the default Prefs store is read again).
+		BasePopupM4.windowIsActive = BookStore.EVMETOR.WindowBase.windowIsActive = false;
+		typeof(Prefs).GetField("defaultData", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 		Start.Host.Prepare(new Start.Options { dataRoot = dir });
 		Start.StoreProgram.Build(url == null ? new[] { "--serve", Served } : new[] { "--url", url });
 		host = new Start.Host(output);
@@ -62,7 +65,12 @@ public class StoreTests : IDisposable
 
 	protected void WaitFor(string name, float seconds = 20)
 	{
-		EngineLoop.RunUntil(() => Shown(name), seconds);
+		// Unpacking and loading run on threads in real time: the frames leave them time to.
+		for (float t = 0; t < seconds && !Shown(name); t += 0.1f)
+		{
+			EngineLoop.Run(0.1f);
+			System.Threading.Thread.Sleep(5);
+		}
 		Assert.True(Shown(name), name + " is not shown");
 	}
 
@@ -192,5 +200,103 @@ public class StoreTests : IDisposable
 		WaitFor("Book-101");
 		Run("wait 2");
 		Assert.False(Shown("LoadingScreen"));
+	}
+
+	// --- issues 11-14 ---
+
+	void PassGate(string gate, bool right = true)
+	{
+		WaitFor(gate);
+		var q = Text(gate + "Question").Split(' ');
+		int answer = int.Parse(q[0]) * int.Parse(q[2]) + (right ? 0 : 1);
+		Run("wait 1", "type " + gate + "Answer " + answer, "click " + gate + "Ok", "wait 1");
+	}
+
+	void Server(Action<System.Text.Json.Nodes.JsonObject> change)
+	{
+		string file = Path.Combine(Store, "server.json");
+		var rules = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		change(rules);
+		File.WriteAllText(file, rules.ToJsonString());
+	}
+
+	[Fact]
+	public void AFreeBookDownloadsOpensInTheReaderAndComesBack()
+	{
+		Launch();
+		Run("click Book-101", "wait 3", "click DownloadButton");
+		WaitFor("cat", 30);
+		Assert.True(File.Exists(Path.Combine(dir, "persistent", "files", "101-ru", "out.data")));
+		Assert.False(Shown("Book-101"));
+		ScenesManager.instance.playerStoreBinding.SwitchBackToStore();
+		WaitFor("Book-101");
+		Assert.False(Badge("101", "DownloadBadge"));
+	}
+
+	[Fact]
+	public void TheParentGateLetsOnlyTheRightAnswerThrough()
+	{
+		Launch();
+		Run("click SettingsButton");
+		PassGate("StoreParentGate", right: false);
+		Assert.False(Shown("Settings"));
+		Run("click SettingsButton");
+		PassGate("StoreParentGate");
+		Assert.True(Shown("Settings"));
+	}
+
+	[Fact]
+	public void ABookIsBoughtWithEnoughCoinsAndRefusedWithTooFew()
+	{
+		Launch();
+		Launch(firstRun: false);
+		WaitFor("Book-102");
+		Run("wait 2", "click Book-106", "wait 2", "click BuyButton", "wait 1");
+		Assert.True(Shown("CoinShop"));
+		Run("click CoinShopClose", "wait 1", "click Book-102", "wait 2", "click BuyButton");
+		WaitFor("cat", 30);
+		Assert.True(ScenesManager.instance.data.CurrentLanguageData.booksCache["102"].IsPurchased);
+		Assert.Equal(50, UserPreferences.instance.Coins);
+	}
+
+	[Fact]
+	public void ATempFreeBookOpensUntilItsExpiryAndThenBuyAllShows()
+	{
+		Launch();
+		Assert.False(Badge("105", "Lock") || Shown("BuyAllButton"));
+		ScenesManager.instance.ReadsBookCount = 1;
+		Server(rules => rules["temp_free"]["105"] = 1000);
+		Launch(firstRun: false);
+		WaitFor("Book-105");
+		Run("wait 2");
+		Assert.True(Badge("105", "Lock") && Shown("BuyAllButton"));
+	}
+
+	[Fact]
+	public void TheDailyGiftGivesCoinsOnceADay()
+	{
+		Launch();
+		Run("click Gift(Clone)", "wait 4");
+		Assert.Equal("120", Text("Coins"));
+		Launch(firstRun: false);
+		WaitFor("Book-101");
+		Run("wait 2");
+		Assert.False(Shown("Gift(Clone)"));
+	}
+
+	[Fact]
+	public void SignUpKeepsTheEmailAndPasswordBoundsThenSignsIn()
+	{
+		Launch();
+		Run("click SettingsButton");
+		PassGate("StoreParentGate");
+		Run("wait 1", "type RegistrationEmail " + new string('a', 30) + "@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_new_email_should_be_at_most"), Text("RegistrationErrorText"));
+		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword 12345", "wait 1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_new_password_should_be_at_least"), Text("RegistrationErrorText"));
+		Run("type RegistrationPassword secret1", "wait 1", "click RegistrationRegistration", "wait 3");
+		WaitFor("RegisteredView");
+		Assert.Equal("kid@x.org", Text("RegisteredEmail"));
+		Assert.True(UserPreferences.instance.isSignedIn);
 	}
 }

@@ -359,6 +359,7 @@ namespace BookStore
                 playerStoreBinding.onOpenUrl -= OnOpenUrl;
                 playerStoreBinding.onPurchaseBook -= OnPurchaseBook;
                 playerStoreBinding.onSwitchBackToStore -= SwitchBackToStore;
+                playerStoreBinding.onOpenScene -= OnOpenScene;
             }
 
             // Must run while currentBook is still set, since the state is saved under that book's
@@ -455,6 +456,7 @@ namespace BookStore
 			playerStoreBinding.onOpenUrl += OnOpenUrl;
 			playerStoreBinding.onPurchaseBook += OnPurchaseBook;
 			playerStoreBinding.onSwitchBackToStore += SwitchBackToStore;
+			playerStoreBinding.onOpenScene += OnOpenScene;
 
 			player.locale = UserPreferences.instance.Language;
 
@@ -491,7 +493,7 @@ namespace BookStore
 
 		        StopLoading();
                 SwitchBackToStore();
-		    });
+		    }, UserPreferences.instance.prefs.Get<Hashtable>("book-state-" + currentBook.key));
 		}
 
 	    void Save()
