@@ -100,6 +100,12 @@ namespace Start
 			c => c is GKButton b ? (b.pressed ? "pressed" : "released") + " scale " + N(b.transform.localScale.x) : null,
 			c => c is GKSwipeBox s ? "at " + N(s.transform.localPosition.x) + "," + N(s.transform.localPosition.y) : null,
 			c => c is GKMusic m ? "volume " + N(m.audio.volume) + (m.mute ? " muted" : "") : null,
+			c => c is UnityEngine.UI.Text ut && ut.enabled && !string.IsNullOrEmpty(ut.text) ? "text \"" + ut.text + "\"" : null,
+			c => c is UnityEngine.UI.RawImage ri && ri.enabled && ri.texture != null ? "texture " + ri.texture.name : null,
+			c => c is UnityEngine.UI.Image im && im.enabled && im.sprite != null && im.sprite.texture != null ? "texture " + im.sprite.texture.name : null,
+			c => c is UnityEngine.UI.Toggle tg ? (tg.isOn ? "on" : "off") : null,
+			c => c is UnityEngine.UI.Slider sl ? "value " + N(sl.value) : null,
+			c => c is CanvasGroup cg && cg.alpha != 1 ? "alpha " + N(cg.alpha) : null,
 		};
 		static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
 	}
