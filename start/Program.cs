@@ -13,6 +13,7 @@ namespace Start
 		{
 			{ "gamekit", GameKitProgram.Build },
 			{ "player", PlayerProgram.Build },
+			{ "store", StoreProgram.Build },
 		};
 
 		public static int Main(string[] args)

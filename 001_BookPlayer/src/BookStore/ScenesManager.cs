@@ -41,7 +41,7 @@ namespace BookStore
 
 		//Prefabs
 
-		public LoadingScreen loadingScreen;
+		public SWF loadingScreen;
 		public Player player;
 		public PlayerStoreBinding playerStoreBinding;
 		public Misc.LoadingScreen processingScreen;
@@ -52,6 +52,7 @@ namespace BookStore
 		public AssetsManager assetManager;
 
 		public bool developerMode = false;
+		public string developerUrl = "http://203.0.113.21:8000";
 		public string storeName;
 
 		//Public variables
@@ -75,7 +76,7 @@ namespace BookStore
             {
                 return developerMode
                     ?
-                    "http://203.0.113.21:8000"
+                    developerUrl
                     : "https://store.example";
             }
         }
@@ -265,7 +266,7 @@ namespace BookStore
 			
 		public void StartLoading(int i = -1, bool disableEventSystem = true)
 		{
-			loadingScreen.Play(disableEventSystem);
+			loadingScreen.Play(i, disableEventSystem);
 
 			loading = true;
 		}
@@ -358,6 +359,7 @@ namespace BookStore
                 playerStoreBinding.onOpenUrl -= OnOpenUrl;
                 playerStoreBinding.onPurchaseBook -= OnPurchaseBook;
                 playerStoreBinding.onSwitchBackToStore -= SwitchBackToStore;
+                playerStoreBinding.onOpenScene -= OnOpenScene;
             }
 
             // Must run while currentBook is still set, since the state is saved under that book's
@@ -454,6 +456,7 @@ namespace BookStore
 			playerStoreBinding.onOpenUrl += OnOpenUrl;
 			playerStoreBinding.onPurchaseBook += OnPurchaseBook;
 			playerStoreBinding.onSwitchBackToStore += SwitchBackToStore;
+			playerStoreBinding.onOpenScene += OnOpenScene;
 
 			player.locale = UserPreferences.instance.Language;
 
@@ -490,7 +493,7 @@ namespace BookStore
 
 		        StopLoading();
                 SwitchBackToStore();
-		    });
+		    }, UserPreferences.instance.prefs.Get<Hashtable>("book-state-" + currentBook.key));
 		}
 
 	    void Save()

@@ -1,0 +1,302 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using BookStore;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The store's jobs (issue 10) through "store --serve <copy of data/store>" as the start builds it,
+// against the server stand-in hosted in-process.
+public class StoreTests : IDisposable
+{
+	protected readonly string dir = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
+	protected string Served { get { return Path.Combine(dir, "server"); } }
+	protected string Store { get { return Path.Combine(Served, "store"); } }
+	protected readonly StringWriter output = new StringWriter();
+	protected Start.Host host;
+
+	public StoreTests()
+	{
+		Copy(Path.Combine(AppContext.BaseDirectory, "data", "store"), Served);
+	}
+
+	public void Dispose()
+	{
+		Start.StoreProgram.Server?.Dispose();
+		Start.StoreProgram.Server = null;
+		try { Directory.Delete(dir, true); } catch (IOException) { }
+	}
+
+	static void Copy(string from, string to)
+	{
+		foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(to, Path.GetRelativePath(from, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target, true);
+		}
+	}
+
+	// A launch of the app on the same device (data folder); the first accepts the privacy consent
+	// and dismisses the install bonus' window.
+	protected void Launch(string url = null, bool firstRun = true)
+	{
+		Tween.StopAll();
+		// A launch is a new process: statics start over (the default Prefs store is read again).
+		BasePopupM4.windowIsActive = BookStore.EVMETOR.WindowBase.windowIsActive = false;
+		typeof(Prefs).GetField("defaultData", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+		Start.Host.Prepare(new Start.Options { dataRoot = dir });
+		Start.StoreProgram.Build(url == null ? new[] { "--serve", Served } : new[] { "--url", url });
+		host = new Start.Host(output);
+		if (!firstRun)
+			return;
+		Run("wait 1", "click PrivacyPolicyOk");
+		WaitFor("CoinsAwardFirst");
+		Run("wait 1", "click CoinsAwardFirstOk", "wait 1");
+	}
+
+	protected void Run(params string[] lines)
+	{
+		foreach (var line in lines)
+			host.Execute(line);
+	}
+
+	protected void WaitFor(string name, float seconds = 20)
+	{
+		// Unpacking and loading run on threads in real time: the frames leave them time to.
+		for (float t = 0; t < seconds && !Shown(name); t += 0.1f)
+		{
+			EngineLoop.Run(0.1f);
+			System.Threading.Thread.Sleep(5);
+		}
+		Assert.True(Shown(name), name + " is not shown");
+	}
+
+	protected static bool Shown(string name)
+	{
+		return EngineLoop.AllGameObjects().Any(g => g.name == name && g.activeInHierarchy);
+	}
+
+	protected static GameObject Find(string name)
+	{
+		return Start.Host.Find(name);
+	}
+
+	protected static string Text(string name)
+	{
+		return Find(name).GetComponent<Text>().text;
+	}
+
+	protected static bool Badge(string book, string badge)
+	{
+		return Find("Book-" + book).GetComponentsInChildren<Transform>(true).First(t => t.name == badge).gameObject.activeInHierarchy;
+	}
+
+	protected void Catalogue(Action<Hashtable> change, string stamp)
+	{
+		var data = (Hashtable)BOR.Decode(File.ReadAllBytes(Path.Combine(Store, "data.bor")));
+		change(data);
+		File.WriteAllBytes(Path.Combine(Store, "data.bor"), BOR.Encode(data));
+		if (stamp != null)
+			File.WriteAllText(Path.Combine(Store, "data.time"), stamp);
+	}
+
+	[Fact]
+	public void PrivacyConsentComesFirstAndOnlyOnce()
+	{
+		Launch(firstRun: false);
+		Run("wait 3");
+		Assert.True(Shown("PrivacyPolicy"));
+		Assert.False(Shown("Book-101"));
+		Run("click PrivacyPolicyOk");
+		WaitFor("Book-101");
+		Launch(firstRun: false);
+		Run("wait 1");
+		Assert.False(Shown("PrivacyPolicy"));
+		WaitFor("Book-101");
+	}
+
+	[Fact]
+	public void WithNoServerTheNoInternetAlertRetries()
+	{
+		var probe = new StoreServer.Server(Served);
+		int port = probe.Port;
+		probe.Dispose();
+		Launch("http://127.0.0.1:" + port, firstRun: false);
+		Run("wait 1", "click PrivacyPolicyOk");
+		WaitFor("AlertInfo");
+		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_text"), Text("AlertInfoText"));
+		Assert.False(Shown("Book-101"));
+		Start.StoreProgram.Server = new StoreServer.Server(Served, port);
+		Run("wait 1", "click AlertInfoOk");
+		WaitFor("Book-101");
+	}
+
+	[Fact]
+	public void ANewDataTimeReloadsTheCatalogue()
+	{
+		Launch();
+		Action<Hashtable> addBook = data =>
+		{
+			var books = (ArrayList)((Hashtable)((Hashtable)data["locales"])["ru"])["books"];
+			var book = (Hashtable)((Hashtable)books[0]).Clone();
+			book["key"] = "107";
+			books.Add(book);
+		};
+		Catalogue(addBook, null);
+		UserPreferences.instance.Session = 3;
+		Launch(firstRun: false);
+		WaitFor("Book-101");
+		Assert.False(Shown("Book-107"));
+		Catalogue(data => { }, "2");
+		Launch(firstRun: false);
+		WaitFor("Book-107");
+		Assert.True(Badge("107", "New") && !Badge("101", "New"));
+	}
+
+	[Fact]
+	public void TheShelfShowsCoversAndBadges()
+	{
+		Launch();
+		Run("wait 2");
+		Assert.NotNull(Find("Book-102").GetComponentInChildren<RawImage>().texture);
+		Assert.True(Badge("102", "Lock") && Badge("103", "Lock") && Badge("106", "Lock"));
+		Assert.False(Badge("101", "Lock") || Badge("104", "Lock") || Badge("105", "Lock"));
+		Assert.True(Badge("101", "Present") && Badge("101", "DownloadBadge"));
+	}
+
+	[Fact]
+	public void SearchHidesBooksWhoseTitleDoesNotMatch()
+	{
+		Launch();
+		Run("type Search coin");
+		Assert.True(Shown("Book-102"));
+		Assert.False(Shown("Book-101") || Shown("Book-103"));
+		Run("type Search ");
+		Assert.True(Shown("Book-101"));
+	}
+
+	[Fact]
+	public void ABookCardShowsItsScreensAndTheButtonItsStateCallsFor()
+	{
+		Launch();
+		Run("click Book-102", "wait 2");
+		Assert.True(Shown("BuyButton") && !Shown("DownloadButton") && !Shown("ReadButton"));
+		Assert.Equal("50", Text("BookPrice"));
+		Assert.NotNull(Find("Screen-1").GetComponent<RawImage>().texture);
+		Run("click BookCardClose", "wait 1", "click Book-104", "wait 3");
+		Assert.True(Shown("DownloadButton") && !Shown("BuyButton"));
+	}
+
+	[Fact]
+	public void TheLoadingScreenPlaysAndStops()
+	{
+		Launch(firstRun: false);
+		Run("wait 1");
+		Assert.True(Shown("LoadingScreen") && Shown("1"));
+		Run("click PrivacyPolicyOk");
+		WaitFor("Book-101");
+		Run("wait 2");
+		Assert.False(Shown("LoadingScreen"));
+	}
+
+	// --- issues 11-14 ---
+
+	void PassGate(string gate, bool right = true)
+	{
+		WaitFor(gate);
+		var q = Text(gate + "Question").Split(' ');
+		int answer = int.Parse(q[0]) * int.Parse(q[2]) + (right ? 0 : 1);
+		Run("wait 1", "type " + gate + "Answer " + answer, "click " + gate + "Ok", "wait 1");
+	}
+
+	void Server(Action<System.Text.Json.Nodes.JsonObject> change)
+	{
+		string file = Path.Combine(Store, "server.json");
+		var rules = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		change(rules);
+		File.WriteAllText(file, rules.ToJsonString());
+	}
+
+	[Fact]
+	public void AFreeBookDownloadsOpensInTheReaderAndComesBack()
+	{
+		Launch();
+		Run("click Book-101", "wait 3", "click DownloadButton");
+		WaitFor("cat", 30);
+		Assert.True(File.Exists(Path.Combine(dir, "persistent", "files", "101-ru", "out.data")));
+		Assert.False(Shown("Book-101"));
+		ScenesManager.instance.playerStoreBinding.SwitchBackToStore();
+		WaitFor("Book-101");
+		Assert.False(Badge("101", "DownloadBadge"));
+	}
+
+	[Fact]
+	public void TheParentGateLetsOnlyTheRightAnswerThrough()
+	{
+		Launch();
+		Run("click SettingsButton");
+		PassGate("StoreParentGate", right: false);
+		Assert.False(Shown("Settings"));
+		Run("click SettingsButton");
+		PassGate("StoreParentGate");
+		Assert.True(Shown("Settings"));
+	}
+
+	[Fact]
+	public void ABookIsBoughtWithEnoughCoinsAndRefusedWithTooFew()
+	{
+		Launch();
+		Launch(firstRun: false);
+		WaitFor("Book-102");
+		Run("wait 2", "click Book-106", "wait 2", "click BuyButton", "wait 1");
+		Assert.True(Shown("CoinShop"));
+		Run("click CoinShopClose", "wait 1", "click Book-102", "wait 2", "click BuyButton");
+		WaitFor("cat", 30);
+		Assert.True(ScenesManager.instance.data.CurrentLanguageData.booksCache["102"].IsPurchased);
+		Assert.Equal(50, UserPreferences.instance.Coins);
+	}
+
+	[Fact]
+	public void ATempFreeBookOpensUntilItsExpiryAndThenBuyAllShows()
+	{
+		Launch();
+		Assert.False(Badge("105", "Lock") || Shown("BuyAllButton"));
+		ScenesManager.instance.ReadsBookCount = 1;
+		Server(rules => rules["temp_free"]["105"] = 1000);
+		Launch(firstRun: false);
+		WaitFor("Book-105");
+		Run("wait 2");
+		Assert.True(Badge("105", "Lock") && Shown("BuyAllButton"));
+	}
+
+	[Fact]
+	public void TheDailyGiftGivesCoinsOnceADay()
+	{
+		Launch();
+		Run("click Gift(Clone)", "wait 4");
+		Assert.Equal("120", Text("Coins"));
+		Launch(firstRun: false);
+		WaitFor("Book-101");
+		Run("wait 2");
+		Assert.False(Shown("Gift(Clone)"));
+	}
+
+	[Fact]
+	public void SignUpKeepsTheEmailAndPasswordBoundsThenSignsIn()
+	{
+		Launch();
+		Run("click SettingsButton");
+		PassGate("StoreParentGate");
+		Run("wait 1", "type RegistrationEmail " + new string('a', 30) + "@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_new_email_should_be_at_most"), Text("RegistrationErrorText"));
+		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword 12345", "wait 1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_new_password_should_be_at_least"), Text("RegistrationErrorText"));
+		Run("type RegistrationPassword secret1", "wait 1", "click RegistrationRegistration", "wait 3");
+		WaitFor("RegisteredView");
+		Assert.Equal("kid@x.org", Text("RegisteredEmail"));
+		Assert.True(UserPreferences.instance.isSignedIn);
+	}
+}
