@@ -105,7 +105,7 @@ namespace BookPlayer.Actions
 			}
 		}
 		
-		public InstantiatedObject Instantiate (Vector3 position)
+		public virtual InstantiatedObject Instantiate (Vector3 position)
 		{
 			if (this.parentObject == null || this.targetNode == null || !this.isActive)
 			{

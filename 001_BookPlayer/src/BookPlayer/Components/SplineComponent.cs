@@ -33,9 +33,9 @@ namespace BookPlayer.Components
             int p = Mathf.FloorToInt(i) % points.Length;
             Vector3 prev = points[p];
             
-            // The last point has no segment after it, so it is returned untransformed.
+            // The last point has no segment after it, so it is returned without interpolation.
             if (p == points.Length - 1) {
-                return prev;
+                return transform.TransformPoint(prev);
             }
 
             Vector3 next = points[(p + 1) % points.Length];

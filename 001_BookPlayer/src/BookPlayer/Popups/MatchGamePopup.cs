@@ -137,8 +137,7 @@ namespace BookPlayer.Popups {
 		}
 		
 		private void OnEnable() {
-			// Sets the jigsaw image canvas, not a match game canvas, at order 30.
-			renderOrder30 = new RenderOrder(30, sortingOrder => { scene.player.popupCanvas.jigsaw.image.GetComponent<Canvas>().sortingOrder = sortingOrder; });
+			renderOrder30 = new RenderOrder(30, sortingOrder => { scene.player.popupCanvas.matchGame.image.GetComponent<Canvas>().sortingOrder = sortingOrder; });
 			scene.player.renderOrderManager.Register(renderOrder30);
 		}
 
