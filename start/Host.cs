@@ -93,6 +93,20 @@ namespace Start
 			c => c is Renderer r && r.enabled && r.sharedMaterial != null && r.sharedMaterial.mainTexture != null ? "texture " + r.sharedMaterial.mainTexture.name : null,
 			c => c is AudioSource a && a.Audible.Any() ? "playing " + string.Join(",", a.Audible.Select(clip => clip.name)) : null,
 			c => c is TextMesh t && !string.IsNullOrEmpty(t.text) ? "text \"" + t.text + "\"" : null,
+			c => c is GKBase g ? "opacity " + N(g.opacity) : null,
+			c => c is GKBase g && g.mesh != null && g.mesh.vertexCount > 0 ? "mesh at " + N(g.mesh.bounds.min.x * 100) + "," + N(g.mesh.bounds.min.y * 100) + " size " + N(g.mesh.bounds.size.x * 100) + "x" + N(g.mesh.bounds.size.y * 100) : null,
+			c => c is GKText t ? "text \"" + t.text + "\"" : null,
+			c => c is GKFrameAnimation f ? "frames " + string.Join(" ", f.GetComponentsInChildren<GKBase>().Where(b => b.opacity > 0).Select(b => b.name)) : null,
+			c => c is GKButton b ? (b.pressed ? "pressed" : "released") + " scale " + N(b.transform.localScale.x) : null,
+			c => c is GKSwipeBox s ? "at " + N(s.transform.localPosition.x) + "," + N(s.transform.localPosition.y) : null,
+			c => c is GKMusic m ? "volume " + N(m.audio.volume) + (m.mute ? " muted" : "") : null,
+			c => c is UnityEngine.UI.Text ut && ut.enabled && !string.IsNullOrEmpty(ut.text) ? "text \"" + ut.text + "\"" : null,
+			c => c is UnityEngine.UI.RawImage ri && ri.enabled && ri.texture != null ? "texture " + ri.texture.name : null,
+			c => c is UnityEngine.UI.Image im && im.enabled && im.sprite != null && im.sprite.texture != null ? "texture " + im.sprite.texture.name : null,
+			c => c is UnityEngine.UI.Toggle tg ? (tg.isOn ? "on" : "off") : null,
+			c => c is UnityEngine.UI.Slider sl ? "value " + N(sl.value) : null,
+			c => c is CanvasGroup cg && cg.alpha != 1 ? "alpha " + N(cg.alpha) : null,
 		};
+		static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
 	}
 }
