@@ -179,6 +179,7 @@ namespace UnityEngine
 		}
 	}
 
+	[RequireComponent(typeof(MeshRenderer))]
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";

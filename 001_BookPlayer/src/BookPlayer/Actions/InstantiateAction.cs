@@ -75,7 +75,7 @@ namespace BookPlayer.Actions
 				this.targetNode.Visible=false;
 
 				foreach (BaseAction a in this.scene.allSceneActions) {
-					if (!a.autoStart) continue;
+					if (!a.autoStart || a == this) continue;
 					if (a.targetNode == this.targetNode) {
 						a.autoStart = false;
 					} else if (a.targetNodes !=null && Array.IndexOf (a.targetNodes, this.targetNode) >= 0) {

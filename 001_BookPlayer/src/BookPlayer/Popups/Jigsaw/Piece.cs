@@ -62,13 +62,13 @@ namespace BookPlayer.Popups.Jigsaw
 			if (onPanel) OnPanel = false;
 			rectTransform.SetAsLastSibling();
 			rectTransform.sizeDelta = new Vector2(width, height);
-			grab = (Vector2) rectTransform.localPosition - BoardPoint(eventData);
+			grab = (Vector2) rectTransform.localPosition - BoardPoint(eventData.pressPosition, eventData);
 		}
 
 		public void OnDrag(PointerEventData eventData)
 		{
 			if (placed) return;
-			rectTransform.localPosition = BoardPoint(eventData) + grab;
+			rectTransform.localPosition = BoardPoint(eventData.position, eventData) + grab;
 		}
 
 		public void OnEndDrag(PointerEventData eventData)
@@ -88,10 +88,10 @@ namespace BookPlayer.Popups.Jigsaw
 			}
 		}
 
-		private Vector2 BoardPoint(PointerEventData eventData)
+		private Vector2 BoardPoint(Vector2 screenPoint, PointerEventData eventData)
 		{
 			Vector2 point;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(jigsaw.board, eventData.position, eventData.pressEventCamera, out point);
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(jigsaw.board, screenPoint, eventData.pressEventCamera, out point);
 			return point;
 		}
 
@@ -104,7 +104,7 @@ namespace BookPlayer.Popups.Jigsaw
 			for (var i = 0; i < vertices.Length; i++)
 			{
 				var vertex = UIVertex.simpleVert;
-				vertex.position = new Vector3((vertices[i].x - width / 2f) * scale + rect.center.x, (vertices[i].y - height / 2f) * scale + rect.center.y);
+				vertex.position = new Vector3((vertices[i].x - width / 2f) * scale + rect.x + rect.width / 2f, (vertices[i].y - height / 2f) * scale + rect.y + rect.height / 2f);
 				vertex.color = color;
 				vertex.uv0 = uv0 != null && i < uv0.Length ? uv0[i] : Vector2.zero;
 				vertex.uv1 = uv1 != null && i < uv1.Length ? uv1[i] : Vector2.zero;

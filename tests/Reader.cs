@@ -1,0 +1,131 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using BookPlayer;
+using UnityEngine;
+using static BookMaker;
+
+// A reader of one made book through the start's "player <bookFolder>": pages of nodes and actions, input at page points
+// (world units; the scene camera at z -10 shows 29.25 units of height on the 1024x768 screen).
+public class Reader
+{
+	public const float PX = 768 / 29.25f;
+	public readonly StringWriter Out = new StringWriter();
+	readonly Start.Host host;
+
+	// The book: a HUD, then the scenes given (the first page opens), saved beside cat.png and meow.wav, then loaded.
+	public Reader(params Hashtable[] scenes) : this(null, scenes) { }
+
+	// With more files of the book (name with extension, bytes).
+	public Reader(Dictionary<string, byte[]> files, params Hashtable[] scenes)
+	{
+		var root = Path.Combine(Path.GetTempPath(), "reader-tests", Guid.NewGuid().ToString("N"));
+		var folder = Path.Combine(root, "book");
+		var book = TwoPageBook();
+		// Pictures of their own for frames, cards and tiles: copies of the cat.
+		Directory.CreateDirectory(folder);
+		foreach (var picture in Pictures)
+		{
+			File.Copy(Path.Combine(Folder, "cat.png"), Path.Combine(folder, picture + ".png"));
+			((ArrayList)book["files"]).Add(picture + ".png");
+		}
+		foreach (var file in files ?? new Dictionary<string, byte[]>())
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file.Key)));
+			File.WriteAllBytes(Path.Combine(folder, file.Key), file.Value);
+			((ArrayList)book["files"]).Add(file.Key);
+		}
+		var all = L(((ArrayList)book["scenes"])[0]);
+		all.AddRange(scenes);
+		book["scenes"] = all;
+		Tween.StopAll();
+		Start.Host.Prepare(new Start.Options { dataRoot = root });
+		Start.PlayerProgram.Build(new[] { Write(book, folder) });
+		host = new Start.Host(Out);
+		Run("wait 0.1", "click Load", "wait 3");
+	}
+
+	public static readonly string[] Pictures = { "back", "red", "blue" };
+
+	public Reader Run(params string[] lines)
+	{
+		foreach (var line in lines) host.Execute(line);
+		return this;
+	}
+
+	public string Dump() { return Start.Host.Dump(); }
+
+	public static T Get<T>(int id) where T : class { return Player.instance.project.references[id] as T; }
+
+	public static string Tap(float x, float y) { return "tap " + (512 + x * PX) + " " + (384 + y * PX); }
+
+	// The screen point of a point of a UI object (local to it) under its canvas's camera; its centre by default.
+	public static Vector2 Screen(Transform ui, Vector2? local = null)
+	{
+		var rect = ((RectTransform)ui).rect;
+		var canvas = ui.GetComponentInParent<Canvas>();
+		return RectTransformUtility.WorldToScreenPoint(canvas.worldCamera, ui.TransformPoint(local ?? new Vector2(rect.x + rect.width / 2, rect.y + rect.height / 2)));
+	}
+
+	public static string TapUi(string name)
+	{
+		var p = Screen(Start.Host.Find(name).transform);
+		return "tap " + p.x + " " + p.y;
+	}
+
+	public static string DragUi(Vector2 from, Vector2 to, float seconds = 0.5f)
+	{
+		return "drag " + from.x + " " + from.y + " " + to.x + " " + to.y + " " + seconds;
+	}
+
+	public static string Drag(float x1, float y1, float x2, float y2, float seconds = 0.5f)
+	{
+		return "drag " + (512 + x1 * PX) + " " + (384 + y1 * PX) + " " + (512 + x2 * PX) + " " + (384 + y2 * PX) + " " + seconds;
+	}
+
+	// A page with its camera, its nodes and its actions.
+	public static Hashtable Page(int id, ArrayList nodes, params Hashtable[] actions)
+	{
+		var all = L(T("id", id + 1, "name", "camera", "position", new float[] { 0, 0, -10 }, "components", T("camera", T())));
+		all.AddRange(nodes);
+		return T("id", id, "name", "page" + id, "type", "scene2d", "nodes", all, "actions", new ArrayList(actions));
+	}
+
+	// A popup scene of a kind, with its camera, nodes and actions (keys and values of the kind after them).
+	public static Hashtable Popup(int id, string kind, ArrayList nodes, ArrayList actions, params object[] keysAndValues)
+	{
+		var scene = Page(id, nodes);
+		scene.AddValues(keysAndValues).AddValues("type", "popup", "popup", kind, "popup-button", "cat", "actions", actions);
+		return scene;
+	}
+
+	// A node showing the cat on a 2x2 quad at x,y, with more components (key, value, ...).
+	public static Hashtable Cat(int id, float x, float y, params object[] components)
+	{
+		return T("id", id, "name", "cat" + id, "position", new float[] { x, y, 0 },
+			"components", T(components).AddValues("mesh", Look("cat")));
+	}
+
+	// Mesh data of a 2x2 quad with one material a key.
+	public static Hashtable Look(params string[] keys)
+	{
+		var materials = new ArrayList();
+		foreach (var key in keys) materials.Add(T("key", key));
+		return T("materials", materials, "vertices", new float[] { -1, -1, 0, 1, -1, 0, 1, 1, 0, -1, 1, 0 },
+			"indices", L(new[] { 0, 1, 2, 0, 2, 3 }), "uv0", new float[] { 0, 0, 1, 0, 1, 1, 0, 1 });
+	}
+
+	// An action: id, type, then keys and values; relations as (action, in, out) triples under "relations".
+	public static Hashtable Act(int id, string type, params object[] keysAndValues)
+	{
+		return T(keysAndValues).AddValues("id", id, "type", type);
+	}
+
+	public static ArrayList Rel(params object[] triples)
+	{
+		var list = new ArrayList();
+		for (int i = 0; i + 2 < triples.Length; i += 3) list.Add(T("action", triples[i], "in", triples[i + 1], "out", triples[i + 2]));
+		return list;
+	}
+}
