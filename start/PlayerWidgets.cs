@@ -1,10 +1,9 @@
-// The start's jigsaw and match-game boards of the book player (as the Unity scene holds them under the popup canvas, each
-// part on its own sorted canvas), and what dump says of the player's components and popups.
+// The start's arrangement of the popup boards of the book player that the reader's scene holds (each part on a canvas of
+// its own, sorted by its popup and taking its own taps; the jigsaw's picture over its panel of pieces), and what dump says
+// of the player's components and popups.
 using System.Globalization;
 using BookPlayer;
 using BookPlayer.Components;
-using BookPlayer.Popups.Jigsaw;
-using BookPlayer.Popups.MatchGame;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,81 +11,48 @@ namespace Start
 {
 	public static class PlayerWidgets
 	{
-		public static void Build(PopupCanvas popupCanvas, Player player)
+		public static void Arrange(PopupCanvas popupCanvas)
 		{
-			var root = popupCanvas.canvas.transform;
-
-			// The jigsaw, scaled so that its 1694-wide panel of pieces fits under the picture.
-			var jigsaw = Widget<Jigsaw>("Jigsaw", root, out var jigsawCanvas);
+			// The jigsaw, scaled so that its 1694-wide panel of pieces fits under the 1024x768 picture.
+			var jigsaw = popupCanvas.jigsaw;
 			jigsaw.transform.localScale = new Vector3(0.57f, 0.57f, 1);
-			jigsaw.player = player;
-			jigsaw.jigsawCanvas = jigsawCanvas;
-			jigsaw.shader = Shader.Find("BookPlayer/Jigsaw");
-			jigsaw.defaultImageShader = Shader.Find("UI/Default");
-			jigsaw.whiteImageShader = Shader.Find("BookPlayer/JigsawWhite");
-			jigsaw.image = Sorted(Box("Image", jigsaw.transform, 1024, 768)).gameObject.AddComponent<RawImage>();
 			jigsaw.image.material = new Material(jigsaw.defaultImageShader);
 			jigsaw.image.raycastTarget = false;
-			jigsaw.board = Sorted(Box("Board", jigsaw.transform, 1024, 768));
-			var panel = Sorted(Box("Panel", jigsaw.transform, 1694, 220));
-			panel.anchoredPosition = new Vector2(0, -421);
-			jigsaw.panelScrollRect = panel.gameObject.AddComponent<CustomScrollRect>();
+			foreach (var part in new[] { (RectTransform)jigsaw.image.transform, jigsaw.board }) Place(part, 1024, 768, 0);
+			Place((RectTransform)jigsaw.panelScrollRect.transform, 1694, 220, -421);
 			jigsaw.panelScrollRect.vertical = false;
-			jigsaw.panelContent = Box("Content", panel, 0, 220);
 			jigsaw.panelContent.anchorMin = new Vector2(0, 0.5f);
 			jigsaw.panelContent.anchorMax = new Vector2(1, 0.5f);
 			jigsaw.panelContent.pivot = new Vector2(0, 0.5f);
-			jigsaw.panelScrollRect.content = jigsaw.panelContent;
-			jigsaw.panelHorizontalLayout = jigsaw.panelContent.gameObject.AddComponent<AnimatedHorizontalLayoutGroup>();
 			jigsaw.panelHorizontalLayout.spacing = 20;
 			jigsaw.panelHorizontalLayout.childAlignment = TextAnchor.MiddleLeft;
 			jigsaw.panelHorizontalLayout.childForceExpandWidth = jigsaw.panelHorizontalLayout.childForceExpandHeight = false;
-			popupCanvas.jigsaw = jigsaw;
 
-			// The match game's picture, with the cards on it, draws above the popup's own nodes.
-			var matchGame = Widget<MatchGame>("MatchGame", root, out var matchGameCanvas);
-			matchGame.player = player;
-			matchGame.matchGameCanvas = matchGameCanvas;
-			matchGame.image = Sorted(Box("Image", matchGame.transform, 1024, 768)).gameObject.AddComponent<RawImage>();
+			// The match game's cards lie on its picture, which draws above the popup's own nodes.
+			var matchGame = popupCanvas.matchGame;
 			matchGame.image.raycastTarget = false;
-			matchGame.board = Box("Board", matchGame.image.transform, 1024, 768);
-			popupCanvas.matchGame = matchGame;
+			matchGame.board.SetParent(matchGame.image.transform, false);
 
-			// The pipe's canvas is sorted by its popup and takes its own taps.
-			if (popupCanvas.pipe != null && popupCanvas.pipe.GetComponent<GraphicRaycaster>() == null) Sorted((RectTransform)popupCanvas.pipe.transform);
-
-			foreach (var widget in new Component[] { jigsaw, matchGame }) widget.gameObject.SetActive(false);
+			foreach (var part in new Component[] { jigsaw, jigsaw.image, jigsaw.board, jigsaw.panelScrollRect, popupCanvas.pipe, matchGame, matchGame.image }) Sorted(part.gameObject);
 		}
 
-		// A full-screen widget on its own sorted canvas.
-		static T Widget<T>(string name, Transform parent, out Canvas canvas) where T : Component
+		static void Place(RectTransform rect, float width, float height, float y)
 		{
-			var rect = Box(name, parent, 0, 0);
-			rect.anchorMin = Vector2.zero;
-			rect.anchorMax = Vector2.one;
-			canvas = Sorted(rect).GetComponent<Canvas>();
-			return rect.gameObject.AddComponent<T>();
-		}
-
-		static RectTransform Box(string name, Transform parent, float width, float height)
-		{
-			var rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
-			rect.SetParent(parent, false);
+			rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0.5f, 0.5f);
 			rect.sizeDelta = new Vector2(width, height);
-			return rect;
+			rect.anchoredPosition = new Vector2(0, y);
 		}
 
-		static RectTransform Sorted(RectTransform rect)
+		static void Sorted(GameObject part)
 		{
-			var canvas = rect.GetComponent<Canvas>() ?? rect.gameObject.AddComponent<Canvas>();
+			var canvas = part.GetComponent<Canvas>() ?? part.AddComponent<Canvas>();
 			canvas.overrideSorting = true;
-			rect.gameObject.AddComponent<GraphicRaycaster>();
-			return rect;
+			if (part.GetComponent<GraphicRaycaster>() == null) part.AddComponent<GraphicRaycaster>();
 		}
 
 		static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
 
-		// dump: frames, glow, mask clipping and the karaoke word being read; puzzle pieces and cards.
+		// dump: frames, glow, mask clipping and the karaoke word being read; puzzle pieces.
 		public static string Describe(Component c)
 		{
 			if (c is FrameAnimationComponent f) return "frame " + (f.CurrentFrame + 1) + "/" + f.TotalFrames;

@@ -15,10 +15,15 @@ public class Reader
 	readonly Start.Host host;
 
 	// The book: a HUD, then the scenes given (the first page opens), saved beside cat.png and meow.wav, then loaded.
-	public Reader(params Hashtable[] scenes) : this(null, scenes) { }
+	public Reader(params Hashtable[] scenes) : this(null, "2d", scenes) { }
 
 	// With more files of the book (name with extension, bytes).
-	public Reader(Dictionary<string, byte[]> files, params Hashtable[] scenes)
+	public Reader(Dictionary<string, byte[]> files, params Hashtable[] scenes) : this(files, "2d", scenes) { }
+
+	// A book of another type ("3d": the pages of a flip book).
+	public Reader(string type, params Hashtable[] scenes) : this(null, type, scenes) { }
+
+	Reader(Dictionary<string, byte[]> files, string type, Hashtable[] scenes)
 	{
 		var root = Path.Combine(Path.GetTempPath(), "reader-tests", Guid.NewGuid().ToString("N"));
 		var folder = Path.Combine(root, "book");
@@ -39,6 +44,7 @@ public class Reader
 		var all = L(((ArrayList)book["scenes"])[0]);
 		all.AddRange(scenes);
 		book["scenes"] = all;
+		book["type"] = type;
 		Tween.StopAll();
 		Start.Host.Prepare(new Start.Options { dataRoot = root });
 		Start.PlayerProgram.Build(new[] { Write(book, folder) });
@@ -121,6 +127,15 @@ public class Reader
 	{
 		return T(keysAndValues).AddValues("id", id, "type", type);
 	}
+
+	// A counter that tells how often a relation reached it.
+	public static Hashtable Probe(int id) { return Act(id, "Counter"); }
+
+	public static int Count(int id) { return Get<BookPlayer.Actions.CounterAction>(id).Value; }
+
+	public static Vector3 At(int id) { return Get<Node>(id).transform.position; }
+
+	public static void Near(Vector3 expected, Vector3 actual) { Xunit.Assert.True((expected - actual).magnitude < 0.01f, expected + " != " + actual); }
 
 	public static ArrayList Rel(params object[] triples)
 	{
