@@ -342,12 +342,12 @@ public class ActionTests
 	[Fact]
 	public void RelationsStartStopAndEnterByTheirInPoints()
 	{
-		var r = Open(L(Cat(12, -8, 6)), Tapped(20, Rel(21, "Off", "Complete", 22, "On", "Complete", 23, "In", "Complete", 24, "Stop", "Complete")),
-			Act(21, "Timer", "autostart", true, "time", 5f, "relations", Rel(50, "Start", "Complete")), Act(22, "Tunnel", "relations", Rel(51, "Start", "Complete")),
-			Act(23, "Sender", "dispatcher", 25), Act(24, "Dispatcher", "autostart", true), Act(25, "Dispatcher", "autostart", true, "relations", Rel(52, "Start", "Out")),
-			Probe(50), Probe(51), Probe(52));
+		var r = Open(L(Cat(12, -8, 6)), Tapped(20, Rel(21, "Off", "Complete", 24, "Stop", "Complete", 22, "On", "Complete", 23, "In", "Complete")),
+			Act(21, "Timer", "autostart", true, "time", 5f, "relations", Rel(50, "Start", "Complete")), Act(24, "Timer", "autostart", true, "time", 5f, "relations", Rel(53, "Start", "Complete")),
+			Act(22, "Tunnel", "relations", Rel(51, "Start", "Complete")), Act(23, "Sender", "dispatcher", 25), Act(25, "Dispatcher", "autostart", true, "relations", Rel(52, "Start", "Out")),
+			Probe(50), Probe(51), Probe(52), Probe(53));
 		r.Run(Tap(-8, 6), "wait 5");
-		Assert.Equal(new[] { 0, 1, 1 }, new[] { Count(50), Count(51), Count(52) });
+		Assert.Equal(new[] { 0, 0, 1, 1 }, new[] { Count(50), Count(53), Count(51), Count(52) });
 	}
 
 	[Fact]

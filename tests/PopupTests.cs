@@ -38,6 +38,9 @@ public class PopupTests
 	public void MatchGameIsWonByMatchingTheWinningPair()
 	{
 		var r = MatchGame(false);
+		// The cards on the picture draw above the popup's own nodes.
+		var game = Player.instance.popupCanvas.matchGame;
+		Assert.True(game.image.GetComponent<Canvas>().sortingOrder > game.matchGameCanvas.sortingOrder);
 		for (int i = 0; i < 4 && Count(51) == 0; i++)
 			for (int j = i + 1; j < 4 && Count(51) == 0; j++) r.Run(TapUi("card " + i), "wait 0.1", TapUi("card " + j), "wait 1.2");
 		Assert.Equal(new[] { 1, 1 }, new[] { Count(51), Count(50) });
