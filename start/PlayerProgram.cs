@@ -59,6 +59,7 @@ namespace Start
 			BuildScreenFlip();
 			player.flipBookPrefab = BuildFlipBookPrefab();
 			if (!Host.Describers.Contains(Describe)) Host.Describers.Add(Describe);
+			if (!Host.Describers.Contains(PlayerWidgets.Describe)) Host.Describers.Add(PlayerWidgets.Describe);
 			return player;
 		}
 
@@ -146,6 +147,7 @@ namespace Start
 			popupCanvas.pipe = pipe;
 			popupCanvas.jigsaw = jigsaw;
 			popupCanvas.matchGame = matchGame;
+			PlayerWidgets.Arrange(popupCanvas);
 			return popupCanvas;
 		}
 
