@@ -133,6 +133,7 @@ public class ActionTests
 	public void CameraZoomsAndMoves()
 	{
 		var r = Open(L(), Act(20, "Camera", "autostart", true, "object", 11, "target_zoom", 2f, "target_vector", new float[] { 1, 1, -10 }, "time", 0.5f, "ease_type", "easeNone"));
+		r.Run("wait 0.5");
 		Assert.Equal(2, Get<Node>(11).cameraComponent.Zoom);
 		Near(new Vector3(1, 1, -10), At(11));
 	}

@@ -83,7 +83,7 @@ public class ComponentTests
 				Act(21, "Karaoke", "object", 13, "tag", "narration", "relations", Rel(50, "Start", "Complete")), Probe(50)));
 		var r = new Reader("3d", page);
 		var words = new List<string>();
-		for (int i = 0; i < 60 && Count(50) == 0; i++) words.Add(r.Run("wait 0.05").Dump().Split('\n').First(l => l.Contains("line2")).Trim());
+		for (int i = 0; i < 120 && Count(50) == 0; i++) words.Add(r.Run("wait 0.05").Dump().Split('\n').First(l => l.Contains("line2")).Trim());
 		Assert.Equal(new[] { "karaoke 2 word 1", "karaoke 2 word 2", "karaoke 2 word 3" }, words.Where(l => l.Contains("playing meow") && l.Contains("word")).Select(l => Regex.Match(l, "karaoke 2 word .").Value).Distinct());
 		Assert.Equal(1, Count(50));
 		Assert.Equal("line2 [karaoke 2]", r.Dump().Split('\n').First(l => l.Contains("line2")).Trim());

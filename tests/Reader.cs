@@ -49,7 +49,11 @@ public class Reader
 		Start.Host.Prepare(new Start.Options { dataRoot = root });
 		Start.PlayerProgram.Build(new[] { Write(book, folder) });
 		host = new Start.Host(Out);
-		Run("wait 0.1", "click Load", "wait 3");
+		Run("wait 0.1", "click Load");
+		// The book's files load as the files of a device do, in their own time: wait for the first page.
+		var player = Player.instance;
+		for (int i = 0; i < 100 && (!player.Loaded || player.loading || player.busy); i++) Run("wait 0.1");
+		Run("wait 1");
 	}
 
 	public static readonly string[] Pictures = { "back", "red", "blue" };
