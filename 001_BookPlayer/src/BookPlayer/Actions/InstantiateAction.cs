@@ -75,7 +75,7 @@ namespace BookPlayer.Actions
 				this.targetNode.Visible=false;
 
 				foreach (BaseAction a in this.scene.allSceneActions) {
-					if (!a.autoStart) continue;
+					if (!a.autoStart || a == this) continue;
 					if (a.targetNode == this.targetNode) {
 						a.autoStart = false;
 					} else if (a.targetNodes !=null && Array.IndexOf (a.targetNodes, this.targetNode) >= 0) {
@@ -105,7 +105,7 @@ namespace BookPlayer.Actions
 			}
 		}
 		
-		public InstantiatedObject Instantiate (Vector3 position)
+		public virtual InstantiatedObject Instantiate (Vector3 position)
 		{
 			if (this.parentObject == null || this.targetNode == null || !this.isActive)
 			{
