@@ -11,8 +11,7 @@ public class GameKitTests
 
 	public GameKitTests()
 	{
-		Tween.StopAll();
-		Start.Host.Prepare(new Start.Options { dataRoot = Path.Combine(Path.GetTempPath(), "gamekit-tests") });
+		Fresh.Launch(Path.Combine(Path.GetTempPath(), "gamekit-tests"));
 		Start.GameKitProgram.Build(new[] { Path.Combine(AppContext.BaseDirectory, "data", "gamekit.png") });
 	}
 

@@ -25,8 +25,7 @@ public class PlayerTests
 	// Starts the program on the folder with the saved state given, runs the lines (e.g. a language), then presses Load.
 	void Open(string folder, Hashtable state = null, params string[] before)
 	{
-		Tween.StopAll();
-		Start.Host.Prepare(new Start.Options { dataRoot = root });
+		Fresh.Launch(root);
 		Prefs.Set("book-state-out", state);
 		Start.PlayerProgram.Build(new[] { folder });
 		Run("wait 0.1");

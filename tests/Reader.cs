@@ -45,8 +45,7 @@ public class Reader
 		all.AddRange(scenes);
 		book["scenes"] = all;
 		book["type"] = type;
-		Tween.StopAll();
-		Start.Host.Prepare(new Start.Options { dataRoot = root });
+		Fresh.Launch(root);
 		Start.PlayerProgram.Build(new[] { Write(book, folder) });
 		host = new Start.Host(Out);
 		Run("wait 0.1", "click Load");

@@ -43,11 +43,7 @@ public class StoreTests : IDisposable
 	// and dismisses the install bonus' window.
 	protected void Launch(string url = null, bool firstRun = true)
 	{
-		Tween.StopAll();
-		// A launch is a new process: statics start over (the default Prefs store is read again).
-		BasePopupM4.windowIsActive = BookStore.EVMETOR.WindowBase.windowIsActive = false;
-		typeof(Prefs).GetField("defaultData", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-		Start.Host.Prepare(new Start.Options { dataRoot = dir });
+		Fresh.Launch(dir);
 		Start.StoreProgram.Build(url == null ? new[] { "--serve", Served } : new[] { "--url", url });
 		host = new Start.Host(output);
 		if (!firstRun)

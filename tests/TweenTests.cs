@@ -7,8 +7,7 @@ public class TweenTests
 {
 	public TweenTests()
 	{
-		Host.Prepare(new Options { dataRoot = Path.Combine(Path.GetTempPath(), "tween-tests") });
-		Tween.StopAll();
+		Fresh.Launch(Path.Combine(Path.GetTempPath(), "tween-tests"));
 	}
 
 	// The kit's tweens reaching their ends is tested through its example (GameKitTests).

@@ -32,6 +32,7 @@ namespace UnityEngine
 			gameObjects.Clear(); registry.Clear(); pendingStart.Clear(); pendingDestroy.Clear(); invokes.Clear();
 			Coroutines.Clear();
 			Time.ResetTime();
+			Input.Reset();
 			Random.InitState(0);
 			fixedAccumulator = 0;
 			OnReset?.Invoke();
