@@ -9,7 +9,7 @@ using Xunit;
 
 // The store's jobs (issue 10) through "store --serve <copy of data/store>" as the start builds it,
 // against the server stand-in hosted in-process.
-public class StoreTests : IDisposable
+public partial class StoreTests : IDisposable
 {
 	protected readonly string dir = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
 	protected string Served { get { return Path.Combine(dir, "server"); } }
@@ -294,5 +294,7 @@ public class StoreTests : IDisposable
 		WaitFor("RegisteredView");
 		Assert.Equal("kid@x.org", Text("RegisteredEmail"));
 		Assert.True(UserPreferences.instance.isSignedIn);
+		WaitFor("CoinsAward");
+		Assert.Equal("50", Text("CoinsAwardText"));
 	}
 }

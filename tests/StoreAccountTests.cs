@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using BookStore;
+using UnityEngine;
+using Xunit;
+
+// Issue 13: sign-in, forgot password, device registration, the login prompt, the bonuses and rating,
+// through the store start and the server stand-in, with StoreTests' launch helper.
+public partial class StoreTests
+{
+	string Accounts { get { return Path.Combine(Store, "accounts.json"); } }
+
+	// An account signed up earlier on another device.
+	void Account()
+	{
+		File.WriteAllText(Accounts, "{\"users\":{\"900\":{\"key\":\"k\",\"coins\":0,\"email\":\"kid@x.org\",\"password\":\"secret1\"}}}");
+	}
+
+	void OpenSettings()
+	{
+		Run("click SettingsButton");
+		PassGate("StoreParentGate");
+	}
+
+	// Book 101 read (downloaded the first time, opened at once after), then back to the store.
+	void ReadABook()
+	{
+		Run("click Book-101", "wait 3");
+		if (Shown("DownloadButton"))
+			Run("click DownloadButton");
+		WaitFor("cat", 30);
+		ScenesManager.instance.playerStoreBinding.SwitchBackToStore();
+		WaitFor("Book-101");
+	}
+
+	string Opened(params string[] lines)
+	{
+		string url = null;
+		Action<string> seen = u => url = u;
+		Application.urlOpened += seen;
+		Run(lines);
+		Application.urlOpened -= seen;
+		return url;
+	}
+
+	static string Term(string term)
+	{
+		return I2.Loc.LocalizationManager.GetTermTranslation(term);
+	}
+
+	[Fact]
+	public void SignInShowsAWrongPasswordsTextThenTheRegisteredView()
+	{
+		Account();
+		Launch();
+		OpenSettings();
+		Run("click RegistrationShowLogin", "wait 1", "type LoginEmail kid@x.org", "type LoginPassword secret2", "click LoginLogin", "wait 1");
+		Assert.Equal(Term("error_wrong_password"), Text("LoginErrorText"));
+		Run("type LoginPassword secret1", "click LoginLogin", "wait 2");
+		Assert.Equal("kid@x.org", Text("RegisteredEmail"));
+		Assert.Equal("900", Text("RegisteredID"));
+	}
+
+	[Fact]
+	public void ForgotPasswordFirstRegistersADeviceWithNoUserThenSendsTheReset()
+	{
+		Account();
+		Launch();
+		UserPreferences.instance.UserID = string.Empty;
+		OpenSettings();
+		Run("click RegistrationShowLogin", "wait 1", "click LoginShowLoginForgotPassword", "wait 1", "type ForgotPasswordEmail kid@x.org", "click ForgotPasswordForgotPassword");
+		WaitFor("AlertMessage");
+		Assert.Equal("1003", UserPreferences.instance.UserID);
+		Assert.Contains("password_reset_at", File.ReadAllText(Accounts));
+		Run("wait 1", "click AlertMessageOk", "wait 1");
+		Assert.True(Shown("LoginView"));
+	}
+
+	[Fact]
+	public void TheLoginPromptFollowsAReadOnceADayThenTheRateDialogWritesToUs()
+	{
+		Launch();
+		ReadABook();
+		WaitFor("AlertLogin");
+		Run("wait 1", "click AlertLoginOk");
+		PassGate("StoreParentGate");
+		Assert.True(Shown("RegistrationView"));
+		Run("click SettingsBack", "wait 1");
+		ReadABook();
+		WaitFor("RateLikeView");
+		Assert.False(Shown("AlertLogin"));
+		Run("wait 1", "click RateDislike", "wait 1");
+		Assert.StartsWith("mailto:info@alsanix.com?subject=", Opened("click RateContactUs"));
+	}
+
+	[Fact]
+	public void TheReadersRateAsksTheGateAndTheRateDialogGivesTheRateBonus()
+	{
+		Launch();
+		UserPreferences.instance.AlertLoginShowCount = 3;
+		Run("click Book-101", "wait 3", "click DownloadButton");
+		WaitFor("cat", 30);
+		bool answered = false;
+		ScenesManager.instance.playerStoreBinding.Rate(() => answered = true);
+		PassGate("ParentGate", right: false);
+		Assert.True(answered && !ScenesManager.instance.playerStoreBinding.IsRated);
+		ScenesManager.instance.playerStoreBinding.SwitchBackToStore();
+		WaitFor("RateLikeView");
+		Run("wait 1", "click RateLike", "wait 1", "click RateApp", "wait 1");
+		EngineLoop.SendToAll("OnApplicationPause", false);
+		WaitFor("CoinsAward");
+		Assert.Equal("30", Text("CoinsAwardText"));
+		Assert.True(Preferences.instance.RateUs);
+	}
+}
