@@ -47,6 +47,10 @@ namespace Start
 				Server = new StoreServer.Server(serve);
 				url = Server.Url;
 			}
+			// The default avatar (UserPreferences.Avatar) ships in the app's StreamingAssets: blank art.
+			string avatar = Path.Combine(Application.streamingAssetsPath, "avatars", "avatars_3.png");
+			Directory.CreateDirectory(Path.GetDirectoryName(avatar));
+			File.WriteAllBytes(avatar, new Texture2D(2, 2).EncodeToPNG());
 			SceneManager.Register("EVMETOR_Store", BuildStoreScene);
 			SceneManager.Register("EVMETOR_Player", () => PlayerProgram.BuildPlayerScene());
 			BuildBootstrap(url ?? "http://127.0.0.1:9", store);
@@ -164,7 +168,8 @@ namespace Start
 			{
 				button = NewToggle(tabs.transform, name, tabs.group),
 				content = name == "ShelfTab" ? (RectTransform)scroll.transform : RectOf(Go("LikedBooks", canvas)),
-			}).ToArray();
+			}).Append(new Tabs.Tab { button = side.toogleSettings, content = RectOf(books.settingsView.gameObject) }).ToArray();
+			side.toogleSettings.group = tabs.group; // the side menu's settings tab, turned on past the parental gate
 
 			var windows = Go("WindowsController", popups).AddComponent<WindowsController>();
 			windows.settingsSaveChanges = Alert(popups, "SettingsSaveChanges");
@@ -437,6 +442,11 @@ namespace Start
 			privacy.privacyPolicyView = Go("PrivacyView", content);
 			privacy.termOfUseView.SetActive(false);
 			privacy.privacyPolicyView.SetActive(false);
+			// The offline views hold their text in each language and the title a font for each.
+			alert.gameObject.AddComponent<LocalizeGameObject>().objects = new[] { privacy.termOfUseView, privacy.privacyPolicyView }.SelectMany(view => new[] { "ru", "en" }
+				.Select(code => new LocalizeGameObject.LangObject { go = Label(view.transform, view.name + "-" + code).gameObject, code = code })).ToArray();
+			alert.gameObject.AddComponent<LocalizeLabelFont>().langTexts = new[] { "ru", "en" }
+				.Select(code => new LocalizeLabelFont.LangText { text = privacy.user_permission_title, font = new Font("Font-" + code), code = code }).ToArray();
 		}
 
 		static WindowAlert Alert(Transform parent, string name)

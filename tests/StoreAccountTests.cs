@@ -33,12 +33,13 @@ public partial class StoreTests
 		WaitFor("Book-101");
 	}
 
-	string Opened(params string[] lines)
+	// The URL the app opens while doing what.
+	static string Opened(Action what)
 	{
 		string url = null;
 		Action<string> seen = u => url = u;
 		Application.urlOpened += seen;
-		Run(lines);
+		what();
 		Application.urlOpened -= seen;
 		return url;
 	}
@@ -90,7 +91,7 @@ public partial class StoreTests
 		WaitFor("RateLikeView");
 		Assert.False(Shown("AlertLogin"));
 		Run("wait 1", "click RateDislike", "wait 1");
-		Assert.StartsWith("mailto:info@alsanix.com?subject=", Opened("click RateContactUs"));
+		Assert.StartsWith("mailto:info@alsanix.com?subject=", Opened(() => Run("click RateContactUs")));
 	}
 
 	[Fact]
