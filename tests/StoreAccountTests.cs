@@ -63,6 +63,21 @@ public partial class StoreTests
 	}
 
 	[Fact]
+	public void SignUpRefusesAnInvalidEmailALongPasswordAndATakenEmail()
+	{
+		Account();
+		Launch();
+		OpenSettings();
+		Run("type RegistrationEmail kid.x.org", "type RegistrationPassword secret1", "wait 1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(Term("error_notvalid_email"), Text("RegistrationErrorText"));
+		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword " + new string('p', 33), "wait 1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(Term("error_new_password_should_be_at_most"), Text("RegistrationErrorText"));
+		Run("type RegistrationPassword secret1", "wait 1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(Term("error_email_exists"), Text("RegistrationErrorText"));
+		Assert.False(UserPreferences.instance.isSignedIn);
+	}
+
+	[Fact]
 	public void ForgotPasswordFirstRegistersADeviceWithNoUserThenSendsTheReset()
 	{
 		Account();
