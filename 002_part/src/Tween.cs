@@ -1696,3 +1696,13 @@ public static class TweenExtensions
         return Tween.Move(transform, time, delay);
     }
 }
+
+public delegate void TweenCallback();
+public delegate float TweenEaseFunction(float value);
+
+/// <summary>
+/// Per-step callbacks receive the current interpolated value.
+/// </summary>
+public delegate void TweenFloatValue(float value);
+public delegate void TweenVector3Value(Vector3 value);
+public delegate void TweenColorValue(Color value);
