@@ -821,9 +821,9 @@ namespace BookStore {
                 return false;
             }
 
-            // Counts as downloaded when the current version's folder exists, or when the book
-            // ships inside StreamingAssets.
-            return bookData.DownloadedVersion == bookData.version && Directory.Exists(GetBookPath(bookData)) || HasBookStreamingAssetsData(bookData);
+            // Counts as downloaded when its folder exists, of any version (IsBookNeedToUpdate
+            // tells an old one), or when the book ships inside StreamingAssets.
+            return Directory.Exists(GetBookPath(bookData)) || HasBookStreamingAssetsData(bookData);
         }
 
         public bool IsBookNeedToUpdate(Book bookData) {
