@@ -9,7 +9,7 @@ using Xunit;
 
 // The store's jobs (issue 10) through "store --serve <copy of data/store>" as the start builds it,
 // against the server stand-in hosted in-process.
-public class StoreTests : IDisposable
+public abstract class StoreHarness : IDisposable
 {
 	protected readonly string dir = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
 	protected string Served { get { return Path.Combine(dir, "server"); } }
@@ -17,7 +17,7 @@ public class StoreTests : IDisposable
 	protected readonly StringWriter output = new StringWriter();
 	protected Start.Host host;
 
-	public StoreTests()
+	protected StoreHarness()
 	{
 		Copy(Path.Combine(AppContext.BaseDirectory, "data", "store"), Served);
 	}
@@ -99,6 +99,33 @@ public class StoreTests : IDisposable
 			File.WriteAllText(Path.Combine(Store, "data.time"), stamp);
 	}
 
+	protected void PassGate(string gate, bool right = true)
+	{
+		WaitFor(gate);
+		var q = Text(gate + "Question").Split(' ');
+		int answer = int.Parse(q[0]) * int.Parse(q[2]) + (right ? 0 : 1);
+		Run("wait 1", "type " + gate + "Answer " + answer, "click " + gate + "Ok", "wait 1");
+	}
+
+	protected void Server(Action<System.Text.Json.Nodes.JsonObject> change)
+	{
+		string file = Path.Combine(Store, "server.json");
+		var rules = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		change(rules);
+		File.WriteAllText(file, rules.ToJsonString());
+	}
+
+	// Downloads the book from its card; the reader opens it at its first page.
+	protected void Read(string book)
+	{
+		Run("click Book-" + book, "wait 3", "click DownloadButton");
+		WaitFor("cat", 30);
+		Run("wait 1");
+	}
+}
+
+public class StoreTests : StoreHarness
+{
 	[Fact]
 	public void PrivacyConsentComesFirstAndOnlyOnce()
 	{
@@ -200,35 +227,6 @@ public class StoreTests : IDisposable
 
 	// --- issues 11-14 ---
 
-	void PassGate(string gate, bool right = true)
-	{
-		WaitFor(gate);
-		var q = Text(gate + "Question").Split(' ');
-		int answer = int.Parse(q[0]) * int.Parse(q[2]) + (right ? 0 : 1);
-		Run("wait 1", "type " + gate + "Answer " + answer, "click " + gate + "Ok", "wait 1");
-	}
-
-	void Server(Action<System.Text.Json.Nodes.JsonObject> change)
-	{
-		string file = Path.Combine(Store, "server.json");
-		var rules = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject();
-		change(rules);
-		File.WriteAllText(file, rules.ToJsonString());
-	}
-
-	[Fact]
-	public void AFreeBookDownloadsOpensInTheReaderAndComesBack()
-	{
-		Launch();
-		Run("click Book-101", "wait 3", "click DownloadButton");
-		WaitFor("cat", 30);
-		Assert.True(File.Exists(Path.Combine(dir, "persistent", "files", "101-ru", "out.data")));
-		Assert.False(Shown("Book-101"));
-		ScenesManager.instance.playerStoreBinding.SwitchBackToStore();
-		WaitFor("Book-101");
-		Assert.False(Badge("101", "DownloadBadge"));
-	}
-
 	[Fact]
 	public void TheParentGateLetsOnlyTheRightAnswerThrough()
 	{
@@ -239,33 +237,6 @@ public class StoreTests : IDisposable
 		Run("click SettingsButton");
 		PassGate("StoreParentGate");
 		Assert.True(Shown("Settings"));
-	}
-
-	[Fact]
-	public void ABookIsBoughtWithEnoughCoinsAndRefusedWithTooFew()
-	{
-		Launch();
-		Launch(firstRun: false);
-		WaitFor("Book-102");
-		Run("wait 2", "click Book-106", "wait 2", "click BuyButton", "wait 1");
-		Assert.True(Shown("CoinShop"));
-		Run("click CoinShopClose", "wait 1", "click Book-102", "wait 2", "click BuyButton");
-		WaitFor("cat", 30);
-		Assert.True(ScenesManager.instance.data.CurrentLanguageData.booksCache["102"].IsPurchased);
-		Assert.Equal(50, UserPreferences.instance.Coins);
-	}
-
-	[Fact]
-	public void ATempFreeBookOpensUntilItsExpiryAndThenBuyAllShows()
-	{
-		Launch();
-		Assert.False(Badge("105", "Lock") || Shown("BuyAllButton"));
-		ScenesManager.instance.ReadsBookCount = 1;
-		Server(rules => rules["temp_free"]["105"] = 1000);
-		Launch(firstRun: false);
-		WaitFor("Book-105");
-		Run("wait 2");
-		Assert.True(Badge("105", "Lock") && Shown("BuyAllButton"));
 	}
 
 	[Fact]
