@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using BookStore;
 using UnityEngine;
@@ -6,7 +5,7 @@ using Xunit;
 
 // Issue 13: sign-in, forgot password, device registration, the login prompt, the bonuses and rating,
 // through the store start and the server stand-in, with StoreTests' launch helper.
-public partial class StoreTests
+public class StoreAccountTests : StoreHarness
 {
 	string Accounts { get { return Path.Combine(Store, "accounts.json"); } }
 
@@ -16,12 +15,6 @@ public partial class StoreTests
 		File.WriteAllText(Accounts, "{\"users\":{\"900\":{\"key\":\"k\",\"coins\":0,\"email\":\"kid@x.org\",\"password\":\"secret1\"}}}");
 	}
 
-	void OpenSettings()
-	{
-		Run("click SettingsButton");
-		PassGate("StoreParentGate");
-	}
-
 	// Book 101 read (downloaded the first time, opened at once after), then back to the store.
 	void ReadABook()
 	{
@@ -29,24 +22,8 @@ public partial class StoreTests
 		if (Shown("DownloadButton"))
 			Run("click DownloadButton");
 		WaitFor("cat", 30);
-		ScenesManager.instance.playerStoreBinding.SwitchBackToStore();
+		Run("wait 1", "click EXIT");
 		WaitFor("Book-101");
-	}
-
-	// The URL the app opens while doing what.
-	static string Opened(Action what)
-	{
-		string url = null;
-		Action<string> seen = u => url = u;
-		Application.urlOpened += seen;
-		what();
-		Application.urlOpened -= seen;
-		return url;
-	}
-
-	static string Term(string term)
-	{
-		return I2.Loc.LocalizationManager.GetTermTranslation(term);
 	}
 
 	[Fact]
@@ -114,13 +91,12 @@ public partial class StoreTests
 	{
 		Launch();
 		UserPreferences.instance.AlertLoginShowCount = 3;
-		Run("click Book-101", "wait 3", "click DownloadButton");
-		WaitFor("cat", 30);
+		Read("101");
 		bool answered = false;
 		ScenesManager.instance.playerStoreBinding.Rate(() => answered = true);
 		PassGate("ParentGate", right: false);
 		Assert.True(answered && !ScenesManager.instance.playerStoreBinding.IsRated);
-		ScenesManager.instance.playerStoreBinding.SwitchBackToStore();
+		Run("click EXIT");
 		WaitFor("RateLikeView");
 		Run("wait 1", "click RateLike", "wait 1", "click RateApp", "wait 1");
 		EngineLoop.SendToAll("OnApplicationPause", false);

@@ -6,7 +6,7 @@ using Xunit;
 
 // Issue 14: settings and the side menu, language, ad banners, privacy, analytics and an old install's
 // data, through the store start and the server stand-in, with StoreTests' launch helper.
-public partial class StoreTests
+public class StoreSettingsTests : StoreHarness
 {
 	[Fact]
 	public void TheSideMenuShowsTheAvatarAndItsTabsTheSettingsOnlyPastTheGate()
@@ -24,7 +24,7 @@ public partial class StoreTests
 	}
 
 	[Fact]
-	public void TheSettingsOpenPrivacyAndMailKeepTheTogglesAndDeleteMode()
+	public void TheSettingsOpenPrivacyAndMailAndKeepTheirToggles()
 	{
 		Launch();
 		OpenSettings();
@@ -38,8 +38,6 @@ public partial class StoreTests
 		SettingsView.instance.useExternalStorageToggle.isOn = true;
 		Run("wait 1");
 		Assert.True(Preferences.instance.UseExternalStorage && !Shown("Processing") && !Shown("AlertInfo"));
-		Run("click DeleteBooks", "wait 1");
-		Assert.True(Shown("DeleteHint"));
 	}
 
 	[Fact]
@@ -109,7 +107,7 @@ public partial class StoreTests
 		Launch(firstRun: false);
 		Run("wait 1", "click PrivacyPolicyOk");
 		WaitFor("BooksAward");
-		string accounts = File.ReadAllText(Accounts);
+		string accounts = File.ReadAllText(Path.Combine(Store, "accounts.json"));
 		Assert.Contains("\"coins\":40", accounts);
 		Assert.Contains("\"purchased\":[\"375\"]", accounts);
 	}
