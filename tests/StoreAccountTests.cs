@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // Issue 13: sign-in, forgot password, device registration, the login prompt, the bonuses and rating,
-// through the store start and the server stand-in, with StoreTests' launch helper.
+// through the store start and the server stand-in, with StoreHarness' launch helper.
 public class StoreAccountTests : StoreHarness
 {
 	string Accounts { get { return Path.Combine(Store, "accounts.json"); } }
