@@ -99,7 +99,7 @@ public class StoreAccountTests : StoreHarness
 		Run("click EXIT");
 		WaitFor("RateLikeView");
 		Run("wait 1", "click RateLike", "wait 1", "click RateApp", "wait 1");
-		EngineLoop.SendToAll("OnApplicationPause", false);
+		EngineLoop.SendToAll("OnApplicationPause", false); // back from the store's page, the reward window shows
 		WaitFor("CoinsAward");
 		Assert.Equal("30", Text("CoinsAwardText"));
 		Assert.True(Preferences.instance.RateUs);
