@@ -294,7 +294,7 @@ namespace StoreServer
 		{
 			var catalogue = new Catalogue();
 			string file = Path.Combine(store, "data.bor");
-			var data = File.Exists(file) ? Bor.Read(File.ReadAllBytes(file)) as Hashtable : null;
+			var data = File.Exists(file) ? BOR.Decode(File.ReadAllBytes(file)) as Hashtable : null;
 			if (data == null) return catalogue;
 			foreach (DictionaryEntry locale in data.Get<Hashtable>("locales") ?? new Hashtable())
 			{
@@ -338,50 +338,6 @@ namespace StoreServer
 		{
 			public readonly int Code;
 			public ApiError(int code, string message) : base(message) { Code = code; }
-		}
-	}
-
-	// Reads the catalogue's binary object format (see BOR.cs in the game): "BOR1", then one tagged value.
-	static class Bor
-	{
-		public static object Read(byte[] bytes)
-		{
-			try { return Encoding.ASCII.GetString(bytes, 0, 4) == "BOR1" ? Value(new BinaryReader(new MemoryStream(bytes, 4, bytes.Length - 4))) : null; }
-			catch (Exception) { return null; }
-		}
-
-		static object Value(BinaryReader r)
-		{
-			byte tag = r.ReadByte();
-			switch (tag)
-			{
-				case 0: return null;
-				case 1: return false;
-				case 2: return true;
-				case 3: return r.ReadInt32();
-				case 4: return r.ReadInt64();
-				case 5: return r.ReadSingle();
-				case 6: return r.ReadDouble();
-				case 7: return Encoding.UTF8.GetString(r.ReadBytes(r.ReadInt32()));
-				case 8: var list = new ArrayList(); for (int n = r.ReadInt32(); n > 0; n--) list.Add(Value(r)); return list;
-				case 9: var table = new Hashtable(); for (int n = r.ReadInt32(); n > 0; n--) { var key = Value(r); table[key] = Value(r); } return table;
-				case 10: return r.ReadBytes(r.ReadInt32());
-				case 11: return Enumerable.Range(0, r.ReadInt32()).Select(i => r.ReadInt32()).ToArray();
-				case 12: return Enumerable.Range(0, r.ReadInt32()).Select(i => r.ReadSingle()).ToArray();
-				case 13: return r.ReadBytes(4);
-			}
-			throw new InvalidDataException();
-		}
-	}
-
-	static class HashtableReads
-	{
-		public static T Get<T>(this Hashtable table, string key)
-		{
-			object v = table[key];
-			if (v is T t) return t;
-			if (v == null) return default(T);
-			try { return (T)Convert.ChangeType(v, typeof(T)); } catch (Exception) { return default(T); }
 		}
 	}
 }
