@@ -129,6 +129,7 @@ namespace StoreServer
 		JsonObject Api(string store, JsonObject body)
 		{
 			var state = Load(Path.Combine(store, "accounts.json"));
+			string before = state.ToJsonString();
 			var rules = Load(Path.Combine(store, "server.json"));
 			var users = Obj(state, "users");
 			string userId = (string)body["user_id"];
@@ -147,7 +148,9 @@ namespace StoreServer
 					results.Add(new JsonObject { ["error"] = new JsonObject { ["code"] = e.Code, ["message"] = e.Message } });
 				}
 			}
-			File.WriteAllText(Path.Combine(store, "accounts.json"), state.ToJsonString());
+			// Log and event calls, which the app sends for every log line, leave the state as it was.
+			string after = state.ToJsonString();
+			if (after != before) File.WriteAllText(Path.Combine(store, "accounts.json"), after);
 			return new JsonObject { ["time"] = Now(), ["results"] = results };
 		}
 
