@@ -75,18 +75,8 @@ public class ImageLoader : MonoBehaviour
 			using (var bitmap = SKBitmap.Decode(data, new SKImageInfo(bounds.Width, bounds.Height, SKColorType.Rgba8888, SKAlphaType.Unpremul)))
 			{
 				if (bitmap == null) { Debug.LogError("ImageLoader: cannot decode " + path); return null; }
-				int w = bitmap.Width, h = bitmap.Height, stride = bitmap.RowBytes;
-				var bytes = bitmap.Bytes;
-				var pixels = new Color32[w * h];
-				// Rows go bottom first, as the engine keeps them.
-				for (int y = 0; y < h; y++)
-					for (int x = 0; x < w; x++)
-					{
-						int s = (h - 1 - y) * stride + x * 4;
-						pixels[y * w + x] = new Color32(bytes[s], bytes[s + 1], bytes[s + 2], bytes[s + 3]);
-					}
-				var tex = new Texture2D(w, h, format, false);
-				tex.SetPixels32(pixels);
+				var tex = new Texture2D(2, 2, format, false);
+				tex.SetTopDownRgba(bitmap.Width, bitmap.Height, bitmap.Bytes, bitmap.RowBytes);
 				return tex;
 			}
 		}

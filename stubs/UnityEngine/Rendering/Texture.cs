@@ -46,16 +46,22 @@ namespace UnityEngine
 			ImageResult img;
 			try { img = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
 			catch (Exception) { SetSize(8, 8, new Color32(255, 0, 255, 255)); return false; }
-			w = img.Width; h = img.Height;
+			SetTopDownRgba(img.Width, img.Height, img.Data, img.Width * 4);
+			if (format != TextureFormat.RGB24 && format != TextureFormat.RGBA32 && format != TextureFormat.ARGB32 && format != TextureFormat.Alpha8) format = TextureFormat.RGBA32;
+			return true;
+		}
+
+		// Image files hold their rows top first, each stride bytes long.
+		internal void SetTopDownRgba(int width, int height, byte[] data, int stride)
+		{
+			w = width; h = height;
 			pixels = new Color32[w * h];
 			for (int y = 0; y < h; y++)
 				for (int x = 0; x < w; x++)
 				{
-					int s = ((h - 1 - y) * w + x) * 4;
-					pixels[y * w + x] = new Color32(img.Data[s], img.Data[s + 1], img.Data[s + 2], img.Data[s + 3]);
+					int s = (h - 1 - y) * stride + x * 4;
+					pixels[y * w + x] = new Color32(data[s], data[s + 1], data[s + 2], data[s + 3]);
 				}
-			if (format != TextureFormat.RGB24 && format != TextureFormat.RGBA32 && format != TextureFormat.ARGB32 && format != TextureFormat.Alpha8) format = TextureFormat.RGBA32;
-			return true;
 		}
 
 		void SetSize(int width, int height, Color32 fill)
