@@ -394,25 +394,19 @@ namespace UnityEngine.UI
 			var elements = Enabled<ILayoutElement>(t);
 			if (elements.Count == 0 && Enabled<ILayoutGroup>(t).Count == 0) return;
 			foreach (Transform child in t) if (child is RectTransform) Calculate(child, action);
-			foreach (var e in elements) Run(() => action(e));
+			foreach (var e in elements) UIFrame.Run(() => action(e));
 		}
 
 		static void Control(Transform t, Action<ILayoutController> action)
 		{
 			var controllers = Enabled<ILayoutController>(t);
 			if (controllers.Count == 0) return;
-			foreach (var c in controllers) if (c is ILayoutSelfController) Run(() => action(c));
-			foreach (var c in controllers) if (!(c is ILayoutSelfController)) Run(() => action(c));
+			foreach (var c in controllers) if (c is ILayoutSelfController) UIFrame.Run(() => action(c));
+			foreach (var c in controllers) if (!(c is ILayoutSelfController)) UIFrame.Run(() => action(c));
 			foreach (Transform child in t) if (child is RectTransform) Control(child, action);
 		}
 
 		static int Depth(Transform t) { int d = 0; for (; t.parent != null; t = t.parent) d++; return d; }
-
-		static void Run(Action a)
-		{
-			try { a(); }
-			catch (Exception e) { Debug.LogException(e); }
-		}
 
 		// The outermost rectangles that hold layout controllers: a controller's layout root is the highest parent in an unbroken chain of layout groups.
 		internal static void RebuildAll(List<ILayoutController> controllers)

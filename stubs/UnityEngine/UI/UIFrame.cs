@@ -25,7 +25,7 @@ namespace UnityEngine.UI
 			Run(() => { var es = EventSystem.current; if (es != null) es.Process(); });
 		}
 
-		static void Run(Action a)
+		internal static void Run(Action a)
 		{
 			try { a(); }
 			catch (Exception e) { Debug.LogException(e); }
