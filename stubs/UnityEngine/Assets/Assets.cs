@@ -76,7 +76,7 @@ namespace UnityEngine
 				tex.LoadImage(File.ReadAllBytes(file));
 				asset = tex;
 			}
-			else if (ext == ".wav" && (type == typeof(Object) || type == typeof(AudioClip))) asset = AudioClip.FromFile(file);
+			else if (ext == ".wav" && (type == typeof(Object) || type == typeof(AudioClip))) asset = AudioData.Clip(name, File.ReadAllBytes(file));
 			else if (type == typeof(Object) || type == typeof(TextAsset)) asset = new TextAsset(File.ReadAllBytes(file));
 			if (asset == null) return null;
 			asset.name = name;

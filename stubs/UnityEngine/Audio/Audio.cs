@@ -1,7 +1,6 @@
 // Engine stand-in: audio. AudioClip knows its length (WAV headers are read); AudioSource "plays" for the clip's length in simulated time; the mixer keeps its floats.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 namespace UnityEngine
@@ -27,7 +26,7 @@ namespace UnityEngine
 		public bool SetData(float[] buffer, int offsetSamples) { if (data != null) Array.Copy(buffer, 0, data, offsetSamples * channels, Math.Min(buffer.Length, data.Length - offsetSamples * channels)); return true; }
 
 		// Reads the length from a RIFF/WAVE file; other formats (mp3, ogg, opus) are not decoded and give a clip of length 0 unless a length is given.
-		internal static AudioClip FromBytes(string name, byte[] bytes, float fallbackLength = 0)
+		internal static AudioClip FromBytes(string name, byte[] bytes, float fallbackLength)
 		{
 			var clip = new AudioClip { name = name };
 			try
@@ -51,7 +50,6 @@ namespace UnityEngine
 			clip.samples = (int)(fallbackLength * 44100);
 			return clip;
 		}
-		internal static AudioClip FromFile(string path) { return FromBytes(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(path)); }
 	}
 
 	public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
