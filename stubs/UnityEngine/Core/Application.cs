@@ -11,12 +11,7 @@ namespace UnityEngine
 
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
-		public static event LogCallback logMessageReceivedThreaded;
-		internal static void RaiseLog(string text, string stack, LogType type)
-		{
-			logMessageReceived?.Invoke(text, stack, type);
-			logMessageReceivedThreaded?.Invoke(text, stack, type);
-		}
+		internal static void RaiseLog(string text, string stack, LogType type) { logMessageReceived?.Invoke(text, stack, type); }
 
 		// Sets the four data folders: persistent, cache, data and streaming assets (the start and the tests call this).
 		public static void SetPaths(string persistentPath, string cachePath, string dataPathValue, string streamingPath)
@@ -39,16 +34,8 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static bool isFocused { get { return true; } }
-		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
 		public static string version { get; set; } = "1.0";
-		public static string identifier { get; set; } = "com.example.bookstore";
-		public static string productName { get; set; } = "BookStore";
-		public static string companyName { get; set; } = "Example";
-		public static string unityVersion { get { return "2018.4.0f1"; } }
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Russian;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
@@ -58,15 +45,12 @@ namespace UnityEngine
 			Console.Out.WriteLine("OpenURL: " + url);
 			urlOpened?.Invoke(url);
 		}
-		public static event Action quitting;
 		public static bool hasQuit { get; private set; }
 		public static void Quit()
 		{
 			hasQuit = true;
 			Console.Out.WriteLine("Application.Quit");
-			quitting?.Invoke();
 		}
-		internal static void ResetQuit() { hasQuit = false; }
 	}
 
 	public enum RuntimePlatform
