@@ -97,7 +97,7 @@ namespace UnityEngine
 			return Directory.GetFiles(dir).Select(f => Load<T>(Path.Combine(path, Path.GetFileNameWithoutExtension(f)).Replace('\\', '/'))).Where(a => a != null).ToArray();
 		}
 		public static void UnloadAsset(Object asset) { foreach (var k in loaded.Where(p => p.Value == (object)asset).Select(p => p.Key).ToList()) loaded.Remove(k); }
-		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
 	}
 
 	public static class PlayerPrefs

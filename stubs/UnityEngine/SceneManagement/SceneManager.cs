@@ -107,9 +107,7 @@ namespace UnityEngine.SceneManagement
 			var d = Get(scene.handle);
 			if (d == null || d == dontDestroy) return null;
 			Unload(d);
-			var op = new AsyncOperation();
-			op.Complete();
-			return op;
+			return new AsyncOperation { isDone = true };
 		}
 		static void Unload(Data d)
 		{
@@ -134,7 +132,7 @@ namespace UnityEngine.SceneManagement
 				building = scene;
 				try { builders[p.name](); }
 				finally { building = null; }
-				p.op.Complete();
+				p.op.isDone = true;
 				sceneLoaded?.Invoke(new Scene(scene.handle), p.mode);
 			}
 		}
