@@ -10,7 +10,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator routine;
 		internal string methodName;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object waitingOn;
@@ -61,7 +60,7 @@ namespace UnityEngine
 
 		public static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
-			var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			var c = new Coroutine { owner = owner, methodName = methodName };
 			c.stack.Push(routine);
 			running.Add(c);
 			Advance(c);

@@ -1,4 +1,4 @@
-// Engine stand-in: the frame loop. Simulated time (a fixed 1/30 s a frame), the object registry, the lifecycle messages, Invoke, deferred Destroy.
+// Engine stand-in: the frame loop. Simulated time (a fixed 1/30 s a frame), the object registry, the lifecycle messages, deferred Destroy.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,8 +13,6 @@ namespace UnityEngine
 		static readonly List<Component> registry = new List<Component>();
 		static readonly List<Component> pendingStart = new List<Component>();
 		static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
-		class InvokeEntry { public MonoBehaviour target; public string method; public float at; public float repeat; }
-		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static float fixedAccumulator;
 
 		// Phases other parts of the stand-in hook into: input and the EventSystem before Update, rendering after LateUpdate.
@@ -29,7 +27,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (var go in gameObjects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
-			gameObjects.Clear(); registry.Clear(); pendingStart.Clear(); pendingDestroy.Clear(); invokes.Clear();
+			gameObjects.Clear(); registry.Clear(); pendingStart.Clear(); pendingDestroy.Clear();
 			Coroutines.Clear();
 			Time.ResetTime();
 			Input.Reset();
@@ -68,7 +66,6 @@ namespace UnityEngine
 			Physics.SimulateTriggers();
 			InputPhase?.Invoke();
 			Broadcast("Update");
-			RunInvokes();
 			Coroutines.Resume(false);
 			Broadcast("LateUpdate");
 			Camera.RenderAll();
@@ -197,23 +194,6 @@ namespace UnityEngine
 			gameObjects.Insert(Mathf.Max(0, at), t.gameObject);
 		}
 
-		internal static void AddInvoke(MonoBehaviour target, string method, float delay, float repeat)
-		{
-			invokes.Add(new InvokeEntry { target = target, method = method, at = Time.time + delay, repeat = repeat });
-		}
-		internal static void CancelInvoke(MonoBehaviour target, string method) { invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour target, string method) { return invokes.Any(i => i.target == (object)target && (method == null || i.method == method)); }
-
-		static void RunInvokes()
-		{
-			foreach (var i in invokes.ToArray())
-			{
-				if (i.target == null) { invokes.Remove(i); continue; }
-				if (Time.time + 1e-5f < i.at || !invokes.Contains(i)) continue;
-				if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
-				if (i.target.gameObject.activeInHierarchy) Messages.Invoke(i.target, i.method, null, false);
-			}
-		}
 
 		internal static void ScheduleDestroy(Object obj, float delay) { pendingDestroy.Add((obj, Time.time + delay)); }
 
@@ -247,7 +227,7 @@ namespace UnityEngine
 		{
 			if (c.destroyed) return;
 			Sleep(c);
-			if (c is MonoBehaviour mb) { Coroutines.Stop(mb, _ => true); CancelInvoke(mb, null); }
+			if (c is MonoBehaviour mb) Coroutines.Stop(mb, _ => true);
 			if (c.awoken) Messages.Invoke(c, "OnDestroy", null, false);
 			c.OnDestroyObject();
 			registry.Remove(c);
