@@ -11,7 +11,7 @@ namespace UnityEngine
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		static readonly Assembly engine = typeof(Object).Assembly;
 
-		public static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
+		public static Object Clone(Object original, Transform parent, bool worldStays)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -23,12 +23,7 @@ namespace UnityEngine
 				if (pair.Key is Component from) CopyFields(from, pair.Value, from.GetType(), map);
 			root.name = source.name + "(Clone)";
 			var t = root.transform;
-			if (position.HasValue)
-			{
-				if (parent != null) t.SetParent(parent, false);
-				t.position = position.Value; t.rotation = rotation.Value;
-			}
-			else if (parent != null)
+			if (parent != null)
 			{
 				if (worldStays) { t.localPosition = source.transform.position; t.localRotation = source.transform.rotation; t.localScale = source.transform.lossyScale; }
 				t.SetParent(parent, worldStays);

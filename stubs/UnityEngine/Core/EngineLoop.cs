@@ -42,15 +42,6 @@ namespace UnityEngine
 			for (int i = 0; i < frames; i++) Frame();
 		}
 
-		public static bool RunUntil(Func<bool> condition, float maxSeconds)
-		{
-			for (float t = 0; t < maxSeconds; t += FrameTime)
-			{
-				if (condition()) return true;
-				Frame();
-			}
-			return condition();
-		}
 
 		public static void Frame()
 		{
