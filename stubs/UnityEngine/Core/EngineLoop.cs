@@ -174,7 +174,6 @@ namespace UnityEngine
 			if (b.enabled) Wake(b); else Sleep(b);
 		}
 
-		internal static int RootIndex(Transform t) { return gameObjects.Where(g => !g.destroyed && g.transform.parent == null).ToList().IndexOf(t.gameObject); }
 		internal static void SetRootIndex(Transform t, int index)
 		{
 			var roots = gameObjects.Where(g => !g.destroyed && g.transform.parent == null).ToList();

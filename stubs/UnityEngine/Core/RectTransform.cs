@@ -25,7 +25,7 @@ namespace UnityEngine
 		public override Vector3 localPosition
 		{
 			get { var r = AnchorReference; return new Vector3(r.x + m_AnchoredPosition.x, r.y + m_AnchoredPosition.y, m_LocalPosition.z); }
-			set { var r = AnchorReference; m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); m_LocalPosition = new Vector3(0, 0, value.z); hasChanged = true; }
+			set { var r = AnchorReference; m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); m_LocalPosition = new Vector3(0, 0, value.z); }
 		}
 
 		public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
@@ -105,7 +105,6 @@ namespace UnityEngine
 			var m = localToWorldMatrix;
 			for (int i = 0; i < 4; i++) corners[i] = m.MultiplyPoint3x4(corners[i]);
 		}
-		public void ForceUpdateRectTransforms() { }
 	}
 
 	public static class RectTransformUtility
@@ -127,7 +126,6 @@ namespace UnityEngine
 			worldPoint = ray.GetPoint(d);
 			return true;
 		}
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return RectangleContainsScreenPoint(rect, screenPoint, null); }
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
 		{
 			return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p) && rect.rect.Contains(p);
