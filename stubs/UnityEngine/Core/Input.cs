@@ -1,6 +1,5 @@
 // Engine stand-in: Input, fed by the host: a press, moves and a release become one touch (finger 0) and mouse button 0, frame by frame; keys last one frame.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -12,33 +11,20 @@ namespace UnityEngine
 		static Touch[] current = new Touch[0];
 		static Vector3 mouse;
 		static bool buttonDown, buttonHeld, buttonUp;
-		static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysHeld = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
 		static int tapCount;
 
 		public static bool multiTouchEnabled { get; set; } = true;
-		public static bool simulateMouseWithTouches { get; set; } = true;
-		public static bool touchSupported { get { return true; } }
-		public static bool mousePresent { get { return true; } }
 		public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
-		public static Vector3 acceleration { get; set; } = new Vector3(0, 0, -1);
 		public static int accelerationEventCount { get { return 0; } }
 		public static AccelerationEvent GetAccelerationEvent(int index) { return new AccelerationEvent(); }
-		public static bool compensateSensors { get; set; } = true;
-		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
 
 		public static Touch[] touches { get { return (Touch[])current.Clone(); } }
-		public static int touchCount { get { return current.Length; } }
-		public static Touch GetTouch(int index) { return current[index]; }
 		public static Vector3 mousePosition { get { return mouse; } }
 		public static bool GetMouseButton(int button) { return button == 0 && buttonHeld; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && buttonDown; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && buttonUp; }
-		public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
-		public static bool anyKey { get { return keysHeld.Count > 0 || buttonHeld; } }
-		public static bool anyKeyDown { get { return keysDown.Count > 0 || buttonDown; } }
-		public static float GetAxis(string axis) { return 0; }
 
 		// True while the host has input waiting to be played into frames.
 		public static bool HasQueuedInput { get { return pointerScript.Count > 0 || keyScript.Count > 0 || keysHeld.Count > 0; } }
@@ -69,7 +55,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			pointerScript.Clear(); keyScript.Clear(); current = new Touch[0];
-			buttonDown = buttonHeld = buttonUp = false; keysDown.Clear(); keysHeld.Clear(); keysUp.Clear();
+			buttonDown = buttonHeld = buttonUp = false; keysHeld.Clear(); keysUp.Clear();
 			multiTouchEnabled = true;
 		}
 
@@ -77,17 +63,16 @@ namespace UnityEngine
 		{
 			keysUp.Clear();
 			foreach (var k in keysHeld) keysUp.Add(k);
-			keysHeld.Clear(); keysDown.Clear();
-			if (keyScript.Count > 0) { var k = keyScript.Dequeue(); keysDown.Add(k); keysHeld.Add(k); }
+			keysHeld.Clear();
+			if (keyScript.Count > 0) keysHeld.Add(keyScript.Dequeue());
 
 			buttonDown = buttonUp = false;
 			var frame = pointerScript.Count > 0 ? pointerScript.Dequeue() : null;
 			if (frame == null) { current = new Touch[0]; buttonHeld = false; return; }
 			var f = frame.Value;
-			var delta = f.phase == TouchPhase.Began ? Vector2.zero : f.position - (Vector2)mouse;
-			if (f.phase == TouchPhase.Moved && delta == Vector2.zero) f.phase = TouchPhase.Stationary;
+			if (f.phase == TouchPhase.Moved && f.position == (Vector2)mouse) f.phase = TouchPhase.Stationary;
 			if (f.phase == TouchPhase.Began) tapCount = 1;
-			current = new[] { new Touch { fingerId = 0, position = f.position, deltaPosition = delta, deltaTime = Time.deltaTime, tapCount = tapCount, phase = f.phase } };
+			current = new[] { new Touch { fingerId = 0, position = f.position, tapCount = tapCount, phase = f.phase } };
 			mouse = f.position;
 			buttonDown = f.phase == TouchPhase.Began;
 			buttonUp = f.phase == TouchPhase.Ended;
@@ -99,14 +84,11 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 rawPosition { get { return position; } }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
 		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public struct AccelerationEvent { public Vector3 acceleration { get; set; } public float deltaTime { get; set; } }
+	public struct AccelerationEvent { public Vector3 acceleration { get; set; } }
 
 	public enum KeyCode
 	{
