@@ -14,7 +14,6 @@ namespace UnityEngine
 		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
 		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 		// The rotation whose z axis is forward and whose y axis is as near as it can be to up; with forward along up, the engine's turn of z onto forward.
 		public static Quaternion LookRotation(Vector3 forward, Vector3 up)
 		{
@@ -86,7 +85,6 @@ namespace UnityEngine
 				}
 				return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
 			}
-			set { this = Euler(value); }
 		}
 
 		static float Wrap(double radians)

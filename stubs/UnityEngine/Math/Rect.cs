@@ -16,7 +16,6 @@ namespace UnityEngine
 
 		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
 
-		public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } set { x = value.x - width / 2f; y = value.y - height / 2f; } }
 		public Vector2 size { get { return new Vector2(width, height); } }
 
 		// Setting one edge keeps the opposite edge where it is.
