@@ -16,16 +16,12 @@ namespace UnityEngine
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public int cullingMask = -1;
-		public int eventMask = -1;
 		public RenderTexture targetTexture;
 		public TransparencySortMode transparencySortMode;
 		public DepthTextureMode depthTextureMode;
-		public bool allowHDR, allowMSAA, useOcclusionCulling = true;
-		float? fixedAspect;
 
-		public bool isOrthoGraphic { get { return orthographic; } set { orthographic = value; } }
-		public float aspect { get { return fixedAspect ?? (pixelHeight == 0 ? 1 : (float)pixelWidth / pixelHeight); } set { fixedAspect = value; } }
-		public void ResetAspect() { fixedAspect = null; }
+		public bool isOrthoGraphic { get { return orthographic; } }
+		public float aspect { get { return pixelHeight == 0 ? 1 : (float)pixelWidth / pixelHeight; } }
 		public Rect pixelRect
 		{
 			get
@@ -33,27 +29,12 @@ namespace UnityEngine
 				float sw = targetTexture != null ? targetTexture.width : Screen.width, sh = targetTexture != null ? targetTexture.height : Screen.height;
 				return new Rect(rect.x * sw, rect.y * sh, rect.width * sw, rect.height * sh);
 			}
-			set { float sw = Screen.width, sh = Screen.height; rect = new Rect(value.x / sw, value.y / sh, value.width / sw, value.height / sh); }
 		}
 		public int pixelWidth { get { return (int)pixelRect.width; } }
 		public int pixelHeight { get { return (int)pixelRect.height; } }
-		public Vector3 velocity { get { return Vector3.zero; } }
 
 		public static Camera main { get { return allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")); } }
-		public static Camera current { get; private set; }
 		public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray(); } }
-		public static int allCamerasCount { get { return allCameras.Length; } }
-
-		public Matrix4x4 worldToCameraMatrix { get { return Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; } }
-		public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
-		public Matrix4x4 projectionMatrix
-		{
-			get
-			{
-				if (orthographic) return Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane);
-				return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-			}
-		}
 
 		// View space here is the camera's own: x right, y up, z forward, in world units.
 		Vector3 ViewToWorld(Vector3 v) { return transform.position + transform.rotation * v; }
@@ -84,16 +65,16 @@ namespace UnityEngine
 		}
 		public Ray ScreenPointToRay(Vector3 s) { return ViewportPointToRay(ScreenToViewportPoint(s)); }
 
-		public void Render() { Current(this); }
-		static void Current(Camera cam)
+		// Nothing is drawn: each camera that renders to the screen only sends its scripts OnPreRender and OnPostRender.
+		internal static void RenderAll()
 		{
-			current = cam;
-			foreach (var mb in cam.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Messages.Invoke(mb, "OnPreRender", null, false);
-			foreach (var mb in cam.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Messages.Invoke(mb, "OnPostRender", null, false);
-			current = null;
+			foreach (var cam in allCameras)
+				if (cam.targetTexture == null)
+				{
+					foreach (var mb in cam.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Messages.Invoke(mb, "OnPreRender", null, false);
+					foreach (var mb in cam.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Messages.Invoke(mb, "OnPostRender", null, false);
+				}
 		}
-
-		internal static void RenderAll() { foreach (var c in allCameras) if (c.targetTexture == null) Current(c); }
 	}
 
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
