@@ -17,7 +17,6 @@ namespace UnityEngine
 		public Color[] colors { get; set; } = new Color[0];
 		public Color32[] colors32 { get { return colors.Select(c => (Color32)c).ToArray(); } set { colors = value.Select(c => (Color)c).ToArray(); } }
 		public Bounds bounds { get; set; }
-		public bool isReadable { get { return true; } }
 
 		public Mesh() { name = ""; }
 
@@ -34,10 +33,8 @@ namespace UnityEngine
 		public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
 		public void SetTriangles(int[] tris, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); submeshes[submesh] = (int[])tris.Clone(); RecalculateBounds(); }
 		public void SetTriangles(List<int> tris, int submesh) { SetTriangles(tris.ToArray(), submesh); }
-		public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh); }
 		public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
 		public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) uv = v.ToArray(); else if (channel == 1) uv2 = v.ToArray(); else uv3 = v.ToArray(); }
-		public void SetColors(List<Color> c) { colors = c.ToArray(); }
 		public void SetColors(List<Color32> c) { colors32 = c.ToArray(); }
 		public void Clear() { Clear(true); }
 		public void Clear(bool keepVertexLayout)
@@ -54,12 +51,8 @@ namespace UnityEngine
 			bounds = b;
 		}
 		public void RecalculateNormals() { normals = verts.Select(_ => Vector3.back).ToArray(); }
-		public void RecalculateTangents() { }
 		public void MarkDynamic() { }
-		public void UploadMeshData(bool markNoLongerReadable) { }
 	}
-
-	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 
 	public sealed class MeshFilter : Component
 	{
@@ -80,60 +73,19 @@ namespace UnityEngine
 		Material[] shared = new Material[0];
 		[NonSerialized] bool ownsMaterials;
 		public bool enabled { get { return on; } set { on = value; } }
-		public bool isVisible { get { return on && gameObject.activeInHierarchy; } }
 		public int sortingOrder { get; set; }
-		public int sortingLayerID { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
-		public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
-		public bool receiveShadows { get; set; }
-		public Bounds bounds
-		{
-			get
-			{
-				var f = GetComponent<MeshFilter>();
-				if (f == null || f.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-				var local = f.sharedMesh.bounds;
-				var b = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-				var e = local.extents;
-				for (int i = 0; i < 8; i++)
-					b.Encapsulate(transform.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-				return b;
-			}
-		}
 		public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } set { shared = new[] { value }; ownsMaterials = false; } }
 		public Material[] sharedMaterials { get { return (Material[])shared.Clone(); } set { shared = value == null ? new Material[0] : (Material[])value.Clone(); ownsMaterials = false; } }
 		// The first read gives the renderer its own copies, as the engine does.
-		public Material material
-		{
-			get { OwnMaterials(); return shared.Length > 0 ? shared[0] : null; }
-			set { shared = new[] { value }; ownsMaterials = true; }
-		}
-		public Material[] materials
-		{
-			get { OwnMaterials(); return (Material[])shared.Clone(); }
-			set { shared = value == null ? new Material[0] : (Material[])value.Clone(); ownsMaterials = true; }
-		}
+		public Material material { get { OwnMaterials(); return shared.Length > 0 ? shared[0] : null; } }
+		public Material[] materials { get { OwnMaterials(); return (Material[])shared.Clone(); } }
 		void OwnMaterials()
 		{
 			if (ownsMaterials) return;
 			shared = shared.Select(m => m == null ? null : new Material(m) { name = m.name + " (Instance)" }).ToArray();
 			ownsMaterials = true;
 		}
-		public void SetPropertyBlock(MaterialPropertyBlock block) { }
-		public void GetPropertyBlock(MaterialPropertyBlock block) { }
 	}
 
 	public class MeshRenderer : Renderer { }
-	public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
-	public sealed class MaterialPropertyBlock
-	{
-		public void SetFloat(string n, float v) { }
-		public void SetColor(string n, Color v) { }
-		public void SetTexture(string n, Texture v) { }
-		public void Clear() { }
-	}
-}
-namespace UnityEngine.Rendering
-{
-	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
