@@ -12,17 +12,11 @@ namespace UnityEngine
 		public int channels { get; private set; } = 1;
 		float[] data;
 		public float length { get { return frequency == 0 ? 0 : (float)samples / frequency; } }
-		public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
-		public bool preloadAudioData { get { return true; } }
-		public AudioClipLoadType loadType { get { return AudioClipLoadType.DecompressOnLoad; } }
-		public bool LoadAudioData() { return true; }
-		public bool UnloadAudioData() { return true; }
 
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 		{
 			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
 		}
-		public bool GetData(float[] buffer, int offsetSamples) { if (data != null) Array.Copy(data, offsetSamples * channels, buffer, 0, Math.Min(buffer.Length, data.Length - offsetSamples * channels)); return true; }
 		public bool SetData(float[] buffer, int offsetSamples) { if (data != null) Array.Copy(buffer, 0, data, offsetSamples * channels, Math.Min(buffer.Length, data.Length - offsetSamples * channels)); return true; }
 
 		// Reads the length from a RIFF/WAVE file; other formats (mp3, ogg, opus) are not decoded and give a clip of length 0 unless a length is given.
@@ -52,12 +46,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
-	public enum AudioClipLoadType { DecompressOnLoad, CompressedInMemory, Streaming }
-	public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
-	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
-	public enum AudioVelocityUpdateMode { Auto, Fixed, Dynamic }
-
 	public sealed class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
@@ -66,16 +54,6 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
-		public bool ignoreListenerPause { get; set; }
-		public bool ignoreListenerVolume { get; set; }
-		public bool bypassEffects { get; set; }
-		public float spatialBlend { get; set; }
-		public float panStereo { get; set; }
-		public int priority { get; set; } = 128;
-		public float minDistance { get; set; } = 1;
-		public float maxDistance { get; set; } = 500;
-		public float dopplerLevel { get; set; } = 1;
-		public AudioRolloffMode rolloffMode { get; set; }
 		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
 		[NonSerialized] bool playing, paused;
@@ -87,7 +65,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (!playing || paused || clip == null || !isActiveAndEnabled || AudioListener.pause && !ignoreListenerPause) return false;
+				if (!playing || paused || clip == null || !isActiveAndEnabled) return false;
 				if (!loop && Position >= clip.length) { playing = false; return false; }
 				return true;
 			}
@@ -97,39 +75,21 @@ namespace UnityEngine
 			get { if (clip == null || !playing) return 0; var p = Position; return loop && clip.length > 0 ? p % clip.length : Mathf.Min(p, clip.length); }
 			set { if (paused) pausedPosition = value; else startedAt = Time.time - value / Mathf.Max(0.0001f, Mathf.Abs(pitch)); }
 		}
-		public int timeSamples { get { return clip == null ? 0 : (int)(time * clip.frequency); } set { if (clip != null) time = (float)value / clip.frequency; } }
 		// The clips heard now, for the start's dump.
 		public IEnumerable<AudioClip> Audible { get { if (isPlaying) yield return clip; foreach (var s in oneShots) if (s.until > Time.time && s.clip != null) yield return s.clip; } }
 
 		public void Play() { playing = true; paused = false; startedAt = Time.time; }
 		public void Play(ulong delay) { Play(); startedAt = Time.time + delay / 44100f; }
-		public void PlayDelayed(float delay) { Play(); startedAt = Time.time + delay; }
-		public void PlayScheduled(double time) { Play(); }
 		public void Stop() { playing = false; paused = false; oneShots.Clear(); }
 		public void Pause() { if (!playing || paused) return; pausedPosition = Position; paused = true; }
 		public void UnPause() { if (!paused) return; paused = false; startedAt = Time.time - pausedPosition / Mathf.Max(0.0001f, Mathf.Abs(pitch)); }
-		public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1); }
 		public void PlayOneShot(AudioClip c, float volumeScale)
 		{
 			oneShots.RemoveAll(s => s.until <= Time.time);
 			if (c != null) oneShots.Add((c, Time.time + c.length));
 		}
-		public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume = 1)
-		{
-			var go = new GameObject("One shot audio");
-			go.transform.position = position;
-			var s = go.AddComponent<AudioSource>();
-			s.clip = c; s.volume = volume; s.Play();
-			Destroy(go, c == null ? 0 : c.length);
-		}
 
 		void Awake() { if (playOnAwake && clip != null) Play(); }
-	}
-
-	public sealed class AudioListener : Behaviour
-	{
-		public static float volume { get; set; } = 1;
-		public static bool pause { get; set; }
 	}
 }
 
@@ -139,22 +99,16 @@ namespace UnityEngine.Audio
 	{
 		readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
 		readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
-		public AudioMixerGroup outputAudioMixerGroup { get; set; }
 		// A mixer asset with its exposed parameters (at 0 dB) and its groups, as the start builds it.
 		public AudioMixer(string name, string[] exposedParameters, params string[] groupNames)
 		{
 			this.name = name;
 			foreach (var p in exposedParameters) exposed[p] = 0;
-			foreach (var g in groupNames) groups.Add(new AudioMixerGroup(this, g));
+			foreach (var g in groupNames) groups.Add(new AudioMixerGroup { name = g });
 		}
 		public bool SetFloat(string name, float value) { if (!exposed.ContainsKey(name)) return false; exposed[name] = value; return true; }
 		public bool GetFloat(string name, out float value) { return exposed.TryGetValue(name, out value); }
-		public bool ClearFloat(string name) { if (!exposed.ContainsKey(name)) return false; exposed[name] = 0; return true; }
 		public AudioMixerGroup[] FindMatchingGroups(string subPath) { return groups.Where(g => g.name.Contains(subPath)).ToArray(); }
 	}
-	public class AudioMixerGroup : Object
-	{
-		public AudioMixer audioMixer { get; private set; }
-		public AudioMixerGroup(AudioMixer mixer, string name) { audioMixer = mixer; this.name = name; }
-	}
+	public class AudioMixerGroup : Object { }
 }
