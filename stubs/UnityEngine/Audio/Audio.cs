@@ -10,14 +10,12 @@ namespace UnityEngine
 		public int samples { get; private set; }
 		public int frequency { get; private set; } = 44100;
 		public int channels { get; private set; } = 1;
-		float[] data;
 		public float length { get { return frequency == 0 ? 0 : (float)samples / frequency; } }
 
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 		{
-			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
 		}
-		public bool SetData(float[] buffer, int offsetSamples) { if (data != null) Array.Copy(buffer, 0, data, offsetSamples * channels, Math.Min(buffer.Length, data.Length - offsetSamples * channels)); return true; }
 
 		// Reads the length from a RIFF/WAVE file; other formats (mp3, ogg, opus) are not decoded and give a clip of length 0 unless a length is given.
 		internal static AudioClip FromBytes(string name, byte[] bytes, float fallbackLength)

@@ -14,12 +14,19 @@ namespace UnityEngine
 			return magic == "RIFF" ? 0 : magic == "OggS" ? OggLength(b) : Mp3Length(b);
 		}
 
+		// In an Ogg Opus stream the first page's packet is the "OpusHead".
+		internal static bool IsOggOpus(byte[] b)
+		{
+			int start = b.Length > 27 ? 27 + b[26] : b.Length;
+			return start + 8 <= b.Length && Encoding.ASCII.GetString(b, 0, 4) == "OggS" && Encoding.ASCII.GetString(b, start, 8) == "OpusHead";
+		}
+
 		// The last page's granule position counts the samples; the first packet gives the rate (Opus: 48 kHz less the pre-skip).
 		static float OggLength(byte[] b)
 		{
 			int start = 27 + b[26];
 			if (start + 16 > b.Length) return 0;
-			bool opus = Encoding.ASCII.GetString(b, start, 8) == "OpusHead";
+			bool opus = IsOggOpus(b);
 			long skip = opus ? BitConverter.ToUInt16(b, start + 10) : 0;
 			long rate = opus ? 48000 : BitConverter.ToUInt32(b, start + 12);
 			for (int i = b.Length - 27; i >= 0; i--)
