@@ -1,4 +1,4 @@
-// Engine stand-in: assets. Resources reads files from the project's Resources folder (images, WAV, bytes) and the objects the start registers; PlayerPrefs live in a file.
+// Engine stand-in: assets. Resources reads files from the project's Resources folder (images, WAV, bytes); PlayerPrefs live in a file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +25,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		readonly byte[] data;
-		public TextAsset() : this("") { }
 		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
 		internal TextAsset(byte[] bytes) { data = bytes; }
 		public byte[] bytes { get { return (byte[])data.Clone(); } }
@@ -35,12 +34,11 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 		static string root;
 
-		// The folder Resources.Load reads (001_BookPlayer/Resources, found above the running program unless set).
-		public static string RootFolder
+		// The folder Resources.Load reads: 001_BookPlayer/Resources, found above the running program.
+		static string RootFolder
 		{
 			get
 			{
@@ -52,20 +50,14 @@ namespace UnityEngine
 				}
 				return root = Path.Combine(Directory.GetCurrentDirectory(), "001_BookPlayer", "Resources");
 			}
-			set { root = value; loaded.Clear(); }
 		}
 
-		// What a scene's prefab or asset would be: the start registers it under its Resources path.
-		public static void Register(string path, Object asset) { registered[path] = asset; }
-
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static Object Load(string path, Type type)
 		{
-			if (registered.TryGetValue(path, out var r) && type.IsInstanceOfType(r)) return r;
 			string key = type.Name + ":" + path;
 			if (loaded.TryGetValue(key, out var cached) && cached) return cached;
-			var file = Find(path, type);
+			var file = Find(path);
 			if (file == null) return null;
 			Object asset = null;
 			string ext = Path.GetExtension(file).ToLowerInvariant();
@@ -83,18 +75,12 @@ namespace UnityEngine
 			loaded[key] = asset;
 			return asset;
 		}
-		static string Find(string path, Type type)
+		static string Find(string path)
 		{
 			var basePath = Path.Combine(RootFolder, path.Replace('/', Path.DirectorySeparatorChar));
 			foreach (var ext in new[] { ".png", ".jpg", ".jpeg", ".wav", ".bytes", ".txt", ".json", ".xml", "" })
 				if (File.Exists(basePath + ext)) return basePath + ext;
 			return null;
-		}
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			var dir = Path.Combine(RootFolder, path);
-			if (!Directory.Exists(dir)) return new T[0];
-			return Directory.GetFiles(dir).Select(f => Load<T>(Path.Combine(path, Path.GetFileNameWithoutExtension(f)).Replace('\\', '/'))).Where(a => a != null).ToArray();
 		}
 		public static void UnloadAsset(Object asset) { foreach (var k in loaded.Where(p => p.Value == (object)asset).Select(p => p.Key).ToList()) loaded.Remove(k); }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
@@ -133,7 +119,6 @@ namespace UnityEngine
 	{
 		public float time, value, inTangent, outTangent;
 		public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
-		public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
 	}
 
 	[Serializable]
@@ -141,11 +126,6 @@ namespace UnityEngine
 	{
 		public Keyframe[] keys;
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
-		public int length { get { return keys.Length; } }
-		public Keyframe this[int i] { get { return keys[i]; } }
-		public int AddKey(float time, float value) { var l = keys.ToList(); l.Add(new Keyframe(time, value)); keys = l.OrderBy(k => k.time).ToArray(); return Array.FindIndex(keys, k => k.time == time); }
-		public static AnimationCurve Linear(float t0, float v0, float t1, float v1) { float s = (v1 - v0) / (t1 - t0); return new AnimationCurve(new Keyframe(t0, v0, 0, s), new Keyframe(t1, v1, s, 0)); }
-		public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) { return new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1)); }
 		// Cubic Hermite between the keys around the time; clamped outside.
 		public float Evaluate(float t)
 		{

@@ -51,14 +51,15 @@ namespace UnityEngine
 		}
 
 		// Each read decodes a new texture, as the engine does.
-		public Texture2D texture { get { return Decode(); } }
-		public Texture2D textureNonReadable { get { return Decode(); } }
-		Texture2D Decode()
+		public Texture2D textureNonReadable
 		{
-			var tex = new Texture2D(2, 2);
-			tex.LoadImage(bytes);
-			tex.name = Name;
-			return tex;
+			get
+			{
+				var tex = new Texture2D(2, 2);
+				tex.LoadImage(bytes);
+				tex.name = Name;
+				return tex;
+			}
 		}
 
 		public AudioClip GetAudioClip(bool threeD, bool stream) { return AudioData.Clip(Name, bytes); }
