@@ -8,27 +8,9 @@ namespace UnityEngine
 	{
 		public Material material { get; set; }
 		public bool dynamic { get; set; } = true;
-		public int fontSize { get; set; } = 16;
-		public int lineHeight { get { return Mathf.RoundToInt(fontSize * TextLayout.LineFactor); } }
-		public string[] fontNames { get; set; } = new string[0];
 		public static event Action<Font> textureRebuilt;
 		public Font() { name = "Arial"; material = new Material(Shader.Find("UI/Default Font")); }
 		public Font(string name) : this() { this.name = name; }
-		public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size }; }
-		public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
-		public bool HasCharacter(char c) { return true; }
-		public bool GetCharacterInfo(char ch, out CharacterInfo info, int size = 0, FontStyle style = FontStyle.Normal)
-		{
-			int s = size == 0 ? fontSize : size;
-			info = new CharacterInfo { index = ch, size = s, advance = Mathf.RoundToInt(TextLayout.Advance(ch, s)), glyphWidth = Mathf.RoundToInt(TextLayout.Advance(ch, s)), glyphHeight = s };
-			return true;
-		}
-	}
-
-	public struct CharacterInfo
-	{
-		public int index, size, advance, glyphWidth, glyphHeight;
-		public FontStyle style;
 	}
 
 	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
@@ -43,7 +25,7 @@ namespace UnityEngine
 		public Vector3 normal;
 		public Vector4 tangent;
 		public Color32 color;
-		public Vector2 uv0, uv1, uv2, uv3;
+		public Vector2 uv0, uv1;
 		public static UIVertex simpleVert = new UIVertex { color = new Color32(255, 255, 255, 255), normal = Vector3.back, tangent = new Vector4(1, 0, 0, -1) };
 	}
 
@@ -68,43 +50,19 @@ namespace UnityEngine
 		public bool generateOutOfBounds;
 	}
 
-	public struct UILineInfo { public int startCharIdx; public int height; public float topY; public float leading; }
-	public struct UICharInfo { public Vector2 cursorPos; public float charWidth; }
 
 	public sealed class TextGenerator
 	{
 		readonly List<UIVertex> vertices = new List<UIVertex>();
-		readonly List<UILineInfo> lineInfos = new List<UILineInfo>();
-		readonly List<UICharInfo> charInfos = new List<UICharInfo>();
 		public TextGenerator() { }
 		public TextGenerator(int initialCapacity) { }
 		public IList<UIVertex> verts { get { return vertices; } }
-		public IList<UILineInfo> lines { get { return lineInfos; } }
-		public IList<UICharInfo> characters { get { return charInfos; } }
 		public int vertexCount { get { return vertices.Count; } }
-		public int lineCount { get { return lineInfos.Count; } }
-		public Rect rectExtents { get; private set; }
-		public int fontSizeUsedForBestFit { get; private set; }
-		public void Invalidate() { vertices.Clear(); lineInfos.Clear(); charInfos.Clear(); }
-		public UIVertex[] GetVerticesArray() { return vertices.ToArray(); }
-
-		public float GetPreferredWidth(string str, TextGenerationSettings settings)
-		{
-			var lines = TextLayout.Lines(str, settings.fontSize, float.PositiveInfinity);
-			float w = 0; foreach (var l in lines) w = Mathf.Max(w, TextLayout.Width(l, settings.fontSize));
-			return w / Scale(settings);
-		}
-		public float GetPreferredHeight(string str, TextGenerationSettings settings)
-		{
-			float width = settings.horizontalOverflow == HorizontalWrapMode.Wrap ? settings.generationExtents.x : float.PositiveInfinity;
-			return TextLayout.Lines(str, settings.fontSize, width).Count * TextLayout.LineHeight(settings.fontSize, settings.lineSpacing) / Scale(settings);
-		}
-		static float Scale(TextGenerationSettings s) { return s.scaleFactor > 0 ? s.scaleFactor : 1; }
+		public void Invalidate() { vertices.Clear(); }
 
 		public bool Populate(string str, TextGenerationSettings settings)
 		{
 			Invalidate();
-			fontSizeUsedForBestFit = settings.fontSize;
 			str = str ?? "";
 			float width = settings.horizontalOverflow == HorizontalWrapMode.Wrap && settings.generationExtents.x > 0 ? settings.generationExtents.x : float.PositiveInfinity;
 			var lines = TextLayout.Lines(str, settings.fontSize, width);
@@ -115,30 +73,22 @@ namespace UnityEngine
 			int hAlign = anchor % 3, vAlign = anchor / 3;
 			float blockHeight = lines.Count * lineHeight;
 			float startY = vAlign == 0 ? top : vAlign == 1 ? (top + bottom) / 2 + blockHeight / 2 : bottom + blockHeight;
-			float minX = float.MaxValue, maxX = float.MinValue;
 			Color32 color = settings.color;
-			int charIndex = 0;
 			for (int li = 0; li < lines.Count; li++)
 			{
 				string line = lines[li];
 				float lw = TextLayout.Width(line, settings.fontSize);
 				float x = hAlign == 0 ? left : hAlign == 1 ? left + ext.x / 2 - lw / 2 : left + ext.x - lw;
-				float yTop = startY - li * lineHeight, yBottom = yTop - settings.fontSize;
-				lineInfos.Add(new UILineInfo { startCharIdx = charIndex, height = (int)lineHeight, topY = yTop });
+				float yTop = startY - li * lineHeight;
 				foreach (char ch in line)
 				{
 					float adv = TextLayout.Advance(ch, settings.fontSize);
-					charInfos.Add(new UICharInfo { cursorPos = new Vector2(x, yTop), charWidth = adv });
 					Quad(x, yTop, char.IsWhiteSpace(ch) ? 0 : adv, char.IsWhiteSpace(ch) ? 0 : settings.fontSize, color);
-					minX = Mathf.Min(minX, x); maxX = Mathf.Max(maxX, x + adv);
 					x += adv;
-					charIndex++;
 				}
 				// As the engine's generator of this era does, the line break (and the end of the text) gets an empty quad too.
 				Quad(x, yTop, 0, 0, color);
-				charIndex++;
 			}
-			rectExtents = lines.Count == 0 || minX > maxX ? new Rect() : new Rect(minX, startY - blockHeight, maxX - minX, blockHeight);
 			return true;
 		}
 		void Quad(float x, float yTop, float w, float h, Color32 c)
@@ -151,7 +101,7 @@ namespace UnityEngine
 		void AddVert(Vector3 p, Vector2 uv, Color32 c) { var v = UIVertex.simpleVert; v.position = p; v.uv0 = uv; v.color = c; vertices.Add(v); }
 	}
 
-	// The one layout rule of the stand-in, shared by TextGenerator, UI Text and TextMesh.
+	// The one layout rule of the stand-in, shared by TextGenerator and UI Text.
 	public static class TextLayout
 	{
 		public const float LineFactor = 1.15f;
@@ -187,13 +137,9 @@ namespace UnityEngine
 		public Font font { get; set; }
 		public int fontSize { get; set; }
 		public float characterSize { get; set; } = 1;
-		public float lineSpacing { get; set; } = 1;
-		public float offsetZ { get; set; }
 		public TextAnchor anchor { get; set; }
 		public TextAlignment alignment { get; set; }
-		public float tabSize { get; set; } = 4;
 		public FontStyle fontStyle { get; set; }
-		public bool richText { get; set; } = true;
 		public Color color { get; set; } = Color.white;
 	}
 }
