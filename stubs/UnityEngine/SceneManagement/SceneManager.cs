@@ -11,10 +11,7 @@ namespace UnityEngine.SceneManagement
 		internal Scene(int handle) { this.handle = handle; }
 		SceneManager.Data data { get { return SceneManager.Get(handle); } }
 		public string name { get { return data?.name; } }
-		public string path { get { return data == null ? null : "Assets/Scenes/" + data.name + ".unity"; } }
-		public bool isLoaded { get { return data != null && data.loaded; } }
-		public int buildIndex { get { return data == null ? -1 : data.buildIndex; } }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
+		public bool isLoaded { get { return data != null; } }
 		public bool IsValid() { return data != null; }
 		public GameObject[] GetRootGameObjects()
 		{
@@ -23,43 +20,33 @@ namespace UnityEngine.SceneManagement
 		}
 		public override bool Equals(object o) { return o is Scene s && s.handle == handle; }
 		public override int GetHashCode() { return handle; }
-		public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
-		public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
 	}
 
 	public enum LoadSceneMode { Single, Additive }
 
 	public static class SceneManager
 	{
-		internal class Data { public string name; public int handle, buildIndex; public bool loaded; }
+		internal class Data { public string name; public int handle; }
 		static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-		static readonly List<string> buildOrder = new List<string>();
 		static readonly List<Data> scenes = new List<Data>();
 		static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> pending = new List<(string, LoadSceneMode, AsyncOperation)>();
 		static int nextHandle = 1;
 		static Data active, dontDestroy, building;
 
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
 
 		// The start registers, for each scene name, the code that creates what the scene holds.
-		public static void Register(string name, Action builder)
-		{
-			builders[name] = builder;
-			if (!buildOrder.Contains(name)) buildOrder.Add(name);
-		}
+		public static void Register(string name, Action builder) { builders[name] = builder; }
 
 		static SceneManager() { EngineLoop.OnReset += Reset; Reset(); }
 		static void Reset()
 		{
 			scenes.Clear(); pending.Clear(); building = null;
-			dontDestroy = new Data { name = "DontDestroyOnLoad", handle = -1, buildIndex = -1, loaded = true };
+			dontDestroy = new Data { name = "DontDestroyOnLoad", handle = -1 };
 			active = New("Main");
 		}
 		static Data New(string name)
 		{
-			var d = new Data { name = name, handle = nextHandle++, buildIndex = buildOrder.IndexOf(name), loaded = true };
+			var d = new Data { name = name, handle = nextHandle++ };
 			scenes.Add(d);
 			return d;
 		}
@@ -69,23 +56,11 @@ namespace UnityEngine.SceneManagement
 		internal static void MoveToDontDestroy(GameObject root) { root.ownerScene = new Scene(-1); }
 
 		public static int sceneCount { get { return scenes.Count; } }
-		public static int sceneCountInBuildSettings { get { return buildOrder.Count; } }
 		public static Scene GetActiveScene() { return new Scene(Active.handle); }
-		public static bool SetActiveScene(Scene scene)
-		{
-			var d = Get(scene.handle);
-			if (d == null || d == dontDestroy) return false;
-			var old = active; active = d;
-			activeSceneChanged?.Invoke(new Scene(old == null ? 0 : old.handle), scene);
-			return true;
-		}
 		public static Scene GetSceneAt(int index) { return new Scene(scenes[index].handle); }
 		public static Scene GetSceneByName(string name) { var d = scenes.FirstOrDefault(s => s.name == name); return new Scene(d == null ? 0 : d.handle); }
 
-		public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
 		public static void LoadScene(string name, LoadSceneMode mode) { Queue(name, mode); }
-		public static void LoadScene(int buildIndex) { LoadScene(buildOrder[buildIndex]); }
-		public static AsyncOperation LoadSceneAsync(string name) { return LoadSceneAsync(name, LoadSceneMode.Single); }
 		public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode) { return Queue(name, mode); }
 		static AsyncOperation Queue(string name, LoadSceneMode mode)
 		{
@@ -100,7 +75,6 @@ namespace UnityEngine.SceneManagement
 		}
 
 		public static bool UnloadScene(string name) { var s = GetSceneByName(name); if (!s.IsValid()) return false; Unload(Get(s.handle)); return true; }
-		public static bool UnloadScene(Scene scene) { var d = Get(scene.handle); if (d == null) return false; Unload(d); return true; }
 		public static AsyncOperation UnloadSceneAsync(string name) { return UnloadSceneAsync(GetSceneByName(name)); }
 		public static AsyncOperation UnloadSceneAsync(Scene scene)
 		{
@@ -112,10 +86,8 @@ namespace UnityEngine.SceneManagement
 		static void Unload(Data d)
 		{
 			foreach (var go in new Scene(d.handle).GetRootGameObjects()) Object.DestroyImmediate(go);
-			d.loaded = false;
 			scenes.Remove(d);
 			if (active == d) active = scenes.FirstOrDefault();
-			sceneUnloaded?.Invoke(new Scene(d.handle));
 		}
 
 		// Loads the scenes asked for during the frame; the frame loop calls this at the end of each frame.
@@ -133,7 +105,6 @@ namespace UnityEngine.SceneManagement
 				try { builders[p.name](); }
 				finally { building = null; }
 				p.op.isDone = true;
-				sceneLoaded?.Invoke(new Scene(scene.handle), p.mode);
 			}
 		}
 	}
