@@ -6,13 +6,9 @@ namespace UnityEngine.EventSystems
 	public abstract class UIBehaviour : MonoBehaviour
 	{
 		protected UIBehaviour() { UI.UIFrame.Ensure(); }
-		protected virtual void Awake() { }
 		protected virtual void OnEnable() { }
-		protected virtual void Start() { }
 		protected virtual void OnDisable() { }
-		protected virtual void OnDestroy() { }
 		public virtual bool IsActive() { return isActiveAndEnabled; }
-		public bool IsDestroyed() { return this == null; }
 	}
 
 	public class EventSystem : UIBehaviour
@@ -40,7 +36,6 @@ namespace UnityEngine.EventSystems
 			get { foreach (var m in GetComponents<BaseInputModule>()) if (m.enabled) return m; return null; }
 		}
 
-		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
 		{
 			if (m_SelectionGuard) { Debug.LogError("Attempting to select " + selected + "while already selecting an object."); return; }
@@ -84,7 +79,6 @@ namespace UnityEngine.EventSystems
 			return a.index.CompareTo(b.index);
 		}
 
-		public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
 		public bool IsPointerOverGameObject(int pointerId)
 		{
 			var module = currentInputModule;
