@@ -1,4 +1,4 @@
-// Engine stand-in: the auto layout (layout elements, horizontal/vertical/grid layout groups, ContentSizeFitter, LayoutRebuilder) and the masks' raycast clipping. Layouts are really computed, as in Unity.
+// Engine stand-in: the auto layout (layout elements, horizontal/vertical/grid layout groups, LayoutRebuilder). Layouts are really computed, as in Unity.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -19,7 +19,6 @@ namespace UnityEngine.UI
 	}
 	public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
 	public interface ILayoutGroup : ILayoutController { }
-	public interface ILayoutSelfController : ILayoutController { }
 	public interface ILayoutIgnorer { bool ignoreLayout { get; } }
 
 	[Serializable]
@@ -27,7 +26,6 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] int m_Left, m_Right, m_Top, m_Bottom;
 		public RectOffset() { }
-		public RectOffset(int left, int right, int top, int bottom) { m_Left = left; m_Right = right; m_Top = top; m_Bottom = bottom; }
 		public int left { get { return m_Left; } set { m_Left = value; } }
 		public int right { get { return m_Right; } set { m_Right = value; } }
 		public int top { get { return m_Top; } set { m_Top = value; } }
@@ -143,7 +141,6 @@ namespace UnityEngine.UI
 		}
 
 		// Positions a child from the left (axis 0) or top (axis 1) edge, keeping or setting its size.
-		protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) { if (rect != null) SetChildAlongAxis(rect, axis, pos, rect.sizeDelta[axis]); }
 		protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
 		{
 			if (rect != null) rect.SetInsetAndSizeFromParentEdge(axis == 0 ? RectTransform.Edge.Left : RectTransform.Edge.Top, pos, size);
@@ -156,23 +153,18 @@ namespace UnityEngine.UI
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
 		[SerializeField] protected float m_Spacing;
-		[SerializeField] protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true, m_ChildControlWidth = true, m_ChildControlHeight = true;
+		[SerializeField] protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true;
 
 		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
 		public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
 		public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-		public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-		public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
 
+		// The group controls its children's sizes, as it does unless told otherwise.
 		void GetChildSizes(RectTransform child, int axis, out float min, out float preferred, out float flexible)
 		{
-			if (axis == 0 ? m_ChildControlWidth : m_ChildControlHeight)
-			{
-				min = LayoutUtility.GetMinSize(child, axis);
-				preferred = LayoutUtility.GetPreferredSize(child, axis);
-				flexible = LayoutUtility.GetFlexibleSize(child, axis);
-			}
-			else { min = preferred = child.sizeDelta[axis]; flexible = 0; }
+			min = LayoutUtility.GetMinSize(child, axis);
+			preferred = LayoutUtility.GetPreferredSize(child, axis);
+			flexible = LayoutUtility.GetFlexibleSize(child, axis);
 			if (axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight) flexible = Mathf.Max(flexible, 1);
 		}
 
@@ -207,8 +199,6 @@ namespace UnityEngine.UI
 		protected void SetChildrenAlongAxis(int axis, bool isVertical)
 		{
 			float size = rectTransform.rect.size[axis];
-			bool control = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
-			float alignment = GetAlignmentOnAxis(axis);
 			if (isVertical ^ (axis == 1))
 			{
 				float inner = size - (axis == 0 ? m_Padding.horizontal : m_Padding.vertical);
@@ -216,9 +206,7 @@ namespace UnityEngine.UI
 				{
 					GetChildSizes(child, axis, out float min, out float preferred, out float flexible);
 					float required = Mathf.Clamp(inner, min, flexible > 0 ? size : preferred);
-					float start = GetStartOffset(axis, required);
-					if (control) SetChildAlongAxis(child, axis, start, required);
-					else SetChildAlongAxis(child, axis, start + (required - child.sizeDelta[axis]) * alignment);
+					SetChildAlongAxis(child, axis, GetStartOffset(axis, required), required);
 				}
 				return;
 			}
@@ -231,8 +219,7 @@ namespace UnityEngine.UI
 			{
 				GetChildSizes(child, axis, out float min, out float preferred, out float flexible);
 				float childSize = Mathf.Lerp(min, preferred, minToPreferred) + flexible * perFlexible;
-				if (control) SetChildAlongAxis(child, axis, pos, childSize);
-				else SetChildAlongAxis(child, axis, pos + (childSize - child.sizeDelta[axis]) * alignment);
+				SetChildAlongAxis(child, axis, pos, childSize);
 				pos += childSize + m_Spacing;
 			}
 		}
@@ -258,22 +245,14 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-		public enum Axis { Horizontal = 0, Vertical = 1 }
 		public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
 
-		[SerializeField] protected Corner m_StartCorner = Corner.UpperLeft;
-		[SerializeField] protected Axis m_StartAxis = Axis.Horizontal;
 		[SerializeField] protected Vector2 m_CellSize = new Vector2(100, 100);
-		[SerializeField] protected Vector2 m_Spacing = Vector2.zero;
 		[SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
 		[SerializeField] protected int m_ConstraintCount = 2;
 		protected GridLayoutGroup() { }
 
-		public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-		public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
 		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
-		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
 		public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
 		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
 
@@ -287,8 +266,7 @@ namespace UnityEngine.UI
 			if (m_Constraint == Constraint.FixedColumnCount) minColumns = preferredColumns = m_ConstraintCount;
 			else if (m_Constraint == Constraint.FixedRowCount) minColumns = preferredColumns = CeilDiv(Count, m_ConstraintCount);
 			else { minColumns = 1; preferredColumns = Mathf.CeilToInt(Mathf.Sqrt(Count)); }
-			SetLayoutInputForAxis(m_Padding.horizontal + (m_CellSize.x + m_Spacing.x) * minColumns - m_Spacing.x,
-				m_Padding.horizontal + (m_CellSize.x + m_Spacing.x) * preferredColumns - m_Spacing.x, -1, 0);
+			SetLayoutInputForAxis(m_Padding.horizontal + m_CellSize.x * minColumns, m_Padding.horizontal + m_CellSize.x * preferredColumns, -1, 0);
 		}
 
 		public override void CalculateLayoutInputVertical()
@@ -297,20 +275,19 @@ namespace UnityEngine.UI
 			if (m_Constraint == Constraint.FixedColumnCount) rows = CeilDiv(Count, m_ConstraintCount);
 			else if (m_Constraint == Constraint.FixedRowCount) rows = m_ConstraintCount;
 			else rows = CeilDiv(Count, FittingCells(0));
-			float space = m_Padding.vertical + (m_CellSize.y + m_Spacing.y) * rows - m_Spacing.y;
+			float space = m_Padding.vertical + m_CellSize.y * rows;
 			SetLayoutInputForAxis(space, space, -1, 1);
 		}
 
 		// How many cells fit side by side on the axis inside the padding (at least one).
 		int FittingCells(int axis)
 		{
-			float step = m_CellSize[axis] + m_Spacing[axis];
-			if (step <= 0) return int.MaxValue;
+			if (m_CellSize[axis] <= 0) return int.MaxValue;
 			float room = rectTransform.rect.size[axis] - (axis == 0 ? m_Padding.horizontal : m_Padding.vertical);
-			return Mathf.Max(1, Mathf.FloorToInt((room + m_Spacing[axis] + 0.001f) / step));
+			return Mathf.Max(1, Mathf.FloorToInt((room + 0.001f) / m_CellSize[axis]));
 		}
 
-		// The horizontal pass sizes the cells; the vertical pass places them, row by row or column by column from the start corner.
+		// The horizontal pass sizes the cells; the vertical pass places them row by row from the upper left corner, with no spacing (the grid's defaults, which nothing changes).
 		public override void SetLayoutHorizontal()
 		{
 			foreach (var child in rectChildren)
@@ -327,43 +304,14 @@ namespace UnityEngine.UI
 			if (m_Constraint == Constraint.FixedColumnCount) { columns = m_ConstraintCount; if (Count > columns) rows = CeilDiv(Count, columns); }
 			else if (m_Constraint == Constraint.FixedRowCount) { rows = m_ConstraintCount; if (Count > rows) columns = CeilDiv(Count, rows); }
 			else { columns = FittingCells(0); rows = FittingCells(1); }
-			int perLine = m_StartAxis == Axis.Horizontal ? columns : rows;
-			int usedColumns, usedRows;
-			if (m_StartAxis == Axis.Horizontal) { usedColumns = Mathf.Clamp(columns, 1, Count); usedRows = Mathf.Clamp(rows, 1, Mathf.CeilToInt(Count / (float)perLine)); }
-			else { usedRows = Mathf.Clamp(rows, 1, Count); usedColumns = Mathf.Clamp(columns, 1, Mathf.CeilToInt(Count / (float)perLine)); }
-			float startX = GetStartOffset(0, usedColumns * m_CellSize.x + (usedColumns - 1) * m_Spacing.x);
-			float startY = GetStartOffset(1, usedRows * m_CellSize.y + (usedRows - 1) * m_Spacing.y);
+			int usedColumns = Mathf.Clamp(columns, 1, Count), usedRows = Mathf.Clamp(rows, 1, Mathf.CeilToInt(Count / (float)columns));
+			float startX = GetStartOffset(0, usedColumns * m_CellSize.x);
+			float startY = GetStartOffset(1, usedRows * m_CellSize.y);
 			for (int i = 0; i < Count; i++)
 			{
-				int x = m_StartAxis == Axis.Horizontal ? i % perLine : i / perLine;
-				int y = m_StartAxis == Axis.Horizontal ? i / perLine : i % perLine;
-				if ((int)m_StartCorner % 2 == 1) x = usedColumns - 1 - x;
-				if ((int)m_StartCorner / 2 == 1) y = usedRows - 1 - y;
-				SetChildAlongAxis(rectChildren[i], 0, startX + (m_CellSize.x + m_Spacing.x) * x, m_CellSize.x);
-				SetChildAlongAxis(rectChildren[i], 1, startY + (m_CellSize.y + m_Spacing.y) * y, m_CellSize.y);
+				SetChildAlongAxis(rectChildren[i], 0, startX + m_CellSize.x * (i % columns), m_CellSize.x);
+				SetChildAlongAxis(rectChildren[i], 1, startY + m_CellSize.y * (i / columns), m_CellSize.y);
 			}
-		}
-	}
-
-	// Sizes its own rectangle to its min or preferred size on each axis it fits.
-	[RequireComponent(typeof(RectTransform))]
-	public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
-	{
-		public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
-		[SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
-		[SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
-		protected ContentSizeFitter() { }
-
-		public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
-		public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
-		public virtual void SetLayoutHorizontal() { Fit(0, m_HorizontalFit); }
-		public virtual void SetLayoutVertical() { Fit(1, m_VerticalFit); }
-
-		void Fit(int axis, FitMode fit)
-		{
-			var rect = (RectTransform)transform;
-			if (fit == FitMode.Unconstrained) return;
-			rect.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, fit == FitMode.MinSize ? LayoutUtility.GetMinSize(rect, axis) : LayoutUtility.GetPreferredSize(rect, axis));
 		}
 	}
 
@@ -377,9 +325,6 @@ namespace UnityEngine.UI
 			Calculate(layoutRoot, e => e.CalculateLayoutInputVertical());
 			Control(layoutRoot, c => c.SetLayoutVertical());
 		}
-
-		// Layouts are rebuilt every frame (UIFrame), so marking one has nothing more to do.
-		public static void MarkLayoutForRebuild(RectTransform rect) { }
 
 		static List<T> Enabled<T>(Transform t) where T : class
 		{
@@ -401,8 +346,7 @@ namespace UnityEngine.UI
 		{
 			var controllers = Enabled<ILayoutController>(t);
 			if (controllers.Count == 0) return;
-			foreach (var c in controllers) if (c is ILayoutSelfController) UIFrame.Run(() => action(c));
-			foreach (var c in controllers) if (!(c is ILayoutSelfController)) UIFrame.Run(() => action(c));
+			foreach (var c in controllers) UIFrame.Run(() => action(c));
 			foreach (Transform child in t) if (child is RectTransform) Control(child, action);
 		}
 
@@ -422,19 +366,5 @@ namespace UnityEngine.UI
 			roots.Sort((a, b) => Depth(a).CompareTo(Depth(b)));
 			foreach (var root in roots) ForceRebuildLayoutImmediate(root);
 		}
-	}
-
-	// Clips raycasts to its rectangle: a point outside it reaches none of its children.
-	public class RectMask2D : UIBehaviour, ICanvasRaycastFilter
-	{
-		protected RectMask2D() { }
-		public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return RectTransformUtility.RectangleContainsScreenPoint((RectTransform)transform, sp, eventCamera); }
-	}
-
-	[RequireComponent(typeof(RectTransform))]
-	public class Mask : UIBehaviour, ICanvasRaycastFilter
-	{
-		protected Mask() { }
-		public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return RectTransformUtility.RectangleContainsScreenPoint((RectTransform)transform, sp, eventCamera); }
 	}
 }
