@@ -16,7 +16,6 @@ namespace UnityEngine
 		[SerializeField] RenderMode m_RenderMode;
 		[SerializeField] Camera m_Camera;
 		[SerializeField] float m_PlaneDistance = 100;
-		[SerializeField] bool m_PixelPerfect;
 		[SerializeField] bool m_OverrideSorting;
 		[SerializeField] int m_SortingOrder;
 		[SerializeField] int m_SortingLayerID;
@@ -47,7 +46,6 @@ namespace UnityEngine
 			set { if (value > 0 && isRootCanvas) { m_ScaleFactor = value; UIFrame.PlaceRootCanvas(this); } }
 		}
 		public float referencePixelsPerUnit { get { return m_ReferencePixelsPerUnit; } set { m_ReferencePixelsPerUnit = value; } }
-		public bool pixelPerfect { get { return m_PixelPerfect; } set { m_PixelPerfect = value; } }
 		public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
 		public int sortingOrder { get { return isRootCanvas || m_OverrideSorting ? m_SortingOrder : parentCanvas.sortingOrder; } set { m_SortingOrder = value; } }
 		public int sortingLayerID { get { return isRootCanvas || m_OverrideSorting ? m_SortingLayerID : parentCanvas.sortingLayerID; } set { m_SortingLayerID = value; } }
@@ -88,23 +86,15 @@ namespace UnityEngine.UI
 	public class CanvasScaler : UIBehaviour
 	{
 		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-
 		[SerializeField] ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
-		[SerializeField] float m_ReferencePixelsPerUnit = 100;
 		[SerializeField] float m_ScaleFactor = 1;
 		[SerializeField] Vector2 m_ReferenceResolution = new Vector2(800, 600);
-		[SerializeField] ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
-		[SerializeField] float m_MatchWidthOrHeight;
 
 		protected CanvasScaler() { }
 
 		public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
-		public float referencePixelsPerUnit { get { return m_ReferencePixelsPerUnit; } set { m_ReferencePixelsPerUnit = value; } }
 		public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); } }
 		public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
-		public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
-		public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
 
 		protected override void OnEnable() { base.OnEnable(); Handle(); }
 		protected virtual void Update() { Handle(); }
@@ -114,29 +104,19 @@ namespace UnityEngine.UI
 			var canvas = GetComponent<Canvas>();
 			if (canvas == null || !canvas.isRootCanvas || canvas.renderMode == RenderMode.WorldSpace) return;
 			float scale = m_ScaleFactor;
-			if (m_UiScaleMode == ScaleMode.ScaleWithScreenSize)
-			{
-				float w = Screen.width / m_ReferenceResolution.x, h = Screen.height / m_ReferenceResolution.y;
-				if (m_ScreenMatchMode == ScreenMatchMode.Expand) scale = Mathf.Min(w, h);
-				else if (m_ScreenMatchMode == ScreenMatchMode.Shrink) scale = Mathf.Max(w, h);
-				// Matching blends width and height on a log scale, so 0.5 between a 2x and a 0.5x ratio gives 1.
-				else scale = Mathf.Pow(2, Mathf.Lerp(Log2(w), Log2(h), m_MatchWidthOrHeight));
-			}
+			// Scaling with the screen matches its width, the scaler's default match, which nothing changes.
+			if (m_UiScaleMode == ScaleMode.ScaleWithScreenSize) scale = Screen.width / m_ReferenceResolution.x;
 			else if (m_UiScaleMode == ScaleMode.ConstantPhysicalSize) scale = (Screen.dpi == 0 ? 96 : Screen.dpi) / 72f;
-			canvas.referencePixelsPerUnit = m_ReferencePixelsPerUnit;
 			if (canvas.scaleFactor != scale) canvas.scaleFactor = scale;
 		}
-		static float Log2(float v) { return (float)System.Math.Log(v, 2); }
 	}
 
 	// Hits the graphics of its canvas that take raycasts and whose rectangle holds the pointer, front to back.
 	[RequireComponent(typeof(Canvas))]
 	public class GraphicRaycaster : BaseRaycaster
 	{
-		[SerializeField] bool m_IgnoreReversedGraphics = true;
 		protected GraphicRaycaster() { }
 
-		public bool ignoreReversedGraphics { get { return m_IgnoreReversedGraphics; } set { m_IgnoreReversedGraphics = value; } }
 		Canvas canvas { get { return GetComponent<Canvas>(); } }
 
 		public override Camera eventCamera
@@ -176,7 +156,8 @@ namespace UnityEngine.UI
 			{
 				var g = graphics[depth];
 				var forward = g.transform.rotation * Vector3.forward;
-				if (m_IgnoreReversedGraphics && Vector3.Dot(cam != null ? cam.transform.forward : Vector3.forward, forward) <= 0) continue;
+				// Graphics turned away from the camera are not hit, as the raycaster's default says.
+				if (Vector3.Dot(cam != null ? cam.transform.forward : Vector3.forward, forward) <= 0) continue;
 				float distance = 0;
 				Vector3 world;
 				if (cam == null) RectTransformUtility.ScreenPointToWorldPointInRectangle(g.rectTransform, pos, null, out world);
