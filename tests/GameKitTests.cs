@@ -52,13 +52,6 @@ public class GameKitTests
 	}
 
 	[Fact]
-	public void SwipeBoxScrollsAndSnapsToAChild()
-	{
-		Run("drag 512 134 412 134 0.5", "wait 2");
-		Assert.Equal(-1f, Find<Transform>("swipebox").localPosition.x, 3);
-	}
-
-	[Fact]
 	public void TextIsLaidOutInWrappedLines()
 	{
 		Run("wait 0.1");
@@ -132,7 +125,7 @@ public class GameKitTests
 	}
 
 	[Fact]
-	public void SwipeSnapsToTheNearestChildAndSpringsBackPastTheEnd()
+	public void SwipeBoxScrollsSnapsToTheNearestChildAndSpringsBackPastTheEnd()
 	{
 		var box = Find<Transform>("swipebox");
 		Run("drag 512 134 452 134 2", "wait 2");
