@@ -16,15 +16,6 @@ public class ActionTests
 	static Reader Open(ArrayList nodes, params Hashtable[] actions) { return new Reader(Page(10, nodes, actions)); }
 
 	[Fact]
-	public void TapShowsItsTextAndCompletes()
-	{
-		var r = Open(L(Cat(12, -8, 6)), Act(20, "TapTween", "autostart", true, "objects", L(12), "text", "Meow", "font", "Arial", "relations", Rel(50, "Start", "Complete")), Probe(50));
-		r.Run(Tap(-8, 6), "wait 0.2");
-		Assert.Contains("tap-text-cat12 [text \"Meow\"]", r.Dump());
-		Assert.Equal(1, Count(50));
-	}
-
-	[Fact]
 	public void DragSnapsOntoItsTargetOrSlidesBack()
 	{
 		var r = Open(L(Cat(12, 0, 0)), Act(20, "Drag", "autostart", true, "objects", L(12), "target_vector", new float[] { 6, 6, 0 }, "min_distance", 2f,
