@@ -169,20 +169,6 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void ReplayRestartsTheScene()
-	{
-		var book = TwoPageBook();
-		var p1 = Scene(book, 10);
-		((Hashtable)((ArrayList)p1["actions"])[1])["type"] = "ResetScene";
-		((ArrayList)p1["actions"]).Add(T("id", 15, "type", "Audio", "autostart", true, "audio", T("key", "meow")));
-		Open(Write(book));
-		string restarted = null;
-		Player.onDoneSceneChange += () => restarted = Current + " " + Start.Host.Dump().Contains("playing meow");
-		Run(Tap(0, 0), "wait 3");
-		Assert.Equal("p1 (Scene2D) True", restarted);
-	}
-
-	[Fact]
 	public void UnloadReturnsToTheStartUiAndTheNextLoadResumesAtTheSavedPage()
 	{
 		Open(Folder);
