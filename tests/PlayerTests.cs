@@ -221,26 +221,6 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void PopupActionOpensThePopupAndItsCompletionMarksTheButtonAndFiresClose()
-	{
-		var book = TwoPageBook();
-		var actions = (ArrayList)Scene(book, 10)["actions"];
-		((Hashtable)actions[0])["relations"] = L(T("action", 18, "in", "Start", "out", "Complete"));
-		actions.Add(T("id", 18, "type", "Popup", "scene", 50, "relations", L(T("action", 14, "in", "Start", "out", "Close"))));
-		ScenesOf(book).Add(T("id", 50, "name", "quiz", "type", "popup", "popup", "custom", "popup-button", "cat",
-			"nodes", L(Camera(51), Cat(52, 0, -10, "POPUP_COMPLETE")), "actions", L()));
-		Open(Write(book));
-		Run(Tap(0, 0), "wait 2");
-		Assert.Equal("quiz (Popup)", Player.GetCurrentPopup().name);
-		Assert.True(Start.Host.Find("Popup-50").GetComponent<UnityEngine.UI.Button>().interactable);
-		Run(Tap(0, -10), "wait 0.5");
-		Assert.Null(Player.GetCurrentPopup());
-		Assert.NotNull(Start.Host.Find("Passed"));
-		Run("wait 3");
-		Assert.Equal("p2 (Scene2D)", Current);
-	}
-
-	[Fact]
 	public void ScreenFlipTurnsThePageForwardAndBackward()
 	{
 		var book = HudBook(false);

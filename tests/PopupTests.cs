@@ -219,6 +219,7 @@ public class PopupTests
 	{
 		var r = Open(Custom());
 		Assert.Contains("popup page30 (Popup)", Shown(r));
+		Assert.True(Start.Host.Find("Popup-30").GetComponent<UnityEngine.UI.Button>().interactable);
 		r.Run(Tap(0, 0), "wait 2");
 		Assert.Equal(new[] { 1, 1 }, new[] { Count(51), Count(50) });
 		Assert.True(Passed(r));
