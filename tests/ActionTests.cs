@@ -10,9 +10,6 @@ using static Reader;
 // The book actions from the reader's input: a page of cats (2x2 quads) and actions, counters (probes) on their exits.
 public class ActionTests
 {
-	// A cat at -8,6 whose tap completes into the given relations.
-	static Hashtable Tapped(int id, ArrayList relations) { return Act(id, "TapTween", "autostart", true, "objects", L(12), "relations", relations); }
-
 	static Reader Open(ArrayList nodes, params Hashtable[] actions) { return new Reader(Page(10, nodes, actions)); }
 
 	[Fact]
@@ -191,8 +188,7 @@ public class ActionTests
 	[Fact]
 	public void AudioFollowsItsTagAndVolume()
 	{
-		var settings = T("id", 13, "name", "settings", "position", new float[] { 8, 6, 0 }, "components", T("button", T("ui_type", "SETTINGS", "tags", L("narration"), "normal", Look("cat"))));
-		var r = Open(L(settings), Act(20, "Audio", "autostart", true, "loop", true, "tag", "narration", "audio", T("key", "meow")),
+		var r = Open(L(Button(13, "SETTINGS", 8, 6, "tags", L("narration"))), Act(20, "Audio", "autostart", true, "loop", true, "tag", "narration", "audio", T("key", "meow")),
 			Act(21, "Volume", "autostart", true, "action", 20, "volume", 0.5f, "time", 0.1f));
 		Assert.Contains("audio [playing meow]", r.Dump());
 		Assert.Equal(0.5f, Get<AudioAction>(20).Volume);

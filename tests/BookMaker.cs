@@ -34,7 +34,7 @@ public static class BookMaker
 	}
 
 	// The scene camera: a node 10 units in front of the page, looking along +z at it.
-	static Hashtable Camera(int id)
+	public static Hashtable Camera(int id)
 	{
 		return T("id", id, "name", "camera", "position", new float[] { 0, 0, -10 }, "components", T("camera", T()));
 	}

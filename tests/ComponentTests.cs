@@ -19,7 +19,7 @@ public class ComponentTests
 	[Fact]
 	public void AnimateStepsAFlipBookBackAndForth()
 	{
-		var r = new Reader(Page(10, L(Cat(12, -8, 6), Flip), Act(20, "TapTween", "autostart", true, "objects", L(12), "relations", Rel(21, "Start", "Complete")),
+		var r = new Reader(Page(10, L(Cat(12, -8, 6), Flip), Tapped(20, Rel(21, "Start", "Complete")),
 			Act(21, "Animate", "object", 14, "sequence", true, "loop", true, "pingpong", true)));
 		var frames = new List<string>();
 		for (int i = 0; i < 7; i++) frames.Add(Frame(r.Run(Tap(-8, 6), "wait 0.3")));
@@ -29,7 +29,7 @@ public class ComponentTests
 	[Fact]
 	public void AnimatePlaysAndLoops()
 	{
-		var r = new Reader(Page(10, L(Cat(12, -8, 6), Flip), Act(20, "TapTween", "autostart", true, "objects", L(12), "relations", Rel(21, "Start", "Complete")),
+		var r = new Reader(Page(10, L(Cat(12, -8, 6), Flip), Tapped(20, Rel(21, "Start", "Complete")),
 			Act(21, "Animate", "object", 14, "time", 0.2f, "loop", true, "interval", 0.2f)));
 		r.Run(Tap(-8, 6));
 		var frames = new List<int>();

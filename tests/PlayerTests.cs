@@ -6,11 +6,11 @@ using BookPlayer;
 using UnityEngine;
 using Xunit;
 using static BookMaker;
+using static Reader;
 
 // The book player's jobs through the start's "player <bookFolder>" (the PlayerTest harness): 1024x768, a scene camera shows 29.25 units of height.
 public class PlayerTests
 {
-	const float PX = 768 / 29.25f;
 	readonly Start.Host host = new Start.Host(new StringWriter());
 	readonly string root = Path.Combine(Path.GetTempPath(), "player-tests", Guid.NewGuid().ToString("N"));
 
@@ -18,9 +18,6 @@ public class PlayerTests
 	static string Current { get { return Player.GetCurrentScene()?.name; } }
 
 	void Run(params string[] lines) { foreach (var line in lines) host.Execute(line); }
-
-	// A tap on the point x,y of the book's page.
-	static string Tap(float x, float y) { return FormattableString.Invariant($"tap {512 + x * PX} {384 + y * PX}"); }
 
 	// Starts the program on the folder with the saved state given, runs the lines (e.g. a language), then presses Load.
 	void Open(string folder, Hashtable state = null, params string[] before)
@@ -38,31 +35,15 @@ public class PlayerTests
 	static ArrayList ScenesOf(Hashtable book) { return (ArrayList)book["scenes"]; }
 	static Hashtable Scene(Hashtable book, int id) { return ScenesOf(book).Cast<Hashtable>().First(s => (int)s["id"] == id); }
 
-	// A cat image at x,y; with a button type it is a button of that kind.
-	static Hashtable Cat(int id, float x, float y, string button = null)
-	{
-		var look = T("materials", L(T("key", "cat")), "vertices", new float[] { -1, -1, 0, 1, -1, 0, 1, 1, 0, -1, 1, 0 },
-			"indices", L(new[] { 0, 1, 2, 0, 2, 3 }), "uv0", new float[] { 0, 0, 1, 0, 1, 1, 0, 1 });
-		var component = button == null ? T("mesh", look) : T("button", T("ui_type", button, "normal", look));
-		return T("id", id, "name", button ?? "cat" + id, "position", new float[] { x, y, 0 }, "components", component);
-	}
-
-	static Hashtable Camera(int id) { return T("id", id, "name", "camera", "position", new float[] { 0, 0, -10 }, "components", T("camera", T())); }
-
-	static Hashtable Page(int id, string name)
-	{
-		return T("id", id, "name", name, "type", "scene2d", "nodes", L(Camera(id + 1), Cat(id + 2, 0, 0)), "actions", L());
-	}
-
 	// The test book with a HUD of Previous, Next and Main menu buttons, a main menu and a third page.
 	static Hashtable HudBook(bool mainMenu)
 	{
 		var book = TwoPageBook();
 		var hud = Scene(book, 1);
-		((ArrayList)hud["nodes"]).AddRange(L(Cat(3, -15, -10, "PREV"), Cat(4, 15, -10, "NEXT"), Cat(5, -15, 10, "MAIN_MENU")));
-		ScenesOf(book).Add(Page(30, "p3"));
+		((ArrayList)hud["nodes"]).AddRange(L(Button(3, "PREV", -15, -10), Button(4, "NEXT", 15, -10), Button(5, "MAIN_MENU", -15, 10)));
+		ScenesOf(book).Add(Page(30, L(Cat(32, 0, 0))));
 		if (mainMenu)
-			ScenesOf(book).Insert(1, T("id", 40, "name", "menu", "type", "mainmenu", "nodes", L(Camera(41), Cat(42, 0, 0, "CONTENTS")), "actions", L()));
+			ScenesOf(book).Insert(1, T("id", 40, "name", "menu", "type", "mainmenu", "nodes", L(Camera(41), Button(42, "CONTENTS", 0, 0)), "actions", L()));
 		return book;
 	}
 
@@ -111,7 +92,7 @@ public class PlayerTests
 		Assert.Equal("p2 (Scene2D)", Current);
 		Assert.True(prev.Visible);
 		Run(Tap(15, -10), "wait 3");
-		Assert.Equal("p3 (Scene2D)", Current);
+		Assert.Equal("page30 (Scene2D)", Current);
 		Assert.False(Start.Host.Find("NEXT").GetComponent<Node>().Visible);
 		Run(Tap(-15, -10), "wait 3");
 		Assert.Equal("p2 (Scene2D)", Current);
@@ -142,7 +123,7 @@ public class PlayerTests
 		Assert.Equal("disabled", label("20", 1));
 		Assert.False(Start.Host.Find("10").GetComponent<UnityEngine.UI.Button>().interactable);
 		Run("click 30", "wait 3");
-		Assert.Equal("p3 (Scene2D)", Current);
+		Assert.Equal("page30 (Scene2D)", Current);
 		Assert.False(Start.Host.Find("PlayerTest").GetComponent<PlayerTest.PlayerTest>().contents.activeSelf);
 	}
 

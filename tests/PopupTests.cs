@@ -14,7 +14,7 @@ public class PopupTests
 {
 	static Reader Open(Hashtable popup, Dictionary<string, byte[]> files = null)
 	{
-		var r = new Reader(files, Page(10, L(Cat(12, -8, 6)), Act(20, "TapTween", "autostart", true, "objects", L(12), "relations", Rel(21, "Start", "Complete")),
+		var r = new Reader(files, Page(10, L(Cat(12, -8, 6)), Tapped(20, Rel(21, "Start", "Complete")),
 			Act(21, "Popup", "scene", 30, "relations", Rel(50, "Start", "Close", 51, "Start", "Complete")), Probe(50), Probe(51)), popup);
 		return r.Run(Tap(-8, 6), "wait 2");
 	}
@@ -170,15 +170,13 @@ public class PopupTests
 
 	static int Turns(Transform tile) { return (4 - Mathf.RoundToInt(tile.localEulerAngles.z / 90) % 4) % 4; }
 
-	static string TapTile(Transform tile) { return "tap " + Screen(tile).x + " " + Screen(tile).y; }
-
 	[Fact]
 	public void PipeIsDoneWhenEveryTileIsUpright()
 	{
 		var r = Pipe();
 		Assert.Contains(Tiles(), t => Turns(t) > 0);
 		foreach (var tile in Tiles())
-			for (int i = Turns(tile); i > 0; i--) r.Run(TapTile(tile), "wait 0.4");
+			for (int i = Turns(tile); i > 0; i--) r.Run(TapAt(Screen(tile)), "wait 0.4");
 		Assert.Equal(new[] { 1, 0, 0 }, new[] { Count(52), Count(51), Count(50) });
 	}
 
@@ -191,7 +189,7 @@ public class PopupTests
 		var angles = new List<int>();
 		for (int i = 1; i <= 4; i++)
 		{
-			r.Run(TapTile(tile), "wait 0.4");
+			r.Run(TapAt(Screen(tile)), "wait 0.4");
 			angles.Add(Mathf.RoundToInt(tile.localEulerAngles.z) % 360);
 		}
 		Assert.Equal(Enumerable.Range(1, 4).Select(i => i <= turns ? (start + 90 * i) % 360 : 0), angles);
@@ -210,8 +208,7 @@ public class PopupTests
 
 	static Hashtable Custom()
 	{
-		var close = T("id", 36, "name", "close", "position", new float[] { 10, 10, 0 }, "components", T("button", T("ui_type", "POPUP_CLOSE", "normal", Look("cat"))));
-		return Popup(30, "custom", L(Cat(35, 0, 0), close), L(Act(37, "TapTween", "autostart", true, "objects", L(35), "relations", Rel(38, "Start", "Complete")), Act(38, "PopupComplete")));
+		return Popup(30, "custom", L(Cat(35, 0, 0), Button(36, "POPUP_CLOSE", 10, 10)), L(Act(37, "TapTween", "autostart", true, "objects", L(35), "relations", Rel(38, "Start", "Complete")), Act(38, "PopupComplete")));
 	}
 
 	[Fact]

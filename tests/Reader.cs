@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using BookPlayer;
 using UnityEngine;
@@ -67,7 +68,13 @@ public class Reader
 
 	public static T Get<T>(int id) where T : class { return Player.instance.project.references[id] as T; }
 
-	public static string Tap(float x, float y) { return "tap " + (512 + x * PX) + " " + (384 + y * PX); }
+	// Host lines take numbers in the invariant culture.
+	static string F(float f) { return f.ToString(CultureInfo.InvariantCulture); }
+
+	public static string Tap(float x, float y) { return TapAt(new Vector2(512 + x * PX, 384 + y * PX)); }
+
+	// A tap at a screen point.
+	public static string TapAt(Vector2 p) { return "tap " + F(p.x) + " " + F(p.y); }
 
 	// The screen point of a point of a UI object (local to it) under its canvas's camera; its centre by default.
 	public static Vector2 Screen(Transform ui, Vector2? local = null)
@@ -77,26 +84,22 @@ public class Reader
 		return RectTransformUtility.WorldToScreenPoint(canvas.worldCamera, ui.TransformPoint(local ?? new Vector2(rect.x + rect.width / 2, rect.y + rect.height / 2)));
 	}
 
-	public static string TapUi(string name)
-	{
-		var p = Screen(Start.Host.Find(name).transform);
-		return "tap " + p.x + " " + p.y;
-	}
+	public static string TapUi(string name) { return TapAt(Screen(Start.Host.Find(name).transform)); }
 
 	public static string DragUi(Vector2 from, Vector2 to, float seconds = 0.5f)
 	{
-		return "drag " + from.x + " " + from.y + " " + to.x + " " + to.y + " " + seconds;
+		return "drag " + F(from.x) + " " + F(from.y) + " " + F(to.x) + " " + F(to.y) + " " + F(seconds);
 	}
 
 	public static string Drag(float x1, float y1, float x2, float y2, float seconds = 0.5f)
 	{
-		return "drag " + (512 + x1 * PX) + " " + (384 + y1 * PX) + " " + (512 + x2 * PX) + " " + (384 + y2 * PX) + " " + seconds;
+		return DragUi(new Vector2(512 + x1 * PX, 384 + y1 * PX), new Vector2(512 + x2 * PX, 384 + y2 * PX), seconds);
 	}
 
 	// A page with its camera, its nodes and its actions.
 	public static Hashtable Page(int id, ArrayList nodes, params Hashtable[] actions)
 	{
-		var all = L(T("id", id + 1, "name", "camera", "position", new float[] { 0, 0, -10 }, "components", T("camera", T())));
+		var all = L(Camera(id + 1));
 		all.AddRange(nodes);
 		return T("id", id, "name", "page" + id, "type", "scene2d", "nodes", all, "actions", new ArrayList(actions));
 	}
@@ -116,6 +119,12 @@ public class Reader
 			"components", T(components).AddValues("mesh", Look("cat")));
 	}
 
+	// A button of a type (ui_type), named so, showing the cat at x,y; more keys and values of its button component after them.
+	public static Hashtable Button(int id, string type, float x, float y, params object[] keysAndValues)
+	{
+		return T("id", id, "name", type, "position", new float[] { x, y, 0 }, "components", T("button", T(keysAndValues).AddValues("ui_type", type, "normal", Look("cat"))));
+	}
+
 	// Mesh data of a 2x2 quad with one material a key.
 	public static Hashtable Look(params string[] keys)
 	{
@@ -130,6 +139,9 @@ public class Reader
 	{
 		return T(keysAndValues).AddValues("id", id, "type", type);
 	}
+
+	// A TapTween on the cat 12 whose tap completes into the relations given.
+	public static Hashtable Tapped(int id, ArrayList relations) { return Act(id, "TapTween", "autostart", true, "objects", L(12), "relations", relations); }
 
 	// A counter that tells how often a relation reached it.
 	public static Hashtable Probe(int id) { return Act(id, "Counter"); }
