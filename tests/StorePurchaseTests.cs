@@ -9,8 +9,6 @@ using Xunit;
 // reader's purchase gate. The IAP stand-in declines every purchase.
 public class StorePurchaseTests : StoreHarness
 {
-	static BookStore.Structure.Book Book(string key) { return ScenesManager.instance.data.CurrentLanguageData.booksCache[key]; }
-
 	// What the game logs while it runs.
 	static List<string> Logged(System.Action run)
 	{
@@ -90,8 +88,7 @@ public class StorePurchaseTests : StoreHarness
 	public void RestoringPurchasesFromSettingsRestoresNothing()
 	{
 		Launch();
-		Run("click SettingsButton");
-		PassGate("StoreParentGate");
+		OpenSettings();
 		Run("click Restore");
 		Assert.True(Shown("Processing"));
 		Run("wait 1");
@@ -126,8 +123,7 @@ public class StorePurchaseTests : StoreHarness
 	public void ATempFreeBookOpensWhileItsExpiryIsAheadAndLocksOnceItHasPassed()
 	{
 		Launch();
-		Run("click SettingsButton");
-		PassGate("StoreParentGate");
+		OpenSettings();
 		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 3", "click SettingsBack", "wait 1");
 		Read("105");
 		Server(rules => rules["temp_free"]["105"] = 1000);

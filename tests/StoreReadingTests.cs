@@ -12,8 +12,6 @@ public class StoreReadingTests : StoreHarness
 {
 	static string Page { get { return BookPlayer.Player.instance.GetCurrentScene()?.name; } }
 
-	static BookStore.Structure.Book Book(string key) { return ScenesManager.instance.data.CurrentLanguageData.booksCache[key]; }
-
 	string Files(string key) { return Path.Combine(dir, "persistent", "files", key + "-ru"); }
 
 	[Fact]
@@ -68,8 +66,8 @@ public class StoreReadingTests : StoreHarness
 		Read("101");
 		Run("click EXIT");
 		WaitFor("Book-101");
-		Run("wait 2", "click SettingsButton");
-		PassGate("StoreParentGate");
+		Run("wait 2");
+		OpenSettings();
 		Run("click DeleteBooks", "wait 1.5", "click CheckBox", "click DeleteSelected", "wait 1.5");
 		Assert.False(Directory.Exists(Files("101")));
 		Assert.True(Badge("101", "DownloadBadge"));
@@ -80,7 +78,7 @@ public class StoreReadingTests : StoreHarness
 	{
 		Launch();
 		Read("101");
-		Catalogue(data => ((ArrayList)((Hashtable)((Hashtable)data["locales"])["ru"])["books"]).Cast<Hashtable>().First(b => (string)b["key"] == "101")["version"] = 2, "2");
+		Catalogue(books => books.Cast<Hashtable>().First(b => (string)b["key"] == "101")["version"] = 2, "2");
 		Launch(firstRun: false);
 		WaitFor("Book-101");
 		Assert.True(Badge("101", "Update") && !Badge("101", "DownloadBadge"));

@@ -90,10 +90,11 @@ public abstract class StoreHarness : IDisposable
 		return Find("Book-" + book).GetComponentsInChildren<Transform>(true).First(t => t.name == badge).gameObject.activeInHierarchy;
 	}
 
-	protected void Catalogue(Action<Hashtable> change, string stamp)
+	// Changes the catalogue's Russian books, with a new data.time if a stamp is given.
+	protected void Catalogue(Action<ArrayList> change, string stamp)
 	{
 		var data = (Hashtable)BOR.Decode(File.ReadAllBytes(Path.Combine(Store, "data.bor")));
-		change(data);
+		change((ArrayList)((Hashtable)((Hashtable)data["locales"])["ru"])["books"]);
 		File.WriteAllBytes(Path.Combine(Store, "data.bor"), BOR.Encode(data));
 		if (stamp != null)
 			File.WriteAllText(Path.Combine(Store, "data.time"), stamp);
@@ -140,6 +141,11 @@ public abstract class StoreHarness : IDisposable
 		return url;
 	}
 
+	protected static BookStore.Structure.Book Book(string key)
+	{
+		return ScenesManager.instance.data.CurrentLanguageData.booksCache[key];
+	}
+
 	protected static string Term(string term)
 	{
 		return I2.Loc.LocalizationManager.GetTermTranslation(term);
@@ -172,7 +178,7 @@ public class StoreTests : StoreHarness
 		Launch("http://127.0.0.1:" + port, firstRun: false);
 		Run("wait 1", "click PrivacyPolicyOk");
 		WaitFor("AlertInfo");
-		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_text"), Text("AlertInfoText"));
+		Assert.Equal(Term("error_no_internet_connection_popup_text"), Text("AlertInfoText"));
 		Assert.False(Shown("Book-101"));
 		Start.StoreProgram.Server = new StoreServer.Server(Served, port);
 		Run("wait 1", "click AlertInfoOk");
@@ -183,19 +189,17 @@ public class StoreTests : StoreHarness
 	public void ANewDataTimeReloadsTheCatalogue()
 	{
 		Launch();
-		Action<Hashtable> addBook = data =>
+		Catalogue(books =>
 		{
-			var books = (ArrayList)((Hashtable)((Hashtable)data["locales"])["ru"])["books"];
 			var book = (Hashtable)((Hashtable)books[0]).Clone();
 			book["key"] = "107";
 			books.Add(book);
-		};
-		Catalogue(addBook, null);
+		}, null);
 		UserPreferences.instance.Session = 3;
 		Launch(firstRun: false);
 		WaitFor("Book-101");
 		Assert.False(Shown("Book-107"));
-		Catalogue(data => { }, "2");
+		Catalogue(books => { }, "2");
 		Launch(firstRun: false);
 		WaitFor("Book-107");
 		Assert.True(Badge("107", "New") && !Badge("101", "New"));
@@ -277,12 +281,11 @@ public class StoreTests : StoreHarness
 	public void SignUpKeepsTheEmailAndPasswordBoundsThenSignsIn()
 	{
 		Launch();
-		Run("click SettingsButton");
-		PassGate("StoreParentGate");
+		OpenSettings();
 		Run("wait 1", "type RegistrationEmail " + new string('a', 30) + "@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 1");
-		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_new_email_should_be_at_most"), Text("RegistrationErrorText"));
+		Assert.Equal(Term("error_new_email_should_be_at_most"), Text("RegistrationErrorText"));
 		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword 12345", "wait 1", "click RegistrationRegistration", "wait 1");
-		Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("error_new_password_should_be_at_least"), Text("RegistrationErrorText"));
+		Assert.Equal(Term("error_new_password_should_be_at_least"), Text("RegistrationErrorText"));
 		Run("type RegistrationPassword secret1", "wait 1", "click RegistrationRegistration", "wait 3");
 		WaitFor("RegisteredView");
 		Assert.Equal("kid@x.org", Text("RegisteredEmail"));
