@@ -3,8 +3,8 @@ using BookStore;
 using UnityEngine;
 using Xunit;
 
-// Issue 13: sign-in, forgot password, device registration, the login prompt, the bonuses and rating,
-// through the store start and the server stand-in, with StoreHarness' launch helper.
+// Issue 13: sign-up and sign-in, forgot password, device registration, the login prompt, the bonuses and the daily gift,
+// the parental gate and rating, through the store start and the server stand-in, with StoreHarness' launch helper.
 public class StoreAccountTests : StoreHarness
 {
 	string Accounts { get { return Path.Combine(Store, "accounts.json"); } }
@@ -37,6 +37,23 @@ public class StoreAccountTests : StoreHarness
 		Run("type LoginPassword secret1", "click LoginLogin", "wait 2");
 		Assert.Equal("kid@x.org", Text("RegisteredEmail"));
 		Assert.Equal("900", Text("RegisteredID"));
+	}
+
+	[Fact]
+	public void SignUpKeepsTheEmailAndPasswordBoundsThenSignsIn()
+	{
+		Launch();
+		OpenSettings();
+		Run("wait 1", "type RegistrationEmail " + new string('a', 30) + "@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(Term("error_new_email_should_be_at_most"), Text("RegistrationErrorText"));
+		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword 12345", "wait 1", "click RegistrationRegistration", "wait 1");
+		Assert.Equal(Term("error_new_password_should_be_at_least"), Text("RegistrationErrorText"));
+		Run("type RegistrationPassword secret1", "wait 1", "click RegistrationRegistration", "wait 3");
+		WaitFor("RegisteredView");
+		Assert.Equal("kid@x.org", Text("RegisteredEmail"));
+		Assert.True(UserPreferences.instance.isSignedIn);
+		WaitFor("CoinsAward");
+		Assert.Equal("50", Text("CoinsAwardText"));
 	}
 
 	[Fact]
@@ -103,5 +120,29 @@ public class StoreAccountTests : StoreHarness
 		WaitFor("CoinsAward");
 		Assert.Equal("30", Text("CoinsAwardText"));
 		Assert.True(Preferences.instance.RateUs);
+	}
+
+	[Fact]
+	public void TheParentGateLetsOnlyTheRightAnswerThrough()
+	{
+		Launch();
+		Run("click SettingsButton");
+		PassGate("StoreParentGate", right: false);
+		Assert.False(Shown("Settings"));
+		Run("click SettingsButton");
+		PassGate("StoreParentGate");
+		Assert.True(Shown("Settings"));
+	}
+
+	[Fact]
+	public void TheDailyGiftGivesCoinsOnceADay()
+	{
+		Launch();
+		Run("click Gift(Clone)", "wait 4");
+		Assert.Equal("120", Text("Coins"));
+		Launch(firstRun: false);
+		WaitFor("Book-101");
+		Run("wait 2");
+		Assert.False(Shown("Gift(Clone)"));
 	}
 }

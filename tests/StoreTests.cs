@@ -250,47 +250,4 @@ public class StoreTests : StoreHarness
 		Run("wait 2");
 		Assert.False(Shown("LoadingScreen"));
 	}
-
-	// --- issues 11-14 ---
-
-	[Fact]
-	public void TheParentGateLetsOnlyTheRightAnswerThrough()
-	{
-		Launch();
-		Run("click SettingsButton");
-		PassGate("StoreParentGate", right: false);
-		Assert.False(Shown("Settings"));
-		Run("click SettingsButton");
-		PassGate("StoreParentGate");
-		Assert.True(Shown("Settings"));
-	}
-
-	[Fact]
-	public void TheDailyGiftGivesCoinsOnceADay()
-	{
-		Launch();
-		Run("click Gift(Clone)", "wait 4");
-		Assert.Equal("120", Text("Coins"));
-		Launch(firstRun: false);
-		WaitFor("Book-101");
-		Run("wait 2");
-		Assert.False(Shown("Gift(Clone)"));
-	}
-
-	[Fact]
-	public void SignUpKeepsTheEmailAndPasswordBoundsThenSignsIn()
-	{
-		Launch();
-		OpenSettings();
-		Run("wait 1", "type RegistrationEmail " + new string('a', 30) + "@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 1");
-		Assert.Equal(Term("error_new_email_should_be_at_most"), Text("RegistrationErrorText"));
-		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword 12345", "wait 1", "click RegistrationRegistration", "wait 1");
-		Assert.Equal(Term("error_new_password_should_be_at_least"), Text("RegistrationErrorText"));
-		Run("type RegistrationPassword secret1", "wait 1", "click RegistrationRegistration", "wait 3");
-		WaitFor("RegisteredView");
-		Assert.Equal("kid@x.org", Text("RegisteredEmail"));
-		Assert.True(UserPreferences.instance.isSignedIn);
-		WaitFor("CoinsAward");
-		Assert.Equal("50", Text("CoinsAwardText"));
-	}
 }
