@@ -76,7 +76,6 @@ public class StoreSettingsTests : StoreHarness
 		Assert.Equal("http://publisher.example/terms.html", Opened(() => Run("click TermsLink")));
 		Application.internetReachability = NetworkReachability.NotReachable;
 		Run("click PrivacyLink");
-		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		Assert.True(Shown("PrivacyView-ru") && !Shown("PrivacyView-en"));
 	}
 
