@@ -4,8 +4,7 @@ using UnityEngine;
 
 namespace BookStore.EVMETOR
 {
-	// Small helpers of the store: connectivity, colours from hex and Unix times. Times count the
-	// device's clock as if it were UTC, like UserPreferences.UnixTimeNow.
+	// Small helpers of the store: connectivity, colours from hex and Unix times (UserPreferences's).
 	public static class Misc
 	{
 		public static bool InternetAvailable()
@@ -23,17 +22,17 @@ namespace BookStore.EVMETOR
 
 		public static int UnixTimeNow()
 		{
-			return UnixTime(DateTime.Now);
+			return UserPreferences.instance.UnixTimeNow();
 		}
 
 		public static int UnixTime(DateTime date)
 		{
-			return (int)(date - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+			return UserPreferences.instance.UnixTime(date);
 		}
 
-		public static DateTime ConvertFromUnixTimestamp(double timestamp)
+		public static DateTime ConvertFromUnixTimestamp(int timestamp)
 		{
-			return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(timestamp);
+			return UserPreferences.instance.UnixDateTime(timestamp);
 		}
 	}
 }
