@@ -107,6 +107,6 @@ namespace Start
 			c => c is UnityEngine.UI.Slider sl ? "value " + N(sl.value) : null,
 			c => c is CanvasGroup cg && cg.alpha != 1 ? "alpha " + N(cg.alpha) : null,
 		};
-		static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
+		internal static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
 	}
 }

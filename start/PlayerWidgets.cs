@@ -1,11 +1,11 @@
 // The start's arrangement of the popup boards of the book player that the reader's scene holds (each part on a canvas of
 // its own, sorted by its popup and taking its own taps; the jigsaw's picture over its panel of pieces), and what dump says
 // of the player's components and popups.
-using System.Globalization;
 using BookPlayer;
 using BookPlayer.Components;
 using UnityEngine;
 using UnityEngine.UI;
+using static Start.Host;
 
 namespace Start
 {
@@ -49,8 +49,6 @@ namespace Start
 			canvas.overrideSorting = true;
 			if (part.GetComponent<GraphicRaycaster>() == null) part.AddComponent<GraphicRaycaster>();
 		}
-
-		static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
 
 		// dump: frames, glow, mask clipping and the karaoke word being read; puzzle pieces.
 		public static string Describe(Component c)
