@@ -48,7 +48,7 @@ namespace Start
 				case "drag": Input.QueueDrag(F(parts[1]), F(parts[2]), F(parts[3]), F(parts[4]), F(parts[5])); Drain(); break;
 				case "key": Input.QueueKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1])); Drain(); break;
 				case "click": Commands.Click(Find(parts[1])); EngineLoop.Frame(); break;
-				case "type": Commands.Type(Find(parts[1]), line.Trim().Substring(line.Trim().IndexOf(parts[1]) + parts[1].Length).Trim()); EngineLoop.Frame(); break;
+				case "type": Commands.Type(Find(parts[1]), line.Trim().Substring(line.Trim().IndexOf(parts[1], parts[0].Length) + parts[1].Length).Trim()); EngineLoop.Frame(); break;
 				case "dump": output.Write(Dump()); break;
 				case "quit": return false;
 				default: output.WriteLine("unknown command: " + parts[0]); break;
