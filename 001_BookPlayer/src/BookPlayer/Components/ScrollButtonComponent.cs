@@ -18,7 +18,7 @@ namespace BookPlayer.Components
 			base.Reset();
 
 			bool isExpandedText = false;
-			// The walk goes up from the parent and stops at the first ScrollChild. Any scroll
+			// The walk goes up from the parent and stops at the first Scroll. Any scroll
 			// panel and text components found on the way are registered, and the nearest ancestor
 			// is overridden by farther ones.
 			for (BaseBehaviour node = this.node.parent; node != null; node = node.parent)
