@@ -14,7 +14,6 @@ namespace PlayerTest
 
 		public string Suffix
 		{
-			get { return suffix; }
 			set
 			{
 				suffix = value;

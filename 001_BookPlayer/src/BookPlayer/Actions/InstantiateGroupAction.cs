@@ -20,7 +20,7 @@ namespace BookPlayer.Actions
 
 		public override InstantiatedObject Instantiate(Vector3 position)
 		{
-			if (targetNodes == null || targetNodes.Length == 0)
+			if (targetNodes.Length == 0)
 			{
 				return null;
 			}
