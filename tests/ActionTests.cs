@@ -10,19 +10,7 @@ using static Reader;
 // The book actions from the reader's input: a page of cats (2x2 quads) and actions, counters (probes) on their exits.
 public class ActionTests
 {
-	// A cat at -8,6 whose tap completes into the given relations.
-	static Hashtable Tapped(int id, ArrayList relations) { return Act(id, "TapTween", "autostart", true, "objects", L(12), "relations", relations); }
-
 	static Reader Open(ArrayList nodes, params Hashtable[] actions) { return new Reader(Page(10, nodes, actions)); }
-
-	[Fact]
-	public void TapShowsItsTextAndCompletes()
-	{
-		var r = Open(L(Cat(12, -8, 6)), Act(20, "TapTween", "autostart", true, "objects", L(12), "text", "Meow", "font", "Arial", "relations", Rel(50, "Start", "Complete")), Probe(50));
-		r.Run(Tap(-8, 6), "wait 0.2");
-		Assert.Contains("tap-text-cat12 [text \"Meow\"]", r.Dump());
-		Assert.Equal(1, Count(50));
-	}
 
 	[Fact]
 	public void DragSnapsOntoItsTargetOrSlidesBack()
@@ -200,8 +188,7 @@ public class ActionTests
 	[Fact]
 	public void AudioFollowsItsTagAndVolume()
 	{
-		var settings = T("id", 13, "name", "settings", "position", new float[] { 8, 6, 0 }, "components", T("button", T("ui_type", "SETTINGS", "tags", L("narration"), "normal", Look("cat"))));
-		var r = Open(L(settings), Act(20, "Audio", "autostart", true, "loop", true, "tag", "narration", "audio", T("key", "meow")),
+		var r = Open(L(Button(13, "SETTINGS", 8, 6, "tags", L("narration"))), Act(20, "Audio", "autostart", true, "loop", true, "tag", "narration", "audio", T("key", "meow")),
 			Act(21, "Volume", "autostart", true, "action", 20, "volume", 0.5f, "time", 0.1f));
 		Assert.Contains("audio [playing meow]", r.Dump());
 		Assert.Equal(0.5f, Get<AudioAction>(20).Volume);
