@@ -45,11 +45,12 @@ namespace Start
 			sprite.onTap += (self, count) =>
 			{
 				Debug.Log("tap " + self.name);
-				Tween.MoveTo(diced, "x", 1, "y", 1.5f, "time", 0.5f, "oncomplete", new TweenCallback(() =>
-					Debug.Log("tweens ended: diced at " + diced.transform.localPosition + " scale " + diced.transform.localScale + " opacity " + diced.opacity + ", " + label.text)));
+				Tween.MoveTo(diced, "x", 1, "y", 1.5f, "time", 0.5f);
 				Tween.ScaleTo(diced, "x", 2, "y", 2, "time", 0.5f);
 				Tween.OpacityTo(diced, "to", 0.5f, "time", 0.5f);
-				Tween.ValueTo(label, "from", 0, "to", 100, "time", 0.5f, "onupdate", new TweenFloatValue(v => label.text = "value " + v.ToString("0")));
+				// The last tween started is the last one updated in a frame, so it ends after the others.
+				Tween.ValueTo(label, "from", 0, "to", 100, "time", 0.5f, "onupdate", new TweenFloatValue(v => label.text = "value " + v.ToString("0")), "oncomplete", new TweenCallback(() =>
+					Debug.Log("tweens ended: diced at " + diced.transform.localPosition + " scale " + diced.transform.localScale + " opacity " + diced.opacity + ", " + label.text)));
 			};
 
 			// A button that mutes the music, and three choice buttons that act as a radio group.
