@@ -756,7 +756,8 @@ namespace BookPlayer
                     this.locale = BookPlayer.Actions.ChangeLocaleAction.Locale;
                     BookPlayer.Actions.ChangeLocaleAction.Locale = null;
                     state["current-page-index"] = pageIndex;
-                    var reloadId = projectId; var reloadState = state;
+                    var reloadId = projectId;
+                    var reloadState = state;
 
                     var effect = (sceneSwitch.GetEffect <BookPlayer.SceneSwitchEffects.ScreenFadeEffect>());
                     effect.newScene = scene;
