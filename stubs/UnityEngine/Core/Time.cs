@@ -7,7 +7,7 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float realtimeSinceStartup { get; private set; }
+		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static int frameCount { get; private set; }
@@ -15,7 +15,7 @@ namespace UnityEngine
 
 		internal static void ResetTime()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0;
+			time = deltaTime = unscaledTime = unscaledDeltaTime = 0;
 			timeScale = 1; fixedDeltaTime = 0.02f; frameCount = 0;
 		}
 
@@ -24,7 +24,6 @@ namespace UnityEngine
 			frameCount++;
 			unscaledDeltaTime = step;
 			unscaledTime += step;
-			realtimeSinceStartup += step;
 			deltaTime = step * timeScale;
 			time += deltaTime;
 		}
