@@ -12,7 +12,6 @@ namespace UnityEngine
 		static Vector3 mouse;
 		static bool buttonDown, buttonHeld, buttonUp;
 		static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
-		static int tapCount;
 
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
@@ -71,8 +70,8 @@ namespace UnityEngine
 			if (frame == null) { current = new Touch[0]; buttonHeld = false; return; }
 			var f = frame.Value;
 			if (f.phase == TouchPhase.Moved && f.position == (Vector2)mouse) f.phase = TouchPhase.Stationary;
-			if (f.phase == TouchPhase.Began) tapCount = 1;
-			current = new[] { new Touch { fingerId = 0, position = f.position, tapCount = tapCount, phase = f.phase } };
+			// Every queued script starts with a press of its own, so each touch is a single tap.
+			current = new[] { new Touch { fingerId = 0, position = f.position, tapCount = 1, phase = f.phase } };
 			mouse = f.position;
 			buttonDown = f.phase == TouchPhase.Began;
 			buttonUp = f.phase == TouchPhase.Ended;
