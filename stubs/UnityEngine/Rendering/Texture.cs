@@ -24,10 +24,8 @@ namespace UnityEngine
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height, format, mipChain, false) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear)
 		{
-			w = width; h = height; this.format = format;
-			pixels = new Color32[Math.Max(0, width * height)];
-			var grey = new Color32(205, 205, 205, 205);
-			for (int i = 0; i < pixels.Length; i++) pixels[i] = grey;
+			this.format = format;
+			SetSize(width, height, new Color32(205, 205, 205, 205));
 		}
 
 		public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetSize(4, 4, new Color32(255, 255, 255, 255)); return t; } }
@@ -60,7 +58,7 @@ namespace UnityEngine
 		void SetSize(int width, int height, Color32 fill)
 		{
 			w = width; h = height;
-			pixels = new Color32[w * h];
+			pixels = new Color32[Math.Max(0, w * h)];
 			for (int i = 0; i < pixels.Length; i++) pixels[i] = fill;
 		}
 
