@@ -25,15 +25,14 @@ namespace UnityEngine
 		public Canvas() { UIFrame.Ensure(); }
 		void OnEnable() { UIFrame.PlaceRootCanvas(this); }
 
-		Canvas parentCanvas
+		// The first active and enabled canvas from t upwards.
+		internal static Canvas Nearest(Transform t)
 		{
-			get
-			{
-				for (var t = transform.parent; t != null; t = t.parent)
-					foreach (var c in t.GetComponents<Canvas>()) if (c.isActiveAndEnabled) return c;
-				return null;
-			}
+			for (; t != null; t = t.parent)
+				foreach (var c in t.GetComponents<Canvas>()) if (c.isActiveAndEnabled) return c;
+			return null;
 		}
+		Canvas parentCanvas { get { return Nearest(transform.parent); } }
 		public bool isRootCanvas { get { return parentCanvas == null; } }
 		public Canvas rootCanvas { get { var c = this; for (var p = parentCanvas; p != null; p = p.parentCanvas) c = p; return c; } }
 

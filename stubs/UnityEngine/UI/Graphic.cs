@@ -21,15 +21,7 @@ namespace UnityEngine.UI
 		public virtual Color color { get { return m_Color; } set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
 		public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public Canvas canvas
-		{
-			get
-			{
-				for (var t = transform; t != null; t = t.parent)
-					foreach (var c in t.GetComponents<Canvas>()) if (c.isActiveAndEnabled) return c;
-				return null;
-			}
-		}
+		public Canvas canvas { get { return Canvas.Nearest(transform); } }
 		public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
 		public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); } }
 		public virtual Texture mainTexture { get { return s_WhiteTexture2D; } }
