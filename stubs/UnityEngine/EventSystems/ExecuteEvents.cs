@@ -45,11 +45,7 @@ namespace UnityEngine.EventSystems
 		// The components of the object that handle T: behaviours only while active and enabled.
 		static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
 		{
-			var list = new List<T>();
-			if (target == null || !target.activeInHierarchy) return list;
-			foreach (var c in target.GetComponents<Component>())
-				if (c is T handler && (!(c is Behaviour b) || b.isActiveAndEnabled)) list.Add(handler);
-			return list;
+			return target == null || !target.activeInHierarchy ? new List<T>() : UI.UIFrame.Enabled<T>(target.transform);
 		}
 
 		// Calls every handler on the target; an exception in one is logged and the others still run. True if there was a handler.

@@ -52,9 +52,9 @@ namespace UnityEngine.UI
 			if (rect == null) return 0;
 			float value = defaultValue;
 			int priority = int.MinValue;
-			foreach (var c in rect.GetComponents<Component>())
+			foreach (var e in UIFrame.Enabled<ILayoutElement>(rect))
 			{
-				if (!(c is ILayoutElement e) || (c is Behaviour b && !b.isActiveAndEnabled) || e.layoutPriority < priority) continue;
+				if (e.layoutPriority < priority) continue;
 				float v = property(e);
 				if (v < 0) continue;
 				if (e.layoutPriority > priority) { value = v; priority = e.layoutPriority; }
@@ -103,10 +103,7 @@ namespace UnityEngine.UI
 			foreach (Transform t in transform)
 			{
 				if (!(t is RectTransform rect) || !t.gameObject.activeInHierarchy) continue;
-				bool ignored = false;
-				foreach (var c in t.GetComponents<Component>())
-					if (c is ILayoutIgnorer ignorer && (!(c is Behaviour b) || b.isActiveAndEnabled) && ignorer.ignoreLayout) ignored = true;
-				if (!ignored) m_RectChildren.Add(rect);
+				if (!UIFrame.Enabled<ILayoutIgnorer>(t).Exists(i => i.ignoreLayout)) m_RectChildren.Add(rect);
 			}
 		}
 		public abstract void CalculateLayoutInputVertical();
@@ -326,25 +323,17 @@ namespace UnityEngine.UI
 			Control(layoutRoot, c => c.SetLayoutVertical());
 		}
 
-		static List<T> Enabled<T>(Transform t) where T : class
-		{
-			var list = new List<T>();
-			foreach (var c in t.GetComponents<Component>())
-				if (c is T x && (!(c is Behaviour b) || b.isActiveAndEnabled)) list.Add(x);
-			return list;
-		}
-
 		static void Calculate(Transform t, Action<ILayoutElement> action)
 		{
-			var elements = Enabled<ILayoutElement>(t);
-			if (elements.Count == 0 && Enabled<ILayoutGroup>(t).Count == 0) return;
+			var elements = UIFrame.Enabled<ILayoutElement>(t);
+			if (elements.Count == 0 && UIFrame.Enabled<ILayoutGroup>(t).Count == 0) return;
 			foreach (Transform child in t) if (child is RectTransform) Calculate(child, action);
 			foreach (var e in elements) UIFrame.Run(() => action(e));
 		}
 
 		static void Control(Transform t, Action<ILayoutController> action)
 		{
-			var controllers = Enabled<ILayoutController>(t);
+			var controllers = UIFrame.Enabled<ILayoutController>(t);
 			if (controllers.Count == 0) return;
 			foreach (var c in controllers) UIFrame.Run(() => action(c));
 			foreach (Transform child in t) if (child is RectTransform) Control(child, action);
@@ -359,7 +348,7 @@ namespace UnityEngine.UI
 			foreach (var c in controllers)
 			{
 				var t = ((Component)c).transform;
-				while (t.parent is RectTransform p && Enabled<ILayoutGroup>(p).Count > 0) t = p;
+				while (t.parent is RectTransform p && UIFrame.Enabled<ILayoutGroup>(p).Count > 0) t = p;
 				if (t is RectTransform rt && !roots.Contains(rt)) roots.Add(rt);
 			}
 			// Outer layouts first, as their sizes feed the inner ones.

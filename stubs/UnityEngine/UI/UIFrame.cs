@@ -47,6 +47,15 @@ namespace UnityEngine.UI
 			foreach (Transform child in t) Collect(child, list);
 		}
 
+		// The components of t of type T, behaviours only while active and enabled.
+		internal static List<T> Enabled<T>(Transform t)
+		{
+			var list = new List<T>();
+			foreach (var c in t.GetComponents<Component>())
+				if (c is T x && (!(c is Behaviour b) || b.isActiveAndEnabled)) list.Add(x);
+			return list;
+		}
+
 		// The enabled graphics drawn by this canvas, back to front: its subtree without the subtrees of nested canvases.
 		internal static List<Graphic> GraphicsOf(Canvas canvas)
 		{
