@@ -63,10 +63,8 @@ namespace UnityEngine.EventSystems
 		// Sends the event to the first object from root upwards that handles it, and returns that object.
 		public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
 		{
-			var chain = new List<GameObject>();
-			for (var t = root == null ? null : root.transform; t != null; t = t.parent) chain.Add(t.gameObject);
-			foreach (var go in chain)
-				if (Execute(go, eventData, callbackFunction)) return go;
+			for (var t = root == null ? null : root.transform; t != null; t = t.parent)
+				if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
 			return null;
 		}
 
