@@ -180,9 +180,8 @@ namespace Start
 			windows.alertMeassage = Alert(popups, "AlertMessage");
 			windows.alertMeassageLogin = Alert(popups, "AlertLogin");
 			windows.parentGate = Gate(popups, "StoreParentGate");
-			windows.loading = Go("StoreLoading", popups).AddComponent<Loading>();
+			windows.loading = Hidden<Loading>(popups, "StoreLoading");
 			windows.loading.canvasGroup = windows.loading.gameObject.AddComponent<CanvasGroup>();
-			windows.loading.gameObject.SetActive(false);
 			windows.buyBookWindow = BookCard(popups);
 			windows.languagesPopup = Languages(popups);
 			windows.buyCoinsPopup = CoinShop(popups);
@@ -409,21 +408,17 @@ namespace Start
 
 		static SWF LoadingSwf(Transform canvas)
 		{
-			var go = Go("LoadingScreen", canvas);
-			go.SetActive(false);
-			var swf = go.AddComponent<SWF>();
-			swf.canvasGroup = go.AddComponent<CanvasGroup>();
+			var swf = Hidden<SWF>(canvas, "LoadingScreen");
+			swf.canvasGroup = swf.gameObject.AddComponent<CanvasGroup>();
 			swf.animations = new[] { 10, 10, 10 };
-			typeof(SWF).GetField("swfParent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(swf, Go("LoadingAnimation", go.transform).transform);
+			typeof(SWF).GetField("swfParent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(swf, Go("LoadingAnimation", swf.transform).transform);
 			return swf;
 		}
 
 		static BookStore.Misc.LoadingScreen Processing(Transform canvas)
 		{
-			var go = Go("Processing", canvas);
-			go.SetActive(false);
-			var screen = go.AddComponent<BookStore.Misc.LoadingScreen>();
-			screen.canvasGroup = go.AddComponent<CanvasGroup>();
+			var screen = Hidden<BookStore.Misc.LoadingScreen>(canvas, "Processing");
+			screen.canvasGroup = screen.gameObject.AddComponent<CanvasGroup>();
 			screen.dots = new Image[0];
 			screen.animationType = BookStore.Misc.LoadingScreen.AnimationType.none;
 			return screen;
@@ -475,11 +470,9 @@ namespace Start
 
 		static T Window<T>(Transform parent, string name) where T : WindowBase
 		{
-			var go = Go(name, parent);
-			go.SetActive(false);
-			var window = go.AddComponent<T>();
-			window.fadeScreen = go.AddComponent<CanvasGroup>();
-			window.content = Go(name + "Content", go.transform).AddComponent<CanvasGroup>();
+			var window = Hidden<T>(parent, name);
+			window.fadeScreen = window.gameObject.AddComponent<CanvasGroup>();
+			window.content = Go(name + "Content", window.transform).AddComponent<CanvasGroup>();
 			window.showType = WindowBase.ShowType.Fade;
 			window.animationTime = 0.3f;
 			return window;
@@ -487,12 +480,18 @@ namespace Start
 
 		static T Popup<T>(Transform parent, string name) where T : BasePopupM4
 		{
+			var popup = Hidden<T>(parent, name);
+			popup.fadeScreen = popup.gameObject.AddComponent<CanvasGroup>();
+			popup.content = Go(name + "Content", popup.transform).transform;
+			return popup;
+		}
+
+		// A view built hidden, holding its component; the game shows it.
+		static T Hidden<T>(Transform parent, string name) where T : Component
+		{
 			var go = Go(name, parent);
 			go.SetActive(false);
-			var popup = go.AddComponent<T>();
-			popup.fadeScreen = go.AddComponent<CanvasGroup>();
-			popup.content = Go(name + "Content", go.transform).transform;
-			return popup;
+			return go.AddComponent<T>();
 		}
 
 		static Transform Menu(Transform parent, string name, out TopMenu menu)
