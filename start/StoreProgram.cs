@@ -273,7 +273,6 @@ namespace Start
 		static void Account(Transform parent)
 		{
 			var go = Go("Registration", parent);
-			go.SetActive(false);
 			go.AddComponent<LayoutElement>();
 			var registration = go.AddComponent<Registration>();
 			var actions = new Dictionary<Registration.Status, RegistrationView.ActionType[]>
@@ -314,7 +313,6 @@ namespace Start
 				v.gameObject.SetActive(pair.Key == BookStore.Registration.Status.Registration);
 				return v;
 			}).ToArray();
-			go.SetActive(true);
 		}
 
 		static BuyBookPopupM4 BookCard(Transform popups)
