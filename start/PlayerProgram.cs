@@ -169,13 +169,9 @@ namespace Start
 
 		static Renderer Quad(string name, Transform parent, float z)
 		{
-			var go = new GameObject(name) { layer = (int)Constants.Layer.ScreenFlip };
-			go.transform.SetParent(parent, false);
-			go.transform.localPosition = new Vector3(0, 0, 1 + z);
-			var mesh = new Mesh { vertices = new[] { new Vector3(-10, -5, 0), new Vector3(10, -5, 0), new Vector3(10, 5, 0), new Vector3(-10, 5, 0) }, uv = new[] { Vector2.zero, new Vector2(1, 0), Vector2.one, new Vector2(0, 1) }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
-			go.AddComponent<MeshFilter>().sharedMesh = mesh;
-			var r = go.AddComponent<MeshRenderer>();
-			r.sharedMaterial = new Material(Shader.Find("BookPlayer/ScreenFlip"));
+			var r = BookQuad(name, parent, "BookPlayer/ScreenFlip", 10, 5);
+			r.gameObject.layer = (int)Constants.Layer.ScreenFlip;
+			r.transform.localPosition = new Vector3(0, 0, 1 + z);
 			r.enabled = false;
 			return r;
 		}
@@ -241,10 +237,11 @@ namespace Start
 			return Array.ConvertAll(names, n => new Material(Shader.Find(shader)) { name = n });
 		}
 
-		static Renderer BookQuad(string name, Transform parent, string shader)
+		// A quad of half width w and half height h around its centre, drawn with a material of the shader.
+		static Renderer BookQuad(string name, Transform parent, string shader, float w = 1, float h = 1)
 		{
 			var t = Node(name, parent);
-			t.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-1, -1, 0), new Vector3(1, -1, 0), new Vector3(1, 1, 0), new Vector3(-1, 1, 0) }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
+			t.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-w, -h, 0), new Vector3(w, -h, 0), new Vector3(w, h, 0), new Vector3(-w, h, 0) }, uv = new[] { Vector2.zero, new Vector2(1, 0), Vector2.one, new Vector2(0, 1) }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
 			var r = t.gameObject.AddComponent<MeshRenderer>();
 			r.sharedMaterial = new Material(Shader.Find(shader)) { name = name };
 			return r;
