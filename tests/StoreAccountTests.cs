@@ -7,8 +7,6 @@ using Xunit;
 // the parental gate and rating, through the store start and the server stand-in, with StoreHarness' launch helper.
 public class StoreAccountTests : StoreHarness
 {
-	string Accounts { get { return Path.Combine(Store, "accounts.json"); } }
-
 	// An account signed up earlier on another device.
 	void Account()
 	{

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Text.Json.Nodes;
 using BookStore;
 using UnityEngine;
 using Xunit;
@@ -38,10 +36,7 @@ public class StorePurchaseTests : StoreHarness
 	public void TheCoinBalanceComesFromTheServer()
 	{
 		Launch();
-		string file = Path.Combine(Store, "accounts.json");
-		var accounts = JsonNode.Parse(File.ReadAllText(file));
-		accounts["users"][UserPreferences.instance.UserID]["coins"] = 777;
-		File.WriteAllText(file, accounts.ToJsonString());
+		Json(Accounts, accounts => accounts["users"][UserPreferences.instance.UserID]["coins"] = 777);
 		Launch(firstRun: false);
 		WaitFor("Book-101");
 		Run("wait 2");

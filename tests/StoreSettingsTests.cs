@@ -106,7 +106,7 @@ public class StoreSettingsTests : StoreHarness
 		Launch(firstRun: false);
 		Run("wait 1", "click PrivacyPolicyOk");
 		WaitFor("BooksAward");
-		string accounts = File.ReadAllText(Path.Combine(Store, "accounts.json"));
+		string accounts = File.ReadAllText(Accounts);
 		Assert.Contains("\"coins\":40", accounts);
 		Assert.Contains("\"purchased\":[\"375\"]", accounts);
 	}

@@ -14,6 +14,7 @@ public abstract class StoreHarness : IDisposable
 	protected readonly string dir = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
 	protected string Served { get { return Path.Combine(dir, "server"); } }
 	protected string Store { get { return Path.Combine(Served, "store"); } }
+	protected string Accounts { get { return Path.Combine(Store, "accounts.json"); } }
 	protected readonly StringWriter output = new StringWriter();
 	protected Start.Host host;
 
@@ -110,10 +111,15 @@ public abstract class StoreHarness : IDisposable
 
 	protected void Server(Action<System.Text.Json.Nodes.JsonObject> change)
 	{
-		string file = Path.Combine(Store, "server.json");
-		var rules = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject();
-		change(rules);
-		File.WriteAllText(file, rules.ToJsonString());
+		Json(Path.Combine(Store, "server.json"), change);
+	}
+
+	// Changes a JSON file of the server's.
+	protected static void Json(string file, Action<System.Text.Json.Nodes.JsonObject> change)
+	{
+		var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		change(json);
+		File.WriteAllText(file, json.ToJsonString());
 	}
 
 	// Downloads the book from its card; the reader opens it at its first page.
