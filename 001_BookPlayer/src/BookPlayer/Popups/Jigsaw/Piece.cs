@@ -58,7 +58,7 @@ namespace BookPlayer.Popups.Jigsaw
 		public void OnBeginDrag(PointerEventData eventData)
 		{
 			if (placed) return;
-			if (jigsaw.pickAudio != null) jigsaw.player.audioManager.PlaySoundShot(jigsaw.pickAudio);
+			jigsaw.player.audioManager.PlaySoundShot(jigsaw.pickAudio);
 			if (onPanel) OnPanel = false;
 			rectTransform.SetAsLastSibling();
 			rectTransform.sizeDelta = new Vector2(width, height);
@@ -78,7 +78,7 @@ namespace BookPlayer.Popups.Jigsaw
 			{
 				rectTransform.localPosition = Target;
 				placed = true;
-				if (jigsaw.matchAudio != null) jigsaw.player.audioManager.PlaySoundShot(jigsaw.matchAudio);
+				jigsaw.player.audioManager.PlaySoundShot(jigsaw.matchAudio);
 				jigsaw.CheckCompletion();
 			}
 			else if (!jigsaw.placeAround && rectTransform.localPosition.y < jigsaw.board.rect.yMin)

@@ -86,11 +86,11 @@ namespace BookPlayer.Popups.MatchGame
 		{
 			if (won || waiting || view.up) return;
 			view.Show(true);
-			Play(rotationAudio);
+			player.audioManager.PlaySoundShot(rotationAudio);
 			if (turned == null)
 			{
 				turned = view;
-				Play(view.card.audio1);
+				player.audioManager.PlaySoundShot(view.card.audio1);
 				return;
 			}
 
@@ -98,13 +98,13 @@ namespace BookPlayer.Popups.MatchGame
 			turned = null;
 			if (first.card == view.card)
 			{
-				Play(view.card.matchAudio != null ? view.card.matchAudio : matchAudio);
+				player.audioManager.PlaySoundShot(view.card.matchAudio != null ? view.card.matchAudio : matchAudio);
 				first.matched = view.matched = true;
 				CheckCompletion(view.card);
 			}
 			else
 			{
-				Play(view.card.audio2);
+				player.audioManager.PlaySoundShot(view.card.audio2);
 				waiting = true;
 				Tween.Delay(1f, () => {
 					first.Show(false);
@@ -126,14 +126,6 @@ namespace BookPlayer.Popups.MatchGame
 			else if (onComplete != null)
 			{
 				onComplete();
-			}
-		}
-
-		private void Play(AudioClip clip)
-		{
-			if (clip != null)
-			{
-				player.audioManager.PlaySoundShot(clip);
 			}
 		}
 
