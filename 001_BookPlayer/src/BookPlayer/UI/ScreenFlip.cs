@@ -17,7 +17,7 @@ namespace BookPlayer.UI
 		public float time = 0.8f;
 
 		// 0: the sheet lies flat over the screen; 1: it has turned over to the left.
-		[NonSerialized] public float progress;
+		public float progress { get { return sheet.material.GetFloat("_Progress"); } }
 
 		Texture2D still;
 		RenderTexture incoming;
@@ -101,7 +101,6 @@ namespace BookPlayer.UI
 
 		void SetProgress(float f)
 		{
-			progress = f;
 			sheet.material.SetFloat("_Progress", f);
 		}
 
