@@ -125,10 +125,7 @@ namespace BookStore
 		// and key. One method gives its entry ({"result": ...}), several the list of entries.
 		public void SendDataRequestToServer(string[] methods, Hashtable[] parameters, bool withAuth, Action<object> onSuccess, Action<string> onError)
 		{
-			var calls = new ArrayList();
-			for (int i = 0; i < methods.Length; i++)
-				calls.Add(new Hashtable().AddValues("method", methods[i], "params", (parameters != null && i < parameters.Length ? parameters[i] : null) ?? new Hashtable()));
-			StartCoroutine(Post(calls, withAuth, answer =>
+			StartCoroutine(Post(methods, parameters, withAuth, answer =>
 			{
 				if (answer.ContainsKey("time"))
 					userPreferences.ServerTime = answer.Get<double>("time");
@@ -145,8 +142,11 @@ namespace BookStore
 			}, onError));
 		}
 
-		IEnumerator Post(ArrayList calls, bool withAuth, Action<Hashtable> onAnswer, Action<string> onError)
+		IEnumerator Post(string[] methods, Hashtable[] parameters, bool withAuth, Action<Hashtable> onAnswer, Action<string> onError)
 		{
+			var calls = new ArrayList();
+			for (int i = 0; i < methods.Length; i++)
+				calls.Add(new Hashtable().AddValues("method", methods[i], "params", (parameters != null && i < parameters.Length ? parameters[i] : null) ?? new Hashtable()));
 			var body = new Hashtable().AddValue("calls", calls);
 			if (withAuth)
 				body.AddValues("user_id", userPreferences.UserID, "key", userPreferences.userKey);
@@ -283,7 +283,7 @@ namespace BookStore
 		public void LogDebug(Hashtable[] logs)
 		{
 			var query = new Hashtable().AddValue("logs", new ArrayList(logs));
-			StartCoroutine(Post(new ArrayList { new Hashtable().AddValues("method", "debug/log", "params", query) }, true, answer => { }, null));
+			StartCoroutine(Post(new[] { "debug/log" }, new[] { query }, true, answer => { }, null));
 		}
 
 		// Sends the queued analytics events in one batch; the sent ones leave the queue once the
@@ -297,7 +297,7 @@ namespace BookStore
 				return;
 			syncingEvents = true;
 			var query = new Hashtable().AddValue("events", new ArrayList(events.Values));
-			StartCoroutine(Post(new ArrayList { new Hashtable().AddValues("method", "events/add", "params", query) }, true, answer =>
+			StartCoroutine(Post(new[] { "events/add" }, new[] { query }, true, answer =>
 			{
 				syncingEvents = false;
 				var results = answer.Get<ArrayList>("results");
