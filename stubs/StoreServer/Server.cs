@@ -96,18 +96,24 @@ namespace StoreServer
 					Send(response, 404, new byte[0], "text/plain");
 					return;
 				}
-				byte[] bytes = File.ReadAllBytes(file);
-				string range = request.Headers["Range"];
-				if (range != null && range.StartsWith("bytes="))
+				// A range (the app fetches book zips 1 MB at a time) reads only its own bytes.
+				using (var stream = File.OpenRead(file))
 				{
-					var ends = range.Substring(6).Split('-');
-					long from = long.Parse(ends[0]), to = ends[1] == string.Empty ? bytes.Length - 1 : Math.Min(long.Parse(ends[1]), bytes.Length - 1);
-					response.Headers["Content-Range"] = "bytes " + from + "-" + to + "/" + bytes.Length;
-					bytes = bytes.Skip((int)from).Take((int)(to - from + 1)).ToArray();
-					Send(response, 206, bytes, "application/octet-stream", request.HttpMethod == "HEAD");
+					long length = stream.Length, from = 0, to = length - 1;
+					string range = request.Headers["Range"];
+					bool ranged = range != null && range.StartsWith("bytes=");
+					if (ranged)
+					{
+						var ends = range.Substring(6).Split('-');
+						from = long.Parse(ends[0]);
+						to = ends[1] == string.Empty ? length - 1 : Math.Min(long.Parse(ends[1]), length - 1);
+						response.Headers["Content-Range"] = "bytes " + from + "-" + to + "/" + length;
+					}
+					var bytes = new byte[Math.Max(0, to - from + 1)];
+					stream.Position = from;
+					stream.ReadExactly(bytes);
+					Send(response, ranged ? 206 : 200, bytes, "application/octet-stream", request.HttpMethod == "HEAD");
 				}
-				else
-					Send(response, 200, bytes, "application/octet-stream", request.HttpMethod == "HEAD");
 			}
 			catch (Exception e)
 			{
