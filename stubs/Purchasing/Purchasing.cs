@@ -1,9 +1,8 @@
-// Stand-in for Unity IAP: a store that offers every product asked for and answers unpaid: each purchase fails (PaymentDeclined) unless a test has set StandardPurchasingModule.TestApproves; only approved purchases get receipts. Answers come on the next frame, as a store's do.
+// Stand-in for Unity IAP: a store that offers every product asked for and answers unpaid: each purchase fails (PaymentDeclined), so no product has a receipt and a restore finds nothing. Answers come on the next frame, as a store's do.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text.Json;
 using UnityEngine.Purchasing.Extension;
 
 namespace UnityEngine.Purchasing
@@ -42,9 +41,8 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition definition { get; private set; }
 		public ProductMetadata metadata { get; private set; }
 		public bool availableToPurchase { get { return true; } }
-		public string transactionID { get; internal set; }
-		// The unified receipt: JSON with Store, TransactionID and the store's Payload.
-		public string receipt { get; internal set; }
+		public string transactionID { get { return null; } }
+		public string receipt { get { return null; } }
 		public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
 	}
 
@@ -96,9 +94,6 @@ namespace UnityEngine.Purchasing
 
 	public class StandardPurchasingModule : IPurchasingModule
 	{
-		// The test hook: while true, purchases are approved. Only a test sets it; EngineLoop.Reset clears it.
-		public static bool TestApproves;
-		static StandardPurchasingModule() { EngineLoop.OnReset += () => { TestApproves = false; StandInStore.owned.Clear(); }; }
 		static readonly StandardPurchasingModule instance = new StandardPurchasingModule();
 		public static StandardPurchasingModule Instance() { return instance; }
 		internal readonly StandInStore store = new StandInStore();
@@ -123,16 +118,13 @@ namespace UnityEngine.Purchasing
 			Background.Post(() =>
 			{
 				if (definitions.Length == 0) listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
-				else listener.OnInitialized(new StandInController(store, listener, definitions), store);
+				else listener.OnInitialized(new StandInController(listener, definitions), store);
 			});
 		}
 	}
 
 	internal class StandInStore : IAppleConfiguration, IAmazonConfiguration, IAppleExtensions, IAmazonExtensions, IExtensionProvider
 	{
-		// Receipts of the non-consumables a test's purchases approved, by store id: they come back with the next initialization.
-		internal static readonly Dictionary<string, (string transaction, string receipt)> owned = new Dictionary<string, (string, string)>();
-		internal StandInController controller;
 		public string appReceipt { get { return null; } }
 		public bool canMakePayments { get { return true; } }
 		public void SetApplePromotionalPurchaseInterceptorCallback(Action<Product> callback) { }
@@ -141,60 +133,28 @@ namespace UnityEngine.Purchasing
 		public T GetExtension<T>() where T : IStoreExtension { return (T)(object)this; }
 		public void ContinuePromotionalPurchases() { }
 		public void RefreshAppReceipt(Action<string> successCallback, Action errorCallback) { Background.Post(errorCallback); }
-		// Owned purchases go through ProcessPurchase again.
-		public void RestoreTransactions(Action<bool> callback)
-		{
-			Background.Post(() =>
-			{
-				if (controller != null) foreach (var p in controller.products.all) if (p.hasReceipt && p.definition.type != ProductType.Consumable) controller.Process(p);
-				callback(true);
-			});
-		}
+		// Nothing was bought, so nothing comes back.
+		public void RestoreTransactions(Action<bool> callback) { Background.Post(() => callback(true)); }
 	}
 
 	internal class StandInController : IStoreController
 	{
 		// The stand-in store's one price, in roubles, for every product.
 		const decimal Price = 99;
-		static int transactions;
-		static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 		readonly IStoreListener listener;
-		readonly HashSet<Product> pending = new HashSet<Product>();
 		public ProductCollection products { get; private set; }
 
-		internal StandInController(StandInStore store, IStoreListener listener, ProductDefinition[] definitions)
+		internal StandInController(IStoreListener listener, ProductDefinition[] definitions)
 		{
 			this.listener = listener;
-			store.controller = this;
 			var priceString = Price.ToString("C", CultureInfo.GetCultureInfo("ru-RU"));
-			products = new ProductCollection(definitions.Select(d =>
-			{
-				var p = new Product(d, new ProductMetadata(priceString, d.id, "", "RUB", Price));
-				if (StandInStore.owned.TryGetValue(d.storeSpecificId, out var o)) { p.transactionID = o.transaction; p.receipt = o.receipt; }
-				return p;
-			}).ToArray());
+			products = new ProductCollection(definitions.Select(d => new Product(d, new ProductMetadata(priceString, d.id, "", "RUB", Price))).ToArray());
 		}
 
-		public void InitiatePurchase(Product product)
-		{
-			Background.Post(() =>
-			{
-				if (pending.Contains(product)) { listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending); return; }
-				if (!StandardPurchasingModule.TestApproves) { listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined); return; }
-				product.transactionID = "stand-in." + ++transactions;
-				var payload = JsonSerializer.Serialize(new Dictionary<string, string> { { "orderId", product.transactionID }, { "productId", product.definition.storeSpecificId } }, Json);
-				product.receipt = JsonSerializer.Serialize(new Dictionary<string, string> { { "Store", "StandIn" }, { "TransactionID", product.transactionID }, { "Payload", payload } }, Json);
-				if (product.definition.type != ProductType.Consumable) StandInStore.owned[product.definition.storeSpecificId] = (product.transactionID, product.receipt);
-				Process(product);
-			});
-		}
+		public void InitiatePurchase(Product product) { Background.Post(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined)); }
 
-		internal void Process(Product product)
-		{
-			if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending) pending.Add(product);
-		}
-
-		public void ConfirmPendingPurchase(Product product) { pending.Remove(product); }
+		// No purchase is ever pending here.
+		public void ConfirmPendingPurchase(Product product) { }
 	}
 }
 
