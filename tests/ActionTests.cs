@@ -79,6 +79,16 @@ public class ActionTests
 	}
 
 	[Fact]
+	public void RotationsFromTheBookAndTransformTurnTheNode()
+	{
+		var r = Open(L(Cat(12, -8, 6).AddValues("rotation", new float[] { 0, 0, Mathf.PI / 4 })), Tapped(20, Rel(21, "Start", "Complete")),
+			Act(21, "Transform", "objects", L(12), "transform_type", "rotation", "target_vector", new float[] { 0, 0, Mathf.PI / 2 }, "time", 0.5f, "ease_type", "easeNone"));
+		Assert.Equal(45, Get<Node>(12).transform.localEulerAngles.z, 1);
+		r.Run(Tap(-8, 6), "wait 1");
+		Assert.Equal(90, Get<Node>(12).transform.localEulerAngles.z, 1);
+	}
+
+	[Fact]
 	public void ColoringFillsWithTheSetColourAndPaintsWithTheBrush()
 	{
 		var r = Open(L(Cat(12, -8, 6), Cat(13, 8, 6), Cat(14, 0, -6)),

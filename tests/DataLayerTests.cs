@@ -95,11 +95,11 @@ public class DataLayerTests
 	[Fact]
 	public void ThreeJsRotationBecomesUnityDegrees()
 	{
-		Vector3 z = new Vector3(0, 0, (float)Math.PI / 2).ThreeJs2UnityEuler(QuaternionExtensions.RotSeq.zxy_r);
+		Vector3 z = new Vector3(0, 0, 90).ThreeJs2UnityEuler(QuaternionExtensions.RotSeq.zxy_r);
 		Assert.Equal(90f, z.z, 3);
 		Assert.Equal(0f, z.x + z.y, 3);
 		// Rz(0.7) Rx(0.3) Ry(0.5) rewritten as Unity's Ry Rx Rz.
-		Vector3 e = new Vector3(0.3f, 0.5f, 0.7f).ThreeJs2UnityEuler(QuaternionExtensions.RotSeq.zxy_r);
+		Vector3 e = (new Vector3(0.3f, 0.5f, 0.7f) * Mathf.Rad2Deg).ThreeJs2UnityEuler(QuaternionExtensions.RotSeq.zxy_r);
 		Assert.Equal(-6.344f, e.x, 2);
 		Assert.Equal(32.483f, e.y, 2);
 		Assert.Equal(42.677f, e.z, 2);

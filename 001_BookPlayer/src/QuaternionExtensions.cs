@@ -1,8 +1,8 @@
 using System;
 using UnityEngine;
 
-// Rotations from the book data (three.js Euler angles, radians, coordinates taken as they are)
-// into Unity's Euler angles (degrees; Unity turns about z, then x, then y: R = Ry * Rx * Rz).
+// Rotations from the book data (three.js Euler angles, in degrees as BaseBehaviour.localRotation keeps them, coordinates
+// taken as they are) into Unity's Euler angles (degrees; Unity turns about z, then x, then y: R = Ry * Rx * Rz).
 public static class QuaternionExtensions
 {
 	// The order of the source angles, as three.js names it: zxy_r is Euler order "ZXY",
@@ -11,9 +11,10 @@ public static class QuaternionExtensions
 
 	public static Vector3 ThreeJs2UnityEuler(this Vector3 v, RotSeq seq)
 	{
+		const double deg = 180 / Math.PI;
 		double[,] m = { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 1 } };
 		foreach (char axis in seq.ToString().Substring(0, 3))
-			m = Multiply(m, Axis(axis - 'x', axis == 'x' ? v.x : axis == 'y' ? v.y : v.z));
+			m = Multiply(m, Axis(axis - 'x', (axis == 'x' ? v.x : axis == 'y' ? v.y : v.z) / deg));
 		double x = Math.Asin(Math.Max(-1, Math.Min(1, -m[1, 2]))), y, z;
 		if (Math.Abs(m[1, 2]) < 0.9999999)
 		{
@@ -25,7 +26,6 @@ public static class QuaternionExtensions
 			y = Math.Atan2(-m[2, 0], m[0, 0]);
 			z = 0;
 		}
-		const double deg = 180 / Math.PI;
 		return new Vector3((float)(x * deg), (float)(y * deg), (float)(z * deg));
 	}
 

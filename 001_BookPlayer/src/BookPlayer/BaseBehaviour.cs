@@ -119,7 +119,7 @@ namespace BookPlayer
 		{
 			transform.localPosition = data.Get("position", Vector3.zero);
 			transform.localScale = data.Get("scale", Vector3.one);
-			localRotation = data.Get("rotation", Vector3.zero);
+			localRotation = data.Get("rotation", Vector3.zero) * Mathf.Rad2Deg;
 
 			if (components != null)
 			{

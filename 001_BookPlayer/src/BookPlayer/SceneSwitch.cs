@@ -606,7 +606,7 @@ namespace BookPlayer
 				.Start();
 			// The target rotation and scale come from the node's stored "rotation" and "scale"
 			// data. The squash is a 0.85 x by 1.15 y scale that ping-pongs back.
-			TweenRotate.Rotate(r.node, 0.2f, delay).To(r.node.data.Get<Vector3>("rotation", Vector3.zero)).Local.Start();
+			TweenRotate.Rotate(r.node, 0.2f, delay).To(r.node.data.Get<Vector3>("rotation", Vector3.zero) * Mathf.Rad2Deg).Local.Start();
 			Vector3 baseScale = r.node.data.Get<Vector3>("scale", Vector3.one);
 			baseScale.x *= 0.85f;
 			baseScale.y *= 1.15f;
