@@ -54,6 +54,17 @@ public class ActionTests
 	}
 
 	[Fact]
+	public void DraggedCopiesRunTheirOwnTransformAndTenStay()
+	{
+		var r = Open(L(Cat(12, -8, 6)), Act(20, "ScreenTap", "autostart", true, "relations", Rel(21, "Return", "MouseDown", 21, "Return", "MouseMove")), Act(21, "Instantiate", "autostart", true, "object", 12),
+			Act(22, "Transform", "objects", L(12), "transform_type", "position", "target_vector", new float[] { 0, 8, 0 }, "time", 0.2f, "ease_type", "easeNone"));
+		r.Run(Drag(-10, -6, 10, -6, 1), "wait 1");
+		var copies = Get<Scene>(10).instantiatedChildren;
+		Assert.Equal(10, copies.Count);
+		Near(new Vector3(0, 8, 0), copies[9].transform.position);
+	}
+
+	[Fact]
 	public void InstantiateGroupSpawnsOneOfItsHiddenTemplates()
 	{
 		var r = Open(L(Cat(12, -8, 6), Cat(13, 8, 6)), Act(20, "ScreenTap", "autostart", true, "relations", Rel(21, "Return", "MouseDown")),

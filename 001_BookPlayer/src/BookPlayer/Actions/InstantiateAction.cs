@@ -179,6 +179,8 @@ namespace BookPlayer.Actions
 					if (action != null) {
 						
 						action.scene = scene;
+						action.player = player;
+						action.project = project;
 						
 						action.Initialize(a);
 						
@@ -205,10 +207,11 @@ namespace BookPlayer.Actions
 			
 			objects.Add(instantiatedObject);
 			
-			// At most ten copies are kept live; an eleventh starts removal of the oldest.
+			// At most ten copies are kept live; an eleventh starts removal of the oldest, which leaves the list at once.
 			if (objects.Count>10)
 			{
 				objects[0].Remove();
+				objects.RemoveAt(0);
 			}
 
 			return instantiatedObject;
