@@ -202,6 +202,23 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void ReopeningAfterARebuildResumesAtTheSavedPageInTheSavedReadMode()
+	{
+		var book = TwoPageBook();
+		((ArrayList)Scene(book, 10)["nodes"]).Add(Button(15, "READ_MYSELF", 8, 6));
+		Scene(book, 20)["filter"] = "READ_TO_ME";
+		ScenesOf(book).Add(Page(30, L()).AddValues("filter", "READ_MYSELF"));
+		var folder = Write(book);
+		Open(folder);
+		Run(Tap(8, 6), "wait 3", "click Unload", "wait 3");
+		ScenesOf(book).RemoveAt(1);
+		BookMaker.Write(book, folder);
+		Open(folder, Prefs.Get<Hashtable>("book-state-out"));
+		Assert.Equal("page30 (Scene2D)", Current);
+		Assert.False(Player.audioManager.Get("narration"));
+	}
+
+	[Fact]
 	public void ScreenFlipTurnsThePageForwardAndBackward()
 	{
 		var book = HudBook(false);

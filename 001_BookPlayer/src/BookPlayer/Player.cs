@@ -195,6 +195,10 @@ namespace BookPlayer
                     this.state = state;
                 }
 
+                // The read mode is the saved one: its pages, and its narration or tips.
+                readMyself = HashtableExtensions.Get<bool>(this.state, "read-myself", false);
+                audioManager.Set("tips", readMyself);
+
                 // Read before the project is created, because the saved list of enabled scene ids
                 // is applied only after assets load.
                 int[] activeScenes = HashtableExtensions.Get<int[]>(this.state, "pages", null);
@@ -473,6 +477,7 @@ namespace BookPlayer
             if (pageIndex >= 0)
             {
                 state["current-page-index"] = pageIndex;
+                state["current-page-name"] = HashtableExtensions.Get<string>(scene.data, "name", null);
 
                 var arr = HashtableExtensions.Get<int[]>(state, "read-pages", null);
 
@@ -756,6 +761,7 @@ namespace BookPlayer
                     this.locale = BookPlayer.Actions.ChangeLocaleAction.Locale;
                     BookPlayer.Actions.ChangeLocaleAction.Locale = null;
                     state["current-page-index"] = pageIndex;
+                    state["current-page-name"] = HashtableExtensions.Get<string>(scene.data, "name", null);
                     var reloadId = projectId;
                     var reloadState = state;
 

@@ -211,6 +211,7 @@ namespace BookPlayer
 			// Stores page ids rather than indices, so the saved state follows scenes even when
 			// filtering changes the page list.
 			this.player.state["pages"] = Array.ConvertAll<Scene, int>(this.pages, (Scene p) => { return p.id; });
+			this.player.state["read-myself"] = this.player.readMyself;
 		}
 	}
 }
