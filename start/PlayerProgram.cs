@@ -65,18 +65,20 @@ namespace Start
 
 		static HUD BuildHud(string name, Player player, int order, bool full)
 		{
+			// The HUD is laid out in 2048x1536 units, which Hint.cs measures in: twice the world's on a 1024x768 screen.
 			var canvas = Canvas(name, null, order);
+			canvas.GetComponent<CanvasScaler>().referenceResolution = new Vector2(2048, 1536);
 			var hud = canvas.gameObject.AddComponent<HUD>();
 			hud.player = player;
 			hud.canvas = canvas;
 			if (full)
 			{
 				hud.loadingProgressHud = Panel("Loading", canvas.transform, new Color(0, 0, 0, 0.5f)).gameObject.AddComponent<CanvasGroup>();
-				hud.loadingProgress = Place(Ui("LoadingProgress", hud.loadingProgressHud.transform), 312, 370, 400, 28).AddComponent<Slider>();
+				hud.loadingProgress = Place(Ui("LoadingProgress", hud.loadingProgressHud.transform), 624, 740, 800, 56).AddComponent<Slider>();
 				hud.loadingProgressHud.gameObject.SetActive(false);
 				hud.fadeScreen = Panel("Fade", canvas.transform, Color.black).gameObject.AddComponent<CanvasGroup>();
 				hud.fadeScreen.gameObject.SetActive(false);
-				hud.popupButtons = Place(Ui("PopupButtons", canvas.transform), 312, 10, 400, 64).AddComponent<PopupButtons>();
+				hud.popupButtons = Place(Ui("PopupButtons", canvas.transform), 624, 20, 800, 128).AddComponent<PopupButtons>();
 				hud.popupButtons.gameObject.AddComponent<HorizontalLayoutGroup>();
 				var template = Ui("PopupButton", hud.popupButtons.transform);
 				template.AddComponent<RawImage>();
@@ -84,7 +86,10 @@ namespace Start
 				Ui("Passed", template.transform).AddComponent<RawImage>().color = new Color(0, 1, 0);
 				template.SetActive(false);
 			}
-			var hint = Place(Ui("Hint", canvas.transform), 312, 600, 400, 100);
+			// Hint.Show slides the hint in from the top centre.
+			var hint = Ui("Hint", canvas.transform);
+			var at = (RectTransform)hint.transform;
+			at.anchorMin = at.anchorMax = at.pivot = new Vector2(0.5f, 1);
 			hint.AddComponent<CanvasGroup>();
 			hud.hint = hint.AddComponent<Hint>();
 			hud.hint.fonts = player.fonts;

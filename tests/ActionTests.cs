@@ -238,6 +238,19 @@ public class ActionTests
 	}
 
 	[Fact]
+	public void BottomToolTipLiesOnTheScreen()
+	{
+		var r = Open(L(Cat(12, -8, 6)), Tapped(20, Rel(21, "Start", "Complete")), Act(21, "ToolTip", "text", "Hello", "time", 5f, "position", "bottom", "width", 40f, "height", 10f));
+		r.Run(Tap(-8, 6), "wait 1");
+		var corners = new Vector3[4];
+		((RectTransform)Start.Host.Find("Hint").transform).GetWorldCorners(corners);
+		Assert.Equal(512, (corners[0].x + corners[2].x) / 2, 0);
+		Assert.InRange(corners[2].x - corners[0].x, 1, 1024);
+		Assert.InRange(corners[0].y, 0, corners[1].y);
+		Assert.InRange(corners[1].y, 0, 768);
+	}
+
+	[Fact]
 	public void UITextStateTellsTheTextExpanded()
 	{
 		var text = T("id", 12, "name", "text", "components", T("ui_text", T("content", "Once", "font", "Arial", "font_size", 20, "size", new float[] { 200, 60 }, "expand_speed", 0.2f)),
