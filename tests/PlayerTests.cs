@@ -186,8 +186,8 @@ public class PlayerTests
 		Assert.Contains("cat23 [texture cat-ru]", Start.Host.Dump());
 	}
 
-	[Fact]
-	public void ChangeLanguageReloadsTheBookInTheNewLocaleAtTheNextPage()
+	// The tap on the cat changes the language to Russian, then the page.
+	void ChangeLanguageOnTap()
 	{
 		Open(LocalizedBook(book =>
 		{
@@ -196,9 +196,23 @@ public class PlayerTests
 			actions.Add(T("id", 16, "type", "ChangeLanguage", "locale", "ru", "relations", L(T("action", 14, "in", "Start", "out", "Complete"))));
 		}));
 		Run(Tap(0, 0), "wait 6");
+	}
+
+	[Fact]
+	public void ChangeLanguageReloadsTheBookInTheNewLocaleAtTheNextPage()
+	{
+		ChangeLanguageOnTap();
 		Assert.Equal("ru", Player.locale);
 		Assert.Equal("p2 (Scene2D)", Current);
 		Assert.Contains("cat23 [texture cat-ru]", Start.Host.Dump());
+	}
+
+	[Fact]
+	public void ContentsOpenTheScenesOfTheBookReloadedInANewLanguage()
+	{
+		ChangeLanguageOnTap();
+		Run("click ShowContents", "click 10", "wait 3");
+		Assert.Equal("p1 (Scene2D)", Current);
 	}
 
 	[Fact]

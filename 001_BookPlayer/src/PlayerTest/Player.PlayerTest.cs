@@ -274,6 +274,9 @@ namespace PlayerTest
 					return;
 				}
 
+				// A language change reloads the book without this menu: its scene of the same id.
+				scene = this.player.project.references[ scene.id ] as Scene;
+
 				if( scene.type == Scene.Type.Popup ) 
 				{
 					this.player.ShowPopup( scene );
