@@ -1,4 +1,4 @@
-// The start's UI commands: click and type go through the EventSystem's handlers, as a finger on a control would.
+// The start's UI commands: click and type go through the EventSystem's handlers, as a finger on a control would; pause and resume are the OS's.
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -36,6 +36,12 @@ namespace Start
 			ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
 			if (pressed != null && pressed == ExecuteEvents.GetEventHandler<IPointerClickHandler>(target))
 				ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerClickHandler);
+		}
+
+		// The app leaves for the background (true) or comes back, as when the OS opens a URL.
+		public static void Pause(bool paused)
+		{
+			EngineLoop.SendToAll("OnApplicationPause", paused);
 		}
 
 		// Types the text into the InputField on the object, character by character, then submits it.

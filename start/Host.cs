@@ -14,11 +14,12 @@ namespace Start
 		readonly TextWriter output;
 		public Host(TextWriter output) { this.output = output; }
 
-		// A fresh engine: no objects, time 0, the screen size and the data folders of the options.
+		// A fresh engine: no objects, time 0, the screen size, the data folders and the platform of the options.
 		public static void Prepare(Options options)
 		{
 			Application.SetPaths(Path.Combine(options.dataRoot, "persistent"), Path.Combine(options.dataRoot, "cache"), Path.Combine(options.dataRoot, "data"), Path.Combine(options.dataRoot, "StreamingAssets"));
 			Screen.SetResolution(options.width, options.height, true);
+			Application.platform = options.platform ?? RuntimePlatform.LinuxPlayer;
 			EngineLoop.Reset();
 		}
 
@@ -47,6 +48,7 @@ namespace Start
 				case "tap": Input.QueueTap(F(parts[1]), F(parts[2])); Drain(); break;
 				case "drag": Input.QueueDrag(F(parts[1]), F(parts[2]), F(parts[3]), F(parts[4]), F(parts[5])); Drain(); break;
 				case "key": Input.QueueKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1])); Drain(); break;
+				case "pause": case "resume": Commands.Pause(parts[0] == "pause"); EngineLoop.Frame(); break;
 				case "click": Commands.Click(Find(parts[1])); EngineLoop.Frame(); break;
 				case "type": Commands.Type(Find(parts[1]), line.Trim().Substring(line.Trim().IndexOf(parts[1], parts[0].Length) + parts[1].Length).Trim()); EngineLoop.Frame(); break;
 				case "dump": output.Write(Dump()); break;

@@ -24,13 +24,16 @@ namespace Start
 			{
 				if (args[i] == "--screen" && i + 1 < args.Length) { var wh = args[++i].Split('x'); options.width = int.Parse(wh[0]); options.height = int.Parse(wh[1]); }
 				else if (args[i] == "--data" && i + 1 < args.Length) options.dataRoot = args[++i];
+				else if (args[i] == "--platform" && i + 1 < args.Length) options.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i]);
 				else rest.Add(args[i]);
 			}
 			if (rest.Count == 0 || !Programs.ContainsKey(rest[0]))
 			{
-				Console.Error.WriteLine("usage: start <" + string.Join("|", Programs.Keys) + "> [--screen WxH] [--data DIR] [arguments]");
+				Console.Error.WriteLine("usage: start <" + string.Join("|", Programs.Keys) + "> [--screen WxH] [--data DIR] [--platform NAME] [arguments]");
 				return 2;
 			}
+			// The store is the shipped Android app; the developer harnesses run on the desktop.
+			if (options.platform == null && rest[0] == "store") options.platform = RuntimePlatform.Android;
 			Host.Prepare(options);
 			Programs[rest[0]](rest.GetRange(1, rest.Count - 1).ToArray());
 			new Host(Console.Out).RunCommands(Console.In);
@@ -44,5 +47,7 @@ namespace Start
 		public int width = 1024, height = 768;
 		// The folder under which the stand-in's data paths lie (persistent, cache, data, StreamingAssets).
 		public string dataRoot = Path.Combine(Path.GetTempPath(), "bookplayer-start");
+		// --platform NAME (a RuntimePlatform); none: the desktop one.
+		public RuntimePlatform? platform;
 	}
 }

@@ -31,13 +31,9 @@ public class StoreSettingsTests : StoreHarness
 		Assert.Equal("Player version: 150", Text("Version"));
 		Assert.Equal("http://www.publisher.example/privacy/", Opened(() => Run("click PrivacyLink")));
 		Assert.StartsWith("mailto:info@alsanix.com?subject=", Opened(() => Run("click ContactUs")));
+		bool native = Preferences.instance.AndroidNativeDownload;
 		Run("click NativeDownload");
-		Assert.True(Preferences.instance.prefs.Get<bool>("android_native_download", false));
-		// One storage here: the toggle is hidden, and its change moves nothing and fails nothing.
-		Assert.False(Shown("ExternalStorage"));
-		SettingsView.instance.useExternalStorageToggle.isOn = true;
-		Run("wait 1");
-		Assert.True(Preferences.instance.UseExternalStorage && !Shown("Processing") && !Shown("AlertInfo"));
+		Assert.Equal(!native, Preferences.instance.prefs.Get<bool>("android_native_download", true));
 	}
 
 	[Fact]

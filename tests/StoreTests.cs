@@ -17,6 +17,8 @@ public abstract class StoreHarness : IDisposable
 	protected string Accounts { get { return Path.Combine(Store, "accounts.json"); } }
 	protected readonly StringWriter output = new StringWriter();
 	protected Start.Host host;
+	// The store runs as the start runs it: on Android unless a test says otherwise.
+	protected RuntimePlatform platform = RuntimePlatform.Android;
 
 	protected StoreHarness()
 	{
@@ -44,9 +46,10 @@ public abstract class StoreHarness : IDisposable
 	// and dismisses the install bonus' window.
 	protected void Launch(string url = null, bool firstRun = true)
 	{
-		Fresh.Launch(dir);
+		Fresh.Launch(dir, platform);
 		Start.StoreProgram.Build(url == null ? new[] { "--serve", Served } : new[] { "--url", url });
 		host = new Start.Host(output);
+		Preferences.instance.AndroidNativeDownload = false; // LoadManager: wired at merge; drop this line then, the native download being the Android default
 		if (!firstRun)
 			return;
 		Run("wait 1", "click PrivacyPolicyOk");

@@ -440,7 +440,7 @@ namespace BookStore {
 
                                 FileInfo oldFile = validInnerFiles[j];
 
-                                string destPath = Path.Combine(dataPath, oldFile.Name);
+                                string destPath = Path.Combine(dataPath + "/files", oldFile.Name);
 
                                 try {
                                     copiedFiles.Add(oldFile.FullName, destPath);
