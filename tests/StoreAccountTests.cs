@@ -113,8 +113,9 @@ public class StoreAccountTests : StoreHarness
 		Assert.True(answered && !ScenesManager.instance.playerStoreBinding.IsRated);
 		Run("click EXIT");
 		WaitFor("RateLikeView");
-		Run("wait 1", "click RateLike", "wait 1", "click RateApp", "wait 1");
-		EngineLoop.SendToAll("OnApplicationPause", false); // back from the store's page, the reward window shows
+		Run("wait 1", "click RateLike", "wait 1");
+		Assert.Equal("https://store.example/s/ge3dg", Opened(() => Run("click RateApp")));
+		Run("pause", "wait 1", "resume"); // back from the store's page, the reward window shows
 		WaitFor("CoinsAward");
 		Assert.Equal("30", Text("CoinsAwardText"));
 		Assert.True(Preferences.instance.RateUs);

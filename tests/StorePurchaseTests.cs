@@ -80,11 +80,13 @@ public class StorePurchaseTests : StoreHarness
 	}
 
 	[Fact]
-	public void RestoringPurchasesFromSettingsRestoresNothing()
+	public void OnTheIPhoneRestoringPurchasesFromSettingsGoesThroughTheAppStoreAndRestoresNothing()
 	{
+		platform = RuntimePlatform.IPhonePlayer;
 		Launch();
 		OpenSettings();
-		Run("click Restore");
+		// The store's restore answers, then the app's receipt goes to the server.
+		Assert.Contains("UserID" + UserPreferences.instance.UserID, Logged(() => Run("click Restore")));
 		Assert.True(Shown("Processing"));
 		Run("wait 1");
 		Assert.False(Shown("Processing") || Book("103").IsPurchased);
