@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using BookStore;
+using UnityEngine;
 using Xunit;
 
 // The reading jobs (issue 11) from the store start: downloads, their queue, pause and resume, delete, update,
@@ -13,6 +14,14 @@ public class StoreReadingTests : StoreHarness
 	static string Page { get { return BookPlayer.Player.instance.GetCurrentScene()?.name; } }
 
 	string Files(string key) { return Path.Combine(dir, "persistent", "files", key + "-ru"); }
+
+	// MB more of book 101: its download takes a frame more for each, a chunk a frame.
+	void Pad(int mb)
+	{
+		using (var zip = ZipFile.Open(Path.Combine(Store, "books", "101-android-ru-lowres.zip"), ZipArchiveMode.Update))
+		using (var pad = zip.CreateEntry("pad", CompressionLevel.NoCompression).Open())
+			pad.Write(new byte[mb << 20]);
+	}
 
 	[Fact]
 	public void AFreeBookDownloadsOpensTurnsItsPagesAndTheHudTakesItBack()
@@ -44,10 +53,7 @@ public class StoreReadingTests : StoreHarness
 	[Fact]
 	public void TwoBooksQueueAndAPausedDownloadResumes()
 	{
-		// 48 MB more of book 101: its download takes 48 frames, a chunk a frame.
-		using (var zip = ZipFile.Open(Path.Combine(Store, "books", "101-android-ru-lowres.zip"), ZipArchiveMode.Update))
-		using (var pad = zip.CreateEntry("pad", CompressionLevel.NoCompression).Open())
-			pad.Write(new byte[48 << 20]);
+		Pad(48);
 		Launch();
 		Run("click Book-104", "wait 3", "click BookCardClose", "wait 1");
 		Run("click Book-101", "wait 3", "click DownloadButton", "wait 0.1", "click PauseButton", "wait 0.1");
@@ -87,5 +93,31 @@ public class StoreReadingTests : StoreHarness
 		Run("click DownloadButton");
 		WaitFor("cat", 30);
 		Assert.Equal(2, Book("101").DownloadedVersion);
+	}
+
+	[Fact]
+	public void WithTheNativeDownloadABookDownloadsPausesResumesAndOpens()
+	{
+		Pad(16);
+		Launch();
+		Application.platform = RuntimePlatform.Android;
+		try
+		{
+			string zip = Files("101") + ".zip";
+			Run("click Book-101", "wait 3", "click DownloadButton", "wait 0.3", "click PauseButton", "wait 0.1");
+			long part = new FileInfo(zip).Length;
+			Assert.True(Shown("ContinueButton") && part > 1 << 20);
+			// Resumed, the zip grows from the bytes on disk.
+			Run("click ContinueButton");
+			for (int i = 0; i < 100 && new FileInfo(zip).Length == part; i++)
+				EngineLoop.Run(0.1f);
+			Assert.True(new FileInfo(zip).Length > part);
+			WaitFor("cat", 30);
+			Assert.False(File.Exists(zip));
+		}
+		finally
+		{
+			Application.platform = RuntimePlatform.LinuxPlayer;
+		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the book store's server: on 127.0.0.1 it serves from a data folder each store's <store>/data.time, data.bor (the catalogue), covers, screens, banners, avatars and book zips (HEAD sizes, Range requests), the ad plist and images, and answers AccountManager's calls at POST /<store>/api, keeping users, coins, purchases, bonuses, events and logs in <store>/.
+// Stand-in for the book store's server: on 127.0.0.1 it serves from a data folder each store's <store>/data.time, data.bor (the catalogue), covers, screens, banners, avatars and book zips (HEAD sizes, Range requests, Last-Modified), the ad plist and images, and answers AccountManager's calls at POST /<store>/api, keeping users, coins, purchases, bonuses, events and logs in <store>/.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -101,6 +101,7 @@ namespace StoreServer
 				{
 					long length = stream.Length, from = 0, to = length - 1;
 					string range = request.Headers["Range"];
+					response.Headers["Last-Modified"] = File.GetLastWriteTimeUtc(file).ToString("R");
 					bool ranged = range != null && range.StartsWith("bytes=");
 					if (ranged)
 					{

@@ -1,4 +1,4 @@
-// Engine stand-in: Application. The data paths are folders the start chooses; the platform is a desktop one and the editor is never running.
+// Engine stand-in: Application. The data paths are folders the start chooses; the platform is a desktop one unless set and the editor is never running.
 using System;
 using System.IO;
 
@@ -32,7 +32,7 @@ namespace UnityEngine
 		public static string dataPath { get { return Folder(ref data, "data"); } }
 		public static string streamingAssetsPath { get { return Folder(ref streaming, "StreamingAssets"); } }
 
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 		public static bool isEditor { get { return false; } }
 		public static int targetFrameRate { get; set; } = -1;
 		public static string version { get; set; } = "1.0";
