@@ -106,7 +106,7 @@ public class StoreReadingTests : StoreHarness
 			string zip = Files("101") + ".zip";
 			Run("click Book-101", "wait 3", "click DownloadButton", "wait 0.3", "click PauseButton", "wait 0.1");
 			long part = new FileInfo(zip).Length;
-			Assert.True(Shown("ContinueButton") && part > 1 << 20);
+			Assert.True(Shown("ContinueButton") && part > 1 << 20 && AssetsManager.instance.DownloadsInProgress == 0);
 			// Resumed, the zip grows from the bytes on disk.
 			Run("click ContinueButton");
 			for (int i = 0; i < 100 && new FileInfo(zip).Length == part; i++)

@@ -99,10 +99,6 @@ namespace BookStore {
             if (fallbackMutableParams.Get<bool>("cancel", false) || !hasEnoughtSpace)
             {
                 _pauseDownloadBook ();
-                if (fallbackOnCancel != null)
-                {
-                    fallbackOnCancel();
-                }
 
                 if (!hasEnoughtSpace) {
                     // Progress is kept here so the download can resume from where it stopped.
