@@ -49,7 +49,6 @@ public abstract class StoreHarness : IDisposable
 		Fresh.Launch(dir, platform);
 		Start.StoreProgram.Build(url == null ? new[] { "--serve", Served } : new[] { "--url", url });
 		host = new Start.Host(output);
-		Preferences.instance.AndroidNativeDownload = false; // LoadManager: wired at merge; drop this line then, the native download being the Android default
 		if (!firstRun)
 			return;
 		Run("wait 1", "click PrivacyPolicyOk");

@@ -22,8 +22,7 @@ namespace UnityEngine
 		// The maker's plug-ins, by Java class name, made from the constructor's arguments.
 		static readonly Dictionary<string, Func<object[], object>> Plugins = new Dictionary<string, Func<object[], object>>
 		{
-			// LoadManager: wired at merge
-			// { "com.alsanix.BookLoader.LoadManager", args => new LoadManager((AndroidJavaObject)args[0], (string)args[1]) },
+			{ "com.alsanix.BookLoader.LoadManager", args => new LoadManager((AndroidJavaObject)args[0], (string)args[1]) },
 		};
 
 		readonly string className;
