@@ -1,5 +1,4 @@
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using BookStore;
 using BookStore.Notification;
@@ -46,9 +45,7 @@ public class StorePlatformTests : StoreHarness
 	[Fact]
 	public void TheStorageToggleMovesTheBooksAndAPausedDownloadToTheSdCardAndBack()
 	{
-		using (var zip = ZipFile.Open(Path.Combine(Store, "books", "104-android-ru-lowres.zip"), ZipArchiveMode.Update))
-		using (var pad = zip.CreateEntry("pad", CompressionLevel.NoCompression).Open())
-			pad.Write(new byte[48 << 20]);
+		Pad("104", 48);
 		Launch();
 		Preferences.instance.AndroidNativeDownload = false;
 		Read("101");

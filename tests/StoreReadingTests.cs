@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using BookStore;
 using UnityEngine;
@@ -14,14 +13,6 @@ public class StoreReadingTests : StoreHarness
 	static string Page { get { return BookPlayer.Player.instance.GetCurrentScene()?.name; } }
 
 	string Files(string key) { return Path.Combine(dir, "persistent", "files", key + "-ru"); }
-
-	// MB more of book 101: its download takes a frame more for each, a chunk a frame.
-	void Pad(int mb)
-	{
-		using (var zip = ZipFile.Open(Path.Combine(Store, "books", "101-android-ru-lowres.zip"), ZipArchiveMode.Update))
-		using (var pad = zip.CreateEntry("pad", CompressionLevel.NoCompression).Open())
-			pad.Write(new byte[mb << 20]);
-	}
 
 	[Fact]
 	public void AFreeBookDownloadsOpensTurnsItsPagesAndTheHudTakesItBack()
@@ -53,7 +44,7 @@ public class StoreReadingTests : StoreHarness
 	[Fact]
 	public void TwoBooksQueueAndAPausedDownloadResumes()
 	{
-		Pad(48);
+		Pad("101", 48);
 		Launch();
 		Run("click Book-104", "wait 3", "click BookCardClose", "wait 1");
 		Run("click Book-101", "wait 3", "click DownloadButton", "wait 0.1", "click PauseButton", "wait 0.1");
@@ -98,7 +89,7 @@ public class StoreReadingTests : StoreHarness
 	[Fact]
 	public void WithTheNativeDownloadABookDownloadsPausesResumesAndOpens()
 	{
-		Pad(16);
+		Pad("101", 16);
 		Launch();
 		string zip = Files("101") + ".zip";
 		Run("click Book-101", "wait 3", "click DownloadButton", "wait 0.3", "click PauseButton", "wait 0.1");

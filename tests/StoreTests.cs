@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using BookStore;
 using UnityEngine;
@@ -40,6 +41,14 @@ public abstract class StoreHarness : IDisposable
 			Directory.CreateDirectory(Path.GetDirectoryName(target));
 			File.Copy(file, target, true);
 		}
+	}
+
+	// MB more of a book: its download takes a frame more for each, a chunk a frame.
+	protected void Pad(string key, int mb)
+	{
+		using (var zip = ZipFile.Open(Path.Combine(Store, "books", key + "-android-ru-lowres.zip"), ZipArchiveMode.Update))
+		using (var pad = zip.CreateEntry("pad", CompressionLevel.NoCompression).Open())
+			pad.Write(new byte[mb << 20]);
 	}
 
 	// A launch of the app on the same device (data folder); the first accepts the privacy consent
