@@ -115,6 +115,16 @@ public class StorePurchaseTests : StoreHarness
 	}
 
 	[Fact]
+	public void TheInAppActionsAskTheStoreWhoseIapDeclinesThePurchase()
+	{
+		Launch();
+		Assert.Contains("===>product.definition.id : com.alsanix.book.103", Logged(() => Read("104")));
+		Assert.True(Reader.Get<BookPlayer.Node>(19).Visible);
+		ScenesManager.instance.data.SetIsPurchased("com.alsanix.book.103", true);
+		Assert.True(ScenesManager.instance.playerStoreBinding.IsPurchased("com.alsanix.book.103"));
+	}
+
+	[Fact]
 	public void ATempFreeBookOpensWhileItsExpiryIsAheadAndLocksOnceItHasPassed()
 	{
 		Launch();

@@ -358,6 +358,9 @@ namespace BookStore
                 playerStoreBinding.onOpenSocialPage -= OnOpenSocialPage;
                 playerStoreBinding.onOpenUrl -= OnOpenUrl;
                 playerStoreBinding.onPurchaseBook -= OnPurchaseBook;
+                playerStoreBinding.isPurchased = null;
+                playerStoreBinding.onPurchase -= OnPurchase;
+                playerStoreBinding.onRestorePurchases -= Billing.instance.RestorePurchases;
                 playerStoreBinding.onSwitchBackToStore -= SwitchBackToStore;
                 playerStoreBinding.onOpenScene -= OnOpenScene;
             }
@@ -455,6 +458,9 @@ namespace BookStore
 			playerStoreBinding.onOpenSocialPage += OnOpenSocialPage;
 			playerStoreBinding.onOpenUrl += OnOpenUrl;
 			playerStoreBinding.onPurchaseBook += OnPurchaseBook;
+			playerStoreBinding.isPurchased = data.GetIsPurchased;
+			playerStoreBinding.onPurchase += OnPurchase;
+			playerStoreBinding.onRestorePurchases += Billing.instance.RestorePurchases;
 			playerStoreBinding.onSwitchBackToStore += SwitchBackToStore;
 			playerStoreBinding.onOpenScene += OnOpenScene;
 
@@ -699,6 +705,16 @@ namespace BookStore
 		                onComplete();
 		            }
 		        });
+		}
+
+		// An in-book product: the store's answer is handed back, and a success kept in the data.
+		public void OnPurchase(string key, Action<bool> onComplete)
+		{
+			Billing.instance.Purchase(key, () =>
+			{
+				data.SetIsPurchased(key, true);
+				onComplete(true);
+			}, () => onComplete(false), () => onComplete(false));
 		}
 
 	    #endregion
