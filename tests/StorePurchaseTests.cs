@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BookStore;
 using UnityEngine;
 using Xunit;
@@ -122,6 +123,17 @@ public class StorePurchaseTests : StoreHarness
 		Assert.True(Reader.Get<BookPlayer.Node>(19).Visible);
 		ScenesManager.instance.data.SetIsPurchased("com.alsanix.book.103", true);
 		Assert.True(ScenesManager.instance.playerStoreBinding.IsPurchased("com.alsanix.book.103"));
+	}
+
+	[Fact]
+	public void BuyingAFullVersionTheStoreDoesNotKnowFailsAndThePopupCloses()
+	{
+		Catalogue(books => books.Cast<System.Collections.Hashtable>().First(b => (string)b["key"] == "103")["inapp"] = "com.alsanix.book.999", null);
+		Launch();
+		Read("104");
+		Run("click NEXT", "wait 2");
+		Assert.Contains("inapp: FAILED", Logged(() => Run("click Buy", "wait 2")));
+		Assert.False(Shown("Purchase") || BookPlayer.Player.instance.loading);
 	}
 
 	[Fact]

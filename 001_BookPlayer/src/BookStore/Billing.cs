@@ -388,7 +388,9 @@ namespace BookStore
 
             if (p == null) {
                 NDebug.LogError("Product with id " + purchasableId + " not found!");
-                // An unknown id returns without calling any callback.
+                // An unknown id fails, as a purchase that cannot start does.
+                if (onFail != null)
+                    onFail();
                 return;
             }
 
