@@ -137,6 +137,14 @@ public class StorePurchaseTests : StoreHarness
 	}
 
 	[Fact]
+	public void TheInstallBonusShowsOnTheShelfAtOnce()
+	{
+		Launch();
+		Run("wait 1");
+		Assert.Equal("100", Text("Coins"));
+	}
+
+	[Fact]
 	public void ATempFreeBookOpensWhileItsExpiryIsAheadAndLocksOnceItHasPassed()
 	{
 		Launch();

@@ -317,6 +317,7 @@ namespace BookStore
                         GetAllBonuses(val =>
                         {
                         });
+                        BookStore.instance.booksM4View.RefreshCoins(true);
                     }
                     if (onComplete != null)
                     {
