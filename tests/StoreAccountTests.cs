@@ -143,4 +143,16 @@ public class StoreAccountTests : StoreHarness
 		Run("wait 2");
 		Assert.False(Shown("Gift(Clone)"));
 	}
+
+	[Fact]
+	public void TheDailyGiftPlaysItsCoinsWithNoBonusRefreshBesideItsUse()
+	{
+		Launch();
+		Run("click Gift(Clone)");
+		// A refresh answered after the use would find the bonus taken and the gift gone.
+		Assert.False(ScenesManager.instance.data.bonusManager.inUpdate);
+		Run("wait 1");
+		Assert.True(Shown("GiftCoins"));
+		Assert.Equal("20", Text("GiftCoinsText"));
+	}
 }

@@ -121,7 +121,6 @@ namespace BookStore
                 }
 
 			});
-			BookStore.instance.booksM4View.RefreshBooks();
 
 		}
 
