@@ -186,7 +186,7 @@ namespace Start
 			windows.languagesPopup = Languages(popups);
 			windows.buyCoinsPopup = CoinShop(popups);
 			windows.ratePopup = Rate(popups);
-			windows.errorTerms = new[] { "wrong_password", "email_exists", "book_not_purchased", "not_enough_coins", "receipt_not_issued", "unauthorized" }
+			windows.errorTerms = new[] { "wrong_password", "email_exists", "book_not_purchased", "not_enough_coins", "receipt_not_issued", "unauthorized", "user_not_found" }
 				.Select(t => new WindowsController.ErrorTerm { findText = t, term = t }).ToArray();
 			root.SetActive(true);
 		}

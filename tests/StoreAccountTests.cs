@@ -85,6 +85,15 @@ public class StoreAccountTests : StoreHarness
 	}
 
 	[Fact]
+	public void ForgotPasswordWithAnUnknownEmailShowsItsText()
+	{
+		Launch();
+		OpenSettings();
+		Run("click RegistrationShowLogin", "wait 1", "click LoginShowLoginForgotPassword", "wait 1", "type ForgotPasswordEmail nobody@x.org", "click ForgotPasswordForgotPassword", "wait 1");
+		Assert.Equal(Term("error_user_not_found"), Text("ForgotPasswordErrorText"));
+	}
+
+	[Fact]
 	public void TheLoginPromptFollowsAReadOnceADayThenTheRateDialogWritesToUs()
 	{
 		Launch();
