@@ -31,7 +31,8 @@ namespace Start
 		{
 			string line;
 			while ((line = input.ReadLine()) != null)
-				if (!Execute(line)) break;
+				try { if (!Execute(line)) break; }
+				catch (Exception e) { output.WriteLine(line.Trim() + ": " + e.Message); }
 		}
 
 		static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }

@@ -246,6 +246,15 @@ public class StoreTests : StoreHarness
 	}
 
 	[Fact]
+	public void AMistakenCommandIsPrintedAndTheNextRuns()
+	{
+		Launch();
+		host.RunCommands(new StringReader("click Nope\nclick SettingsButton\nwait 1\n"));
+		Assert.Contains("click Nope: no active GameObject named Nope", output.ToString());
+		Assert.True(Shown("StoreParentGate"));
+	}
+
+	[Fact]
 	public void TheLoadingScreenPlaysAndStops()
 	{
 		Launch(firstRun: false);
