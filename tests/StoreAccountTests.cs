@@ -85,6 +85,15 @@ public class StoreAccountTests : StoreHarness
 	}
 
 	[Fact]
+	public void ForgotPasswordWithAnUnknownEmailShowsItsText()
+	{
+		Launch();
+		OpenSettings();
+		Run("click RegistrationShowLogin", "wait 1", "click LoginShowLoginForgotPassword", "wait 1", "type ForgotPasswordEmail nobody@x.org", "click ForgotPasswordForgotPassword", "wait 1");
+		Assert.Equal(Term("error_user_not_found"), Text("ForgotPasswordErrorText"));
+	}
+
+	[Fact]
 	public void TheLoginPromptFollowsAReadOnceADayThenTheRateDialogWritesToUs()
 	{
 		Launch();
@@ -143,5 +152,17 @@ public class StoreAccountTests : StoreHarness
 		WaitFor("Book-101");
 		Run("wait 2");
 		Assert.False(Shown("Gift(Clone)"));
+	}
+
+	[Fact]
+	public void TheDailyGiftPlaysItsCoinsWithNoBonusRefreshBesideItsUse()
+	{
+		Launch();
+		Run("click Gift(Clone)");
+		// A refresh answered after the use would find the bonus taken and the gift gone.
+		Assert.False(ScenesManager.instance.data.bonusManager.inUpdate);
+		Run("wait 1");
+		Assert.True(Shown("GiftCoins"));
+		Assert.Equal("20", Text("GiftCoinsText"));
 	}
 }

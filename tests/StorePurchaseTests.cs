@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BookStore;
 using UnityEngine;
 using Xunit;
@@ -114,6 +115,35 @@ public class StorePurchaseTests : StoreHarness
 		Run("tap 512 384", "wait 2");
 		Assert.True(Shown("Purchase"));
 		Assert.Equal("p1 (Scene2D)", BookPlayer.Player.instance.GetCurrentScene().name);
+	}
+
+	[Fact]
+	public void TheInAppActionsAskTheStoreWhoseIapDeclinesThePurchase()
+	{
+		Launch();
+		Assert.Contains("===>product.definition.id : com.alsanix.book.103", Logged(() => Read("104")));
+		Assert.True(Reader.Get<BookPlayer.Node>(19).Visible);
+		ScenesManager.instance.data.SetIsPurchased("com.alsanix.book.103", true);
+		Assert.True(ScenesManager.instance.playerStoreBinding.IsPurchased("com.alsanix.book.103"));
+	}
+
+	[Fact]
+	public void BuyingAFullVersionTheStoreDoesNotKnowFailsAndThePopupCloses()
+	{
+		Catalogue(books => books.Cast<System.Collections.Hashtable>().First(b => (string)b["key"] == "103")["inapp"] = "com.alsanix.book.999", null);
+		Launch();
+		Read("104");
+		Run("click NEXT", "wait 2");
+		Assert.Contains("inapp: FAILED", Logged(() => Run("click Buy", "wait 2")));
+		Assert.False(Shown("Purchase") || BookPlayer.Player.instance.loading);
+	}
+
+	[Fact]
+	public void TheInstallBonusShowsOnTheShelfAtOnce()
+	{
+		Launch();
+		Run("wait 1");
+		Assert.Equal("100", Text("Coins"));
 	}
 
 	[Fact]
