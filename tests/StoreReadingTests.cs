@@ -46,6 +46,8 @@ public class StoreReadingTests : StoreHarness
 	{
 		Pad("101", 48);
 		Launch();
+		// The download in the app's own code, as with the settings' native download off (the native one has its test below).
+		Preferences.instance.AndroidNativeDownload = false;
 		Run("click Book-104", "wait 3", "click BookCardClose", "wait 1");
 		Run("click Book-101", "wait 3", "click DownloadButton", "wait 0.1", "click PauseButton", "wait 0.1");
 		Assert.True(Shown("ContinueButton") && !Shown("DownloadProgress"));
