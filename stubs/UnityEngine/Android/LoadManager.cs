@@ -25,6 +25,8 @@ namespace UnityEngine
 
 		public void startTask(int id, string title, string completeText, string errorText, string url, string dest, string lastMod)
 		{
+			// Stopped before the server answers, the task hands back the value it was given, not the last task's.
+			lastModified = lastMod;
 			running = Task(title, completeText, errorText, url, dest, lastMod);
 		}
 
