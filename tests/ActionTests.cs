@@ -100,6 +100,13 @@ public class ActionTests
 	}
 
 	[Fact]
+	public void ThreeDPageRevealsItsNodesAtTheirBookRotation()
+	{
+		new Reader("3d", Page(10, L(Cat(12, 0, 0).AddValues("rotation", new float[] { 0, 0, Mathf.PI / 4 }))).AddValues("type", "scene3d"));
+		Near(new Vector3(0, 0, 45), Get<Node>(12).transform.localEulerAngles);
+	}
+
+	[Fact]
 	public void ColoringFillsWithTheSetColourAndPaintsWithTheBrush()
 	{
 		var r = Open(L(Cat(12, -8, 6), Cat(13, 8, 6), Cat(14, 0, -6)),
