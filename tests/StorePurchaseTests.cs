@@ -120,9 +120,11 @@ public class StorePurchaseTests : StoreHarness
 	[Fact]
 	public void TheInAppActionsAskTheStoreWhoseIapDeclinesThePurchase()
 	{
+		platform = RuntimePlatform.IPhonePlayer; // where Billing asks the store for a restore too (on Android it answers false itself)
 		Launch();
 		Assert.Contains("===>product.definition.id : com.alsanix.book.103", Logged(() => Read("104")));
-		Assert.True(Reader.Get<BookPlayer.Node>(19).Visible);
+		// The purchase was declined (its processing ended), then the restore answered true: the node its Fail shows stays hidden.
+		Assert.False(Shown("Processing") || Reader.Get<BookPlayer.Node>(19).Visible);
 		ScenesManager.instance.data.SetIsPurchased("com.alsanix.book.103", true);
 		Assert.True(ScenesManager.instance.playerStoreBinding.IsPurchased("com.alsanix.book.103"));
 	}
