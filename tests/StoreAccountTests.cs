@@ -146,23 +146,16 @@ public class StoreAccountTests : StoreHarness
 	public void TheDailyGiftGivesCoinsOnceADay()
 	{
 		Launch();
-		Run("click Gift(Clone)", "wait 4");
+		Run("click Gift(Clone)");
+		// No bonus refresh is sent beside the use: answered after it, it would find the bonus taken and the gift gone.
+		Assert.False(ScenesManager.instance.data.bonusManager.inUpdate);
+		Run("wait 1");
+		Assert.Equal("20", Text("GiftCoinsText"));
+		Run("wait 3");
 		Assert.Equal("120", Text("Coins"));
 		Launch(firstRun: false);
 		WaitFor("Book-101");
 		Run("wait 2");
 		Assert.False(Shown("Gift(Clone)"));
-	}
-
-	[Fact]
-	public void TheDailyGiftPlaysItsCoinsWithNoBonusRefreshBesideItsUse()
-	{
-		Launch();
-		Run("click Gift(Clone)");
-		// A refresh answered after the use would find the bonus taken and the gift gone.
-		Assert.False(ScenesManager.instance.data.bonusManager.inUpdate);
-		Run("wait 1");
-		Assert.True(Shown("GiftCoins"));
-		Assert.Equal("20", Text("GiftCoinsText"));
 	}
 }
