@@ -37,6 +37,7 @@ public class StorePurchaseTests : StoreHarness
 	public void TheCoinBalanceComesFromTheServer()
 	{
 		Launch();
+		Assert.Equal("100", Text("Coins")); // the install bonus', at once
 		Json(Accounts, accounts => accounts["users"][UserPreferences.instance.UserID]["coins"] = 777);
 		Launch(firstRun: false);
 		WaitFor("Book-101");
@@ -138,14 +139,6 @@ public class StorePurchaseTests : StoreHarness
 		Run("click NEXT", "wait 2");
 		Assert.Contains("inapp: FAILED", Logged(() => Run("click Buy", "wait 2")));
 		Assert.False(Shown("Purchase") || BookPlayer.Player.instance.loading);
-	}
-
-	[Fact]
-	public void TheInstallBonusShowsOnTheShelfAtOnce()
-	{
-		Launch();
-		Run("wait 1");
-		Assert.Equal("100", Text("Coins"));
 	}
 
 	[Fact]
