@@ -37,6 +37,7 @@ public class StorePurchaseTests : StoreHarness
 	public void TheCoinBalanceComesFromTheServer()
 	{
 		Launch();
+		Assert.Equal("100", Text("Coins")); // the install bonus', at once
 		Json(Accounts, accounts => accounts["users"][UserPreferences.instance.UserID]["coins"] = 777);
 		Launch(firstRun: false);
 		WaitFor("Book-101");
@@ -120,9 +121,11 @@ public class StorePurchaseTests : StoreHarness
 	[Fact]
 	public void TheInAppActionsAskTheStoreWhoseIapDeclinesThePurchase()
 	{
+		platform = RuntimePlatform.IPhonePlayer; // where Billing asks the store for a restore too (on Android it answers false itself)
 		Launch();
 		Assert.Contains("===>product.definition.id : com.alsanix.book.103", Logged(() => Read("104")));
-		Assert.True(Reader.Get<BookPlayer.Node>(19).Visible);
+		// The purchase was declined (its processing ended), then the restore answered true: the node its Fail shows stays hidden.
+		Assert.False(Shown("Processing") || Reader.Get<BookPlayer.Node>(19).Visible);
 		ScenesManager.instance.data.SetIsPurchased("com.alsanix.book.103", true);
 		Assert.True(ScenesManager.instance.playerStoreBinding.IsPurchased("com.alsanix.book.103"));
 	}
@@ -136,14 +139,6 @@ public class StorePurchaseTests : StoreHarness
 		Run("click NEXT", "wait 2");
 		Assert.Contains("inapp: FAILED", Logged(() => Run("click Buy", "wait 2")));
 		Assert.False(Shown("Purchase") || BookPlayer.Player.instance.loading);
-	}
-
-	[Fact]
-	public void TheInstallBonusShowsOnTheShelfAtOnce()
-	{
-		Launch();
-		Run("wait 1");
-		Assert.Equal("100", Text("Coins"));
 	}
 
 	[Fact]
