@@ -68,7 +68,6 @@ namespace UnityEngine
 			}
 			try
 			{
-				if (Directory.Exists(dest + "-tmp")) Directory.Delete(dest + "-tmp", true);
 				ZipFile.ExtractToDirectory(zip, dest + "-tmp");
 				Directory.Move(dest + "-tmp", dest);
 				File.Delete(zip);
