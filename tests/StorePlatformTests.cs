@@ -54,7 +54,6 @@ public class StorePlatformTests : StoreHarness
 		Run("wait 2", "click Book-104", "wait 3", "click DownloadButton", "wait 0.1", "click PauseButton");
 		// Closed with the download paused (a move drops the downloads of this run), then opened again.
 		Launch(firstRun: false);
-		Preferences.instance.AndroidNativeDownload = false;
 		WaitFor("Book-101");
 		Run("wait 2");
 		OpenSettings();
