@@ -299,7 +299,7 @@ namespace Start
 			test.contentsButton = template.gameObject;
 		}
 
-		// dump: the player's page and popup, a running screen flip, the 3D book's cover, turning page, page pictures and camera view.
+		// dump: the player's page and popup, a running screen flip, the 3D book's cover, turning page, page pictures and camera view, a turned scene camera.
 		static string Describe(Component c)
 		{
 			if (c is Player p && p.project != null)
@@ -312,6 +312,8 @@ namespace Start
 			if (c is FlipBook.Cover cover && cover.pagesMaterialsInstance != null)
 				return "cover " + cover.progress.ToString("0.##") + ", pages " + cover.pagesProgress.ToString("0.##") + ", left page " + TextureName(cover.pagesMaterialsInstance[1]) + ", right page " + TextureName(cover.pagesMaterialsInstance[2]);
 			if (c is FlipBook.CameraControl control) return "view " + control.cameraView;
+			if (c is BookPlayer.Components.CameraComponent camera && camera.transform.eulerAngles != Vector3.zero)
+				return "turned " + Host.N(camera.transform.eulerAngles.x) + "," + Host.N(camera.transform.eulerAngles.y) + "," + Host.N(camera.transform.eulerAngles.z);
 			return null;
 		}
 

@@ -100,10 +100,12 @@ public class ActionTests
 	}
 
 	[Fact]
-	public void ThreeDPageRevealsItsNodesAtTheirBookRotation()
+	public void ThreeDPageRevealsItsNodesAndTurnsItsCameraAtTheirBookRotation()
 	{
-		new Reader("3d", Page(10, L(Cat(12, 0, 0).AddValues("rotation", new float[] { 0, 0, Mathf.PI / 4 }))).AddValues("type", "scene3d"));
+		new Reader("3d", Page(10, L(Cat(12, 0, 0).AddValues("rotation", new float[] { 0, 0, Mathf.PI / 4 })),
+			Act(20, "Camera", "autostart", true, "object", 11, "target_rotation", new float[] { Mathf.PI / 6, 0, 0 }, "time", 0.5f, "ease_type", "easeNone")).AddValues("type", "scene3d")).Run("wait 1");
 		Near(new Vector3(0, 0, 45), Get<Node>(12).transform.localEulerAngles);
+		Near(new Vector3(330, 0, 0), Player.instance.flipBook.cameraControl.targetRotation.eulerAngles);
 	}
 
 	[Fact]

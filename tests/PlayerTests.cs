@@ -161,6 +161,13 @@ public class PlayerTests
 		Assert.Equal("p2 (Scene2D)", Current);
 	}
 
+	[Fact]
+	public void SavedStateOfAnotherBookOpensAtTheMainMenu()
+	{
+		Open(Write(HudBook(true)), T("uuid", "demo-0", "current-page-index", 1, "current-page-name", "p2"));
+		Assert.Equal("menu (MainMenu)", Current);
+	}
+
 	// Page 2 shows the cat picture in the default locale and cat-ru in Russian.
 	string LocalizedBook(Action<Hashtable> change = null)
 	{
@@ -194,6 +201,7 @@ public class PlayerTests
 			var actions = (ArrayList)Scene(book, 10)["actions"];
 			((Hashtable)actions[0])["relations"] = L(T("action", 16, "in", "Start", "out", "Complete"));
 			actions.Add(T("id", 16, "type", "ChangeLanguage", "locale", "ru", "relations", L(T("action", 14, "in", "Start", "out", "Complete"))));
+			ScenesOf(book).Insert(2, Page(15, L()).AddValues("locales", L("ru")));
 		}));
 		Run(Tap(0, 0), "wait 6");
 	}
@@ -205,6 +213,7 @@ public class PlayerTests
 		Assert.Equal("ru", Player.locale);
 		Assert.Equal("p2 (Scene2D)", Current);
 		Assert.Contains("cat23 [texture cat-ru]", Start.Host.Dump());
+		Assert.Equal(new[] { 10, 15, 20 }, Player.project.pages.Select(p => p.id));
 	}
 
 	[Fact]
@@ -230,6 +239,19 @@ public class PlayerTests
 		Open(folder, Prefs.Get<Hashtable>("book-state-out"));
 		Assert.Equal("page30 (Scene2D)", Current);
 		Assert.False(Player.audioManager.Get("narration"));
+	}
+
+	[Fact]
+	public void ReopenedBookKeepsThePagesOfBothReadModes()
+	{
+		var book = TwoPageBook();
+		((ArrayList)Scene(book, 1)["nodes"]).AddRange(L(Button(3, "READ_MYSELF", 8, 6), Button(4, "READ_TO_ME", -8, 6)));
+		Scene(book, 20)["filter"] = "READ_TO_ME";
+		ScenesOf(book).Add(Page(30, L()).AddValues("filter", "READ_MYSELF"));
+		var folder = Write(book);
+		Open(folder);
+		Run(Tap(8, 6), "wait 3", "click Unload", "wait 3", "click Load", "wait 4", Tap(-8, 6), "wait 3");
+		Assert.Equal(new[] { 10, 20 }, Player.project.pages.Select(p => p.id));
 	}
 
 	[Fact]

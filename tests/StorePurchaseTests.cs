@@ -154,4 +154,15 @@ public class StorePurchaseTests : StoreHarness
 		Run("wait 2", "click Book-105", "wait 3");
 		Assert.True(Badge("105", "Lock") && Shown("BuyButton") && !Shown("ReadButton"));
 	}
+
+	[Fact]
+	public void ATempFreeBookWhoseFreeTimeEndsMidSessionIsRefusedWithTheServersReason()
+	{
+		Launch();
+		OpenSettings();
+		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 3", "click SettingsBack", "wait 1");
+		Server(rules => rules["temp_free"]["105"] = 1000);
+		Run("click Book-105", "wait 3", "click DownloadButton", "wait 3");
+		Assert.Equal("Эта книга не куплена.", Text("ConnectionErrorTitle"));
+	}
 }

@@ -239,7 +239,7 @@ namespace BookPlayer
 
                             if (state != null)
                             {
-                                var pageName = HashtableExtensions.Get<string>(state, "current-page-name", null);
+                                var pageName = HashtableExtensions.Get<string>(this.state, "current-page-name", null);
                                 if (!string.IsNullOrEmpty(pageName))
                                 {
                                     pageIndex = Array.FindIndex(project.pages, p =>

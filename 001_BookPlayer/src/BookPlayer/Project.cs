@@ -208,9 +208,9 @@ namespace BookPlayer
 			}
 
 			this.player.UpdateHudState();
-			// Stores page ids rather than indices, so the saved state follows scenes even when
-			// filtering changes the page list.
-			this.player.state["pages"] = Array.ConvertAll<Scene, int>(this.pages, (Scene p) => { return p.id; });
+			// Stores the ids of the enabled scenes rather than page indices, so the saved state follows
+			// scenes while the read mode, locale and rating filters apply again on each load.
+			this.player.state["pages"] = Array.ConvertAll<Scene, int>(Array.FindAll<Scene>(this.scenes, (Scene s) => { return s.isEnabled; }), (Scene p) => { return p.id; });
 			this.player.state["read-myself"] = this.player.readMyself;
 		}
 	}

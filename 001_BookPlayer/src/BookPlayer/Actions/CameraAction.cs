@@ -50,7 +50,7 @@ namespace BookPlayer.Actions
 
 			targetZoom = data.GetFloat("target_zoom", 1f);
 			targetVector = data.Get<Vector3>("target_vector", Vector3.zero);
-			targetRotate = data.Get<Vector3>("target_rotation", Vector3.zero);
+			targetRotate = data.Get<Vector3>("target_rotation", Vector3.zero) * Mathf.Rad2Deg;
 		}
 
 		public override void Start()
@@ -84,6 +84,19 @@ namespace BookPlayer.Actions
 						.RealTime
 						.Start();
 
+				if(!targetNode.cameraComponent.isOrthographic && targetNode.cameraComponent.renderCamera == null) {
+					// Rotation is negated before tweening, and applies only to perspective cameras
+					// with no render camera. It starts before the move, whose completion stops the
+					// others, so it takes its last step.
+					rotateTween = Tween.Rotate(targetNode, time).To(-targetRotate)
+									.Ease(easeType)
+									.RealTime
+									.Tags("camera-action", scene.tweenSceneTag)
+									.OnComplete(() =>
+													targetNode.cameraComponent.UpdatePosition())
+									.Start();
+				}
+
 				moveTween = Tween.Move(targetNode, time).To(targetVector)
 								.Ease(easeType)
 								.RealTime
@@ -96,18 +109,6 @@ namespace BookPlayer.Actions
 								})
 								.OnComplete(Complete)
 								.Start();
-
-				if(!targetNode.cameraComponent.isOrthographic && targetNode.cameraComponent.renderCamera == null) {
-					// Rotation is negated before tweening, and applies only to perspective cameras
-					// with no render camera.
-					rotateTween = Tween.Rotate(targetNode, time).To(-targetRotate)
-									.Ease(easeType)
-									.RealTime
-									.Tags("camera-action", scene.tweenSceneTag)
-									.OnComplete(() =>
-													targetNode.cameraComponent.UpdatePosition())
-									.Start();
-				}
 				
 				// Tweens start running, so they are paused straight away if the scene is paused.
 				if(scene.IsPaused) {
