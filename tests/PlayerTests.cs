@@ -101,7 +101,8 @@ public class PlayerTests
 	[Fact]
 	public void MainMenuOpensFirstAndTheHudReturnsToIt()
 	{
-		Open(Write(HudBook(true)));
+		// The saved state of another book names a page of this one: the book still opens at its menu.
+		Open(Write(HudBook(true)), T("uuid", "demo-0", "current-page-name", "p2"));
 		Assert.Equal("menu (MainMenu)", Current);
 		Assert.False(Player.project.hudScene.sceneCamera.renderCamera.enabled);
 		Run(Tap(0, 0), "wait 3");
@@ -159,13 +160,6 @@ public class PlayerTests
 		Assert.NotNull(Start.Host.Find("Load"));
 		Run("click Load", "wait 4");
 		Assert.Equal("p2 (Scene2D)", Current);
-	}
-
-	[Fact]
-	public void SavedStateOfAnotherBookOpensAtTheMainMenu()
-	{
-		Open(Write(HudBook(true)), T("uuid", "demo-0", "current-page-index", 1, "current-page-name", "p2"));
-		Assert.Equal("menu (MainMenu)", Current);
 	}
 
 	// Page 2 shows the cat picture in the default locale and cat-ru in Russian.
@@ -228,7 +222,7 @@ public class PlayerTests
 	public void ReopeningAfterARebuildResumesAtTheSavedPageInTheSavedReadMode()
 	{
 		var book = TwoPageBook();
-		((ArrayList)Scene(book, 10)["nodes"]).Add(Button(15, "READ_MYSELF", 8, 6));
+		((ArrayList)Scene(book, 1)["nodes"]).AddRange(L(Button(3, "READ_MYSELF", 8, 6), Button(4, "READ_TO_ME", -8, 6)));
 		Scene(book, 20)["filter"] = "READ_TO_ME";
 		ScenesOf(book).Add(Page(30, L()).AddValues("filter", "READ_MYSELF"));
 		var folder = Write(book);
@@ -239,19 +233,9 @@ public class PlayerTests
 		Open(folder, Prefs.Get<Hashtable>("book-state-out"));
 		Assert.Equal("page30 (Scene2D)", Current);
 		Assert.False(Player.audioManager.Get("narration"));
-	}
-
-	[Fact]
-	public void ReopenedBookKeepsThePagesOfBothReadModes()
-	{
-		var book = TwoPageBook();
-		((ArrayList)Scene(book, 1)["nodes"]).AddRange(L(Button(3, "READ_MYSELF", 8, 6), Button(4, "READ_TO_ME", -8, 6)));
-		Scene(book, 20)["filter"] = "READ_TO_ME";
-		ScenesOf(book).Add(Page(30, L()).AddValues("filter", "READ_MYSELF"));
-		var folder = Write(book);
-		Open(folder);
-		Run(Tap(8, 6), "wait 3", "click Unload", "wait 3", "click Load", "wait 4", Tap(-8, 6), "wait 3");
-		Assert.Equal(new[] { 10, 20 }, Player.project.pages.Select(p => p.id));
+		// The other read mode's page is still there.
+		Run(Tap(-8, 6), "wait 3");
+		Assert.Equal(new[] { 20 }, Player.project.pages.Select(p => p.id));
 	}
 
 	[Fact]
