@@ -141,12 +141,18 @@ public class StorePurchaseTests : StoreHarness
 		Assert.False(Shown("Purchase") || BookPlayer.Player.instance.loading);
 	}
 
+	// A sign-up from settings: temp-free books are free only to a signed-in user.
+	void SignUp()
+	{
+		OpenSettings();
+		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 3", "click SettingsBack", "wait 1");
+	}
+
 	[Fact]
 	public void ATempFreeBookOpensWhileItsExpiryIsAheadAndLocksOnceItHasPassed()
 	{
 		Launch();
-		OpenSettings();
-		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 3", "click SettingsBack", "wait 1");
+		SignUp();
 		Read("105");
 		Server(rules => rules["temp_free"]["105"] = 1000);
 		Launch(firstRun: false);
@@ -159,8 +165,7 @@ public class StorePurchaseTests : StoreHarness
 	public void ATempFreeBookWhoseFreeTimeEndsMidSessionIsRefusedWithTheServersReason()
 	{
 		Launch();
-		OpenSettings();
-		Run("type RegistrationEmail kid@x.org", "type RegistrationPassword secret1", "click RegistrationRegistration", "wait 3", "click SettingsBack", "wait 1");
+		SignUp();
 		Server(rules => rules["temp_free"]["105"] = 1000);
 		Run("click Book-105", "wait 3", "click DownloadButton", "wait 3");
 		Assert.Equal("Эта книга не куплена.", Text("ConnectionErrorTitle"));
