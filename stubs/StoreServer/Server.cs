@@ -96,7 +96,7 @@ namespace StoreServer
 					Send(response, 404, new byte[0], "text/plain");
 					return;
 				}
-				// A range (the app fetches book zips 1 MB at a time) reads only its own bytes.
+				// A range (the app fetches book zips 1 MB at a time) reads only its own bytes, and a HEAD none.
 				using (var stream = File.OpenRead(file))
 				{
 					long length = stream.Length, from = 0, to = length - 1;
@@ -112,7 +112,7 @@ namespace StoreServer
 					}
 					var bytes = new byte[Math.Max(0, to - from + 1)];
 					stream.Position = from;
-					stream.ReadExactly(bytes);
+					if (request.HttpMethod != "HEAD") stream.ReadExactly(bytes);
 					Send(response, ranged ? 206 : 200, bytes, "application/octet-stream", request.HttpMethod == "HEAD");
 				}
 			}
