@@ -99,13 +99,13 @@ namespace BookPlayer.Actions
             {
                 if (fromFrame == 1 && toFrame == 1)
                 {
-                    // Both ints: the frame is 0..TotalFrames-1 here, but fromFrame..toFrame
-                    // (1-based) in the other branch.
+                    // Both ints: the frame is 0..TotalFrames-1 here, and fromFrame-1..toFrame-1
+                    // (0-based) in the other branch.
                     animation.CurrentFrame = UnityEngine.Random.Range(0, animation.TotalFrames);
                 }
                 else
                 {
-                    animation.CurrentFrame = UnityEngine.Random.Range(fromFrame, toFrame + 1);
+                    animation.CurrentFrame = UnityEngine.Random.Range(fromFrame - 1, toFrame);
                 }
                 Complete();
             }
@@ -266,7 +266,7 @@ namespace BookPlayer.Actions
             }
             // The resting frame is the first frame for ping-pong (where playback returns) and the
             // to frame otherwise.
-            var completeFrame = 1;
+            var completeFrame = pingPong ? 1 : lastFrame;
             if (toFrame > 1)
             {
                 completeFrame = pingPong ? fromFrame : toFrame;
