@@ -40,11 +40,10 @@ namespace BookPlayer.Actions
 						case "Circ": str += "Circ"; break;
 						case "Expo": str += "Expo"; break;
 						case "Sine": str += "Sine"; break;
-						// An unknown ease function ends Initialize early, so zoom, vector and
-						// rotation keep their defaults instead of being read.
-						default: return;
+						// An unknown ease function falls back to no ease.
+						default: str = null; break;
 					}
-					easeType = (Tween.EaseType)Enum.Parse(typeof(Tween.EaseType), str);
+					easeType = str != null ? (Tween.EaseType)Enum.Parse(typeof(Tween.EaseType), str) : Tween.EaseType.None;
 				}
 			}
 
