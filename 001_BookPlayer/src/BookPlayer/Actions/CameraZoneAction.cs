@@ -26,6 +26,7 @@ namespace BookPlayer.Actions
 				targetNode.meshComponent.AddEvent(UnityEngine.EventSystems.EventTriggerType.PointerDown, PointerDownEvent);
 				targetNode.meshComponent.AddEvent(UnityEngine.EventSystems.EventTriggerType.Drag, DragEvent);
 				targetNode.meshComponent.AddEvent(UnityEngine.EventSystems.EventTriggerType.EndDrag, DragEndEvent);
+				targetNode.meshComponent.AddEvent(UnityEngine.EventSystems.EventTriggerType.PointerUp, DragEndEvent);
 			}
 			isActive = true;
 		}
@@ -35,6 +36,7 @@ namespace BookPlayer.Actions
 		{
 			base.StopPlaying();
 			isActive = false;
+			dragging = false;
 
 			if(eventAssigned) {
 				// unassign events
@@ -42,6 +44,7 @@ namespace BookPlayer.Actions
 					targetNode.meshComponent.RemoveEvent(UnityEngine.EventSystems.EventTriggerType.PointerDown, PointerDownEvent);
 					targetNode.meshComponent.RemoveEvent(UnityEngine.EventSystems.EventTriggerType.Drag, DragEvent);
 					targetNode.meshComponent.RemoveEvent(UnityEngine.EventSystems.EventTriggerType.EndDrag, DragEndEvent);
+					targetNode.meshComponent.RemoveEvent(UnityEngine.EventSystems.EventTriggerType.PointerUp, DragEndEvent);
 				}
 
 				eventAssigned = false;
