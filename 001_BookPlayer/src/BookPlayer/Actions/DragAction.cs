@@ -89,13 +89,13 @@ namespace BookPlayer.Actions
 			{
 				for(int i = 0; i < dragAndDrops.Length; i++)
 				{
-					if(dragAndDrops[i] != null)
+					if(!ReferenceEquals(dragAndDrops[i], null))
 					{
 						Tween.Stop(targetNodes[i], "drag-and-drop");
 						
 						dragAndDrops[i].node.meshComponent.ColliderReferenceCount--;
 						
-						UnityEngine.Object.Destroy(dragAndDrops[i]);
+						if(dragAndDrops[i] != null) UnityEngine.Object.Destroy(dragAndDrops[i]);
 					}
 				}
 				
