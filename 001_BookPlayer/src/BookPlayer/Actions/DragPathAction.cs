@@ -41,7 +41,7 @@ namespace BookPlayer.Actions
 
 			for(int i = 0; i < dragAndDrops.Length; i++)
 			{
-				dragAndDrops[i].spline = spline;
+				if(dragAndDrops[i] != null) dragAndDrops[i].spline = spline;
 			}
 		}
 
