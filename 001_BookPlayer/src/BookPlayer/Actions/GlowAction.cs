@@ -67,10 +67,10 @@ namespace BookPlayer.Actions
 				case "Sine":
 					easeTypeKey += "Sine";
 					break;
-				// An unknown ease function returns here, so size, opacity, center, power and loop
-				// keep their previous values.
+				// An unknown ease function falls back to a linear ease.
 				default:
-					return;
+					easeTypeKey = "linear";
+					break;
 				}
 
 				// Enum.Parse throws if the combined name is not a Tween.EaseType member.
