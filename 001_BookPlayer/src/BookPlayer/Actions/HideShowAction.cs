@@ -14,6 +14,8 @@ namespace BookPlayer.Actions
 		private ActionType actionType;
 		
 		private bool isPlaying;
+		
+		private bool toggledAtAwake;
 
 		public HideShowAction ()
 		{
@@ -72,6 +74,7 @@ namespace BookPlayer.Actions
 					{
 						node.Visible = !node.Visible;
 					}
+					toggledAtAwake = true;
 					break;
 				}
 			} 
@@ -110,9 +113,9 @@ namespace BookPlayer.Actions
 				{
 					AnimateOpacity(node, delegate {
 						
+						count--;
 						if (time != 0.0f)
 						{
-							count--;
 							if (count==0)
 							{
 								Complete();
@@ -122,8 +125,10 @@ namespace BookPlayer.Actions
 					});
 				}
 				
-				// For an instant action the per-node callbacks do not count down, and Complete is
-				// called once here instead.
+				toggledAtAwake = false;
+				
+				// For an instant action whose targets are all null the callbacks do not call
+				// Complete, and Complete is called once here instead.
 				if (time == 0.0f)
 				{
 					Complete();
@@ -189,8 +194,8 @@ namespace BookPlayer.Actions
 			if(actionType == ActionType.Toggle)
 			{
 				// Toggle treats a node above half opacity as shown and fades it out, otherwise
-				// fades it in.
-				targetOpacity = (node.Opacity > 0.5f) ? 0.0f : 1.0f;
+				// fades it in; after the Awake flip it follows the node's visibility.
+				targetOpacity = toggledAtAwake ? (node.Visible ? 1.0f : 0.0f) : ((node.Opacity > 0.5f) ? 0.0f : 1.0f);
 				
 				if (targetOpacity == 1.0f)
 					node.Visible = true;
