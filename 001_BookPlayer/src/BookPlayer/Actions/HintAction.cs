@@ -90,6 +90,8 @@ namespace BookPlayer.Actions
 				this.height = specificAction.height;
 				this.color = specificAction.color;
 				this.hasBorder = specificAction.hasBorder;
+				this.font = specificAction.font;
+				this.size = specificAction.size;
 				this.hint = specificAction.hint;
 			}
 		}
