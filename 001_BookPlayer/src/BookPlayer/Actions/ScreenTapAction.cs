@@ -62,6 +62,7 @@ namespace BookPlayer.Actions
                             }
                             break;
                         case TouchPhase.Ended:
+                        case TouchPhase.Canceled:
                             // Release is handled even when inactive, so a spawned object is still
                             // removed after StopPlaying.
                             if (fingerId == touch.fingerId)
