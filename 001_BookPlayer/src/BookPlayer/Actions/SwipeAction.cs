@@ -21,7 +21,7 @@ namespace BookPlayer.Actions
 
         public override void Start()
         {
-            // Only one swipe action is kept listening; starting this stops the first other one
+            // Only one swipe action is kept listening; starting this stops every other one
             // found on the page.
             List<BaseAction> allActions = player.GetCurrentPage().allSceneActions;
             for (int i = 0; i < allActions.Count; i++)
@@ -30,7 +30,7 @@ namespace BookPlayer.Actions
                 if (action != this && action is SwipeAction)
                 {
                     action.StopPlaying();
-                    break;
+                    continue;
                 }
             }
             IsActive = true;
