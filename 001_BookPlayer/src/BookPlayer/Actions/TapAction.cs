@@ -101,6 +101,7 @@ namespace BookPlayer.Actions
                 strokeColor = ca.strokeColor;
                 volume = ca.volume;
                 font = ca.font;
+                audioClip = ca.audioClip;
             }
         }
 
@@ -252,8 +253,11 @@ namespace BookPlayer.Actions
                 textMesh.font = font;
 
                 MeshRenderer meshRenderer = textObject.GetComponent<MeshRenderer>();
-                // Relies on font being found; a missing font would fail here.
-                meshRenderer.sharedMaterial = font.material;
+                // The font's material is applied only when the font was found.
+                if (font != null)
+                {
+                    meshRenderer.sharedMaterial = font.material;
+                }
                 // Highest sorting order so the text draws above the scene; outlines use one less.
                 meshRenderer.sortingOrder = 32767;
 
