@@ -226,13 +226,16 @@ namespace BookPlayer.Actions
         {
             if (timeline != null)
             {
-                // The callback shows play again when playback ends by itself; it assumes both
-                // buttons exist.
+                // The callback shows play again when playback ends by itself, when both buttons
+                // exist.
                 timeline.Resume(
                     () =>
                     {
-                        playButton.Visible = true;
-                        pauseButton.Visible = false;
+                        if (playButton != null && pauseButton != null)
+                        {
+                            playButton.Visible = true;
+                            pauseButton.Visible = false;
+                        }
                     }
                 );
             }
@@ -313,8 +316,11 @@ namespace BookPlayer.Actions
                 timeline.Resume(
                     () =>
                     {
-                        playButton.Visible = true;
-                        pauseButton.Visible = false;
+                        if (playButton != null && pauseButton != null)
+                        {
+                            playButton.Visible = true;
+                            pauseButton.Visible = false;
+                        }
                     }
                 );
                 resumeAfterDrag = false;
@@ -369,7 +375,10 @@ namespace BookPlayer.Actions
                 }
 
                 position = Math.FindClosestPointToLine(p0, p1, position);
-                progressButton.transform.position = position;
+                if (progressButton != null)
+                {
+                    progressButton.transform.position = position;
+                }
 
                 float t = (position - p0).magnitude / length;
                 timeline.SetTime(t * timeline.TotalTime);
@@ -387,7 +396,8 @@ namespace BookPlayer.Actions
             base.Update();
 
             // Zero or negative total time is skipped so the fraction below never divides by zero.
-            if (!isPlaying || timeline == null || timeline.TotalTime <= 0f)
+            if (!isPlaying || timeline == null || timeline.TotalTime <= 0f ||
+                progressButton == null || progressBar == null)
             {
                 return;
             }
