@@ -86,12 +86,14 @@ namespace BookPlayer.Actions
                         easeStr += "Sine";
                         break;
                     default:
-                        // An unknown curve name leaves the whole method here, so targetVector and
-                        // the rotation conversion below are skipped.
-                        return;
+                        // An unknown curve name falls back to a linear ease.
+                        easeStr = null;
+                        break;
                 }
 
-                easeType = (EaseType)Enum.Parse(typeof(EaseType), easeStr);
+                easeType = easeStr == null
+                    ? EaseType.Linear
+                    : (EaseType)Enum.Parse(typeof(EaseType), easeStr);
             }
 
             targetVector = data.Get("target_vector", Vector3.zero);
