@@ -373,16 +373,19 @@ namespace BookPlayer
 			{
 				return;
 			}
-			// Every callback of the component is released, but its list stays in
-			// componentDependencies, so a second call releases them again.
+			// Every callback of the component is released and its list is dropped from
+			// componentDependencies.
+			componentDependencies.Remove(component.GetInstanceID());
 			callbacks.ForEach(callback => UnRegister(callback));
 		}
 
 		private void UnRegister(BaseCallback callback)
 		{
-			// Every unregister also releases one resource reference, not just the callback.
-			Unload(callback.resource);
-			callback.resource.callbacks.Remove(callback);
+			// Only the callback and its scope count go; resource references belong to loads.
+			if (!callback.resource.callbacks.Remove(callback))
+			{
+				return;
+			}
 
 			string key = callback.resource.key;
 			Dictionary<string, int> dependencies;
@@ -541,6 +544,11 @@ namespace BookPlayer
 						Unload(resource);
 					}
 				}
+			}
+
+			if (onComplete != null)
+			{
+				onComplete();
 			}
 		}
 
