@@ -119,7 +119,7 @@ namespace BookPlayer.Components {
 					}
 
 					for (int i = 0; i < activeMaterials.Length; i++) {
-						Material material = activeMaterials[i];
+						Material material = activeMaterialsClone[i];
 
 						material.EnableKeyword("MASK");
 						material.SetVector("_MaskRect", maskRect);
