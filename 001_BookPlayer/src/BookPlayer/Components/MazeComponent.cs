@@ -666,7 +666,7 @@ namespace BookPlayer.Components {
                 float scale = component.type == Type.Enemy ? 1.25f : 0.75f;
                 // Contacts already active are skipped so In fires once per touch rather than every
                 // frame.
-                if (component == this || component.map == null || !component.mazeCollisionEnabled || 
+                if (component == this || component.map == null || !(component.cloneOf == null ? component.mazeCollisionEnabled : component.cloneOf.mazeCollisionEnabled) || 
                     Mathf.Abs(component.column - this.column) > scale || 
                     Mathf.Abs(component.row - this.row) > scale || 
                     this.activeCollisions.Contains(component)) continue;
