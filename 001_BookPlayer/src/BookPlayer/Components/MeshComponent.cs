@@ -462,7 +462,7 @@ namespace BookPlayer.Components
                     }
                 }
 
-                meshRenderer.sharedMaterials = m.materialsClone;
+                meshRenderer.sharedMaterials = materialsClone;
             }
         }
 
@@ -844,8 +844,9 @@ namespace BookPlayer.Components
                 {
                     var v = swfOriginalVertices[i];
                     var x1 = v.x + 2f * pivotX;
-                    var x2 = x1 * scaleX - v.y * rotate1;
-                    var y2 = x1 * rotate0 - v.y * scaleY;
+                    var y1 = v.y - 2f * pivotY;
+                    var x2 = x1 * scaleX - y1 * rotate1;
+                    var y2 = x1 * rotate0 - y1 * scaleY;
 
                     vertices[i] = new Vector3(x2, -y2);
                 }
