@@ -334,6 +334,19 @@ namespace BookPlayer.Components
                                              (scrollArea.xMax - scrollTargetPosition.x) * 0.5f;
                 }
             }
+            else if (!scrollArea.Contains(scrollTargetPosition))
+            {
+                if (scrollTargetPosition.y < scrollArea.yMin)
+                {
+                    scrollTargetPosition.y = scrollArea.yMin +
+                                             (scrollTargetPosition.y - scrollArea.yMin) * 0.5f;
+                }
+                else if (scrollTargetPosition.y > scrollArea.yMax)
+                {
+                    scrollTargetPosition.y = scrollArea.yMax -
+                                             (scrollArea.yMax - scrollTargetPosition.y) * 0.5f;
+                }
+            }
 
             scrollTargetPosition = -scrollTargetPosition;
 
