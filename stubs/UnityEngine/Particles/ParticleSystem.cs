@@ -70,6 +70,7 @@ namespace UnityEngine
 				ps.awakePending = false;
 			}
 		}
+		public void Pause() { foreach (var ps in Family(true)) if (ps.playing) ps.paused = true; }
 		public void Stop() { Stop(true); }
 		public void Stop(bool withChildren) { foreach (var ps in Family(withChildren)) { ps.playing = ps.emitting = ps.paused = false; ps.awakePending = false; } }
 		IEnumerable<ParticleSystem> Family(bool withChildren) { return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this }; }

@@ -54,7 +54,7 @@ namespace BookPlayer.Components
 				shot = (count, playtime) =>
 				{
 					particleSystem.Emit(shotsParticles);
-					bool cont = true;
+					bool cont = playtime > 0 || count > 0;
 					if (playtime > 0)
 					{
 						playtime -= shotsStep;
@@ -115,6 +115,10 @@ namespace BookPlayer.Components
 		public void Pause()
 		{
 			Tween.Pause(this);
+			if (playing)
+			{
+				particleSystem.Pause();
+			}
 		}
 
 		/// <summary> Unpause </summary>
