@@ -139,14 +139,14 @@ namespace BookPlayer.Components
                 for (int i = 0; i < timelines.Length; i++)
                 {
                     // Targets are resolved here and not in Initialize; a reference that does not
-                    // resolve to a Node leaves the target null, and the camera check below then
-                    // dereferences it.
+                    // resolve to a Node leaves the target null, and SetTime and Play skip that
+                    // track.
                     timelines[i].target = node.project.references[timelines[i].targetId] as Node;
                     timelines[i].currentIndex = 0;
 
                     // In scenes that are not 3D, a camera's z track is dropped by clearing its
                     // target, so SetTime and Play skip that track.
-                    if (timelines[i].target.cameraComponent != null && node.scene.type != Scene.Type.Scene3D)
+                    if (timelines[i].target != null && timelines[i].target.cameraComponent != null && node.scene.type != Scene.Type.Scene3D)
                     {
                         if (timelines[i].key == "position.z")
                             timelines[i].target = null;
