@@ -640,7 +640,7 @@ namespace BookPlayer.Components
                         mainTexture = roundedCorners ?  Resources.Load<Texture2D> ("Textures/" + assetName) : null
                     },
                     new Material (Shader.Find ("BookPlayer/Font")) {
-                        mainTexture = font.material.mainTexture
+                        mainTexture = font != null ? font.material.mainTexture : null
                     }
                 };
             }
