@@ -149,7 +149,7 @@ namespace BookPlayer {
 
             // Distance along the ray is interpolated between the start and end depths by how close
             // the pointer is to each target direction, then clamped to that range.
-            float k = (startPoint - point).magnitude / (endPoint - point).magnitude;
+            float k = (startPoint - point).magnitude / ((startPoint - point).magnitude + (endPoint - point).magnitude);
 
             float startLength = (startRay.origin - (startPosition + deltaPosition)).magnitude;
             float endLength = (endRay.origin - (endPosition + deltaPosition)).magnitude;
