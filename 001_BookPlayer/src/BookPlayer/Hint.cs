@@ -74,10 +74,12 @@ namespace BookPlayer {
         public void Show(Position position, string text, float time, Action onHide = null) {
 
             // A hint shown over another calls the earlier onHide first, so each caller is told
-            // exactly once.
-            if (this.onHide != null)
+            // exactly once. It is cleared before the call, as in Hide.
+            Action previous = this.onHide;
+            this.onHide = null;
+            if (previous != null)
             {
-                this.onHide();
+                previous();
             }
 
             this.position = position;
@@ -131,10 +133,7 @@ namespace BookPlayer {
         public void Hide()
         {
 
-            if (onHide != null)
-            {
-                onHide();
-            }
+            Action callback = onHide;
             // Cleared before the tweens stop so a callback that calls Show or Hide again doesn't
             // run twice.
             onHide = null;
@@ -159,6 +158,11 @@ namespace BookPlayer {
                     group.alpha = 0f;
                 }
                 this.gameObject.SetActive(false);
+            }
+
+            if (callback != null)
+            {
+                callback();
             }
         }
 
