@@ -18,6 +18,7 @@ namespace BookPlayer.Misc {
 		bool dragged;
 		bool visible;
 		bool dragging;
+		bool propagating;
 		HUDPanel[] linkedPanels;
 	
 		public void OnPointerDown(PointerEventData eventData){
@@ -99,12 +100,14 @@ namespace BookPlayer.Misc {
 			if (openPosition != closedPosition) {
 				Tween.Move(transform, 0.5f, 0).To (openPosition).Ease(Ease.easeOutQuart).Tags("hud-panel").Start();
 			}
-			if (linkedPanels != null) {
+			if (linkedPanels != null && !propagating) {
+				propagating = true;
 				foreach (var panel in linkedPanels) {
 					if (panel != null && panel != this && panel != this) {
 						panel.Show ();
 					}
 				}
+				propagating = false;
 			}
 		}
 	
@@ -115,12 +118,14 @@ namespace BookPlayer.Misc {
 			if (openPosition != closedPosition) {
 				Tween.Move (transform, 0.5f, 0).To (closedPosition).Ease (Ease.easeOutQuart).Tags("hud-panel").Start ();
 			}
-			if (linkedPanels != null) {
+			if (linkedPanels != null && !propagating) {
+				propagating = true;
 				foreach (var panel in linkedPanels) {
 					if (panel != null && panel != this) {
 						panel.Hide ();
 					}
 				}
+				propagating = false;
 			}
 		}
 
@@ -178,7 +183,8 @@ namespace BookPlayer.Misc {
 			}
 		
 			// Ratio of squared distances: 0 when closed, 1 when open, 0.25 at the midpoint.
-			var progress = (transform.localPosition - closedPosition).sqrMagnitude / (openPosition - closedPosition).sqrMagnitude;
+			var range = (openPosition - closedPosition).sqrMagnitude;
+			var progress = range > 0.0f ? (transform.localPosition - closedPosition).sqrMagnitude / range : (visible ? 1.0f : 0.0f);
 			
 			foreach (var panel in linkedPanels) {
 				if (panel != null) {
