@@ -148,11 +148,8 @@ namespace BookPlayer.Popups.Jigsaw
 				}
 			}
 
-			// A random comparer is not a consistent ordering. It only gives a rough shuffle of the
-			// panel's sibling order, and a different one on each run.
-			Array.Sort( gos, delegate(GameObject l, GameObject r) {
-				return UnityEngine.Random.Range( -1, 2 );
-			});
+			// Shuffle the panel's sibling order, giving a different one on each run.
+			Shuffle( gos );
 
 			for( int i = 0; i < gos.Length; ++i ) {
 				gos[i].transform.SetSiblingIndex( i );
@@ -160,9 +157,7 @@ namespace BookPlayer.Popups.Jigsaw
 			if( this.placeAround ) 
 			{
 				// Shuffle pieces
-				Array.Sort( this.pieces, delegate(Piece l, Piece r) {
-					return UnityEngine.Random.Range( -1, 2 );
-				});
+				Shuffle( this.pieces );
 
 				// The pieces are spread evenly along the board's 1024 x 768 outline, clockwise
 				// from the bottom-left. With 20 pieces, space is 179.2, so the first centre is
@@ -225,6 +220,16 @@ namespace BookPlayer.Popups.Jigsaw
 				// The last edge is always centred on y. That fits only when the last piece lies on
 				// a side.
 				AlignLine( line, false );
+			}
+		}
+
+		private static void Shuffle<T>( T[] items )
+		{
+			for( int i = items.Length - 1; i > 0; --i ) {
+				int j = UnityEngine.Random.Range( 0, i + 1 );
+				T tmp = items[ i ];
+				items[ i ] = items[ j ];
+				items[ j ] = tmp;
 			}
 		}
 
