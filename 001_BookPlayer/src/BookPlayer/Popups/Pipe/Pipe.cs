@@ -134,12 +134,15 @@ namespace BookPlayer.Popups.Pipe
             // Runs every time the popup is shown; it relies on Create having filled pieces first.
             Tween.Delay(1.5f, () =>
             {
-                // A random comparer gives a rough shuffle of the animation order only. Piece
+                // A random swap pass shuffles the animation order only. Piece
                 // positions are unchanged, and CheckCompletion works in any order.
-                Array.Sort(pieces, (l, r) =>
+                for (var i = pieces.Length - 1; i > 0; --i)
                 {
-                    return UnityEngine.Random.Range(-1, 2);
-                });
+                    var j = UnityEngine.Random.Range(0, i + 1);
+                    var swap = pieces[i];
+                    pieces[i] = pieces[j];
+                    pieces[j] = swap;
+                }
                 var delay = 0f;
                 foreach (var piece in pieces)
                 {
