@@ -97,7 +97,7 @@ namespace BookPlayer
         public void HideHUDPanels()
         {
             if (hudPanels == null) return;
-            scene.player.project.hudScene.hudPanels.ForEach(p => { p.Hide(); });
+            hudPanels.ForEach(p => { p.Hide(); });
         }
 
         /// <summary>
@@ -450,7 +450,7 @@ namespace BookPlayer
             // Only top-level actions go into this array; nested ones are reached through their
             // parents, while allSceneActions holds every action at every depth for Update, Pause
             // and the popup-button pass.
-            actions = Array.FindAll(ParseActions(data, null), (a) => { return a != null; });
+            actions = Array.FindAll(ParseActions(data, null) ?? new BaseAction[0], (a) => { return a != null; });
 
             #endregion
 
@@ -548,6 +548,7 @@ namespace BookPlayer
                         // Every text-layer callback sets the shader again, because the text,
                         // karaoke and active textures can finish loading in any order and each
                         // must leave the materials on the shader picked above.
+                        if (player.flipBook == null) return;
                         LeftPage.shader = RightPage.shader = textShader;
                         LeftPage.SetTexture("_TextTex", tex);
                         RightPage.SetTexture("_TextTex", tex);
@@ -573,6 +574,7 @@ namespace BookPlayer
                                 // rather than a mix of two.
                                 tex.filterMode = FilterMode.Point;
                             }
+                            if (player.flipBook == null) return;
                             LeftPage.shader = RightPage.shader = textShader;
                             LeftPage.SetTexture("_KaraokeTex", tex);
                             RightPage.SetTexture("_KaraokeTex", tex);
@@ -597,6 +599,7 @@ namespace BookPlayer
                     {
                         player.assetsManager.Register<Texture>(this, active, (tex) =>
                         {
+                            if (player.flipBook == null) return;
                             LeftPage.shader = RightPage.shader = textShader;
                             LeftPage.SetTexture("_ActiveTex", tex);
                             RightPage.SetTexture("_ActiveTex", tex);

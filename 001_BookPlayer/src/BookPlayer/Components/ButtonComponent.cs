@@ -567,7 +567,7 @@ namespace BookPlayer.Components {
 				isOver = true;
 			}
 
-			if (node.scene.type == Scene.Type.Contents || node.scene.type == Scene.Type.ReadPage) {
+			if ((node.scene.type == Scene.Type.Contents || node.scene.type == Scene.Type.ReadPage) && node.player.flipBook != null) {
 				GetKaraokeIndex();
 				// The page materials use _Active to highlight the element with this index.
 				node.scene.LeftPage.SetFloat("_Active", karaokeIndex);
@@ -593,7 +593,7 @@ namespace BookPlayer.Components {
 				isOver = false;
 			}
 
-			if (node.scene.type == Scene.Type.Contents || node.scene.type == Scene.Type.ReadPage) {
+			if ((node.scene.type == Scene.Type.Contents || node.scene.type == Scene.Type.ReadPage) && node.player.flipBook != null) {
 				// The highlight is cleared only if it still belongs to this button, so releasing
 				// one button does not cancel another's.
 				if (node.scene.LeftPage.GetFloat("_Active") == GetKaraokeIndex()) {
