@@ -7,8 +7,8 @@ namespace BookPlayer.SceneSwitchEffects {
 		private ScreenFlip screenFlip;
 		
 		public override void PreProcess(System.Action onComplete) {
-			// Without a ScreenFlip in the scene onComplete is never called, so the switch does not
-			// proceed.
+			// Without a ScreenFlip in the scene no flip is prepared and the switch proceeds
+			// directly.
 			screenFlip = FindObjectOfType<ScreenFlip>();
 			if (screenFlip != null) {
 				if (direction == SceneSwitch.Direction.Forward) {
@@ -28,6 +28,8 @@ namespace BookPlayer.SceneSwitchEffects {
 						});
 					}
 				}
+			} else {
+				base.PreProcess(onComplete);
 			}
 		}
 
@@ -54,6 +56,8 @@ namespace BookPlayer.SceneSwitchEffects {
 						screenFlip.FlipBackward(onComplete, oldScene != null);
 					}
 				}).Start();	
+			} else {
+				onComplete();
 			}
 		}
 	}
