@@ -36,11 +36,11 @@ namespace BookPlayer {
 			base.Init(node.localRotation);
 
 			if (startTransform != null){
-				start = node.localRotation;
+				start = startTransform.GetComponent<BaseBehaviour>().localRotation;
 			} 
 			
 			if (endTransform != null){
-				end = node.localRotation;
+				end = endTransform.GetComponent<BaseBehaviour>().localRotation;
 			}
 			
 			// Per axis, subtracts 360 from start or end when that shrinks the gap. Example: 350→10
