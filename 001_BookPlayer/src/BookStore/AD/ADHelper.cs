@@ -47,8 +47,8 @@ namespace BookStore.AD
 		}
 
 		/// <summary>
-		/// The getter reads the stored pref, but the setter compares against the in-memory field,
-		/// which starts false and is never loaded from prefs.
+		/// The getter reads the stored pref, and the setter compares against that stored pref
+		/// before writing.
 		/// </summary>
 		public bool IsBuyingUser
 		{
@@ -58,9 +58,9 @@ namespace BookStore.AD
 			}
 			set
 			{
-                // Writes and saves only when the value differs from the cached field, so repeated
+                // Writes and saves only when the value differs from the stored pref, so repeated
                 // sets of the same value cost no disk write.
-                if (value != isBuyingUser)
+                if (value != IsBuyingUser)
                 {
                     isBuyingUser = value;
                     UserPreferences.instance.prefs.Set("isBuyingUser", isBuyingUser);
