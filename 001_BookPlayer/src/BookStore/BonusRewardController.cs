@@ -181,16 +181,18 @@ namespace BookStore
 
 
 
-            // A non-daily reward whose "_used" mark exists is never shown; it stays in the queue
-            // and blocks rewards queued before it.
+            // A non-daily reward whose "_used" mark exists is never shown; it is dropped from the
+            // queue and the next one is tried.
             if (bonusId != bookstore.data.bonusManager.GetKey(BonusManager.BonusType.DailyBonus) 
 				&& UserPreferences.instance.prefs.HasKey(bonusId+"_used")) 
 			{
+				RewardShowed(bonusId);
+				TryShowReward();
 				return;
 			}
 
             // With another window open, the reward stays queued for a later try; zero-coin rewards
-            // stay queued too.
+            // are dropped.
             if (coins > 0 && !EVMETOR.WindowBase.windowIsActive && !BasePopupM4.windowIsActive)
             {
 
@@ -213,6 +215,7 @@ namespace BookStore
                 if (coins <= 0)
                 {
                     Debug.LogError("Can't reward bonus with zero coins");
+                    RewardShowed(bonusId);
                 }
             }
         }
