@@ -104,6 +104,10 @@ namespace BookStore.EVMETOR
                     // Once the queue is removed, a later miss on the same key starts a new load.
                     callbacks.Remove(key);
                 }
+                else
+                {
+                    callbacks.Remove(key);
+                }
             }, false, ignoreStreamingPath);
         }
 
