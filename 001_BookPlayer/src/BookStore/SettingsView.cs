@@ -139,6 +139,7 @@ namespace BookStore
 
         private void MoveView(Vector3 from, Vector3 to, Action onComplete)
         {
+            Tween.Stop(this);
             BlockBooks = false;
             Tween.Move(this, 0.8f).From(from).To(to).OnComplete(() =>
             {

@@ -18,6 +18,8 @@ namespace BookStore
                 gameObject.SetActive(true);
             // Moved to the top of its siblings so the menu draws over the other UI.
             transform.SetAsLastSibling();
+            // A Hide still sliding would turn the menu off at its end.
+            Tween.Stop(transform, "menu");
             transform.Move(0.3f, 0.1f).Anchored.To(showPosition)
                 .OnComplete(onComplete)
                 .Tags("menu").Start();

@@ -12,10 +12,12 @@ namespace BookStore.EVMETOR
 
         private Tween.Base tween;
 
+        private bool hiding;
+
         public void Show(Action onComplete = null)
         {
-            // Showing while already active does nothing, and onComplete is not called.
-            if (gameObject.activeSelf)
+            // Showing while already active and not fading out does nothing, and onComplete is not called.
+            if (gameObject.activeSelf && !hiding)
             {
                 return;
             }
@@ -23,6 +25,7 @@ namespace BookStore.EVMETOR
             {
                 tween.Stop();
             }
+            hiding = false;
             // Making it the last sibling draws it above the other siblings.
             transform.SetAsLastSibling();
             gameObject.SetActive(true);
@@ -49,14 +52,16 @@ namespace BookStore.EVMETOR
             {
                 tween.Stop();
             }
+            hiding = true;
             // The fade starts from the current alpha, so hiding during a fade-in does not jump.
             tween = Tween.Value(0.2f, 0f).From(canvasGroup.alpha).To(0f).OnUpdate(f =>
             {
                 canvasGroup.alpha = f;
             }).OnComplete(() =>
             {
-                // The object is deactivated only after the fade ends, so a Show during the
-                // fade-out returns early.
+                // The object is deactivated only after the fade ends; a Show during the
+                // fade-out stops this fade and fades in again.
+                hiding = false;
                 gameObject.SetActive(false);
                 if (onComplete != null)
                 {
