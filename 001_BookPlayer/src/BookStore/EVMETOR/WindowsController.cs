@@ -61,11 +61,14 @@ namespace BookStore.EVMETOR {
         /// time.
         /// </summary>
         public virtual void BtnOkClick() {
-            if (actionOk != null)
-                actionOk();
+            Action ok = actionOk;
             actionOk = null;
             actionCancel = null;
-            Hide();
+            isOpen = false;
+            if (ok != null)
+                ok();
+            if (!isOpen)
+                Hide();
         }
         public virtual void BtnCancelClick() {
             if (actionCancel != null)
@@ -212,16 +215,17 @@ namespace BookStore.EVMETOR {
         }
 
         /// <summary>
-        /// Clears onClose before deactivating, so a window reopened inside onClose must set it
-        /// again.
+        /// Clears onClose and deactivates before calling it, so a window reopened inside onClose
+        /// stays open with the onClose it sets.
         /// </summary>
         protected virtual void HideEnd() {
-            if (onClose != null)
-                onClose();
+            Action close = onClose;
             onClose = null;
             EnableEventSystem(true);
             gameObject.SetActive(false);
             windowIsActive = false;
+            if (close != null)
+                close();
         }
     }
 
