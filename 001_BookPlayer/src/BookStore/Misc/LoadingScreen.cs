@@ -28,15 +28,22 @@ namespace BookStore.Misc
         private Tween.Base animationTween;
         private EventSystem eventSystem;
         private int visibleCounter;
+        private bool fadingOut;
 
         /// <summary>
-        /// A repeated Show while already visible calls onComplete at once. The counter never goes
-        /// above 1, so one Hide closes the screen after any number of Shows.
+        /// A repeated Show while already visible calls onComplete at once; during a fade-out it fades
+        /// back in and calls onComplete when shown. The counter never goes above 1, so one Hide closes
+        /// the screen after any number of Shows.
         /// </summary>
         public void Show(Action onComplete = null)
         {
             if (visibleCounter > 0)
             {
+                if (fadingOut && canvasGroup != null)
+                {
+                    FadeCanvas(1, onComplete);
+                    return;
+                }
                 if (onComplete != null)
                     onComplete();
                 return;
@@ -174,12 +181,14 @@ namespace BookStore.Misc
             // Only the fade tagged "opacity" is stopped, so a new Show or Hide replaces a fade
             // that is still running.
             Tween.Stop(this, "opacity");
+            fadingOut = targetOpacity == 0;
 
             Tween.Value(time, delay).From(canvasGroup.alpha).To(targetOpacity)
                 .OnUpdate(f => {
                     canvasGroup.alpha = f;
                 }).OnComplete(() => {
                     if (targetOpacity == 0) {
+                        fadingOut = false;
                         gameObject.SetActive(false);
 
                         if (eventSystem != null) {
