@@ -20,9 +20,8 @@ namespace BookStore.Misc
         public void SetProgress(float to, Action onComplete = null, float time = 0.5f)
         {
             Tween.Stop(this);
-            // The second argument is the delay, and here it is the current progress. For example,
-            // progress 0.4 waits 0.4 s before moving.
-            Tween.Value(time, progress).From(progress).To(to).OnUpdate(f => {
+            // The second argument is the delay, and here it is zero, so the bar moves at once.
+            Tween.Value(time, 0f).From(progress).To(to).OnUpdate(f => {
                 progress = f;
                 progressText.text = Mathf.FloorToInt(progress * 100f).ToString() + "%";
                 // The bar never drops below showMinProgress, so it stays visible at 0%, while the
