@@ -90,8 +90,9 @@ namespace BookStore
             _owlOnShelter = BookStore.instance.booksM4View.owl;
             _owlOnShelter.SetActive(false);
 
-            _currentRateView = views[0];
-            SwitchView(_currentRateView);
+            if (_currentRateView == null)
+                _currentRateView = views[0];
+            SwitchView(views[0]);
 
             base.Show();
 
