@@ -16,6 +16,7 @@ namespace BookStore
             Registration, Login, ForgotPassword, Registered
         }
         private Status curentStatus;
+        private bool statusApplied;
         public Status CurentStatus
         {
             get { return curentStatus; }
@@ -23,9 +24,10 @@ namespace BookStore
             {
                 // Setting the same status again does nothing, so views are not re-laid out or
                 // re-shown.
-                if (curentStatus != value)
+                if (curentStatus != value || !statusApplied)
                 {
                     curentStatus = value;
+                    statusApplied = true;
                     if (views != null)
                     {
                         foreach (RegistrationView r in views)
