@@ -280,8 +280,6 @@ namespace BookStore
 
 			if (string.IsNullOrEmpty(bookKey))
 			{
-				SwitchToPlayer(null);
-
 				return;
 			}
 
