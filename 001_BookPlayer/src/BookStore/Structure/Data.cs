@@ -206,7 +206,7 @@ namespace BookStore.Structure
 			// Updated books are moved into the first category starting at index 2, keeping the
 			// first two slots as they were. For example, with [a,b,c,d] and updates [d], the list
 			// becomes [a,b,d,c]. Insert throws if the list has fewer than 2 + i items.
-			if (booksIDForUpdate.Count > 0) {
+			if (booksIDForUpdate.Count > 0 && CurrentLanguageData.categories [0].booksID != null) {
 				List<string> all = CurrentLanguageData.categories [0].booksID.ToList ();
 
 				for (int i = 0; i < booksIDForUpdate.Count; i++) {
@@ -458,7 +458,7 @@ namespace BookStore.Structure
 					// Same reordering as in UpdateBooksData: items are inserted from index 2
 					// upward. An out-of-range insert is logged and that book is dropped from the
 					// list, because it was already removed.
-					if (i == 0) {
+					if (i == 0 && categories[i].booksID != null) {
                         List<string> all = categories[i].booksID.ToList();
 
                         for (int j = 0; j < bookIDForMoveToHead.Count; j++) {
