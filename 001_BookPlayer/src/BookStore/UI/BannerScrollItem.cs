@@ -141,10 +141,10 @@ namespace BookStore.UI
             endPos = curPos = GetDraggedPosition(eventData);
             endTime = Time.time;
             SetDelta();
-            // Only a gesture shorter than swipeTime and moving less than swipeDelta in x is a
-            // swipe. With the defaults that means under 0.1 s and under 50 units. Anything else
+            // Only a gesture shorter than swipeTime and moving more than swipeDelta in x is a
+            // swipe. With the defaults that means under 0.1 s and over 50 units. Anything else
             // ends as a drag.
-            if ((endTime - startTime) < swipeTime && Mathf.Abs(endPos.x - beginPos.x) < swipeDelta)
+            if ((endTime - startTime) < swipeTime && Mathf.Abs(endPos.x - beginPos.x) > swipeDelta)
             {
                 if (swipeAction != null)
                 {
