@@ -87,7 +87,8 @@ namespace BookStore.UI {
 			}
 			if(presentImage != null)
 				presentImage.gameObject.SetActive(false);
-			glowImage.gameObject.SetActive(false);
+			if(glowImage != null)
+				glowImage.gameObject.SetActive(false);
 		}
 		
 		public void StartAll() {
