@@ -283,7 +283,7 @@ namespace GALNOTIA
 							}
 							else if (attrNode.Name == "usdCost")
 							{
-								descr.usdCost = Single.Parse(attrNode.InnerText);
+								descr.usdCost = Single.Parse(attrNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 							}
 							else if (attrNode.Name == "isFree")
 							{
