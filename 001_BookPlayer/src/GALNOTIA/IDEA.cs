@@ -224,7 +224,7 @@ namespace GALNOTIA
 			uint _temp;
             if (first == 0)
             {
-                _temp = (65536 * second) % 65537;
+                _temp = (uint)((65536UL * (second == 0 ? 65536UL : second)) % 65537);
             }
 			else if (second == 0)
             {
@@ -235,7 +235,7 @@ namespace GALNOTIA
 				_temp = (first * second) % 65537;
 			}
 
-			return _temp == 65535 ? 0 : _temp;
+			return _temp == 65536 ? 0 : _temp;
         }
 
         public static uint Sum(uint first, uint second)
