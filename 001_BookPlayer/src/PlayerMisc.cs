@@ -34,7 +34,7 @@ public class PlayerMisc
             {
                 var tex = new Texture2D(1, 1);
 
-                var texWWW = new WWW(projectPath + "/" + f);
+                var texWWW = new WWW(url.Substring(0, url.Length - "out.datalzf".Length) + f);
                 while (!texWWW.isDone) { }
                 
                 if (!string.IsNullOrEmpty(texWWW.error))
