@@ -61,6 +61,7 @@ public class GKMusic : MonoBehaviour
 	{
 		music = audio;
 		musics.Add(this);
+		_mute = _globalMute;
 		music.volume = volume;
 	}
 
