@@ -120,6 +120,9 @@ public class GKSwipeBox : GKBase
     public void Start()
     {
         targetPosition = transform.localPosition;
+        fisheyeChildren = null;
+        fisheyeShadowChildren = null;
+        hangObjects = null;
         children.Clear();
         foreach (Transform child in transform)
         {
@@ -160,6 +163,15 @@ public class GKSwipeBox : GKBase
             // gives minPos.x = -4 and maxPos.x = 0.
             minPos = -childs[0].transform.localPosition;
             maxPos = -childs[childs.Length-1].transform.localPosition;
+            // Sorted by y, the ends give no x bounds, so all sides take the extremes of every child.
+            if (swipeSide == SwipeSide.all)
+            {
+                foreach (var child in childs)
+                {
+                    minPos = Vector3.Min(minPos, -child.transform.localPosition);
+                    maxPos = Vector3.Max(maxPos, -child.transform.localPosition);
+                }
+            }
         }
 
         if (dotsContainer != null)
@@ -379,7 +391,7 @@ public class GKSwipeBox : GKBase
             }
 
             var localPos = targetPosition;
-            if (swipeSide == SwipeSide.leftRight)
+            if (swipeSide == SwipeSide.leftRight || swipeSide == SwipeSide.all)
             {
                 if (localPos.x < minPos.x)
                 {
@@ -414,7 +426,7 @@ public class GKSwipeBox : GKBase
                     speed.x += Mathf.Abs(localPos.x - currentlocalPosition.x);
                 }
             }
-            if (swipeSide == SwipeSide.upDown)
+            if (swipeSide == SwipeSide.upDown || swipeSide == SwipeSide.all)
             {
                 if (localPos.y < minPos.y)
                 {
