@@ -60,7 +60,11 @@ public class GKBase : MonoBehaviour
 				updateflags |= UpdateFlags.Vertex;
 				// Vertex changes are batched and applied in the manager's OnPreRender, not at
 				// once.
-				GKManager.GetInstance().Add2CommitList(this);
+				GKManager gkmanager = GKManager.GetInstance();
+				if (gkmanager != null)
+				{
+					gkmanager.Add2CommitList(this);
+				}
 			}
 		}
 	}

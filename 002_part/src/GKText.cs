@@ -44,7 +44,10 @@ public class GKText : GKBase {
 				// list at most once per pending update.
 				if (this.updateflags == UpdateFlags.None) {
 					this.updateflags |= UpdateFlags.Text;
-					GKManager.GetInstance().Add2CommitList(this);
+					GKManager gkmanager = GKManager.GetInstance();
+					if (gkmanager != null) {
+						gkmanager.Add2CommitList(this);
+					}
 				}
 			}
 		}
@@ -105,7 +108,7 @@ public class GKText : GKBase {
 		// wrap.
 		var lines_end = new bool[this.text.Length];
 		float[] widths = new float[_text.Length];
-		float[] lines_w = new float[_text.Length];
+		float[] lines_w = new float[_text.Length + 1];
 		var lines_count = 0;
 		var char_queche = 0;
 		var total_w = 0.0f;
