@@ -101,8 +101,13 @@ public class GKTouchManager : MonoBehaviour
 	{
 		Vector2 worldPoint = rayCamera.ScreenToWorldPoint(position);
 
-		// Began resets both lists. Every other phase assumes a Began has already created gkbases
-		// for this finger, otherwise the Count check throws.
+		// Began resets both lists. Every other phase is ignored until a Began has created gkbases
+		// for this finger.
+		if (phase != TouchPhase.Began && touches[fingerId].gkbases == null)
+		{
+			return;
+		}
+
 		if (phase == TouchPhase.Began)
 		{
 			if (touches[fingerId].gkbases == null)
