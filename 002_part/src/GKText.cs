@@ -112,9 +112,7 @@ public class GKText : GKBase {
 		var lines_count = 0;
 		var char_queche = 0;
 		var total_w = 0.0f;
-		// Despite its name, total_h holds the widest line width; it is used as the text block
-		// width for anchoring and alignment.
-		float total_h = 0.0f;
+		float max_line_w = 0.0f;
 		var lines_h = this.font.lineHeight * lineHeight * size;
 		var last_space = -1;
 		var last_space_x = 0.0f;
@@ -144,7 +142,7 @@ public class GKText : GKBase {
 					// starts a wrap because last_space must be above 0.
 					if (maxWidth > 0 && total_w >= maxWidth && last_space > 0) {
 						lines_h += this.font.lineHeight * lineHeight * size;
-						if (total_h < last_space_x) { total_h = last_space_x; }
+						if (max_line_w < last_space_x) { max_line_w = last_space_x; }
 						lines_end[last_space] = true;
 						lines_w[lines_count++] = last_space_x;
 						last_space = -1;
@@ -163,7 +161,7 @@ public class GKText : GKBase {
 
 			if (_text[i] == '\n') {
 				lines_h += this.font.lineHeight * lineHeight * size;
-				if (total_h < total_w) { total_h = total_w; }
+				if (max_line_w < total_w) { max_line_w = total_w; }
 				lines_end[i] = true;
 				last_space = -1;
 				lines_w[lines_count++] = total_w; total_w = 0;
@@ -176,13 +174,13 @@ public class GKText : GKBase {
 		// after the loop.
 		if (maxWidth > 0 && total_w >= maxWidth && last_space > 0) {
 			lines_h += this.font.lineHeight * lineHeight * size;
-			if (total_h < last_space_x) { total_h = last_space_x; }
+			if (max_line_w < last_space_x) { max_line_w = last_space_x; }
 			lines_end[last_space] = true;
 			lines_w[lines_count++] = last_space_x;
 			last_space = -1;
 			total_w = total_w - last_space_x - last_space_w;
 		}
-		if (total_h < total_w) { total_h = total_w; }
+		if (max_line_w < total_w) { max_line_w = total_w; }
 		lines_w[lines_count++] = total_w;
 
 		// No visiable chars
@@ -222,7 +220,7 @@ public class GKText : GKBase {
 		}
 
 		// Align pivot, ensure (0, 0) is the top left corner
-		Vector3 origin_pos = new Vector3(-total_h / 2, lines_h / 2);
+		Vector3 origin_pos = new Vector3(-max_line_w / 2, lines_h / 2);
 		switch (anchore) {
 			case TextAnchor.UpperLeft:
 				origin_pos = Vector3.zero;
@@ -231,7 +229,7 @@ public class GKText : GKBase {
 				origin_pos.y = 0;
 				break;
 			case TextAnchor.UpperRight:
-				origin_pos = new Vector3(-total_h, 0);
+				origin_pos = new Vector3(-max_line_w, 0);
 				break;
 			case TextAnchor.MiddleLeft:
 				origin_pos.x = 0;
@@ -239,7 +237,7 @@ public class GKText : GKBase {
 			case TextAnchor.MiddleCenter:
 				break;
 			case TextAnchor.MiddleRight:
-				origin_pos.x = -total_h;
+				origin_pos.x = -max_line_w;
 				break;
 			case TextAnchor.LowerLeft:
 				origin_pos = new Vector3(0, lines_h);
@@ -248,7 +246,7 @@ public class GKText : GKBase {
 				origin_pos.y = lines_h;
 				break;
 			case TextAnchor.LowerRight:
-				origin_pos = new Vector3(-total_h, lines_h);
+				origin_pos = new Vector3(-max_line_w, lines_h);
 				break;
 		}
 
@@ -269,10 +267,10 @@ public class GKText : GKBase {
 
 		switch (align) {
 			case TextAlignment.Right:
-				pos.x += total_h - lines_w[li];
+				pos.x += max_line_w - lines_w[li];
 				break;
 			case TextAlignment.Center:
-				pos.x += (total_h - lines_w[li]) / 2;
+				pos.x += (max_line_w - lines_w[li]) / 2;
 				break;
 		}
 
@@ -283,10 +281,10 @@ public class GKText : GKBase {
 				++li;
 				switch (align) {
 					case TextAlignment.Right:
-						pos.x += total_h - lines_w[li];
+						pos.x += max_line_w - lines_w[li];
 						break;
 					case TextAlignment.Center:
-						pos.x += (total_h - lines_w[li]) / 2;
+						pos.x += (max_line_w - lines_w[li]) / 2;
 						break;
 				}
 
