@@ -110,7 +110,7 @@ public class GKText : GKBase {
 		float[] widths = new float[_text.Length];
 		float[] lines_w = new float[_text.Length + 1];
 		var lines_count = 0;
-		var char_queche = 0;
+		var glyph_count = 0;
 		var total_w = 0.0f;
 		float max_line_w = 0.0f;
 		var lines_h = this.font.lineHeight * lineHeight * size;
@@ -155,7 +155,7 @@ public class GKText : GKBase {
 				} else {
 					// Counts visible glyphs only; spaces and chars missing from the font get no
 					// quad, so this sizes the vertex buffer.
-					char_queche++;
+					glyph_count++;
 				}
 			}
 
@@ -184,7 +184,7 @@ public class GKText : GKBase {
 		lines_w[lines_count++] = total_w;
 
 		// No visiable chars
-		if (char_queche == 0) {
+		if (glyph_count == 0) {
 			if (this.mesh != null) {
 				this.mesh.Clear();
 			}
@@ -207,7 +207,7 @@ public class GKText : GKBase {
 		}
 
 		// Allocate vertex buffer
-		Vector3[] v = new Vector3[char_queche * 4 + (shadow ? (char_queche * 4) : 0) + (outline ? (char_queche * 4 * 8) : 0)];
+		Vector3[] v = new Vector3[glyph_count * 4 + (shadow ? (glyph_count * 4) : 0) + (outline ? (glyph_count * 4 * 8) : 0)];
 		Vector2[] uv = new Vector2[v.Length];
 		Color[] c = new Color[v.Length];
 		int[][] t = new int[materials_count][];
@@ -620,7 +620,7 @@ public class GKText : GKBase {
 		Vector2[] uv = new Vector2[v.Length];
 		Color[] c = new Color[v.Length];
 		// Six indices per four-vertex quad across all layers.
-		int[] tCount = new int[6 * v.Length / 4];
+		int[] triangles = new int[6 * v.Length / 4];
 
 		var size = 0.01f;
 		var vi = 0;
@@ -679,12 +679,12 @@ public class GKText : GKBase {
 		MeshFilter mf;
 		if (shadow) {
 			for (off = start_idx; off < start_idx + vertCount; off += 4) {
-				tCount[tc++] = off;
-				tCount[tc++] = off + 1;
-				tCount[tc++] = off + 2;
-				tCount[tc++] = off;
-				tCount[tc++] = off + 2;
-				tCount[tc++] = off + 3;
+				triangles[tc++] = off;
+				triangles[tc++] = off + 1;
+				triangles[tc++] = off + 2;
+				triangles[tc++] = off;
+				triangles[tc++] = off + 2;
+				triangles[tc++] = off + 3;
 			}
 			start_idx += vertCount;
 		}
@@ -695,24 +695,24 @@ public class GKText : GKBase {
 						continue;
 					}
 					for (off = start_idx; off < start_idx + vertCount; off += 4) {
-						tCount[tc++] = off;
-						tCount[tc++] = off + 1;
-						tCount[tc++] = off + 2;
-						tCount[tc++] = off;
-						tCount[tc++] = off + 2;
-						tCount[tc++] = off + 3;
+						triangles[tc++] = off;
+						triangles[tc++] = off + 1;
+						triangles[tc++] = off + 2;
+						triangles[tc++] = off;
+						triangles[tc++] = off + 2;
+						triangles[tc++] = off + 3;
 					}
 					start_idx += vertCount;
 				}
 			}
 		}
 		for (off = start_idx; off < start_idx + vertCount; off += 4) {
-			tCount[tc++] = off;
-			tCount[tc++] = off + 1;
-			tCount[tc++] = off + 2;
-			tCount[tc++] = off;
-			tCount[tc++] = off + 2;
-			tCount[tc++] = off + 3;
+			triangles[tc++] = off;
+			triangles[tc++] = off + 1;
+			triangles[tc++] = off + 2;
+			triangles[tc++] = off;
+			triangles[tc++] = off + 2;
+			triangles[tc++] = off + 3;
 		}
 
 		if (this.mesh == null) {
@@ -727,7 +727,7 @@ public class GKText : GKBase {
 		this.mesh.colors = c;
 		this.colors = c;
 		_colors = null;
-		this.mesh.triangles = tCount;
+		this.mesh.triangles = triangles;
 		if (this._renderer == null) {
 			this._renderer = base.gameObject.GetComponent<MeshRenderer>();
 		}
