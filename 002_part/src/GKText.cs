@@ -440,11 +440,9 @@ public class GKText : GKBase {
 		// Submesh count includes shadow and outline slots, but only the per-material index arrays
 		// are assigned; those layers already live inside them.
 		this.mesh.subMeshCount = materials_count + (this.shadow ? materials_count : 0) + (this.outline ? materials_count * 8 : 0);
-		var mesh_count = 0;
 		for (var i = 0; i < materials_count; ++i) {
 			this.mesh.SetTriangles(t[i], i);
 		}
-		mesh_count += materials_count;
 		if (this._renderer == null) {
 			this._renderer = base.gameObject.GetComponent<MeshRenderer>();
 		}
