@@ -483,13 +483,11 @@ public class GKText : GKBase {
 		// The generator works in font units, 100 times the mesh units, hence the factor of 100 on
 		// maxWidth. The small epsilon keeps a zero width from being an empty extent.
 		var rectSize = new Vector2(maxWidth * 100, 0);
-		var textFont = ttfFont;
-		var scale = 1.0f;
-		settings.generationExtents = rectSize * scale + Vector2.one * kEpsilon;
-		if (textFont != null && textFont.dynamic) {
-			settings.fontSize = Mathf.Min(Mathf.FloorToInt(fontSize * scale), 1000);
-			settings.resizeTextMinSize = Mathf.Min(Mathf.FloorToInt(fontSize * scale), 1000);
-			settings.resizeTextMaxSize = Mathf.Min(Mathf.FloorToInt(fontSize * scale), 1000);
+		settings.generationExtents = rectSize + Vector2.one * kEpsilon;
+		if (ttfFont != null && ttfFont.dynamic) {
+			settings.fontSize = Mathf.Min(Mathf.FloorToInt(fontSize), 1000);
+			settings.resizeTextMinSize = Mathf.Min(Mathf.FloorToInt(fontSize), 1000);
+			settings.resizeTextMaxSize = Mathf.Min(Mathf.FloorToInt(fontSize), 1000);
 		}
 
 		// Set pivot
@@ -584,7 +582,7 @@ public class GKText : GKBase {
 
 		settings.textAnchor = setPivot;
 		settings.color = topColor;
-		settings.font = textFont;
+		settings.font = ttfFont;
 		settings.richText = false;
 		settings.lineSpacing = lineHeight;
 		settings.updateBounds = false;
