@@ -828,14 +828,14 @@ namespace FlipBook {
                     // the tilt reaches flipAngle only at 30% into the flip, and Lerp clamps beyond
                     // that.
                     float finalAngle = Mathf.Lerp(180, flipAngle, flipRange - COVER_MIN_RAD);
-                    float sinA = Mathf.Cos(finalAngle * Mathf.Deg2Rad);
-                    float cosA = Mathf.Sin(finalAngle * Mathf.Deg2Rad);
+                    float cosA = Mathf.Cos(finalAngle * Mathf.Deg2Rad);
+                    float sinA = Mathf.Sin(finalAngle * Mathf.Deg2Rad);
                     Vector3 normal;
                     Vector3 P;
                     Vector3 v;
                     Vector3 l1 = new Vector3(Mathf.Lerp(-PAGE_WIDTH, PAGE_WIDTH + 0.5f, flipRange), verticalShift, -2);
-                    normal = new Vector3(cosA, sinA, 0);
-                    P = new Vector3(sinA, -cosA, 0);
+                    normal = new Vector3(sinA, cosA, 0);
+                    P = new Vector3(cosA, -sinA, 0);
                     v = l1 + normal;
                     float side = 1;
                     if (l1.x < v.x) {
@@ -920,14 +920,14 @@ namespace FlipBook {
                     // pagesProgress, the sign tests inverted, and the rest pose taken from the
                     // right grid.
                     float finalAngle = Mathf.Lerp(180, 180 - (flipAngle - 180), (1f - flipRange - COVER_MIN_RAD));
-                    float sinA = Mathf.Cos(finalAngle * Mathf.Deg2Rad);
-                    float cosA = Mathf.Sin(finalAngle * Mathf.Deg2Rad);
+                    float cosA = Mathf.Cos(finalAngle * Mathf.Deg2Rad);
+                    float sinA = Mathf.Sin(finalAngle * Mathf.Deg2Rad);
                     Vector3 normal;
                     Vector3 P;
                     Vector3 v;
                     Vector3 l1 = new Vector3(Mathf.Lerp(-(PAGE_WIDTH + 0.5f), PAGE_WIDTH, flipRange), verticalShift, -2);
-                    normal = new Vector3(cosA, sinA, 0);
-                    P = new Vector3(sinA, -cosA, 0);
+                    normal = new Vector3(sinA, cosA, 0);
+                    P = new Vector3(cosA, -sinA, 0);
                     v = l1 + normal;
                     float side = 1;
                     if (l1.x < v.x) {
