@@ -864,7 +864,7 @@ namespace FlipBook {
                             // Distance past the fold, in arc length, is wrapped around a cylinder
                             // of radius posz. Beyond half a turn (180°, arc π·posz) the remainder
                             // is laid out flat on the far side.
-                            float angleAux = (180 / Mathf.PI) * dist / posz;
+                            float angleAux = Mathf.Rad2Deg * dist / posz;
                             Vector3 deltaDisplacement = P * dist + tab[k, j] - new Vector3(0, 0, posz);
                             v0 = Vector3.zero;
                             if (k == 0) v0 = tab[k, j];
@@ -949,7 +949,7 @@ namespace FlipBook {
                             // Get initial point
                             float dist = side * (a * tab[k, j].x + b * tab[k, j].y + c);
                             if (dist > 0) continue;
-                            float angleAux = (180 / Mathf.PI) * dist / posz;
+                            float angleAux = Mathf.Rad2Deg * dist / posz;
                             Vector3 deltaDisplacement = P * dist + tab[k, j] - new Vector3(0, 0, posz);
                             v0 = Vector3.zero;
                             if (k == 0) v0 = tab[k, j];
