@@ -254,36 +254,35 @@ namespace FlipBook {
                 for (int q = -1; q <= 1; q += 2) {
                     float zMiddle = -COVER_THICKNESS / 2;
                     float zDepth = -(q == -1 ? 0 : COVER_THICKNESS);
-                    float qs = q == -1 ? -1 : 1;
                     for (int p = -1; p <= 1; p += 2) {
                         float xShift = p == -1 ? -(width + roundedEdge) : 0;
                         k0 = k;
 
                         // Side edges
-                        uvsCover[k] = new Vector2(qs == -1 ? 0f : 1f, qs == -1 ? 0f : 1f);
-                        verticesCover[k++] = new Vector3(xShift + width, qs * height, zMiddle);
+                        uvsCover[k] = new Vector2(q == -1 ? 0f : 1f, q == -1 ? 0f : 1f);
+                        verticesCover[k++] = new Vector3(xShift + width, q * height, zMiddle);
 
-                        uvsCover[k] = new Vector2(qs == -1 ? 1f : 0f, qs == -1 ? 0f : 1f);
-                        verticesCover[k++] = new Vector3(xShift + roundedEdge, qs * height, zMiddle);
+                        uvsCover[k] = new Vector2(q == -1 ? 1f : 0f, q == -1 ? 0f : 1f);
+                        verticesCover[k++] = new Vector3(xShift + roundedEdge, q * height, zMiddle);
 
-                        uvsCover[k] = new Vector2(qs == -1 ? 1f : 0f, qs == -1 ? 1f : 0f);
-                        verticesCover[k++] = new Vector3(xShift + roundedEdge, -qs * height, zMiddle);
+                        uvsCover[k] = new Vector2(q == -1 ? 1f : 0f, q == -1 ? 1f : 0f);
+                        verticesCover[k++] = new Vector3(xShift + roundedEdge, -q * height, zMiddle);
 
-                        uvsCover[k] = new Vector2(qs == -1 ? 0f : 1f, qs == -1 ? 1f : 0f);
-                        verticesCover[k++] = new Vector3(xShift + width, -qs * height, zMiddle);
+                        uvsCover[k] = new Vector2(q == -1 ? 0f : 1f, q == -1 ? 1f : 0f);
+                        verticesCover[k++] = new Vector3(xShift + width, -q * height, zMiddle);
 
                         // Rounded edges
-                        uvsCover[k] = new Vector2(qs == -1 ? COVER_ROUNDNESS : 0.99f, qs == -1 ? COVER_ROUNDNESS : 0.99f);
-                        verticesCover[k++] = new Vector3(xShift + widthAdj, qs * heightAdj, zDepth);
+                        uvsCover[k] = new Vector2(q == -1 ? COVER_ROUNDNESS : 0.99f, q == -1 ? COVER_ROUNDNESS : 0.99f);
+                        verticesCover[k++] = new Vector3(xShift + widthAdj, q * heightAdj, zDepth);
 
-                        uvsCover[k] = new Vector2(qs == -1 ? 0.99f : COVER_ROUNDNESS, qs == -1 ? COVER_ROUNDNESS : 0.99f);
-                        verticesCover[k++] = new Vector3(xShift + roundedEdgeShift, qs * heightAdj, zDepth);
+                        uvsCover[k] = new Vector2(q == -1 ? 0.99f : COVER_ROUNDNESS, q == -1 ? COVER_ROUNDNESS : 0.99f);
+                        verticesCover[k++] = new Vector3(xShift + roundedEdgeShift, q * heightAdj, zDepth);
 
-                        uvsCover[k] = new Vector2(qs == -1 ? 0.99f : COVER_ROUNDNESS, qs == -1 ? 0.99f : COVER_ROUNDNESS);
-                        verticesCover[k++] = new Vector3(xShift + roundedEdgeShift, -qs * heightAdj, zDepth);
+                        uvsCover[k] = new Vector2(q == -1 ? 0.99f : COVER_ROUNDNESS, q == -1 ? 0.99f : COVER_ROUNDNESS);
+                        verticesCover[k++] = new Vector3(xShift + roundedEdgeShift, -q * heightAdj, zDepth);
 
-                        uvsCover[k] = new Vector2(qs == -1 ? COVER_ROUNDNESS : 0.99f, qs == -1 ? 0.99f : COVER_ROUNDNESS);
-                        verticesCover[k++] = new Vector3(xShift + widthAdj, -qs * heightAdj, zDepth);
+                        uvsCover[k] = new Vector2(q == -1 ? COVER_ROUNDNESS : 0.99f, q == -1 ? 0.99f : COVER_ROUNDNESS);
+                        verticesCover[k++] = new Vector3(xShift + widthAdj, -q * heightAdj, zDepth);
 
                         // Only the half on the side of the opening direction rotates. Progress of
                         // 0 rotates nothing.
