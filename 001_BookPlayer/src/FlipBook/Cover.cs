@@ -732,11 +732,8 @@ namespace FlipBook {
                 Vector3 p2 = leftPagePoints[k];
                 Vector3 p3 = rightPagePoints[k];
                 for (int j = 0; j <= ROWS; j++) {
-                    Vector3 pl = p2;
-                    Vector3 pr = p3;
-
-                    leftXY[k, j] = new Vector3(pl.x, PAGE_HEIGHT * j / ROWS - PAGE_HEIGHT * 0.5f, pl.z);
-                    rightXY[k, j] = new Vector3(pr.x, PAGE_HEIGHT * j / ROWS - PAGE_HEIGHT * 0.5f, pr.z);
+                    leftXY[k, j] = new Vector3(p2.x, PAGE_HEIGHT * j / ROWS - PAGE_HEIGHT * 0.5f, p2.z);
+                    rightXY[k, j] = new Vector3(p3.x, PAGE_HEIGHT * j / ROWS - PAGE_HEIGHT * 0.5f, p3.z);
 
                     uvs[index] = new Vector2(1f - k / (float)COLUMNS, j / (float)ROWS);
                     uvs[index + ALL_ROWS] = new Vector2(k / (float)COLUMNS, j / (float)ROWS);
@@ -807,11 +804,8 @@ namespace FlipBook {
                     Vector3 p2 = leftPagePoints[k];
                     Vector3 p3 = rightPagePoints[k];
                     for (int j = 0; j <= ROWS; j++) {
-                        Vector3 pl = p2;
-                        Vector3 pr = p3;
-
-                        leftXY[k, j] = new Vector3(pl.x, PAGE_HEIGHT * j / ROWS - PAGE_HEIGHT * 0.5f, pl.z);
-                        rightXY[k, j] = new Vector3(pr.x, PAGE_HEIGHT * j / ROWS - PAGE_HEIGHT * 0.5f, pr.z);
+                        leftXY[k, j] = new Vector3(p2.x, PAGE_HEIGHT * j / ROWS - PAGE_HEIGHT * 0.5f, p2.z);
+                        rightXY[k, j] = new Vector3(p3.x, PAGE_HEIGHT * j / ROWS - PAGE_HEIGHT * 0.5f, p3.z);
                     }
                 }
 
