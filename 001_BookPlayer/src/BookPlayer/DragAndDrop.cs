@@ -187,12 +187,12 @@ namespace BookPlayer {
                 DragPathAction dragPathAction = (DragPathAction)dragAction;
 
                 //get closest point
-                float closestLength;
-                float currentLength;
-                float targetLength;
+                float closestIndex;
+                float pathLength;
+                float distance;
 
                 //clamp to path
-                newPosition = spline.GetClosestPoint(newPosition, out closestLength, out currentLength, out targetLength);
+                newPosition = spline.GetClosestPoint(newPosition, out closestIndex, out pathLength, out distance);
                 
                 //check distance from start
                 if ((newPosition - this.transform.position).magnitude > dragPathAction.minDistance)
@@ -201,18 +201,18 @@ namespace BookPlayer {
                 }
 
                 //check for dragging limits
-                if (closestLength >= 0)
+                if (closestIndex >= 0)
                 {
-                    if (Mathf.Abs(this.targetLength - currentLength) <= dragPathAction.minDistance)
+                    if (Mathf.Abs(this.targetLength - pathLength) <= dragPathAction.minDistance)
                     {
-                        this.targetLength = currentLength;
+                        this.targetLength = pathLength;
                     }
                 }
 
                 //teleport if needed
                 if (!dragPathAction.offset)
                 {
-                    this.currentLength = this.targetLength = currentLength;
+                    this.currentLength = this.targetLength = pathLength;
                 }
                 
                 return;
