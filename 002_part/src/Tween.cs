@@ -389,24 +389,24 @@ public class Tween : MonoBehaviour
 
         public static float easeOutBack(float value)
         {
-            float num = 0f;
-            float num2 = 1f;
-            float num3 = 1.70158f;
-            num2 -= num;
+            float start = 0f;
+            float change = 1f;
+            float overshoot = 1.70158f;
+            change -= start;
             value = (value / 1f) - 1f;
             // Overshoots past 1 near the end before settling, e.g. 0.8 gives about 1.09, then returns
             // exactly 1 at value 1.
-            return ((((num2 * ((value * value) * (((num3 + 1f) * value) + num3))) + 1f) * num2) + num);
+            return ((((change * ((value * value) * (((overshoot + 1f) * value) + overshoot))) + 1f) * change) + start);
         }
 
         public static float easeInBounce(float value)
         {
-            float num = 0f;
-            float num2 = 1f;
-            num2 -= num;
-            float num3 = 1f;
+            float start = 0f;
+            float change = 1f;
+            change -= start;
+            float duration = 1f;
             // Bounce-in is the bounce-out curve mirrored in time and value.
-            return ((num2 - easeOutBounce(0f, num2, num3 - value)) + num);
+            return ((change - easeOutBounce(0f, change, duration - value)) + start);
         }
 
         public static float easeOutBounce(float start, float end, float value)
@@ -440,103 +440,103 @@ public class Tween : MonoBehaviour
 
         public static float easeInElastic(float value)
         {
-            float num = 0f;
-            float num2 = 1f;
-            num2 -= num;
-            float num3 = 1f;
-            float num4 = num3 * 0.3f;
-            float num5 = 0f;
-            float num6 = 0f;
+            float start = 0f;
+            float change = 1f;
+            change -= start;
+            float duration = 1f;
+            float period = duration * 0.3f;
+            float phase = 0f;
+            float amplitude = 0f;
             // The ends return exactly 0 and 1, because the oscillating formula does not reach them on
             // its own.
             if (value == 0.0f)
             {
-                return num;
+                return start;
             }
-            if ((value = value / num3) == 1.0f)
+            if ((value = value / duration) == 1.0f)
             {
-                return (num + num2);
+                return (start + change);
             }
             // With amplitude 0, the first branch always runs, so the phase is a quarter of the 0.3
             // period.
-            if (num6 == 0.0f || num6 < Mathf.Abs(num2))
+            if (amplitude == 0.0f || amplitude < Mathf.Abs(change))
             {
-                num6 = num2;
-                num5 = num4 / 4f;
+                amplitude = change;
+                phase = period / 4f;
             }
             else
             {
-                num5 = ((num4 / 6.2831855f) * Mathf.Asin(num2 / num6));
+                phase = ((period / 6.2831855f) * Mathf.Asin(change / amplitude));
             }
-            return -(num6 * Mathf.Pow(2f, 10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4)) +
-                   num;
+            return -(amplitude * Mathf.Pow(2f, 10f * (value -= 1f)) * Mathf.Sin(((value * duration) - phase) * 6.2831855f / period)) +
+                   start;
         }
 
         public static float easeOutElastic(float value)
         {
-            float num = 0f;
-            float num2 = 1f;
-            num2 -= num;
-            float num3 = 1f;
-            float num4 = num3 * 0.3f;
-            float num5 = 0f;
-            float num6 = 0f;
+            float start = 0f;
+            float change = 1f;
+            change -= start;
+            float duration = 1f;
+            float period = duration * 0.3f;
+            float phase = 0f;
+            float amplitude = 0f;
             if (value == 0.0f)
             {
-                return num;
+                return start;
             }
-            if ((value = value / num3) == 1.0f)
+            if ((value = value / duration) == 1.0f)
             {
-                return num + num2;
+                return start + change;
             }
-            if (num6 == 0.0f || num6 < Mathf.Abs(num2))
+            if (amplitude == 0.0f || amplitude < Mathf.Abs(change))
             {
-                num6 = num2;
-                num5 = num4 / 4f;
+                amplitude = change;
+                phase = period / 4f;
             }
             else
             {
-                num5 = num4 / 6.2831855f * Mathf.Asin(num2 / num6);
+                phase = period / 6.2831855f * Mathf.Asin(change / amplitude);
             }
-            return num6 * Mathf.Pow(2f, -10f * value) * Mathf.Sin((value * num3 - num5) * 6.2831855f / num4) + num2 + num;
+            return amplitude * Mathf.Pow(2f, -10f * value) * Mathf.Sin((value * duration - phase) * 6.2831855f / period) + change + start;
         }
 
         public static float easeInOutElastic(float value)
         {
-            float num = 0f;
-            float num2 = 1f;
-            num2 -= num;
-            float num3 = 1f;
-            float num4 = num3 * 0.3f;
-            float num5 = 0f;
-            float num6 = 0f;
+            float start = 0f;
+            float change = 1f;
+            change -= start;
+            float duration = 1f;
+            float period = duration * 0.3f;
+            float phase = 0f;
+            float amplitude = 0f;
             if (value == 0.0f)
             {
-                return num;
+                return start;
             }
             // Here value is scaled to 0..2, so the two halves meet at value 1, where the curve is
             // about 0.5.
-            if ((value = value / (num3 / 2f)) == 2.0f)
+            if ((value = value / (duration / 2f)) == 2.0f)
             {
-                return (num + num2);
+                return (start + change);
             }
-            if (num6 == 0.0f || num6 < Mathf.Abs(num2))
+            if (amplitude == 0.0f || amplitude < Mathf.Abs(change))
             {
-                num6 = num2;
-                num5 = num4 / 4f;
+                amplitude = change;
+                phase = period / 4f;
             }
             else
             {
-                num5 = ((num4 / 6.2831855f) * Mathf.Asin(num2 / num6));
+                phase = ((period / 6.2831855f) * Mathf.Asin(change / amplitude));
             }
             if (value < 1.0f)
             {
                 return -0.5f *
-                       (num6 * Mathf.Pow(2f, 10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4)) +
-                       num;
+                       (amplitude * Mathf.Pow(2f, 10f * (value -= 1f)) * Mathf.Sin(((value * duration) - phase) * 6.2831855f / period)) +
+                       start;
             }
-            return num6 * Mathf.Pow(2f, -10f * (value -= 1f)) * Mathf.Sin(((value * num3) - num5) * 6.2831855f / num4) * 0.5f +
-                   num2 + num;
+            return amplitude * Mathf.Pow(2f, -10f * (value -= 1f)) * Mathf.Sin(((value * duration) - phase) * 6.2831855f / period) * 0.5f +
+                   change + start;
         }
 
         public static float easeInQuad(float value)
