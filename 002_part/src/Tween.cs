@@ -393,7 +393,7 @@ public class Tween : MonoBehaviour
             float change = 1f;
             float overshoot = 1.70158f;
             change -= start;
-            value = (value / 1f) - 1f;
+            value = value - 1f;
             // Overshoots past 1 near the end before settling, e.g. 0.8 gives about 1.09, then returns
             // exactly 1 at value 1.
             return ((((change * ((value * value) * (((overshoot + 1f) * value) + overshoot))) + 1f) * change) + start);
@@ -411,7 +411,6 @@ public class Tween : MonoBehaviour
 
         public static float easeOutBounce(float start, float end, float value)
         {
-            value /= 1f;
             end -= start;
             // Four parabolic segments split at 1/2.75, 2/2.75 and 2.5/2.75; each later bounce is lower
             // and ends at the full end value.
