@@ -107,19 +107,19 @@ public class GameKit : MonoBehaviour
 		obj.triangles[0] = 1;
 		obj.triangles[1] = obj.triangles.Length-2;
 		
-		float tempOffset = 0;
-		float tempOffsetY = 0;
+		float posY = 0;
+		float uvY = 0;
 		for (int j = 0; j <= dicey; ++j)
 		{
-			float tempOffset2 = 0;
-			float tempOffsetX2 = 0;
+			float posX = 0;
+			float uvX = 0;
 			for (int i = 0; i <= dicex; ++i)
 			{
 				// Positions follow the scaled cell sizes, but UVs step evenly, so a stretched cell
 				// shows the same slice of texture.
-				obj.vertices[triDataOffset] = new Vector3(tempOffset2, tempOffset) + baseOffset;
+				obj.vertices[triDataOffset] = new Vector3(posX, posY) + baseOffset;
 				obj.colors[triDataOffset] = Color.white;
-				obj.uvs[triDataOffset] = new Vector2(tempOffsetX2, tempOffsetY);
+				obj.uvs[triDataOffset] = new Vector2(uvX, uvY);
 				
 				//triangles, except last row / column
 				if (i != dicex && j != dicey)
@@ -139,15 +139,15 @@ public class GameKit : MonoBehaviour
 				
 				if (i != dicex)
 				{
-					tempOffset2 += diceXScale[i] * sizex / dicex / 100;
-					tempOffsetX2 += 1.0f / dicex;
+					posX += diceXScale[i] * sizex / dicex / 100;
+					uvX += 1.0f / dicex;
 				}
 			}
 			
 			if (j != dicey)
 			{
-				tempOffset += diceYScale[j] * sizey / dicey / 100;
-				tempOffsetY += 1.0f / dicey;
+				posY += diceYScale[j] * sizey / dicey / 100;
+				uvY += 1.0f / dicey;
 			}
 		}
 		
