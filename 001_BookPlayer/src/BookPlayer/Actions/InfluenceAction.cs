@@ -231,7 +231,7 @@ namespace BookPlayer.Actions
 
 						if(action.targetNodes != null && action.targetNodes.Length > 0 && action.targetNodes[0] != null) {
 
-							var startDelta = action.targetNodes[0].transform.position;
+							var startPosition = action.targetNodes[0].transform.position;
 
 							if(!banRotation) {
 
@@ -239,7 +239,7 @@ namespace BookPlayer.Actions
 
 								// The moved object faces left or right by turning 0 or 180 degrees
 								// about y depending on which side the tap lies.
-								angle.y = (startDelta.x > position.x) ? 0 : 180;
+								angle.y = (startPosition.x > position.x) ? 0 : 180;
 
 								action.targetNodes[0].transform.localEulerAngles = angle;
 
@@ -247,17 +247,17 @@ namespace BookPlayer.Actions
 
 							if(banX) {
 
-								position.x = startDelta.x;
+								position.x = startPosition.x;
 
 							}
 
 							if(banY) {
 
-								position.y = startDelta.y;
+								position.y = startPosition.y;
 
 							}
 
-							var distance = Vector3.Distance(startDelta, position);
+							var distance = Vector3.Distance(startPosition, position);
 
 							action.StopPlaying();
 
