@@ -768,10 +768,10 @@ namespace BookPlayer.Components
 
         void SetScrollPosition(float f)
         {
-            var minBound1 = (float)int.MaxValue;
-            var minBound2 = (float)int.MaxValue;
-            var maxBound1 = -(float)int.MaxValue;
-            var maxBound2 = -(float)int.MaxValue;
+            var minX = (float)int.MaxValue;
+            var minY = (float)int.MaxValue;
+            var maxX = -(float)int.MaxValue;
+            var maxY = -(float)int.MaxValue;
 
             var vertices = mesh.vertices;
             // The last 6 * 6 = 36 vertices are the background quads. They are left out so that
@@ -784,32 +784,32 @@ namespace BookPlayer.Components
                 v.y += f;
                 vertices[i] = v;
 
-                if (minBound1 > v.x)
+                if (minX > v.x)
                 {
-                    minBound1 = v.x;
+                    minX = v.x;
                 }
-                if (minBound2 > v.y)
+                if (minY > v.y)
                 {
-                    minBound2 = v.y;
+                    minY = v.y;
                 }
 
-                if (maxBound1 < v.x)
+                if (maxX < v.x)
                 {
-                    maxBound1 = v.x;
+                    maxX = v.x;
                 }
-                if (maxBound2 < v.y)
+                if (maxY < v.y)
                 {
-                    maxBound2 = v.y;
+                    maxY = v.y;
                 }
             }
 
             mesh.vertices = vertices;
             mesh.RecalculateBounds();
 
-            textRect.xMin = minBound1;
-            textRect.yMin = minBound2;
-            textRect.xMax = maxBound1;
-            textRect.yMax = maxBound2;
+            textRect.xMin = minX;
+            textRect.yMin = minY;
+            textRect.xMax = maxX;
+            textRect.yMax = maxY;
 
             UpdateClippingFade();
         }
