@@ -24,14 +24,14 @@ namespace BookPlayer.Actions
 			{
 				// Ease is built from two fields: the ease type supplies a prefix and the function
 				// name supplies the curve, e.g. prefix "easeIn" with "Power2" gives "easeInCubic".
-				var str1 = data.Get<string>("ease_type");
-				var str2 = data.Get<string>("ease_function");
+				var easeTypeName = data.Get<string>("ease_type");
+				var easeFunctionName = data.Get<string>("ease_function");
 
-				if(str1 == "easeNone" || str2 == "Power0") {
+				if(easeTypeName == "easeNone" || easeFunctionName == "Power0") {
 					easeType = Tween.EaseType.None;
 				} else {
-					var str = str1;
-					switch(str2) {
+					var str = easeTypeName;
+					switch(easeFunctionName) {
 						case "Power1": str += "Quad"; break;
 						case "Power2": str += "Cubic"; break;
 						case "Power3": str += "Quart"; break;
