@@ -14,7 +14,7 @@ namespace BookPlayer.Components
 
         private class TimelineItem
         {
-            public System.Func<float, float> easyCallback;
+            public System.Func<float, float> easeCallback;
             public float time;
             public float value;
         }
@@ -108,7 +108,7 @@ namespace BookPlayer.Components
                                 else if (item[2] is float)
                                     value = (float)item[2];
 
-                                timeline2[i2] = new TimelineItem { easyCallback = GetEasyFunction((string)item[0]), time = time, value = value };
+                                timeline2[i2] = new TimelineItem { easeCallback = GetEaseFunction((string)item[0]), time = time, value = value };
 
                                 // TotalTime is the latest key time across all tracks.
                                 if (TotalTime < time)
@@ -347,7 +347,7 @@ namespace BookPlayer.Components
                         // The key interval is normalised to 0..1 before easing. For example, keys
                         // at 2s and 4s with the time at 3s give 0.5 for the ease function; the
                         // eased result then drives Lerp between the two key values.
-                        float f = current.easyCallback((time - current.time) / (next.time - current.time));
+                        float f = current.easeCallback((time - current.time) / (next.time - current.time));
                         timelines[i].updateCallback(timelines[i], Mathf.Lerp(current.value, next.value, f));
                     }
 
@@ -595,13 +595,13 @@ namespace BookPlayer.Components
             }
         }
 
-        private System.Func<float, float> GetEasyFunction(string name)
+        private System.Func<float, float> GetEaseFunction(string name)
         {
             switch (name)
             {
                 case "Power0.easeNone": return Tween.Ease.linear;
                 // "None" holds the start value until the next key, which makes a stepped track.
-                case "None": return easyNone;
+                case "None": return easeNone;
 
                 case "Power1.easeIn": return Tween.Ease.easeInOutQuad;
                 case "Power1.easeOut": return Tween.Ease.easeOutQuad;
@@ -647,7 +647,7 @@ namespace BookPlayer.Components
             }
         }
 
-        private float easyNone(float f)
+        private float easeNone(float f)
         {
             return 0f;
         }
