@@ -116,11 +116,11 @@ namespace BookPlayer.Components
 
         public float IndexToLength(float index) {
             float i = index * points.Length;
-            int iint = Mathf.FloorToInt(i);
+            int segment = Mathf.FloorToInt(i);
             float len = 0;
 
             for (int j = 0; j < points.Length; j++) {
-                if (j == iint) {
+                if (j == segment) {
                     return len + length[j] * (i % 1);
                 }
                 len += length[j];
