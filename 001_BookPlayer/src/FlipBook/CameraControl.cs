@@ -235,10 +235,7 @@ public class CameraControl : MonoBehaviour {
     bool isRotDrag;
     bool isRotDraging;
     Vector3 rotDragPosition;
-    Vector3 cm;
     Vector3 pressCameraTargetRotation;
-
-    static System.Func<float, float> js;
 
 
     void MoveCamera(Vector3 targetPosition, Vector3 targetLookAt, float targetAccAngle, float targetAccelerationValue) {
