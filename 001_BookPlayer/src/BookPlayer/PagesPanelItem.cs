@@ -92,11 +92,11 @@ namespace BookPlayer {
 			// Popup, HUD and HUD-popup items each get a fixed layer. Other scene types keep the
 			// object's layer.
 			if (node.scene.type == Scene.Type.Popup) {
-				gameObject.layer = 9;
+				gameObject.layer = (int)Constants.Layer.Popup;
 			} else if (node.scene.type == Scene.Type.HUD) {
-				gameObject.layer = 10;
+				gameObject.layer = (int)Constants.Layer.HUD;
 			} else if (node.scene.type == Scene.Type.HUDPopup) {
-				gameObject.layer = 11;
+				gameObject.layer = (int)Constants.Layer.HUDPopup;
 			}
 			// The collider uses the same quad mesh, so raycast hits match the drawn area.
 			gameObject.AddComponent<MeshCollider> ().sharedMesh = mesh;

@@ -202,10 +202,10 @@ public class CameraControl : MonoBehaviour {
                     EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = Input.mousePosition }, raycastResult);
                     for (int i = 0; i < raycastResult.Count; i++)
                     {
-                        // A touch on layer 10 (the menu layer) leaves Update at once, and no drag
+                        // A touch on the HUD layer (the menu) leaves Update at once, and no drag
                         // starts. This is safe only because this drag block is the last work in
                         // Update.
-                        if (raycastResult[i].gameObject.layer == 10)
+                        if (raycastResult[i].gameObject.layer == (int)Constants.Layer.HUD)
                         {
                             return;
                         }

@@ -388,15 +388,15 @@ namespace BookPlayer.Components
 
             if (node.scene.type == Scene.Type.Popup)
             {
-                gameObject.layer = 9;
+                gameObject.layer = (int)Constants.Layer.Popup;
             }
             else if (node.scene.type == Scene.Type.HUD)
             {
-                gameObject.layer = 10;
+                gameObject.layer = (int)Constants.Layer.HUD;
             }
             else if (node.scene.type == Scene.Type.HUDPopup)
             {
-                gameObject.layer = 11;
+                gameObject.layer = (int)Constants.Layer.HUDPopup;
             }
 
             // Bulk geometry is dropped from the data table once it has been copied into the mesh,

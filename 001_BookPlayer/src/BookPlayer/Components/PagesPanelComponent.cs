@@ -146,15 +146,15 @@ namespace BookPlayer.Components
             {
                 // The layer depends on the scene type, so each kind of scene is hit-tested by its
                 // own camera.
-                gameObject.layer = 9;
+                gameObject.layer = (int)Constants.Layer.Popup;
             }
             else if (node.scene.type == Scene.Type.HUD)
             {
-                gameObject.layer = 10;
+                gameObject.layer = (int)Constants.Layer.HUD;
             }
             else if (node.scene.type == Scene.Type.HUDPopup)
             {
-                gameObject.layer = 11;
+                gameObject.layer = (int)Constants.Layer.HUDPopup;
             }
 
             BoxCollider col = gameObject.AddComponent<BoxCollider>();
