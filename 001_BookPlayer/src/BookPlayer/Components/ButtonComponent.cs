@@ -90,7 +90,7 @@ namespace BookPlayer.Components {
 			clipping = data.Get<bool>("clipping");
 			linkedPanelIds = data.Get<int[]>("linked_panels");
 			// fade_type 0 means a plain fade. Any other value also moves the children from the centre.
-			fadeType = (PanelToggle.Type)(data.Get<int>("fade_type") == 0 ? PanelToggle.Type.Fade : PanelToggle.Type.MoveFromCenter);
+			fadeType = data.Get<int>("fade_type") == 0 ? PanelToggle.Type.Fade : PanelToggle.Type.MoveFromCenter;
 			movement = data.Get<Vector2>("movement");
 			anchored = data.Get<bool>("anchored");
 			targetScene = data.GetInt("target_scene", -1);
@@ -613,9 +613,8 @@ namespace BookPlayer.Components {
 				return;
 			}
 
-			PointerEventData e = eventData as PointerEventData;
 			// A click that ended a drag is not treated as a press.
-			if (e.dragging) {
+			if (eventData.dragging) {
 				return;
 			}
 
