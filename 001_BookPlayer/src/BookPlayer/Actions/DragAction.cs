@@ -136,10 +136,7 @@ namespace BookPlayer.Actions
 				// dragged.
 				UnityEngine.Object.Destroy(dragAndDrop);
 
-				((Tween.TweenVector3)
-				(
-					Tween.Move(node.transform, time, 0f)
-				))
+				Tween.Move(node.transform, time, 0f)
 				.To(targetVector).Global
 				.Ease(Tween.Ease.easeOutQuad)
 				.Tags("drag-and-drop")
@@ -161,10 +158,7 @@ namespace BookPlayer.Actions
 				}
 				else
 				{
-					((Tween.TweenVector3)
-					(
-						Tween.Move(node.transform, time, 0f)
-					))
+					Tween.Move(node.transform, time, 0f)
 					.To(startLocalPosition[dragAndDrop.index])
 					.Ease(Tween.Ease.easeOutQuad)
 					.Tags("drag-and-drop")

@@ -270,7 +270,7 @@ namespace BookPlayer.Actions
                     create = n =>
                     {
                         TweenVector3 tween =
-                            ((TweenVector3)Tween.Move(n, time, 0))
+                            Tween.Move(n, time, 0)
                             .SetLocal(isLocal);
                         if (n.meshComponent != null)
                         {
