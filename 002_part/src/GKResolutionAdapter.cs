@@ -41,7 +41,7 @@ public class GKResolutionAdapter : MonoBehaviour
 			if (_resolution != Resolution.None) { return _resolution; }
 			
 			// Uses long side over short side, so the result is the same in portrait and landscape.
-			float ratio = (float)Mathf.Max(Screen.width, Screen.height) / (float)Mathf.Min(Screen.width, Screen.height);
+			float ratio = (float)Mathf.Max(Screen.width, Screen.height) / Mathf.Min(Screen.width, Screen.height);
 
 			// Each threshold sits a little above its ratio, so close screens fall into the nearest
 			// class. Anything above about 1.79 is Other.

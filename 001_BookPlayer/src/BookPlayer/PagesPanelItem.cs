@@ -72,10 +72,10 @@ namespace BookPlayer {
 
 				helper.Clear ();
 
-				helper.AddVert ((Vector3)new Vector2(vector.x, vector.y), Color.white, new Vector2(0, 0));
-				helper.AddVert ((Vector3)new Vector2(vector.x, vector.w), Color.white, new Vector2(0, 1));
-				helper.AddVert ((Vector3)new Vector2(vector.z, vector.w), Color.white, new Vector2(1, 1));
-				helper.AddVert ((Vector3)new Vector2(vector.z, vector.y), Color.white, new Vector2(1, 0));
+				helper.AddVert (new Vector2(vector.x, vector.y), Color.white, new Vector2(0, 0));
+				helper.AddVert (new Vector2(vector.x, vector.w), Color.white, new Vector2(0, 1));
+				helper.AddVert (new Vector2(vector.z, vector.w), Color.white, new Vector2(1, 1));
+				helper.AddVert (new Vector2(vector.z, vector.y), Color.white, new Vector2(1, 0));
 
 				helper.AddTriangle (0, 1, 2);
 				helper.AddTriangle (2, 3, 0);
@@ -148,7 +148,7 @@ namespace BookPlayer {
 				return;
 			}
 
-			var to = (Scene)Array.Find (node.project.scenes, delegate(Scene s) {
+			var to = Array.Find (node.project.scenes, delegate(Scene s) {
 				return s.id == sceneId;
 			});
 			if (to != null) {

@@ -371,7 +371,7 @@ namespace BookPlayer
                     type = Type.Video;
                     break;
             }
-            switch ((string)data.Get("filter", "ALL"))
+            switch (data.Get("filter", "ALL"))
             {
                 case "READ_TO_ME":
                     filter = Filter.ReadToMe;
@@ -392,7 +392,7 @@ namespace BookPlayer
             }
             // Default is used for any unknown value, and the None member is never produced from
             // data here.
-            switch ((string)data.Get("transition", "default"))
+            switch (data.Get("transition", "default"))
             {
                 case "fade":
                     transition = Transition.Fade;
@@ -407,7 +407,7 @@ namespace BookPlayer
 
             // Fullscreen applies only to popups; for any other type a fullscreen flag in the data
             // is ignored.
-            fullscreen = type == Type.Popup && (bool)data.Get("fullscreen", false);
+            fullscreen = type == Type.Popup && data.Get("fullscreen", false);
             ArrayList locales = data.Get<ArrayList>("locales", null);
             // When the data has no locales list the field stays null, which is different from an
             // empty set; null entries inside the list are skipped.

@@ -113,7 +113,7 @@ namespace BookPlayer.Actions
             {
                 // Duration covers both end frames inclusively, e.g. frames 10 to 19 at 10 fps take
                 // (9 + 1) / 10 = 1 second.
-                var time = (float)(Mathf.Abs(to - from) + 1) / (float)timeline.FrameRate;
+                var time = (Mathf.Abs(to - from) + 1) / timeline.FrameRate;
                 int fromInt = Mathf.Min(from, to);
                 int toInt = Mathf.Max(from, to);
                 timeline.SetFrame(from);

@@ -36,7 +36,7 @@ namespace BookPlayer.Popups {
 			CustomCompleteAction action = null;
 			foreach (var a in scene.allSceneActions) {
 				if (a is CustomCompleteAction customCompleteAction) {
-					if (((CustomCompleteAction) a).isActive) {
+					if (customCompleteAction.isActive) {
 						action = customCompleteAction;
 						break;
 					}

@@ -84,8 +84,8 @@ namespace BookPlayer.Popups.Pipe
             var pieceWidth = boardWidth / columns;
             var pieceHeight = boardHeight / rows;
 
-            var spreadX = 1f / (float)columns;
-            var spreadY = 1f / (float)rows;
+            var spreadX = 1f / columns;
+            var spreadY = 1f / rows;
 
             var index = 0;
             for (var row = 0; row < rows; ++row)
