@@ -439,9 +439,8 @@ namespace BookPlayer
 			foreach (Scene scene in player.project.scenes) {
 				if (scene.gameObject.activeInHierarchy) {
 					foreach (BaseAction action in scene.allSceneActions) {
-						if (action is SceneAction) {
-							SceneAction action1 = (SceneAction)action;
-							action1.OnSceneChange(targetScene);
+						if (action is SceneAction sceneAction) {
+							sceneAction.OnSceneChange(targetScene);
 						}
 					}
 				}

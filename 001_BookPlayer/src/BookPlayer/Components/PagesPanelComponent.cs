@@ -433,12 +433,11 @@ namespace BookPlayer.Components
                     scrollTargetPosition.y = Mathf.Clamp(scrollTargetPosition.y + speed.y, -scrollArea.yMax,
                         -scrollArea.yMin);
 
-                    var current = cp;
                     // The strip eases toward the target at a rate of 8 per second, so the motion
                     // is smooth whatever the frame rate.
-                    current += (scrollTargetPosition - current) * Time.deltaTime * 8f;
+                    cp += (scrollTargetPosition - cp) * Time.deltaTime * 8f;
 
-                    scroller.transform.localPosition = current;
+                    scroller.transform.localPosition = cp;
                 }
             }
         }

@@ -175,8 +175,7 @@ namespace BookPlayer.Misc {
 					}
 					return linkedNode.GetComponent<HUDPanel>();
 				});
-				var p = linkedPanels[0];
-				if (p == null) {
+				if (linkedPanels[0] == null) {
 					linkedPanels = null;
 					return;
 				}
