@@ -218,7 +218,7 @@ namespace BookStore
 
         /// <summary>
         /// Derives button visibility from purchase and download state. Example: a paid book that is
-        /// downloaded and needs no update shows only Read; if it is queued, only Continue shows.
+        /// downloaded and needs no update shows only Read; if its download is paused, only Continue shows.
         /// </summary>
         void UpdateButtons()
         {
@@ -227,16 +227,16 @@ namespace BookStore
             bool isPaid = bookData.IsFree || bookData.IsPurchased || (UserPreferences.instance.isSignedIn && bookData.IsTempFree) || BookStore.instance.data.coinsManager.GetPrice(bookData.inapp) == 0;
             bool isDownloaded = AssetsManager.instance.IsBookDownloaded(bookData) && !AssetsManager.instance.IsPartiallyDownloaded(bookData);
             bool needToUpdate = isDownloaded && AssetsManager.instance.IsBookNeedToUpdate(bookData);
-            bool isPause = false;
-            bool isQuery = false;
-            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out isPause, out isQuery);
+            bool inQueue = false;
+            bool isPaused = false;
+            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out inQueue, out isPaused);
             bool isDownloading = BooksDownloadManager.instance.IsDownloadingBook(bookData);
 
-            downloadButton.SetActive((!isDownloaded || needToUpdate) && !isDownloading && isPaid && !isPause);
-            progressGo.SetActive((isDownloading || isPause) && !isQuery);
+            downloadButton.SetActive((!isDownloaded || needToUpdate) && !isDownloading && isPaid && !inQueue);
+            progressGo.SetActive((isDownloading || inQueue) && !isPaused);
             buyButton.SetActive(!isPaid);
-            readButton.SetActive(isDownloaded && !needToUpdate && isPaid && !isDownloading && !isPause && !isQuery);
-            continueButton.SetActive(isQuery && isPaid);
+            readButton.SetActive(isDownloaded && !needToUpdate && isPaid && !isDownloading && !inQueue && !isPaused);
+            continueButton.SetActive(isPaused && isPaid);
 
         }
 
@@ -352,10 +352,10 @@ namespace BookStore
                 }
                 else
                 {
-                    bool isPause = false;
-                    bool isQuery = false;
-                    BooksDownloadManager.instance.BookDownloadingStatus(bookData, out isPause, out isQuery);
-                    if (!isPause)
+                    bool inQueue = false;
+                    bool isPaused = false;
+                    BooksDownloadManager.instance.BookDownloadingStatus(bookData, out inQueue, out isPaused);
+                    if (!inQueue)
                     {
                         Download(bookData);
                     }
@@ -369,7 +369,7 @@ namespace BookStore
 
         /// <summary>
         /// Starts downloading the given book, or bookData when null; returns early if it is already
-        /// fully downloaded and current, or paused but not queued.
+        /// fully downloaded and current, or queued and not paused.
         /// </summary>
         public void Download(Structure.Book book)
         {
@@ -416,10 +416,10 @@ namespace BookStore
                     if (isDownloaded && !needToUpdate)
                         return;
 
-                    bool isPause = false;
-                    bool isQuery = false;
-                    BooksDownloadManager.instance.BookDownloadingStatus(book, out isPause, out isQuery);
-                    if (isPause && !isQuery)
+                    bool inQueue = false;
+                    bool isPaused = false;
+                    BooksDownloadManager.instance.BookDownloadingStatus(book, out inQueue, out isPaused);
+                    if (inQueue && !isPaused)
                         return;
 
                     BooksDownloadManager.instance.DownloadBook(book);
