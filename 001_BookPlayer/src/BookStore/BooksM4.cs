@@ -484,8 +484,8 @@ namespace BookStore
             // is turned back on here.
             booksGridLayout.animate = true;
 
-            int totalFreeBooks = listBooks.Count;
-            for (int i = 0; i < totalFreeBooks; i++)
+            int bookCount = listBooks.Count;
+            for (int i = 0; i < bookCount; i++)
             {
                 if (listBooks[i].bookData.IsFree)
                 {
