@@ -102,7 +102,7 @@ namespace BookStore {
 
                 if (!hasEnoughtSpace) {
                     // Progress is kept here so the download can resume from where it stopped.
-                    OnEnoughtSpace(resetProgress: false);
+                    OnNotEnoughSpace(resetProgress: false);
                 }
 
             }
@@ -961,7 +961,7 @@ namespace BookStore {
         /// resetProgress clears the stored progress key and reports 0. All paths pause every
         /// download through a coroutine that waits one fixed update first, then show an alert.
         /// </summary>
-        void OnEnoughtSpace(Action<float> onProgress = null, Action onCancel=null, bool resetProgress = true) {
+        void OnNotEnoughSpace(Action<float> onProgress = null, Action onCancel=null, bool resetProgress = true) {
             if (resetProgress) {
                 prefs.Set(downloadingBook.key + "-progress", 0);
                 if (onProgress != null) {
@@ -1041,7 +1041,7 @@ namespace BookStore {
             bool hasSpace = HasSpaceForBook(DELTA_RESERVED_SIZE);
 
             if (!hasSpace) {
-                OnEnoughtSpace(onProgress: (f) => {
+                OnNotEnoughSpace(onProgress: (f) => {
                     prefs.Set(downloadingKey + "-progress", f);
                     onProgress(bookData,f);                        
                 }, onCancel: () => {
@@ -1126,7 +1126,7 @@ namespace BookStore {
                                     // unpacking needs room next to the archive.
                                     if (!HasSpaceForBook(delta: 1))
                                     {
-                                        OnEnoughtSpace(onProgress, onCancel);
+                                        OnNotEnoughSpace(onProgress, onCancel);
                                         PrepareBookFolder(path);
                                     }
                                     else
