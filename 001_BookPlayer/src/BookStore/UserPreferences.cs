@@ -578,8 +578,8 @@ namespace BookStore
             {
                 // Проверяем время показа. Прошло более 24 часов
                 double lastDailyBonusReceive = LastDailyBonusReceive;
-                double serverTime = UnixTimeNow();
-                bool result = serverTime - lastDailyBonusReceive > (24 * 60 * 60);
+                double now = UnixTimeNow();
+                bool result = now - lastDailyBonusReceive > (24 * 60 * 60);
                 return result;
             }
         }
