@@ -176,12 +176,12 @@ namespace BookStore
 
             // The key includes the running app version, so each app version records its own new or
             // not-new status once.
-            string currentAppVersion = string.Format("user_isNewSet_{0}", AppVersions.CurrentAppVersion.ToString());
+            string isNewKey = string.Format("user_isNewSet_{0}", AppVersions.CurrentAppVersion.ToString());
             bool versionThisOrGreater = AccountManager.instance.appVersions.CheckVersionThisOrGreater();
 
             // First launch of this version with a known user key. Sends isNew or notNew and stores
             // the result under the versioned key.
-            if (!UserPreferences.instance.prefs.HasKey(currentAppVersion) && !string.IsNullOrEmpty(UserPreferences.instance.userKey))
+            if (!UserPreferences.instance.prefs.HasKey(isNewKey) && !string.IsNullOrEmpty(UserPreferences.instance.userKey))
             {
                 int currentVersion = AppVersions.CurrentAppVersion;
                 int minVersion = AccountManager.instance.appVersions.GetMinVersion();
@@ -199,14 +199,14 @@ namespace BookStore
                     UserPreferences.instance.SetEvent("user_notNew", null, null, null, hashTable);
                 }
 
-                UserPreferences.instance.prefs.Set(currentAppVersion, versionThisOrGreater);
+                UserPreferences.instance.prefs.Set(isNewKey, versionThisOrGreater);
                 UserPreferences.instance.prefs.dirty = true;
                 UserPreferences.instance.prefs.Save();
 
                 Debug.Log("versionThisOrGreater1" + versionThisOrGreater);
             }
-            else if (UserPreferences.instance.prefs.HasKey(currentAppVersion) && !string.IsNullOrEmpty(UserPreferences.instance.userKey)
-                     && UserPreferences.instance.prefs.Get<bool>(currentAppVersion, true) != versionThisOrGreater)
+            else if (UserPreferences.instance.prefs.HasKey(isNewKey) && !string.IsNullOrEmpty(UserPreferences.instance.userKey)
+                     && UserPreferences.instance.prefs.Get<bool>(isNewKey, true) != versionThisOrGreater)
             {
                 int currentVersion = AppVersions.CurrentAppVersion;
                 int minVersion = AccountManager.instance.appVersions.GetMinVersion();
@@ -224,11 +224,11 @@ namespace BookStore
                     UserPreferences.instance.SetEvent("user_change_to_notNew", null, null, null, hashTable);
                 }
 
-                UserPreferences.instance.prefs.Set(currentAppVersion, versionThisOrGreater);
+                UserPreferences.instance.prefs.Set(isNewKey, versionThisOrGreater);
                 UserPreferences.instance.prefs.dirty = true;
                 UserPreferences.instance.Save();
 
-                Debug.Log("versionThisOrGreater2" + versionThisOrGreater + "  == " + UserPreferences.instance.prefs.Get<bool>(currentAppVersion, false));
+                Debug.Log("versionThisOrGreater2" + versionThisOrGreater + "  == " + UserPreferences.instance.prefs.Get<bool>(isNewKey, false));
             }
         }
 
