@@ -1272,10 +1272,10 @@ namespace BookStore {
         /// and fetching resumes from the current end of file.
         /// </summary>
         IEnumerator DownloadCoroutine(string url, string file, Action<float> onProgress, Action onComplete, Action onFail, Action onCancel, Hashtable mutableParams) {
-            string escapedURL = url;
+            string requestUrl = url;
             Dictionary<string, string> headers = new Dictionary<string, string>();
             headers.Add("Range", "bytes=0-2048");
-            WWW www = new WWW(escapedURL, null, headers);
+            WWW www = new WWW(requestUrl, null, headers);
 
             yield return www;
 
@@ -1312,14 +1312,14 @@ namespace BookStore {
                             while (index < size) {
                                 // The index query parameter makes each chunk URL different, so a
                                 // cached response for another chunk is not reused.
-                                escapedURL = url + "?index=" + (index);
+                                requestUrl = url + "?index=" + (index);
                                 headers = new Dictionary<string, string>();
                                 // Each request asks for one 1 MB window, for example index 1048576
                                 // requests bytes 1048576-2097151. The server may return fewer
                                 // bytes, and the offset only advances by the number actually
                                 // received.
                                 headers.Add("Range", "bytes=" + (index) + "-" + (index + 1048576 - 1));   // 1 MB: 1024 * 1024
-                                www = new WWW(escapedURL, null, headers);
+                                www = new WWW(requestUrl, null, headers);
 
 
                                 while (!www.isDone) {
