@@ -546,13 +546,13 @@ namespace BookStore {
         }
 
         void LoadLocalData(Action<Data, bool> onUpdate) {
-            string plistPath = dataPath + "/data.bor";
-            if (!File.Exists(plistPath)) {
+            string catalogPath = dataPath + "/data.bor";
+            if (!File.Exists(catalogPath)) {
                 StartCoroutine(LinkStreamingFolder(onUpdate));
                 return; 
             }
 
-            byte[] data = File.ReadAllBytes(plistPath);
+            byte[] data = File.ReadAllBytes(catalogPath);
             onUpdate(Data.Parse(data), false);
         }
 
@@ -576,36 +576,36 @@ namespace BookStore {
         /// error, the local copy is used, then the one in the APK.
         /// </summary>
         public void LoadData(Action<Data, bool> onUpdate) {
-            string plistName = "/data.bor";
-            string plistTimeName = "/data.time";
-            string plistTimePath = dataPath + plistTimeName;
+            string catalogName = "/data.bor";
+            string stampName = "/data.time";
+            string stampPath = dataPath + stampName;
             string pathSuffix = "?t=" + DateTime.UtcNow.Ticks;
 
 
             
 
             if (EVMETOR.Misc.InternetAvailable()) {
-                LoadRemote(url + plistTimeName + pathSuffix, (www) => {
+                LoadRemote(url + stampName + pathSuffix, (www) => {
                     if (www.error == null) {
-                        string cachedPlistTime = null;
-                        if (File.Exists(plistTimePath)) {
-                            cachedPlistTime = File.ReadAllText(plistTimePath);
+                        string cachedStamp = null;
+                        if (File.Exists(stampPath)) {
+                            cachedStamp = File.ReadAllText(stampPath);
                         }
 
-                        if (www.text != cachedPlistTime) {
+                        if (www.text != cachedStamp) {
                             // The new stamp is written before data.bor is fetched, so if that
                             // fetch fails the next call sees equal stamps and falls back to the
                             // older local data.
-                            File.WriteAllText(plistTimePath, www.text);
+                            File.WriteAllText(stampPath, www.text);
 
-                            LoadRemote(url + plistName + pathSuffix, (updatedWWW) => {
+                            LoadRemote(url + catalogName + pathSuffix, (updatedWWW) => {
                                 if (updatedWWW.error == null) {
                                     byte[] data = updatedWWW.bytes;
-                                    Data json = Data.Parse(data);
+                                    Data catalog = Data.Parse(data);
 
-                                    if (json != null) {
-                                        File.WriteAllBytes(dataPath + plistName, data);
-                                        onUpdate(json, true);
+                                    if (catalog != null) {
+                                        File.WriteAllBytes(dataPath + catalogName, data);
+                                        onUpdate(catalog, true);
 
                                     } else {
                                         onUpdate(null, true);
