@@ -141,14 +141,14 @@ namespace BookStore
                 view.ShowError(GetText("error_login_connection"));
                 return;
             }
-            var name = view.inputEmail.text;
+            var email = view.inputEmail.text;
             var password = view.inputPassword.text;
-            if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(password))
+            if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
             {
                 view.ShowError(GetText("error_empty_email_and_password"));
                 return;
             }
-            if (!AccountManager.instance.IsValidEmail(name))
+            if (!AccountManager.instance.IsValidEmail(email))
             {
                 view.ShowError(GetText("error_notvalid_email"));
                 return;
@@ -173,7 +173,7 @@ namespace BookStore
             }
 
             ShowLoadingView();
-            AccountManager.instance.SignIn(name, password, (result, success) =>
+            AccountManager.instance.SignIn(email, password, (result, success) =>
             {
                 if (success)
                 {
@@ -221,21 +221,21 @@ namespace BookStore
                 view.ShowError(GetText("error_login_connection"));
                 return;
             }
-            var name = view.inputEmail.text;
+            var email = view.inputEmail.text;
             var password = view.inputPassword.text;
-            if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(password))
+            if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
             {
                 view.ShowError(GetText("error_empty_email_and_password"));
                 return;
             }
-            if (!AccountManager.instance.IsValidEmail(name))
+            if (!AccountManager.instance.IsValidEmail(email))
             {
                 view.ShowError(GetText("error_notvalid_email"));
                 return;
             }
             // Sign-up limits: email at most 32 characters, password 6 to 32. Sign-in does not
             // apply these length rules.
-            if (name.Length > 32)
+            if (email.Length > 32)
             {
                 view.ShowError(GetText("error_new_email_should_be_at_most"));
                 return;
@@ -269,7 +269,7 @@ namespace BookStore
 
             _isSigningUp = true;
             ShowLoadingView();
-            AccountManager.instance.SignUp(name, password, (result, success) =>
+            AccountManager.instance.SignUp(email, password, (result, success) =>
             {
                 if (success)
                 {
@@ -332,19 +332,19 @@ namespace BookStore
                 return;
             }
 
-            var name = view.inputEmail.text;
-            if (string.IsNullOrEmpty(name))
+            var email = view.inputEmail.text;
+            if (string.IsNullOrEmpty(email))
             {
                 view.ShowError(GetText("error_empty_password_or_password"));
                 return;
             }
-            if (!AccountManager.instance.IsValidEmail(name))
+            if (!AccountManager.instance.IsValidEmail(email))
             {
                 view.ShowError(GetText("error_notvalid_email"));
                 return;
             }
             ShowLoadingView();
-            AccountManager.instance.ForgotPassword(name, (result, success) =>
+            AccountManager.instance.ForgotPassword(email, (result, success) =>
             {
                 if (success)
                 {
