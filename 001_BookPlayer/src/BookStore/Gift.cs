@@ -80,7 +80,7 @@ namespace BookStore
 
 			// Coin balance captured before the request, so the later comparison can tell whether
 			// coins actually arrived.
-			int coinsOld1 = UserPreferences.instance.Coins;
+			int coinsBefore = UserPreferences.instance.Coins;
 			BookStore.instance.data.bonusManager.UseBonus(BonusManager.BonusType.DailyBonus, (bool res)=>
 			{
 				NDebug.Log("bonusManager : "+res);
@@ -94,7 +94,7 @@ namespace BookStore
 						{
 							// The server can answer success without paying out; an unchanged
 							// balance is treated as an already-claimed bonus.
-							if (coinsOld1 != BookStore.instance.data.coinsManager.CurentCoins)
+							if (coinsBefore != BookStore.instance.data.coinsManager.CurentCoins)
 							{
 								open = true;
 								AnimateGift();
