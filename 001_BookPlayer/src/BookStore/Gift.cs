@@ -47,8 +47,6 @@ namespace BookStore
 			return gift;
 		}
 
-		static Action<bool> wl;
-
 		public void OpenPresent()
 		{
 			// Guards against double taps: pressed is set before the async bonus request, open only
