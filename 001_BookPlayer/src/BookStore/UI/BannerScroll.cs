@@ -127,7 +127,6 @@ namespace BookStore.UI
 			var d = toX - curX;
 
 			float lastValue = 0;
-            float d2 = 0;
 
 		    if (time > 0)
 		    {
@@ -139,8 +138,6 @@ namespace BookStore.UI
 		            {
 		                item.MoveAnchoredPosition(f - lastValue);
 		            }
-
-		            d2 += (f - lastValue);
 
 		            lastValue = f;
 
