@@ -13,7 +13,6 @@ namespace BookStore.UI
 
 		[NonSerialized]
 		public BannerScrollItem[] banners;
-		int curentNum = 0;
 		float timer = 0;
 
 	    private Tween.Base tween;
