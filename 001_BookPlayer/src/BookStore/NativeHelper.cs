@@ -11,9 +11,7 @@ namespace BookStore
 
 		public static bool CheckCustomURL(string customUrl)
 		{
-			bool isInstall = false;
-			isInstall = CheckAppInstalledAndroid(customUrl);
-			return isInstall;
+			return CheckAppInstalledAndroid(customUrl);
 		}
 		
 		/// <summary>
@@ -50,9 +48,7 @@ namespace BookStore
 
 		public static bool CheckNotificationSettings()
 		{
-			bool pushEnabled = true;
-			pushEnabled = CheckNotificationSettingsAndroid ();
-			return pushEnabled;
+			return CheckNotificationSettingsAndroid ();
 		}
 		
 		/// <summary>

@@ -17,8 +17,7 @@ namespace BookStore.AD
         public void LoadData(string path, System.Action<byte[]> onComplete)
         {
             // Offline, the callback gets null at once and no request is made.
-            var v = EVMETOR.Misc.InternetAvailable();
-            if (!v)
+            if (!EVMETOR.Misc.InternetAvailable())
             {
                 if (onComplete != null)
                 {

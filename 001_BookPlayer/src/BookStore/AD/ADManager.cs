@@ -63,9 +63,7 @@ namespace BookStore.AD
                 return;
             }
 
-            string url = PLIST_URL;
-
-            adLoader.LoadData(url, data =>
+            adLoader.LoadData(PLIST_URL, data =>
             {
                 // Empty or failed downloads leave loaded false, so a later call will try again.
                 if (data == null || data.Length==0)
