@@ -34,9 +34,8 @@ namespace BookStore.Notification
             get { return UserPreferences.instance.prefs.Get<int>("notification_variant", 0); }
             set 
             { 
-                int newVariant = value;
-                Debug.Log("notification_variant : "+newVariant);
-                UserPreferences.instance.prefs.Set("notification_variant", newVariant);
+                Debug.Log("notification_variant : "+value);
+                UserPreferences.instance.prefs.Set("notification_variant", value);
                 UserPreferences.instance.prefs.dirty = true;
                 UserPreferences.instance.prefs.Save();
             }
@@ -47,8 +46,7 @@ namespace BookStore.Notification
             get { return UserPreferences.instance.prefs.Get<int>("last_time_start", 0); }
             set 
             { 
-                int time = value;
-                UserPreferences.instance.prefs.Set("last_time_start", time);
+                UserPreferences.instance.prefs.Set("last_time_start", value);
                 UserPreferences.instance.prefs.dirty = true;
                 UserPreferences.instance.prefs.Save();
             }
@@ -96,8 +94,7 @@ namespace BookStore.Notification
                 // reminder's delay, i.e. at least one reminder fired.
                 if(deltatime > savedNotifications[0].deltaTime)
                 {
-                    int variant = lastVariant;
-                    SendEventAfterDelay(savedNotifications, variant,deltatime);
+                    SendEventAfterDelay(savedNotifications, lastVariant,deltatime);
 
                     lastVariant++;
                     // Wraps over three variants; with lastVariant 2 it becomes 0.
@@ -199,11 +196,9 @@ namespace BookStore.Notification
 
         private void SendEventAfterDelay(List<NotificationSave> listSaved, int variant, int delta)
         {
-            int lastVariant = variant;
-            int lastDelta = delta;
             // Sending is delayed two seconds, presumably to let notificationIDClicked be set
-            // first; the captured copies keep the values fixed.
-            tweenEvent = Tween.Delay(2, () => { SendEvent(listSaved, lastVariant, lastDelta); }).Start();
+            // first.
+            tweenEvent = Tween.Delay(2, () => { SendEvent(listSaved, variant, delta); }).Start();
         }
 
         private void SendEvent(List<NotificationSave> listSaved, int variant, int delta)
