@@ -87,8 +87,7 @@ namespace GALNOTIA
 		{
 			if (isEditMode)
 			{
-				float defaultValue = 0.0f;
-				return GetFloat(key, defaultValue);
+				return GetFloat(key, 0.0f);
 			}
 			return PlayerPrefs.GetFloat(key);
 		}
@@ -109,8 +108,7 @@ namespace GALNOTIA
 		{
 			if (isEditMode)
 			{
-				int defaultValue = 0;
-				return GetInt(key, defaultValue);
+				return GetInt(key, 0);
 			}
 			return PlayerPrefs.GetInt(key);
 		}
@@ -131,8 +129,7 @@ namespace GALNOTIA
 		{
 			if (isEditMode)
 			{
-				string defaultValue = string.Empty;
-				return GetString(key, defaultValue);
+				return GetString(key, string.Empty);
 			}
 			return PlayerPrefs.GetString(key);
 		}
