@@ -831,8 +831,7 @@ namespace BookStore {
             {
                 return false;
             }
-            bool flag = bookData.DownloadedVersion != bookData.version && Directory.Exists(this.GetBookPath(bookData));
-            return flag;
+            return bookData.DownloadedVersion != bookData.version && Directory.Exists(this.GetBookPath(bookData));
         }
 
         public bool HasDownloadedContent(Book bookData) {
