@@ -411,11 +411,8 @@ namespace BookStore
                 item.EnableObserver = false;
                 listBooks.Add(item);
             }
-            var noBonuses = bookStore.data.bonusManager.IsBonusesEmpty;
 
-            bool createForOfflineMode = UserPreferences.instance.ShowOfflineDailyBonus;
-
-            if (createForOfflineMode)
+            if (UserPreferences.instance.ShowOfflineDailyBonus)
             {
                 CreateGift();
 
