@@ -107,8 +107,7 @@ namespace BookStore
                                     var bonus = dictBonus[pair.Key];
                                     if (time != null)
                                     {
-                                        int tm = time.Get<int>("time", 0);
-                                        bonus.SetTime(tm);
+                                        bonus.SetTime(time.Get<int>("time", 0));
                                     }
                                 }
                             }
@@ -133,14 +132,13 @@ namespace BookStore
                     }
                 }
 
-                // The callback reports true whenever any bonus is cached, including ones from
-                // earlier fetches.
-                bool r = dictBonus.Count > 0;
                 inUpdate = false;
                 this._isUsingBonus = false;
+                // The callback reports true whenever any bonus is cached, including ones from
+                // earlier fetches.
                 if (onComplete != null)
                 {
-                    onComplete(r);
+                    onComplete(dictBonus.Count > 0);
                 }
             }, error =>
             {

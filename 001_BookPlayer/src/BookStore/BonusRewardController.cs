@@ -79,8 +79,7 @@ namespace BookStore
                 return null;
             }
 
-            RewardToShow rwrd = new RewardToShow(arrRewardShowed[arrRewardShowed.Count - 1] as Hashtable);
-            return rwrd;
+            return new RewardToShow(arrRewardShowed[arrRewardShowed.Count - 1] as Hashtable);
         }
 
 		public void RewardShowed(string bonusId)
