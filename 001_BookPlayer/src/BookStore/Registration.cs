@@ -121,8 +121,7 @@ namespace BookStore
 
         public void ResetViews()
         {
-            bool authorised = UserPreferences.instance.isSignedIn;
-            if (authorised)
+            if (UserPreferences.instance.isSignedIn)
             {
                 CurentStatus = Status.Registered;
                 BookStore.instance.booksM4View.RefreshBooks(false);
