@@ -23,7 +23,7 @@ public class ScaleByScreenRatio : MonoBehaviour
     {
         float startRatio = startWidth / startHeight;
         float endRatio = endWidth / endHeight;
-        float currentRatio = (float)Screen.width / (float)Screen.height;
+        float currentRatio = (float)Screen.width / Screen.height;
         // The blend factor is |(startRatio - current) / (startRatio - endRatio)|, and Mathf.Lerp
         // clamps it to 0 to 1. With the defaults, 16:9 gives 1, 4:3 gives 1.2, and a ratio of
         // about 1.556 gives 1.1. Because of Abs, screens wider than 16:9 are scaled up as well.

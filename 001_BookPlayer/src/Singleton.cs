@@ -24,10 +24,10 @@ public class Singleton<T> : MonoBehaviour where T: Singleton<T>{
 				if(objects.Length != 0){
 					//If we have exactly one instance. Use that. Otherwise log an error
 					if(objects.Length == 1){
-						Singleton<T>._mInstance = (T) objects[0];
+						Singleton<T>._mInstance = objects[0];
                         // The found object is renamed to the type name.
                         Singleton<T>._mInstance.gameObject.name = (typeof(T)).Name;
-						return (Singleton<T>) (Singleton<T>._mInstance);
+						return Singleton<T>._mInstance;
 					}
 					Debug.LogError("You have more than one " + (typeof(T)).Name + " in the scene. You only need 1, it's a singleton!");
 					foreach(T obj in objects){
@@ -40,7 +40,7 @@ public class Singleton<T> : MonoBehaviour where T: Singleton<T>{
 				Singleton<T>._mInstance = gameObj.GetComponent<T>();
 				DontDestroyOnLoad (gameObj);
 			}
-			return (Singleton<T>) (Singleton<T>._mInstance);
+			return Singleton<T>._mInstance;
 		}
 		set {
 			Singleton<T>._mInstance = value as T;

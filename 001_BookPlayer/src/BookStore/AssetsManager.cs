@@ -756,9 +756,9 @@ namespace BookStore {
                     builder.Append("+");
                 else {
                     builder.Append("%");
-                    var d1 = (((int)c) >> 4) & 0xF;
+                    var d1 = (c >> 4) & 0xF;
                     builder.Append((char)(d1 > 9 ? d1 + 0x37 : d1 + 0x30));
-                    var d2 = ((int)c) & 0xF;
+                    var d2 = c & 0xF;
                     builder.Append((char)(d2 > 9 ? d2 + 0x37 : d2 + 0x30));
                 }
             }
