@@ -579,8 +579,7 @@ namespace BookStore
                 // Проверяем время показа. Прошло более 24 часов
                 double lastDailyBonusReceive = LastDailyBonusReceive;
                 double now = UnixTimeNow();
-                bool result = now - lastDailyBonusReceive > (24 * 60 * 60);
-                return result;
+                return now - lastDailyBonusReceive > (24 * 60 * 60);
             }
         }
         public bool BuyAllUsed
