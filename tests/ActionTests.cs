@@ -92,11 +92,14 @@ public class ActionTests
 	[Fact]
 	public void RotationsFromTheBookAndTransformTurnTheNode()
 	{
-		var r = Open(L(Cat(12, -8, 6).AddValues("rotation", new float[] { 0, 0, Mathf.PI / 4 })), Tapped(20, Rel(21, "Start", "Complete")),
-			Act(21, "Transform", "objects", L(12), "transform_type", "rotation", "target_vector", new float[] { 0, 0, Mathf.PI / 2 }, "time", 0.5f, "ease_type", "easeNone"));
+		var r = Open(L(Cat(12, -8, 6).AddValues("rotation", new float[] { 0, 0, Mathf.PI / 4 }), Cat(13, 8, 6)), Tapped(20, Rel(21, "Start", "Complete", 22, "Start", "Complete")),
+			Act(21, "Transform", "objects", L(12), "transform_type", "rotation", "target_vector", new float[] { 0, 0, Mathf.PI / 2 }, "time", 0.5f, "ease_type", "easeNone"),
+			Act(22, "Transform", "objects", L(13), "transform_type", "rotation", "target_vector", new float[] { 0, 0, Mathf.PI / 2 }, "time", 0.5f, "ease_type", "easeOut", "ease_function", "Back"));
 		Assert.Equal(45, Get<Node>(12).transform.localEulerAngles.z, 1);
 		r.Run(Tap(-8, 6), "wait 1");
 		Assert.Equal(90, Get<Node>(12).transform.localEulerAngles.z, 1);
+		// An ease function the player does not know still turns the node to its target.
+		Assert.Equal(90, Get<Node>(13).transform.localEulerAngles.z, 1);
 	}
 
 	[Fact]
@@ -159,7 +162,11 @@ public class ActionTests
 	[Fact]
 	public void HideShowFadesOut()
 	{
-		var r = Open(L(Cat(12, -8, 6)), Tapped(20, Rel(21, "Start", "Complete")), Act(21, "HideShow", "objects", L(12), "action_type", "hide", "time", 0.5f));
+		var r = Open(L(Cat(12, -8, 6), Cat(13, 8, 6)), Tapped(20, Rel(21, "Start", "Complete")), Act(21, "HideShow", "objects", L(12), "action_type", "hide", "time", 0.5f),
+			Act(22, "HideShow", "autostart", true, "objects", L(13), "action_type", "hideAndShow"));
+		// An instant toggle at the page's start hides the visible cat and keeps it hidden.
+		r.Run("wait 0.3");
+		Assert.False(Get<Node>(13).Visible);
 		r.Run(Tap(-8, 6), "wait 0.25");
 		Assert.InRange(Get<Node>(12).Opacity, 0.1f, 0.9f);
 		r.Run("wait 0.5");
@@ -218,12 +225,16 @@ public class ActionTests
 	[Fact]
 	public void AudioFollowsItsTagAndVolume()
 	{
-		var r = Open(L(Button(13, "SETTINGS", 8, 6, "tags", L("narration"))), Act(20, "Audio", "autostart", true, "loop", true, "tag", "narration", "audio", T("key", "meow")),
-			Act(21, "Volume", "autostart", true, "action", 20, "volume", 0.5f, "time", 0.1f));
+		var r = Open(L(Button(13, "SETTINGS", 8, 6, "tags", L("narration")), Cat(12, -8, 6)), Act(20, "Audio", "autostart", true, "loop", true, "tag", "narration", "audio", T("key", "meow")),
+			Act(21, "Volume", "autostart", true, "action", 20, "volume", 0.5f, "time", 0.1f),
+			Act(22, "TapTween", "autostart", true, "objects", L(12), "audio", T("key", "meow")), Act(23, "Audio", "autostart", true, "global", true, "audio", T("key", "meow")));
 		Assert.Contains("audio [playing meow]", r.Dump());
 		Assert.Equal(0.5f, Get<AudioAction>(20).Volume);
 		r.Run(Tap(8, 6), "wait 0.1");
 		Assert.DoesNotContain("playing meow", r.Dump());
+		// The global meow has ended; the cat's tap still has its meow.
+		r.Run("wait 1", Tap(-8, 6), "wait 0.1");
+		Assert.Contains("playing meow", r.Dump());
 		r.Run(Tap(8, 6), "wait 0.1");
 		Assert.Contains("audio [playing meow]", r.Dump());
 	}
@@ -264,7 +275,9 @@ public class ActionTests
 	{
 		var text = T("id", 12, "name", "text", "components", T("ui_text", T("content", "Once", "font", "Arial", "font_size", 20, "size", new float[] { 200, 60 }, "expand_speed", 0.2f)),
 			"nodes", L(T("id", 13, "name", "expand", "position", new float[] { 4, 0, -1 }, "components", T("button", T("ui_type", "UI_TEXT_EXPAND", "normal", Look("cat"))))));
-		var r = Open(L(text), Act(20, "UITextState", "autostart", true, "object", 12, "relations", Rel(50, "Start", "Expanded", 51, "Start", "Complete")), Probe(50), Probe(51));
+		// A second text with a font the player does not have: the page still opens.
+		var other = T("id", 14, "name", "other", "position", new float[] { 0, 8, 0 }, "components", T("ui_text", T("content", "Twice", "font", "NoSuchFont", "font_size", 20, "size", new float[] { 200, 60 })));
+		var r = Open(L(text, other), Act(20, "UITextState", "autostart", true, "object", 12, "relations", Rel(50, "Start", "Expanded", 51, "Start", "Complete")), Probe(50), Probe(51));
 		r.Run(Tap(4, 0), "wait 1");
 		Assert.Equal(new[] { 1, 1 }, new[] { Count(50), Count(51) });
 	}
@@ -278,7 +291,8 @@ public class ActionTests
 			T("id", 43, "name", "StopButton", "position", new float[] { -6, 0, 0 }, "components", T("mesh", Look("cat"))),
 			T("id", 44, "name", "ProgressBar", "points", L(new float[] { 0, 0, 0 }, new float[] { 10, 0, 0 })),
 			T("id", 45, "name", "ProgressStateMask", "nodes", L(T("id", 46, "name", "ProgressButton", "components", T("mesh", Look("cat")))))));
-		var anim = T("id", 16, "name", "anim", "components", T("timeline", T("timeline", T(12, T("position.x", L(L("Power0.easeNone", 0, -8), L("Power0.easeNone", 2, 0)))))));
+		var anim = T("id", 16, "name", "anim", "components", T("timeline", T("timeline", T(12, T("position.x", L(L("Power0.easeNone", 0, -8), L("Power0.easeNone", 2, 0))),
+			99, T("position.x", L(L("Power0.easeNone", 0, 0), L("Power0.easeNone", 2, 1)))))));
 		var r = Open(L(Cat(12, -8, 6), anim, controls), Act(20, "TimeLinePlayer", "autostart", true, "object", 16),
 			Act(21, "TimeLine", "object", 16, "relations", Rel(50, "Start", "Complete")), Tapped(22, Rel(21, "Start", "Complete")), Probe(50));
 		r.Run(Tap(-10, -12), "wait 1", Tap(-10, -12), "wait 1");

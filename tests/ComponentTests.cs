@@ -87,5 +87,16 @@ public class ComponentTests
 		Assert.Equal(new[] { "karaoke 2 word 1", "karaoke 2 word 2", "karaoke 2 word 3" }, words.Where(l => l.Contains("playing meow") && l.Contains("word")).Select(l => Regex.Match(l, "karaoke 2 word .").Value).Distinct());
 		Assert.Equal(1, Count(50));
 		Assert.Equal("line2 [karaoke 2]", r.Dump().Split('\n').First(l => l.Contains("line2")).Trim());
+		// The same read page in a 2D book (no flip book) loads and reads along too.
+		new Reader(page).Run("wait 6");
+		Assert.Equal(1, Count(50));
+	}
+
+	[Fact]
+	public void PanelButtonOpensItsLinkedPanel()
+	{
+		// Panel 13 does not move; panel 14 slides up 5 and links back to 13.
+		new Reader(Page(10, L(Button(13, "PANEL", -8, 0, "linked_panels", L(14)), Button(14, "PANEL", 8, 0, "movement", new float[] { 0, 5 }, "linked_panels", L(13))))).Run(Tap(-8, 0), "wait 1");
+		Near(new Vector3(8, 5, 0), At(14));
 	}
 }

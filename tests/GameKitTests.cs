@@ -133,4 +133,13 @@ public class GameKitTests
 		Run("drag 512 134 312 134 0.3", "wait 3");
 		Assert.Equal(-2f, box.localPosition.x, 3);
 	}
+
+	[Fact]
+	public void SwipeBoxOnAllSidesRestsOnAChild()
+	{
+		Find<GKSwipeBox>("swipebox").swipeSide = GKSwipeBox.SwipeSide.all;
+		Run("drag 512 134 452 134 2", "wait 2");
+		Assert.Equal(-1f, Find<Transform>("swipebox").localPosition.x, 3);
+		Assert.Equal(0f, Find<Transform>("swipebox").localPosition.y, 3);
+	}
 }

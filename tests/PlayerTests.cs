@@ -56,6 +56,12 @@ public class PlayerTests
 		Assert.Equal(0, Player.GetCurrentPageIndex());
 		Assert.Contains("cat [texture cat]", Start.Host.Dump());
 		Assert.False(Start.Host.Find("PlayerTest").GetComponent<PlayerTest.PlayerTest>().uiGo.activeSelf);
+		// A first page without an actions key loads too.
+		var book = TwoPageBook();
+		Scene(book, 10).Remove("actions");
+		Open(Write(book));
+		Assert.True(Player.Loaded);
+		Assert.Equal("p1 (Scene2D)", Current);
 	}
 
 	[Fact]
@@ -139,6 +145,14 @@ public class PlayerTests
 		Assert.Contains("text \"Meow!\"", dump);
 		Assert.Contains("playing meow", dump);
 		Assert.NotEqual(1f, Start.Host.Find("cat").transform.localScale.x);
+		// The text without a font: the cat still bounces and the tap leads to the next page.
+		book = TwoPageBook();
+		((Hashtable)((ArrayList)Scene(book, 10)["actions"])[0]).AddValues("text", "Meow!");
+		Open(Write(book));
+		Run(Tap(0, 0), "wait 0.1");
+		Assert.NotEqual(1f, Start.Host.Find("cat").transform.localScale.x);
+		Run("wait 3");
+		Assert.Equal("p2 (Scene2D)", Current);
 	}
 
 	[Fact]

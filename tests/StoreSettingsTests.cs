@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using BookStore;
 using UnityEngine;
@@ -94,14 +95,21 @@ public class StoreSettingsTests : StoreHarness
 		PlayerPrefs.SetInt("userIntId", 77);
 		PlayerPrefs.SetInt("userCoins", 40);
 		PlayerPrefs.SetString("userBooks", "com.dorvitia.bookstore.threebears");
-		PlayerPrefs.SetString("CryptoKey", "test-key-0123456");
+		PlayerPrefs.SetString("CryptoKey", "test-key-0000028");
 		var crypto = new GALNOTIA.Cryptography();
-		crypto.SetKey("test-key-0123456");
+		crypto.SetKey("test-key-0000028");
 		File.WriteAllText(Path.Combine(Application.persistentDataPath, "books.xml"), crypto.EncryptStringData(
-			"<books><ru_andr_m4><book><productId>com.dorvitia.bookstorenew.three_bears</productId><isFree>False</isFree></book></ru_andr_m4></books>"));
-		Launch(firstRun: false);
-		Run("wait 1", "click PrivacyPolicyOk");
-		WaitFor("BooksAward");
+			"<books><ru_andr_m4><book><productId>com.dorvitia.bookstorenew.three_bears</productId><usdCost>1.99</usdCost><isFree>False</isFree></book></ru_andr_m4></books>"));
+		// A key whose IDEA rounds meet the 0 (65536) factor, and a price, read under a comma-decimal culture.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+		try
+		{
+			Launch(firstRun: false);
+			Run("wait 1", "click PrivacyPolicyOk");
+			WaitFor("BooksAward");
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 		string accounts = File.ReadAllText(Accounts);
 		Assert.Contains("\"coins\":40", accounts);
 		Assert.Contains("\"purchased\":[\"375\"]", accounts);

@@ -225,7 +225,12 @@ public class StoreTests : StoreHarness
 	[Fact]
 	public void TheShelfShowsCoversAndBadges()
 	{
+		// A first category with no books does not keep the shelf from showing.
+		var data = (Hashtable)BOR.Decode(File.ReadAllBytes(Path.Combine(Store, "data.bor")));
+		((ArrayList)((Hashtable)((Hashtable)data["locales"])["ru"])["categories"]).Insert(0, new Hashtable { { "title", "Скоро" }, { "book_type", "all" } });
+		File.WriteAllBytes(Path.Combine(Store, "data.bor"), BOR.Encode(data));
 		Launch();
+		Assert.True(Shown("Book-101"));
 		Run("wait 2");
 		Assert.NotNull(Find("Book-102").GetComponentInChildren<RawImage>().texture);
 		Assert.True(Badge("102", "Lock") && Badge("103", "Lock") && Badge("106", "Lock"));
