@@ -3,7 +3,7 @@ using BookStore;
 using UnityEngine;
 using Xunit;
 
-// Issue 13: sign-up and sign-in, forgot password, device registration, the login prompt, the bonuses and the daily gift,
+// Sign-up and sign-in, forgot password, device registration, the login prompt, the bonuses and the daily gift,
 // the parental gate and rating, through the store start and the server stand-in, with StoreHarness' launch helper.
 public class StoreAccountTests : StoreHarness
 {

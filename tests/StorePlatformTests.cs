@@ -5,7 +5,7 @@ using BookStore.Notification;
 using UnityEngine;
 using Xunit;
 
-// Issue 18: the store as on the phone, Android (the start's default) and the iPhone on request, on the
+// The store as on the phone, Android (the start's default) and the iPhone on request, on the
 // device stand-in, through the store start and the server stand-in, with StoreHarness' launch helper.
 public class StorePlatformTests : StoreHarness
 {

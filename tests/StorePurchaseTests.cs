@@ -4,7 +4,7 @@ using BookStore;
 using UnityEngine;
 using Xunit;
 
-// The buying jobs (issue 12) from the store start: coins, the coin shop, buy all, restore, trials, temp-free books and the
+// The buying jobs from the store start: coins, the coin shop, buy all, restore, trials, temp-free books and the
 // reader's purchase gate. The IAP stand-in declines every purchase.
 public class StorePurchaseTests : StoreHarness
 {

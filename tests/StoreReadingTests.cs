@@ -6,7 +6,7 @@ using BookStore;
 using UnityEngine;
 using Xunit;
 
-// The reading jobs (issue 11) from the store start: downloads, their queue, pause and resume, delete, update,
+// The reading jobs from the store start: downloads, their queue, pause and resume, delete, update,
 // the reader and its HUD, the book's state.
 public class StoreReadingTests : StoreHarness
 {

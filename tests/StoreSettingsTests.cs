@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 14: settings and the side menu, language, ad banners, privacy, analytics and an old install's
+// Settings and the side menu, language, ad banners, privacy, analytics and an old install's
 // data, through the store start and the server stand-in, with StoreHarness' launch helper.
 public class StoreSettingsTests : StoreHarness
 {

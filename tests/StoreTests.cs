@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The store's jobs (issue 10) through "store --serve <copy of data/store>" as the start builds it,
+// The store's jobs through "store --serve <copy of data/store>" as the start builds it,
 // against the server stand-in hosted in-process.
 public abstract class StoreHarness : IDisposable
 {
