@@ -228,16 +228,7 @@ namespace BookPlayer.Actions
             {
                 // The callback shows play again when playback ends by itself, when both buttons
                 // exist.
-                timeline.Resume(
-                    () =>
-                    {
-                        if (playButton != null && pauseButton != null)
-                        {
-                            playButton.Visible = true;
-                            pauseButton.Visible = false;
-                        }
-                    }
-                );
+                timeline.Resume(ShowPlayButton);
             }
 
             if (playButton != null && pauseButton != null)
@@ -261,11 +252,7 @@ namespace BookPlayer.Actions
             // paused position once more before updates stop.
             Update();
 
-            if (playButton != null && pauseButton != null)
-            {
-                playButton.Visible = true;
-                pauseButton.Visible = false;
-            }
+            ShowPlayButton();
 
             isPlaying = false;
         }
@@ -283,13 +270,19 @@ namespace BookPlayer.Actions
 
             Update();
 
+            ShowPlayButton();
+
+            isPlaying = false;
+        }
+
+        // Play shows again in place of pause, when both buttons exist.
+        private void ShowPlayButton()
+        {
             if (playButton != null && pauseButton != null)
             {
                 playButton.Visible = true;
                 pauseButton.Visible = false;
             }
-
-            isPlaying = false;
         }
 
         private void PointerDown(BaseEventData e)
@@ -313,16 +306,7 @@ namespace BookPlayer.Actions
         {
             if (resumeAfterDrag)
             {
-                timeline.Resume(
-                    () =>
-                    {
-                        if (playButton != null && pauseButton != null)
-                        {
-                            playButton.Visible = true;
-                            pauseButton.Visible = false;
-                        }
-                    }
-                );
+                timeline.Resume(ShowPlayButton);
                 resumeAfterDrag = false;
             }
         }
