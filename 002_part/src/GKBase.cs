@@ -60,12 +60,18 @@ public class GKBase : MonoBehaviour
 				updateflags |= UpdateFlags.Vertex;
 				// Vertex changes are batched and applied in the manager's OnPreRender, not at
 				// once.
-				GKManager gkmanager = GKManager.GetInstance();
-				if (gkmanager != null)
-				{
-					gkmanager.Add2CommitList(this);
-				}
+				QueueCommit();
 			}
+		}
+	}
+
+	// Queues this object in the manager's commit list; in edit mode there may be no manager.
+	protected void QueueCommit()
+	{
+		GKManager gkmanager = GKManager.GetInstance();
+		if (gkmanager != null)
+		{
+			gkmanager.Add2CommitList(this);
 		}
 	}
 	

@@ -44,10 +44,7 @@ public class GKText : GKBase {
 				// list at most once per pending update.
 				if (this.updateflags == UpdateFlags.None) {
 					this.updateflags |= UpdateFlags.Text;
-					GKManager gkmanager = GKManager.GetInstance();
-					if (gkmanager != null) {
-						gkmanager.Add2CommitList(this);
-					}
+					QueueCommit();
 				}
 			}
 		}
@@ -61,10 +58,7 @@ public class GKText : GKBase {
 		}
 		// A full vertex rebuild is requested on enable; the manager can be missing in edit mode.
 		this.updateflags |= UpdateFlags.Vertex;
-		GKManager gkmanager = GKManager.GetInstance();
-		if (gkmanager != null) {
-			gkmanager.Add2CommitList(this);
-		}
+		QueueCommit();
 	}
 
 	public override bool PointOpaque(float c, float r) {
