@@ -152,11 +152,11 @@ namespace BookPlayer.Components
                             offsetCompensation.x = -offsetCompensation.x;
                             break;
                         case "top":
-                            offsetSafeArea.y = (node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(new Vector2(0, safeArea.yMin)) - node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(Vector2.zero)).y;
+                            offsetSafeArea.y = (node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(new Vector2(0, safeArea.yMax)) - node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(new Vector2(0, Screen.height))).y;
                             offsetCompensation.x = 0f;
                             break;
                         case "bottom":
-                            offsetSafeArea.y = (node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(new Vector2(0, safeArea.yMax)) - node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(new Vector2(0, Screen.height))).y;
+                            offsetSafeArea.y = (node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(new Vector2(0, safeArea.yMin)) - node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(Vector2.zero)).y;
                             offsetCompensation.x = 0f;
                             // Mirrored for the bottom edge, as with the right edge.
                             offsetCompensation.y = -offsetCompensation.y;
