@@ -28,11 +28,15 @@ public class ActionTests
 	[Fact]
 	public void DragPathKeepsTheNodeOnItsSpline()
 	{
-		var r = Open(L(Cat(12, -8, 0), T("id", 13, "name", "path", "components", T("spline", T("points", new float[] { 0, -8, 0, 5, -8, 0, 10, -8, 0 })))),
-			Act(20, "DragPath", "autostart", true, "object", 13, "objects", L(12)));
-		r.Run(Drag(0, -8, 6, -5), "wait 1");
+		// The second path's node lies off the origin: its points are local to it.
+		var r = Open(L(Cat(12, -8, 0), T("id", 13, "name", "path", "components", T("spline", T("points", new float[] { 0, -8, 0, 5, -8, 0, 10, -8, 0 }))),
+				Cat(14, 8, 0), T("id", 15, "name", "path2", "position", new float[] { 0, 8, 0 }, "components", T("spline", T("points", new float[] { 0, 0, 0, 5, 0, 0, 10, 0, 0 })))),
+			Act(20, "DragPath", "autostart", true, "object", 13, "objects", L(12)), Act(21, "DragPath", "autostart", true, "object", 15, "objects", L(14)));
+		r.Run(Drag(0, -8, 6, -5), "wait 1", Drag(0, 8, 6, 11), "wait 1");
 		Assert.Equal(-8, At(12).y, 3);
 		Assert.InRange(At(12).x, 4, 8);
+		Assert.Equal(8, At(14).y, 3);
+		Assert.InRange(At(14).x, 4, 8);
 	}
 
 	[Fact]

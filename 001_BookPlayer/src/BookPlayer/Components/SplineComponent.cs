@@ -59,7 +59,7 @@ namespace BookPlayer.Components
 
         public UnityEngine.Vector3 GetClosestPoint(Vector3 point, out float index, out float olength, out float distance) {
             // The search runs in local space; the result is mapped back to world space on return.
-            point = transform.worldToLocalMatrix * point;
+            point = transform.InverseTransformPoint(point);
 
             float minDist = float.MaxValue;
             Vector3 minPoint = Vector3.zero;
@@ -98,7 +98,7 @@ namespace BookPlayer.Components
             index = minIndex/points.Length%1;
             olength = minLength;
 
-            return transform.localToWorldMatrix * minPoint;
+            return transform.TransformPoint(minPoint);
         }
 
         public float LengthToIndex(float len) {
