@@ -179,6 +179,10 @@ public class StoreTests : StoreHarness
 		Assert.True(Shown("PrivacyPolicy"));
 		Assert.False(Shown("Book-101"));
 		Run("click PrivacyPolicyOk");
+		// The store's first tab is set at once: the shelf does not slide in, and input stays on.
+		for (int i = 0; i < 300 && UnityEngine.Object.FindObjectOfType<Tabs>()?.CurrentTab != 0; i++)
+			EngineLoop.Run(1 / 30f);
+		Assert.True(UnityEngine.EventSystems.EventSystem.current != null && Find("BooksScroll").transform.localPosition.x == 0);
 		WaitFor("Book-101");
 		Launch(firstRun: false);
 		Run("wait 1");

@@ -79,6 +79,9 @@ namespace BookStore
         {
             if (currentTab == index)
                 return;
+            // Set before the toggles change, so their listener finds the tab current and does not
+            // start the animated switch.
+            currentTab = index;
             int i = 0;
             foreach (var tb in tabs)
             {
@@ -101,7 +104,6 @@ namespace BookStore
                 }
                 i++;
             }
-            currentTab = index;
         }
 
         /// <summary>
