@@ -79,12 +79,15 @@ public class StoreSettingsTests : StoreHarness
 	[Fact]
 	public void EventsAndLogLinesReachTheServer()
 	{
+		// The device once had 0.9.9, below the app's 1.0: the user is not new.
+		Server(s => s["versions"][0]["version"] = "0.9.9");
 		Launch();
 		Launch(firstRun: false);
 		WaitFor("Book-101");
 		string events = File.ReadAllText(Path.Combine(Store, "events.jsonl"));
 		Assert.Contains("\"app/first_start\"", events);
 		Assert.Contains("\"app/second_start\"", events);
+		Assert.True(events.Contains("user_notNew") && !events.Contains("user_isNew"));
 		Assert.Contains("StartBookStore", File.ReadAllText(Path.Combine(Store, "logs.jsonl")));
 	}
 

@@ -1,21 +1,26 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BookStore {
 	/// <summary>
-	/// A version entry from the server. Dots are stripped to compare it as an integer, so "1.2.3"
-	/// becomes 123, and an unparsable value gives 0.
+	/// A version entry from the server. It compares as an integer of its first three parts, three
+	/// digits each, so "1.2.3" becomes 1002003 and "1.10" (1010000) is above "1.9.5" (1009005); an
+	/// unparsable value gives 0.
 	/// </summary>
 	public class AppVersion {
 		public AppVersion(Hashtable ht) {
 			SetHashtable(ht);
 		}
 		public int GetIntVersion() {
-			string str = version.Replace(".", string.Empty);
+			string str = Digits(version);
 			int res = 0;
 			int.TryParse(str, out res);
 			return res;
+		}
+		public static string Digits(string version) {
+			return string.Concat((version + ".0.0").Split('.').Take(3).Select(part => part.PadLeft(3, '0')));
 		}
 		public void SetHashtable(Hashtable ht) {
 			version = ht.Get<string>("version", "0");
@@ -36,7 +41,7 @@ namespace BookStore {
 		/// <summary>
 		/// This throws if Application.version has anything other than digits and dots.
 		/// </summary>
-		private static int app_version { get { return int.Parse(Application.version.Replace(".", string.Empty)); } }
+		private static int app_version { get { return int.Parse(AppVersion.Digits(Application.version)); } }
 		public bool VersionsLoaded { get { return versionsLoaded; } }
 
 		public List<AppVersion> list = new List<AppVersion>();
