@@ -27,6 +27,23 @@ public class DataLayerTests
 	}
 
 	[Fact]
+	public void AnEncryptedFileDecryptsToItsOwnBytes()
+	{
+		string file = Path.GetTempFileName();
+		foreach (int length in new[] { 16, 13 })
+		{
+			var bytes = new byte[length];
+			new System.Random(length).NextBytes(bytes);
+			File.WriteAllBytes(file, bytes);
+			GALNOTIA.Cryptography.EncryptString(file, file + ".enc");
+			GALNOTIA.Cryptography.DecryptString(file + ".enc", file + ".dec");
+			Assert.Equal(bytes, File.ReadAllBytes(file + ".dec"));
+		}
+		foreach (string f in new[] { file, file + ".enc", file + ".dec" })
+			File.Delete(f);
+	}
+
+	[Fact]
 	public void DamagedBorGivesNull()
 	{
 		byte[] good = BOR.Encode(L("a", new[] { 1, 2 }));

@@ -152,13 +152,16 @@ namespace GALNOTIA
 			{
 				using (FileStream fout = new FileStream(SaveFilePath, FileMode.Create, FileAccess.Write))
 				{
+					// The last block is padded with 1 to 8 bytes, each holding their count, so the
+					// decryption can drop them.
+					byte pad = (byte)(8 - fin.Length % 8);
 					for (int i = 0; i < fin.Length / 8 + 1; i++)
 					{
 						uint[] plainTextBlock = new uint[4];
 
 						for (int j = 0; j < 4; j++)
 						{
-							byte[] temp = new byte[2];
+							byte[] temp = new byte[] { pad, pad };
 							fin.Read(temp, 0, 2);
 							plainTextBlock[j] = temp[0];
 							plainTextBlock[j] = plainTextBlock[j] << 8;
@@ -192,6 +195,7 @@ namespace GALNOTIA
 			{
 				using (FileStream fout = new FileStream(SaveFilePath, FileMode.Create, FileAccess.Write))
 				{
+					byte pad = 0;
 					for (int i = 0; i < fin.Length / 8; i++)
 					{
 						uint[] encryptedTextBlock = new uint[4];
@@ -215,8 +219,13 @@ namespace GALNOTIA
 							temp[0] = (byte)(decryptedTextBlock[j]);
 							fout.WriteByte(temp[1]);
 							fout.WriteByte(temp[0]);
+							pad = temp[0];
 						}
 					}
+					// The last byte counts the padding; a file padded with zeros ends in 0 and keeps
+					// its length.
+					if (pad <= 8)
+						fout.SetLength(fout.Length - pad);
 				}
 			}
 		}
