@@ -1014,9 +1014,6 @@ namespace BookStore {
             // against this. It is removed on success.
             prefs.Set(downloadingKey, bookData.version);
             prefs.Save();
-            if (Directory.Exists(path)) {
-                Directory.Delete(path, true);
-            }
             
             Hashtable mutableParams = new Hashtable();
             cancelCallback = () => {
@@ -1050,6 +1047,10 @@ namespace BookStore {
                 }, resetProgress: true);
 
                 return;
+            }
+            // An installed older version is removed only once the new one has room to download.
+            if (Directory.Exists(path)) {
+                Directory.Delete(path, true);
             }
 
             DownloadZip(downloadUrl, path, (f) => {
