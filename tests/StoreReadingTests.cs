@@ -86,13 +86,13 @@ public class StoreReadingTests : StoreHarness
 		Run("click DownloadButton");
 		WaitFor("cat", 30);
 		Assert.Equal(2, Book("101").DownloadedVersion);
-		// Version 3's size can't be had, so it has no room: the installed version stays.
+		// Version 3's size can't be had, so it has no room: the installed version 2 stays, its folder and its number.
 		Catalogue(books => books.Cast<Hashtable>().First(b => (string)b["key"] == "101")["version"] = 3, "3");
 		File.Delete(Path.Combine(Store, "books", "101-android-ru-lowres.zip"));
 		Launch(firstRun: false);
 		WaitFor("Book-101");
 		Run("wait 2", "click Book-101", "wait 3", "click DownloadButton", "wait 1");
-		Assert.True(Shown("AlertInfo") && Directory.Exists(Files("101")));
+		Assert.True(Shown("AlertInfo") && Directory.Exists(Files("101")) && Book("101").DownloadedVersion == 2);
 	}
 
 	[Fact]

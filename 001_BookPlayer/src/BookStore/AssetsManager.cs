@@ -1001,8 +1001,6 @@ namespace BookStore {
             DownloadsInProgress++;
             downloadingBook = bookData;
             
-            bookData.DownloadedVersion = bookData.version;
-
 
             // A leftover .zip from a different book version cannot be resumed into, so it is
             // deleted. A .zip of the same version is kept and resumed.
@@ -1048,7 +1046,9 @@ namespace BookStore {
 
                 return;
             }
-            // An installed older version is removed only once the new one has room to download.
+            // An installed older version keeps its folder and its version until the new one has
+            // room to download.
+            bookData.DownloadedVersion = bookData.version;
             if (Directory.Exists(path)) {
                 Directory.Delete(path, true);
             }
