@@ -1047,11 +1047,8 @@ namespace BookStore {
                 return;
             }
             // An installed older version keeps its folder and its version until the new one has
-            // room to download.
+            // room to download; DownloadZip's PrepareBookFolder then removes the folder.
             bookData.DownloadedVersion = bookData.version;
-            if (Directory.Exists(path)) {
-                Directory.Delete(path, true);
-            }
 
             DownloadZip(downloadUrl, path, (f) => {
                 prefs.Set(downloadingKey + "-progress", f);
